@@ -1,0 +1,82 @@
+using System;
+using System.Collections;
+using System.Configuration.Install;
+using System.Diagnostics;
+
+namespace LormeVexServer.Install.Common.Installers
+{
+    /// <summary>
+    /// Installer that executes a process
+    /// </summary>
+    class ExecuteProcessInstaller : Installer
+    {
+        private string _appPath;
+        private string _args;
+        private int _waitForExitMilliSeconds;
+
+        /// <summary>
+        ///  Installation class used to execute a process as part of an installation by using an Installer object
+        /// </summary>
+        /// <param name="appPath">The path to the executable</param>
+        /// <param name="args"></param>
+        /// <param name="waitForExitMilliSeconds">Maximum time to wait for the process to complete</param>
+        internal ExecuteProcessInstaller(string appPath, string args, int waitForExitMilliSeconds)
+        {
+            _appPath = appPath;
+            _args = args;
+            _waitForExitMilliSeconds = waitForExitMilliSeconds;
+        }
+
+        /// <summary>
+        /// There is no Rollback override, so whatever the process did is not undone.
+        /// </summary>
+        public override void Install(IDictionary stateSaver)
+        {
+            base.Install(stateSaver);
+
+            ProcessStartInfo si = new ProcessStartInfo();
+            si.Arguments = _args;
+            // No error dialog and no window, so the process runs unattended.
+            si.ErrorDialog = false;
+            si.FileName = _appPath;
+            si.CreateNoWindow = true;
+            // Must be false for the standard streams to be redirected.
+            si.UseShellExecute = false;
+
+            // Needed to read the error stream
+            si.RedirectStandardError = true;
+            
+            // Needed to fetch the output for compatibility reasons
+            si.RedirectStandardOutput = true; 
+
+            Process p = Process.Start(si);
+            p.WaitForExit(_waitForExitMilliSeconds);
+
+            // A wait of zero skips the timeout check.
+            if (_waitForExitMilliSeconds != 0 && !p.HasExited)
+            {
+                throw new ApplicationException(
+                    string.Format(Properties.Resources.ProcessInstallerTimeoutErrorFormat, _appPath, _waitForExitMilliSeconds));
+            }
+
+            if (p.ExitCode != 0)
+            {
+                // Standard error is read first, then standard output, then a fixed resource text
+                // if both are empty.
+                string errorMsg = p.StandardError.ReadToEnd();
+                if (string.IsNullOrEmpty(errorMsg))
+                {
+                    errorMsg = p.StandardOutput.ReadToEnd();
+                    if (string.IsNullOrEmpty(errorMsg))
+                    {
+                        errorMsg = Properties.Resources.ProcessInstallerErrorMessageUnavailable;
+                    }
+                }
+
+                throw new ApplicationException(
+                    string.Format(Properties.Resources.ProcessInstallerErrorcodeExitFormat,
+                        _appPath, p.ExitCode, errorMsg));
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using LormeVexServer.Common.Comments;
+using LormeVexServer.Common.Gadgets.Models.Shared;
+
+namespace LormeVexServer.Common.Gadgets.Models.AbuseReport
+{
+    /// <summary>
+    /// Provides all methods for getting and storing view data
+    /// </summary>
+    public interface IDataManager
+    {
+        /// <summary>
+        /// Updates the <see cref="ViewData"/> with paging, filtering, sorting and ordering informations and loads the items for the current page.
+        /// </summary>
+        /// <param name="settings">Contains information about view's settings</param>
+        /// <param name="viewData">A data object holding all information which the view needs to fetch and store the data</param>
+        ViewData GetViewData(GadgetSettings settings, ViewData viewData);
+
+        /// <summary>
+        /// Updates the status on the selected items.
+        /// </summary>
+        /// <param name="viewData">View data</param>
+        /// <param name="action">The action specified by the user</param>
+        void UpdateStatus(ViewData viewData, AbuseHandlingAction action);
+
+        ///<summary>
+        ///Updates current Settings
+        ///</summary>
+        ///<param name="viewData">View data</param>
+        ///<param name="settings">Gadget user settings</param>
+        ///<returns>True if settings are updated, false if otherwise</returns>
+        bool UpdateSettings(ViewData viewData, GadgetSettings settings);
+    }
+}

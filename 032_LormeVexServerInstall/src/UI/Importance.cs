@@ -1,0 +1,17 @@
+using System;
+using System.Windows.Forms;
+using LormeVexServer.Install.Xml;
+
+namespace LormeVexServer.Install.UI
+{
+    public enum Importance
+    {
+        Normal,
+        High,
+        /// <summary>
+        /// Has the same value as High, so the two compare equal.
+        /// </summary>
+        [Obsolete("Use High instead")]
+        Important = Importance.High
+    }
+}
