@@ -187,7 +187,7 @@ namespace LormeVexServer.Install
                 {
                     // Write host report as summary:
                     StringBuilder summary = new StringBuilder();
-                    ProgressType progressType = ProgressType.Error;
+                    UI.ProgressType progressType = UI.ProgressType.Error;
 
                     // A cancellation is recognised only when UserCancelException is the inner
                     // exception, so it is reported as a warning and is not logged as an error.
@@ -195,7 +195,7 @@ namespace LormeVexServer.Install
 
                     if (isCancellation)
                     {
-                        progressType = ProgressType.Warning;
+                        progressType = UI.ProgressType.Warning;
                         summary.Append(ex.InnerException.Message);
                     }
                     else
@@ -230,9 +230,7 @@ namespace LormeVexServer.Install
                         MessageBox.Show(errMessage, Properties.Resources.AppTitle, MessageBoxButtons.OK, icon);
 					}
 
-					// This sets the process exit code, not ExitCode, so a failed run leaves
-					// ExitCode unchanged.
-					Environment.ExitCode = -1;
+					ExitCode = Environment.ExitCode = -1;
                 }
             }
             finally

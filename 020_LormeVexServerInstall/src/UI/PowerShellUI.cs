@@ -185,12 +185,12 @@ namespace LormeVexServer.Install.UI
 
         public override void Write(string value)
         {
-            Write(ProgressType.Normal, value);
+            Write(ProgressType.Information, value);
         }
 
         public override void Write(ConsoleColor foregroundColor, ConsoleColor backgroundColor, string value)
         {
-            Write(ProgressType.Normal, value);
+            Write(ProgressType.Information, value);
         }
 
         public override void WriteDebugLine(string message)
@@ -205,17 +205,17 @@ namespace LormeVexServer.Install.UI
 
         public override void WriteLine()
         {
-            WriteLine(ProgressType.Normal, null);
+            WriteLine(ProgressType.Information, null);
         }
 
         public override void WriteLine(string value)
         {
-            WriteLine(ProgressType.Normal, value);
+            WriteLine(ProgressType.Information, value);
         }
 
         public override void WriteLine(ConsoleColor foregroundColor, ConsoleColor backgroundColor, string value)
         {
-            WriteLine(ProgressType.Normal, value);
+            WriteLine(ProgressType.Information, value);
         }
 
         public override void WriteProgress(Int64 sourceId, ProgressRecord record)
@@ -237,7 +237,7 @@ namespace LormeVexServer.Install.UI
 
         public override void WriteVerboseLine(string message)
         {
-            WriteLine(ProgressType.Normal, message);
+            WriteLine(ProgressType.Verbose, message);
         }
 
         public override void WriteWarningLine(string message)
