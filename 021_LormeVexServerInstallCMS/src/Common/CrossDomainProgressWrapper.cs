@@ -1,11 +1,11 @@
 using System;
 
-namespace LormeVexServer.Install.CMS.Common
+namespace LormeVexServer.Install.Common.AppDomains
 {
     /// <summary>
     /// A MarshalByRefObject class used to report progress from one AppDomain to another
     /// </summary>
-    public class CrossDomainProgressWrapper : MarshalByRefObject
+    public class CrossDomainProgressWrapper : MarshalByRefObject, IProgressReporter
     {
         /// <summary>
         /// Calls on this field run in the domain where the wrapper was created. Other domains reach
@@ -36,6 +36,15 @@ namespace LormeVexServer.Install.CMS.Common
         public void AddProgressPercentComplete(int percent)
         {
             _installationManager.AddProgressPercentComplete(percent);
+        }
+
+        /// <summary>
+        /// The wrapper lives as long as its AppDomain, since the installers of the other domain
+        /// may call it later than a remoting lease would last.
+        /// </summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
     }
 }

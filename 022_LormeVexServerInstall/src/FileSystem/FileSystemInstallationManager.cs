@@ -30,6 +30,12 @@ namespace LormeVexServer.Install.FileSystem
         #endregion
 
         #region Methods
+        public void CopyFile(string sourceFile, string destinationFile, bool overwriteExistingFile)
+        {
+            CopyFileInstaller cfi = new CopyFileInstaller(_installationManager, sourceFile, destinationFile, overwriteExistingFile);
+            _installationManager.Install(cfi);
+        }
+
         public void CopyFiles(string sourceDirectory, string destinationDirectory, string fileSearchPattern, bool include, bool recursive, int progressPercent)
         {
             CopyFilesInstaller cfi = new CopyFilesInstaller(_installationManager, sourceDirectory, destinationDirectory, CreateRegex(fileSearchPattern), include, recursive);
@@ -55,15 +61,15 @@ namespace LormeVexServer.Install.FileSystem
             _installationManager.Install(mfi);
         }
 
-        public void RemoveFiles(string targetDirectory, string fileSearchPattern, bool include, bool recursive, int progressPercent)
+        public void RemoveFiles(string targetDirectory, string fileSearchPattern, bool include, bool recursive, bool forceDelete, int progressPercent)
         {
-            RemoveFilesInstaller rfi = new RemoveFilesInstaller(_installationManager, targetDirectory, CreateRegex(fileSearchPattern), include, recursive);
+            RemoveFilesInstaller rfi = new RemoveFilesInstaller(_installationManager, targetDirectory, CreateRegex(fileSearchPattern), include, recursive, forceDelete);
             SetTaskProgressPercent(progressPercent, rfi);
             _installationManager.Install(rfi);
         }
         public void RemoveFiles(string targetDirectory, string fileSearchPattern, bool include, int progressPercent)
         {
-            RemoveFilesInstaller rfi = new RemoveFilesInstaller(_installationManager, targetDirectory, CreateRegex(fileSearchPattern), include);
+            RemoveFilesInstaller rfi = new RemoveFilesInstaller(_installationManager, targetDirectory, CreateRegex(fileSearchPattern), include, false);
             SetTaskProgressPercent(progressPercent, rfi);
             _installationManager.Install(rfi);
         }
@@ -74,10 +80,24 @@ namespace LormeVexServer.Install.FileSystem
             _installationManager.Install(ndi);
         }
 
-        public void RemoveDirectory(string directoryPath, bool failIfNotEmpty)
+        public void RemoveDirectory(string directoryPath, bool failIfNotEmpty, bool forceDelete, bool removeEmptyParents)
         {
-            RemoveDirectoryInstaller rdi = new RemoveDirectoryInstaller(_installationManager, directoryPath, failIfNotEmpty);
+            RemoveDirectoryInstaller rdi = new RemoveDirectoryInstaller(_installationManager, directoryPath, failIfNotEmpty, forceDelete, removeEmptyParents);
             _installationManager.Install(rdi);
+        }
+
+        public void Zip(string inputPath, bool includeRootFolder, string zipFilePath, bool createEmptyZip, int progressPercent)
+        {
+            ZipInstaller zi = new ZipInstaller(_installationManager, zipFilePath, inputPath, includeRootFolder, createEmptyZip);
+            SetTaskProgressPercent(progressPercent, zi);
+            _installationManager.Install(zi);
+        }
+
+        public void Unzip(string zipFilePath, string outputPath, bool removeOutputOnCompletion, int progressPercent)
+        {
+            UnzipInstaller ui = new UnzipInstaller(_installationManager, zipFilePath, outputPath, removeOutputOnCompletion);
+            SetTaskProgressPercent(progressPercent, ui);
+            _installationManager.Install(ui);
         }
 
 		/// <summary>
@@ -100,21 +120,13 @@ namespace LormeVexServer.Install.FileSystem
 			_installationManager.Install(setAccessRightsInstaller);
 		}
 
-		private void SetTaskProgressPercent(int percent, CopyFilesInstaller installer)
+		private void SetTaskProgressPercent(int percent, ISupportTaskProgressPercentHelper installer)
 		{
 			if(percent > 0)
 			{
-				// With zero affected files this divides by zero and gives Infinity, but no
-				// progress step happens because no file is copied.
-				float increment = (float)percent / (float)installer.AffectedFileCount;
-				installer.TaskProgressHelper = new TaskProgressPercentHelper(_installationManager, increment);
-			}
-		}
-		private void SetTaskProgressPercent(int percent, RemoveFilesInstaller installer)
-		{
-			if (percent > 0)
-			{
-				float increment = (float)percent / (float)installer.AffectedFileCount;
+				// With zero items this divides by zero and gives Infinity, but no progress step
+				// happens because no item is processed.
+				float increment = (float)percent / (float)installer.ItemCount;
 				installer.TaskProgressHelper = new TaskProgressPercentHelper(_installationManager, increment);
 			}
 		}

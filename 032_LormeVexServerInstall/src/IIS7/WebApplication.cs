@@ -342,7 +342,7 @@ namespace LormeVexServer.Install.IIS7
 
                     foreach (Application a in s.Applications)
                     {
-                        if (!PhysicalPath.Equals(a.Path, StringComparison.OrdinalIgnoreCase))
+                        if (!("/" + ApplicationName).Equals(a.Path, StringComparison.OrdinalIgnoreCase))
                         {
                             yield return new WebApplication(s, a, _installationManager);
                         }

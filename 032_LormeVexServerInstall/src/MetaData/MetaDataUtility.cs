@@ -46,7 +46,7 @@ namespace LormeVexServer.Install.MetaData
             {
                 // Returns null when the key does not exist; RegistryProductFinder handles a null
                 // root by returning no products. The caller owns the key.
-                return Registry.LocalMachine.OpenSubKey(FrameworkDiscovery.IsFramework64 ? @"Software\Wow6432Node\LormeVexServer" : @"Software\LormeVexServer");
+                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(FrameworkDiscovery.IsFramework64 ? @"Software\Wow6432Node\LormeVexServer" : @"Software\LormeVexServer");
             }
         }
     }

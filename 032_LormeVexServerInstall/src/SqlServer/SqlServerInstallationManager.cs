@@ -11,8 +11,6 @@ using System.DirectoryServices;
 using System.ServiceProcess;
 using System.Transactions;
 
-using LormeVexServer.Install.AklAdapter;
-using LormeVexServer.Install.Common.Configuration;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.Cmdlets;
 using LormeVexServer.Install.Common.Installers;
@@ -148,21 +146,18 @@ namespace LormeVexServer.Install.SqlServer
                 _installationManager.AddProgressPercentComplete(progressPercent / 5);
             }
 
-            // Add WWF schema
-            DirectoryInfo scriptsDir = FrameworkDiscovery.GetWWFScriptDirectory();
-            // The schema script is queued before the logic script, and both are only queued here;
-            // nothing runs until Install is called on the AppDomain installer.
+            // Add WWF schema; it is only queued here, nothing runs until Install is called on the
+            // AppDomain installer.
             if (installWFSchema)
             {
-                    CreateNonTransactedSqlScriptInstaller<SqlScriptInstaller>(
+                    CreateWFSchemaInstallers(
                         appDomainManager,
                         installationManagerId,
                         sqlServerName,
                         portInt,
                         databaseName,
                         loginName,
-                        loginPassword,
-                        Path.Combine(scriptsDir.FullName, "SqlPersistenceService_Schema.sql")
+                        loginPassword
                         );
             }
 
@@ -171,21 +166,6 @@ namespace LormeVexServer.Install.SqlServer
                 _installationManager.AddProgressPercentComplete(progressPercent / 5);
             }
 
-            if (installWFSchema)
-            {
-                    CreateNonTransactedSqlScriptInstaller<SqlScriptInstaller>(
-                        appDomainManager,
-                        installationManagerId,
-                        sqlServerName,
-                        portInt,
-                        databaseName,
-                        loginName,
-                        loginPassword,
-                        Path.Combine(scriptsDir.FullName, "SqlPersistenceService_Logic.sql")
-                        );
-            }
-            
-            
             // Runs the database creation and every queued script in one call; the ASP.NET
             // membership step below depends on the database already existing.
             _installationManager.Install(appDomainManager);
@@ -198,29 +178,94 @@ namespace LormeVexServer.Install.SqlServer
             // Add ASPNET Membership scripts
             if (installAspNetSchema)
             {
-                DirectoryInfo aspnetDir = FrameworkDiscovery.GetAspNetScriptDirectory();
-                string args;
-                SqlServerConnectionFactory connectionFactory = new SqlServerConnectionFactory()
-                {
-                    ServerName = sqlServerName,
-                    ServerPort = portInt,
-                    DatabaseName = databaseName,
-                    UseWindowsAuthentication = string.IsNullOrEmpty(loginName) ? true : false,
-                    SQLServerLoginName = loginName,
-                    SQLServerLoginPassword = loginPassword
-                };
-                // The whole connection string is escaped because it sits inside double quotes on
-                // the aspnet_regsql command line, and a password may hold quotes or backslashes.
-                args = string.Format("-C \"{0}\" -A all", EscapeProcessArgument(connectionFactory.ConnectionString));
-                // The third argument is a 60000 limit for the external tool.
-                ExecuteProcessInstaller install = new ExecuteProcessInstaller(aspnetDir.FullName + @"\aspnet_regsql.exe", args, 60000);
-                _installationManager.Install(install);
+                InstallAspNetSchema(sqlServerName, portInt, databaseName, loginName, loginPassword);
             }
 
             if (progressPercent > 0)
             {
                 _installationManager.AddProgressPercentComplete(progressPercent / 5);
             }
+        }
+
+        /// <summary>
+        /// Installs the Windows Workflow Foundation persistence schema (tables and procedures) on a database.
+        /// </summary>
+        /// <param name="sqlServerName">The name of the server</param>
+        /// <param name="sqlServerPort">The port of the server or null to attempt to extract it from the server name</param>
+        /// <param name="databaseName">The name of the database</param>
+        /// <param name="loginName">The name of the SQL login to authenticate with, or blank to use Windows login.</param>
+        /// <param name="loginPassword">The password of the SQL login.</param>
+        public
+        void InstallWFSchema(
+            string sqlServerName,
+            int? sqlServerPort,
+            string databaseName,
+            string loginName,
+            string loginPassword
+            )
+        {
+            int portInt = this.GetSqlServerPort(sqlServerPort);
+            this.AdjustServerAndPort(ref sqlServerName, ref portInt);
+
+            RunInAppDomainInstaller appDomainManager = new RunInAppDomainInstaller(
+                false,
+                _installationManager,
+                AppDomain.CurrentDomain.BaseDirectory,
+                "/"
+                );
+
+            appDomainManager.ConfigFileName = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+
+            CreateWFSchemaInstallers(
+                appDomainManager,
+                Guid.NewGuid(),
+                sqlServerName,
+                portInt,
+                databaseName,
+                loginName,
+                loginPassword
+                );
+
+            _installationManager.Install(appDomainManager);
+        }
+
+        /// <summary>
+        /// Installs the ASP.NET schema (membership, roles, profiles and the other features) on a database with aspnet_regsql.
+        /// </summary>
+        /// <param name="sqlServerName">The name of the server</param>
+        /// <param name="sqlServerPort">The port of the server or null to attempt to extract it from the server name</param>
+        /// <param name="databaseName">The name of the database</param>
+        /// <param name="loginName">The name of the SQL login to authenticate with, or blank to use Windows login.</param>
+        /// <param name="loginPassword">The password of the SQL login.</param>
+        public
+        void InstallAspNetSchema(
+            string sqlServerName,
+            int? sqlServerPort,
+            string databaseName,
+            string loginName,
+            string loginPassword
+            )
+        {
+            int portInt = this.GetSqlServerPort(sqlServerPort);
+            this.AdjustServerAndPort(ref sqlServerName, ref portInt);
+
+            DirectoryInfo aspnetDir = FrameworkDiscovery.GetAspNetScriptDirectory();
+            string args;
+            SqlServerConnectionFactory connectionFactory = new SqlServerConnectionFactory()
+            {
+                ServerName = sqlServerName,
+                ServerPort = portInt,
+                DatabaseName = databaseName,
+                UseWindowsAuthentication = string.IsNullOrEmpty(loginName) ? true : false,
+                SQLServerLoginName = loginName,
+                SQLServerLoginPassword = loginPassword
+            };
+            // The whole connection string is escaped because it sits inside double quotes on
+            // the aspnet_regsql command line, and a password may hold quotes or backslashes.
+            args = string.Format("-C \"{0}\" -A all", EscapeProcessArgument(connectionFactory.ConnectionString));
+            // The third argument is a 60000 limit for the external tool.
+            ExecuteProcessInstaller install = new ExecuteProcessInstaller(aspnetDir.FullName + @"\aspnet_regsql.exe", args, 60000);
+            _installationManager.Install(install);
         }
 
 		/// <summary>
@@ -453,6 +498,39 @@ namespace LormeVexServer.Install.SqlServer
                             null
                             )
                         );
+        }
+
+        private
+        void CreateWFSchemaInstallers(RunInAppDomainInstaller appDomainManager,
+            Guid installationManagerId,
+            string sqlServerName,
+            int port,
+            string databaseName,
+            string loginName,
+            string loginPassword)
+        {
+            DirectoryInfo scriptsDir = FrameworkDiscovery.GetWWFScriptDirectory();
+            // The schema script is queued before the logic script.
+            CreateNonTransactedSqlScriptInstaller<SqlScriptInstaller>(
+                appDomainManager,
+                installationManagerId,
+                sqlServerName,
+                port,
+                databaseName,
+                loginName,
+                loginPassword,
+                Path.Combine(scriptsDir.FullName, "SqlPersistenceService_Schema.sql")
+                );
+            CreateNonTransactedSqlScriptInstaller<SqlScriptInstaller>(
+                appDomainManager,
+                installationManagerId,
+                sqlServerName,
+                port,
+                databaseName,
+                loginName,
+                loginPassword,
+                Path.Combine(scriptsDir.FullName, "SqlPersistenceService_Logic.sql")
+                );
         }
 
         private

@@ -7,8 +7,6 @@ using System.Transactions;
 
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.Cmdlets;
-using LormeVexServer.Install.Core;
-using LormeVexServer.Install.AklAdapter;
 
 namespace LormeVexServer.Install.UI
 {

@@ -13,11 +13,20 @@ namespace LormeVexServer.Install.UI
 
         /// <summary>
         /// Brings the form's window to the front. Reading Handle creates the window if it does not
-        /// exist yet.
+        /// exist yet. Where there is no user32 (Mono on another system), the window stays where it is.
         /// </summary>
         public static void MakeForegroundWindow(this Form form)
         {
-            SetForegroundWindow(form.Handle);
+            try
+            {
+                SetForegroundWindow(form.Handle);
+            }
+            catch (DllNotFoundException)
+            {
+            }
+            catch (EntryPointNotFoundException)
+            {
+            }
         }
     }
 }

@@ -19,7 +19,9 @@ namespace LormeVexServer.Install.UI
         {
             Install,
             Uninstall,
-            Upgrade
+            Upgrade,
+            /// <summary>An action type that names none of the wizard types.</summary>
+            Unknown
         };
 
         protected string _title;

@@ -79,6 +79,26 @@ namespace LormeVexServer.Install.WebServer
             }
         }
 
+        /// <summary>
+        /// Moves a web application to another application pool. Only IIS 7 is supported.
+        /// </summary>
+        /// <param name="siteName">The name of the site the application belongs to.</param>
+        /// <param name="applicationName">The name of the application, or null or empty for the root application of the site.</param>
+        /// <param name="appPoolName">The name of the application pool.</param>
+        public void UpdateWebApp(string siteName, string applicationName, string appPoolName)
+        {
+            switch (IIS.Version)
+            {
+                case -1:
+                    throw new ApplicationException("IIS does not appear to be installed on this computer");
+                case 7:
+                    _installationManager.Install(new LormeVexServer.Install.IIS7.Installers.UpdateWebAppInstaller(_installationManager, siteName, applicationName, appPoolName));
+                    break;
+                default:
+                    throw new ApplicationException(String.Format("IIS version {0} is not supported by this system", IIS.Version));
+            }
+        }
+
         public void CreateVirtualDirectory(string siteName, string parentPath, string virtualDirectoryName, string physicalPath)
         {
             CreateVirtualDirectory(siteName, parentPath, virtualDirectoryName, physicalPath, false, null);

@@ -455,7 +455,7 @@ namespace LormeVexServer.Install.WebServer
         internal static string CreateEmptyWebsitePath(string siteName)
         {
             string websitePath;
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
             // The web root is read from the IIS registry key, with a default under %SystemDrive%,
             // and environment variables are expanded.
             string wwwRoot = Environment.ExpandEnvironmentVariables((string)key.GetValue("PathWWWRoot", @"%SystemDrive%\Inetpub\wwwroot"));

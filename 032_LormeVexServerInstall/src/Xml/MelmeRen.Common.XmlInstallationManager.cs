@@ -1,3 +1,4 @@
+using System.Configuration.Install;
 using System.Xml;
 using LormeVexServer.Install.Xml.Installers;
 using System;
@@ -13,6 +14,7 @@ namespace LormeVexServer.Install.Xml
     public class XmlInstallationManager
     {
         private InstallationManager _installationManager;
+        private string _condition;
 
         /// <summary>
         /// Default constructor
@@ -21,6 +23,17 @@ namespace LormeVexServer.Install.Xml
         public XmlInstallationManager(InstallationManager installationManager)
         {
             _installationManager = installationManager;
+        }
+
+        /// <summary>
+        /// Creates a manager that changes a file only if the file meets a condition
+        /// </summary>
+        /// <param name="installationManager"></param>
+        /// <param name="condition">An XPath expression; a file in which it selects no node is left unchanged. Null or empty for no condition.</param>
+        public XmlInstallationManager(InstallationManager installationManager, string condition)
+            : this(installationManager)
+        {
+            _condition = condition;
         }
 
         /// <summary>
@@ -50,7 +63,7 @@ namespace LormeVexServer.Install.Xml
             SetExpandedConfigurationInstaller configurationInstaller = new SetExpandedConfigurationInstaller(_installationManager, configurationFilePath, xmlDocument);
             // The save runs as an installer so every written file is backed up and can be rolled
             // back.
-            _installationManager.Install(configurationInstaller);
+            Install(configurationFilePath, null, configurationInstaller);
         }
 
         /// <summary>
@@ -62,7 +75,7 @@ namespace LormeVexServer.Install.Xml
         {
             UpdateXmlInstaller updateXmlInstaller = new UpdateXmlInstaller(_installationManager, targetFilePath, modificationFilePath, namespaces, replaces, autoAddNamespaces);
 
-            _installationManager.Install(updateXmlInstaller);
+            Install(targetFilePath, namespaces, updateXmlInstaller);
         }
 
         /// <summary>
@@ -74,7 +87,7 @@ namespace LormeVexServer.Install.Xml
         {
             UpdateXmlInstaller updateXmlInstaller = new UpdateXmlInstaller(_installationManager, targetFilePath, modificationFilePath, namespaces, replaces, false);
 
-            _installationManager.Install(updateXmlInstaller);
+            Install(targetFilePath, namespaces, updateXmlInstaller);
         }
         /// <summary>
         /// Updates the given XML file with instructions from a modification XML document
@@ -100,7 +113,7 @@ namespace LormeVexServer.Install.Xml
         {
             SetXmlAttributeInstaller installer = new SetXmlAttributeInstaller(_installationManager, targetFilePath, elementXPath, attributeName, attributeValue, namespaces);
 
-            _installationManager.Install(installer);
+            Install(targetFilePath, namespaces, installer);
         }
 
         /// <summary>
@@ -126,7 +139,7 @@ namespace LormeVexServer.Install.Xml
         {
             AddXmlAttributeInstaller installer = new AddXmlAttributeInstaller(_installationManager, targetFilePath, elementXPath, attributeName, attributeValue, namespaces);
 
-            _installationManager.Install(installer);
+            Install(targetFilePath, namespaces, installer);
         }
 
         /// <summary>
@@ -151,7 +164,7 @@ namespace LormeVexServer.Install.Xml
         {
             DeleteXmlNodeInstaller deleteXmlNodeInstaller = new DeleteXmlNodeInstaller(_installationManager, targetFilePath, nodeXPath, namespaces);
 
-            _installationManager.Install(deleteXmlNodeInstaller);
+            Install(targetFilePath, namespaces, deleteXmlNodeInstaller);
         }
 
         /// <summary>
@@ -223,7 +236,7 @@ namespace LormeVexServer.Install.Xml
 
             AddXmlBlockInstaller addXmlBlockInstaller = new AddXmlBlockInstaller(_installationManager, targetFilePath, elementXPath, doc.ChildNodes, namespaces);
 
-            _installationManager.Install(addXmlBlockInstaller);
+            Install(targetFilePath, namespaces, addXmlBlockInstaller);
         }
 
         /// <summary>
@@ -243,7 +256,7 @@ namespace LormeVexServer.Install.Xml
         public void MoveXmlNode(string targetFilePath, string sourceNodeXPath, string destinationXPath, Dictionary<string, string> namespaces)
         {
             MoveXmlNodeInstaller moveXmlNodeInstaller = new MoveXmlNodeInstaller(_installationManager, targetFilePath, sourceNodeXPath, destinationXPath, namespaces);
-            _installationManager.Install(moveXmlNodeInstaller);
+            Install(targetFilePath, namespaces, moveXmlNodeInstaller);
         }
 
         /// <summary>
@@ -262,7 +275,7 @@ namespace LormeVexServer.Install.Xml
         public void AddAssemblyRedirect(string targetFilePath, string assemblyFilePath)
         {
             AddAssemblyRedirectInstaller addAssemblyRedirectInstaller = new AddAssemblyRedirectInstaller(_installationManager, targetFilePath, assemblyFilePath, null);
-            _installationManager.Install(addAssemblyRedirectInstaller);
+            Install(targetFilePath, null, addAssemblyRedirectInstaller);
         }
 
         /// <summary>
@@ -274,7 +287,7 @@ namespace LormeVexServer.Install.Xml
         public void AddAssemblyRedirect(string targetFilePath, string assemblyFilePath, string oldVersion)
         {
             AddAssemblyRedirectInstaller addAssemblyRedirectInstaller = new AddAssemblyRedirectInstaller(_installationManager, targetFilePath, assemblyFilePath, oldVersion, null);
-            _installationManager.Install(addAssemblyRedirectInstaller);
+            Install(targetFilePath, null, addAssemblyRedirectInstaller);
         }
 
         /// <summary>
@@ -286,7 +299,57 @@ namespace LormeVexServer.Install.Xml
         public void AddAssemblyRedirect(string targetFilePath, AssemblyName assemblyName, string oldVersion)
         {
             AddAssemblyRedirectInstaller addAssemblyRedirectInstaller = new AddAssemblyRedirectInstaller(_installationManager, targetFilePath, assemblyName, oldVersion, null);
-            _installationManager.Install(addAssemblyRedirectInstaller);
+            Install(targetFilePath, null, addAssemblyRedirectInstaller);
+        }
+
+        /// <summary>
+        /// Renames the elements specified by the given XPath in the given XML file
+        /// </summary>
+        /// <param name="targetFilePath"></param>
+        /// <param name="elementXPath"></param>
+        /// <param name="newName"></param>
+        /// <param name="namespaces"></param>
+        public void RenameXmlNode(string targetFilePath, string elementXPath, string newName, Dictionary<string, string> namespaces)
+        {
+            RenameXmlNodeInstaller renameXmlNodeInstaller = new RenameXmlNodeInstaller(_installationManager, targetFilePath, elementXPath, newName, namespaces);
+            Install(targetFilePath, namespaces, renameXmlNodeInstaller);
+        }
+
+        /// <summary>
+        /// Removes the assemblyBinding redirect of the assembly in a specified .dll file from a config file
+        /// </summary>
+        /// <param name="targetFilePath"></param>
+        /// <param name="assemblyFilePath"></param>
+        public void RemoveAssemblyRedirect(string targetFilePath, string assemblyFilePath)
+        {
+            RemoveAssemblyRedirectInstaller removeAssemblyRedirectInstaller = new RemoveAssemblyRedirectInstaller(_installationManager, targetFilePath, assemblyFilePath, null);
+            Install(targetFilePath, null, removeAssemblyRedirectInstaller);
+        }
+
+        /// <summary>
+        /// Removes the assemblyBinding redirect of an assembly from a config file
+        /// </summary>
+        /// <param name="targetFilePath"></param>
+        /// <param name="assemblyName"></param>
+        public void RemoveAssemblyRedirect(string targetFilePath, AssemblyName assemblyName)
+        {
+            RemoveAssemblyRedirectInstaller removeAssemblyRedirectInstaller = new RemoveAssemblyRedirectInstaller(_installationManager, targetFilePath, assemblyName, null);
+            Install(targetFilePath, null, removeAssemblyRedirectInstaller);
+        }
+
+        /// <summary>
+        /// Runs an installer that changes the given XML file, unless the condition of this manager
+        /// selects no node in the file
+        /// </summary>
+        private void Install(string targetFilePath, Dictionary<string, string> namespaces, Installer installer)
+        {
+            if (!string.IsNullOrEmpty(_condition) && !CheckExistsXmlNode(targetFilePath, _condition, namespaces))
+            {
+                _installationManager.WriteProgress(ProgressType.Verbose, string.Format("{0} does not meet the condition {1} and is left unchanged", targetFilePath, _condition));
+                return;
+            }
+
+            _installationManager.Install(installer);
         }
 
         internal static Dictionary<string, string> GetNamespaceTableFromString(string namespaceTableString)

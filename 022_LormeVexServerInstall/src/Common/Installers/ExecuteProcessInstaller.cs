@@ -13,6 +13,8 @@ namespace LormeVexServer.Install.Common.Installers
         private string _appPath;
         private string _args;
         private int _waitForExitMilliSeconds;
+        private bool _throwOnNonZeroExitCode;
+        private int _exitCode;
 
         /// <summary>
         ///  Installation class used to execute a process as part of an installation by using an Installer object
@@ -21,10 +23,31 @@ namespace LormeVexServer.Install.Common.Installers
         /// <param name="args"></param>
         /// <param name="waitForExitMilliSeconds">Maximum time to wait for the process to complete</param>
         internal ExecuteProcessInstaller(string appPath, string args, int waitForExitMilliSeconds)
+            : this(appPath, args, waitForExitMilliSeconds, true)
+        {
+        }
+
+        /// <summary>
+        ///  Installation class used to execute a process as part of an installation by using an Installer object
+        /// </summary>
+        /// <param name="appPath">The path to the executable</param>
+        /// <param name="args"></param>
+        /// <param name="waitForExitMilliSeconds">Maximum time to wait for the process to complete</param>
+        /// <param name="throwOnNonZeroExitCode">True to fail the installation if the process exits with a code other than zero</param>
+        internal ExecuteProcessInstaller(string appPath, string args, int waitForExitMilliSeconds, bool throwOnNonZeroExitCode)
         {
             _appPath = appPath;
             _args = args;
             _waitForExitMilliSeconds = waitForExitMilliSeconds;
+            _throwOnNonZeroExitCode = throwOnNonZeroExitCode;
+        }
+
+        /// <summary>
+        /// Gets the exit code of the process, once Install has run.
+        /// </summary>
+        public int ExitCode
+        {
+            get { return _exitCode; }
         }
 
         /// <summary>
@@ -56,10 +79,11 @@ namespace LormeVexServer.Install.Common.Installers
             if (_waitForExitMilliSeconds != 0 && !p.HasExited)
             {
                 throw new ApplicationException(
-                    string.Format(Properties.Resources.ProcessInstallerTimeoutErrorFormat, _appPath, _waitForExitMilliSeconds));
+                    string.Format(Properties.Resources.ProcessInstallerTimeoutErrorFormat, _waitForExitMilliSeconds / 1000, _appPath));
             }
 
-            if (p.ExitCode != 0)
+            _exitCode = p.ExitCode;
+            if (_throwOnNonZeroExitCode && _exitCode != 0)
             {
                 // Standard error is read first, then standard output, then a fixed resource text
                 // if both are empty.
@@ -75,7 +99,7 @@ namespace LormeVexServer.Install.Common.Installers
 
                 throw new ApplicationException(
                     string.Format(Properties.Resources.ProcessInstallerErrorcodeExitFormat,
-                        _appPath, p.ExitCode, errorMsg));
+                        p.ExitCode, _appPath, errorMsg));
             }
         }
     }

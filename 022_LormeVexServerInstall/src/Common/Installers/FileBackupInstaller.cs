@@ -26,6 +26,16 @@ namespace LormeVexServer.Install.Common.Installers
         }
 
         /// <summary>
+        /// The backup helper
+        /// </summary>
+        /// <param name="installationManager"></param>
+        /// <param name="pathToFileToBackup"></param>
+        internal FileBackupInstaller(InstallationManager installationManager, string pathToFileToBackup)
+            : this(installationManager, new FileInfo(pathToFileToBackup))
+        {
+        }
+
+        /// <summary>
         /// This constructor leaves _installationManager null, so restore failures are not reported.
         /// </summary>
         internal FileBackupInstaller(string pathToFileToBackup)

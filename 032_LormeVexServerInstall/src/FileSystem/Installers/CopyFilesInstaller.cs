@@ -5,7 +5,7 @@ using System.Configuration.Install;
 using System.IO;
 using System.Management.Automation.Runspaces;
 using LormeVexServer.Install.Common;
-using LormeVexServer.Install.PowerShell;
+using LormeVexServer.Install.Common.Installers;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using LormeVexServer.Install.UI;
@@ -21,7 +21,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
     /// i.e. if a file already exists at the destination, the 
     /// existing file will be backed up and tried restored in case the installation fails.
     /// </remarks>
-    public class CopyFilesInstaller : Installer, ISupportTaskProgressPercentHelper
+    public class CopyFilesInstaller : CompositeInstaller, ISupportTaskProgressPercentHelper
     {
         #region Fields
 

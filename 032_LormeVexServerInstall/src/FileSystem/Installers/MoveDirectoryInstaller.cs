@@ -2,8 +2,6 @@ using System.Collections;
 using System.IO;
 using System.Configuration.Install;
 using System.Management.Automation.Runspaces;
-using LormeVexServer.Install.PowerShell;
-using LormeVexServer.Install.Actions;
 using System.Windows.Forms;
 using LormeVexServer.Install.Properties;
 

@@ -2,8 +2,6 @@ using System.Collections;
 using System.IO;
 using System.Configuration.Install;
 using System.Management.Automation.Runspaces;
-using LormeVexServer.Install.Actions;
-using LormeVexServer.Install.PowerShell;
 using LormeVexServer.Install.Properties;
 using LormeVexServer.Install.Common;
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Configuration.Install;
 using System.Management.Automation.Runspaces;
-using LormeVexServer.Install.PowerShell;
-using LormeVexServer.Install.Actions;
 using LormeVexServer.Install.Properties;
 
 namespace LormeVexServer.Install.FileSystem.Installers

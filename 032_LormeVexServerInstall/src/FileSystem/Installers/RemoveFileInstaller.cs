@@ -3,8 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Configuration.Install;
 using System.Management.Automation.Runspaces;
-using LormeVexServer.Install.Actions;
-using LormeVexServer.Install.PowerShell;
 using System.ComponentModel;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.Properties;

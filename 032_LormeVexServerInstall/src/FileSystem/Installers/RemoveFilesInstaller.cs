@@ -5,6 +5,7 @@ using System.Configuration.Install;
 using System.IO;
 using System.Text.RegularExpressions;
 using LormeVexServer.Install.Common;
+using LormeVexServer.Install.Common.Installers;
 using LormeVexServer.Install.Properties;
 using LormeVexServer.Install.UI;
 
@@ -15,7 +16,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
     /// files that do not match, backing each one up first. Subdirectories get their own nested
     /// installers.
     /// </summary>
-    public class RemoveFilesInstaller : Installer, ISupportTaskProgressPercentHelper
+    public class RemoveFilesInstaller : CompositeInstaller, ISupportTaskProgressPercentHelper
     {
         #region Private fields
 

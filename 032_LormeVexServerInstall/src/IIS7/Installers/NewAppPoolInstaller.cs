@@ -96,13 +96,13 @@ namespace LormeVexServer.Install.IIS7.Installers
             string[] acceptedRuntimeVersions = { "v1.1", "v2.0" };
             string[] acceptedPipelineModes = { "Integrated", "Classic" };
 
-            if (!Array.Exists(acceptedRuntimeVersions, s => s.Contains(_runtimeVersion)))
+            if (!Array.Exists(acceptedRuntimeVersions, s => _runtimeVersion.Contains(s)))
             {
                 throw new ArgumentException(
                     String.Format("The runtime version is not valid for an application pool: {0}. Valid values are: 'v1.1' or 'v2.0'", _runtimeVersion));
             }
 
-            if (!Array.Exists(acceptedPipelineModes, s => s.Contains(_pipelineMode)))
+            if (!Array.Exists(acceptedPipelineModes, s => _pipelineMode.Contains(s)))
             {
                 throw new ArgumentException(
                     String.Format("The pipeline mode is not valid for an application pool: {0}. Valid values are: 'Integrated' or 'Classic'", _pipelineMode));

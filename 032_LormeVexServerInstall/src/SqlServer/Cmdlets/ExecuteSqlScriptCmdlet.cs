@@ -8,7 +8,7 @@ namespace LormeVexServer.Install.SqlServer.Cmdlets
     /// <summary>
     /// Runs a SQL script file against a database as an installation step.
     /// </summary>
-    [Cmdlet(VerbsLifecycle.Execute, "LormeVexSqlSvrScript", SupportsShouldProcess = true)]
+    [Cmdlet("Execute", "LormeVexSqlSvrScript", SupportsShouldProcess = true)]
     public class ExecuteSqlScriptCmdlet : InstallationCmdlet
     {
         [Parameter(Mandatory = true, ValueFromPipelineByPropertyName = true), ValidateNotNullOrEmpty]

@@ -2,7 +2,6 @@ using System.Management.Automation;
 using System.Windows.Forms;
 using System.Configuration.Install;
 
-using LormeVexServer.Install.Common.Configuration;
 using LormeVexServer.Install.Common.Cmdlets;
 
 namespace LormeVexServer.Install.UI.Cmdlets

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.IO;
 using LormeVexServer.Install.WebServer;
 using System.Management.Automation.Runspaces;
-using LormeVexServer.Install.Remote;
 
 namespace LormeVexServer.Install.UI.Controls
 {

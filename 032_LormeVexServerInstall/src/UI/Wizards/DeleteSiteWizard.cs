@@ -28,7 +28,7 @@ namespace LormeVexServer.Install.UI.Wizards
 
             Title = LormeVexServer.Install.Properties.Resources.DeleteSiteWizardTitle;
 
-            SetWindowTitle(string.Format(LormeVexServer.Install.Properties.Resources.WizardFrameFormTitleFormat, GetType().Assembly.GetName().Version));
+            SetWindowTitle(string.Format(LormeVexServer.Install.Properties.Resources.WizardFrameFormTitleFormat, LormeVexServer.Install.Properties.Resources.ApplicationName, GetType().Assembly.GetName().Version));
             TypeOfWizard = WizardType.Uninstall;
 
             DeleteApplicationPoolIfEmpty = true;

@@ -157,7 +157,7 @@ namespace LormeVexServer.Install.UI.Wizards
         /// </summary>
         private string GetDefaultDatabaseInstance()
         {
-            string serverName = (string)Registry.GetValue(_LormeVexServerKey, _DbInstanceValueName, null);
+            string serverName = (string)Microsoft.Win32.Registry.GetValue(_LormeVexServerKey, _DbInstanceValueName, null);
 
             // Example: on a machine named HOST the candidates become "HOST\SQLEXPRESS" and "HOST".
             // Replace changes every dot, so a machine name with a dot gives a different string.
@@ -190,7 +190,7 @@ namespace LormeVexServer.Install.UI.Wizards
             }
 
             // We may or may not have found a valid instance name.  Store the value in the registry for now to save detection work later.
-            Registry.SetValue(_LormeVexServerKey, _DbInstanceValueName, serverName);
+            Microsoft.Win32.Registry.SetValue(_LormeVexServerKey, _DbInstanceValueName, serverName);
 
             return serverName;
         }

@@ -30,7 +30,7 @@ namespace LormeVexServer.Install.UI.Wizards
             ShowSummaryPage = true;
 
             SetBannerImage(LormeVexServer.Install.Properties.Resources.wizardTitleBar);
-            SetWindowTitle(string.Format(Resources.WizardFrameFormTitleFormat, GetType().Assembly.GetName().Version));
+            SetWindowTitle(string.Format(Resources.WizardFrameFormTitleFormat, Resources.ApplicationName, GetType().Assembly.GetName().Version));
             // Fixed window height in pixels.
             Height = 700;
         }

@@ -1,5 +1,4 @@
 using System.Management.Automation;
-using LormeVexServer.Install.IIS7;
 
 namespace LormeVexServer.Install.WebServer.Cmdlets
 {
@@ -29,8 +28,8 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
 
         private WebApplicationPool GetApplicationPool()
         {
-            // Lookup is by name only.
-            return WebApplicationPool.Get(AppPoolName);
+            // Lookup is by name only, in the pools of the installed IIS version.
+            return new IIS(InstallationManager).GetApplicationPool(AppPoolName);
         }
     }
 }

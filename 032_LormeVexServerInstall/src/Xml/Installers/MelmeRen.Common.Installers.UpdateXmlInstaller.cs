@@ -15,7 +15,7 @@ namespace LormeVexServer.Install.Xml.Installers
     /// The list of commands are subsequently packaged as a set of "sub-installers", so that a rollback feature
     /// can also be supported.
     /// </summary>
-    public class UpdateXmlInstaller : Installer
+    public class UpdateXmlInstaller : CompositeInstaller
     {
 
         private string _modificationsFilePath;

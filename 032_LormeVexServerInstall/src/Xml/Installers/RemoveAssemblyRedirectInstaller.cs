@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.Cmdlets;
 using System.Globalization;
-using LormeVexServer.Install.Common.Cmdlets.Progress;
 
 namespace LormeVexServer.Install.Xml.Installers
 {

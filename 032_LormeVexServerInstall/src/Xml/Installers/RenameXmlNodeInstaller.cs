@@ -5,10 +5,8 @@ using System.Linq;
 using System.Xml;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.Cmdlets;
-using LormeVexServer.Install.EnterpriseArchitecture;
 using LormeVexServer.Install.Properties;
 using LormeVexServer.Install.Extensions;
-using LormeVexServer.Install.Common.Cmdlets.Progress;
 
 namespace LormeVexServer.Install.Xml.Installers
 {
