@@ -459,13 +459,18 @@ namespace LormeVexServer.Stubs.SqlServer
         /// <summary>Runs T-SQL text with parameters (a batch, or the statement of sp_executesql).</summary>
         private void Run(string sql, List<RpcParam> ps)
         {
+            UseParams(ps);
+            foreach (Stmt s in Lexer.Parse(sql))
+                Execute(s);
+        }
+
+        private void UseParams(List<RpcParam> ps)
+        {
             _params = ps;
             _tr.Params.Clear();
             if (ps != null)
                 foreach (RpcParam p in ps)
                     if (!string.IsNullOrEmpty(p.Name)) _tr.Params.Add(p.Name.TrimStart('@'));
-            foreach (Stmt s in Lexer.Parse(sql))
-                Execute(s);
         }
 
         private void Execute(Stmt s)
@@ -554,10 +559,12 @@ namespace LormeVexServer.Stubs.SqlServer
 
         // ---------------------------------------------------------------- PostgreSQL
 
-        private NpgsqlCommand Command(string sql)
+        private NpgsqlCommand Command(string sql, List<NpgsqlParameter> parameters = null)
         {
             NpgsqlCommand cmd = new NpgsqlCommand(sql, _pg);
-            if (_params != null)
+            if (parameters != null)
+                cmd.Parameters.AddRange(parameters.ToArray());
+            else if (_params != null)
                 foreach (RpcParam p in _params)
                     if (!string.IsNullOrEmpty(p.Name))
                         cmd.Parameters.Add(ToNpgsql(p.Name.TrimStart('@'), p.Value, p.DateKind));
@@ -602,15 +609,16 @@ namespace LormeVexServer.Stubs.SqlServer
             }
         }
 
-        /// <summary>Runs translated SQL and sends its result set and row count.</summary>
-        private void RunTranslated(string sql, bool asOwner)
+        /// <summary>Runs translated SQL and sends its result set and row count (or, for a procedure with output
+        /// parameters, their values).</summary>
+        private void RunTranslated(string sql, bool asOwner, List<NpgsqlParameter> parameters, List<ProcArg> outputs)
         {
             Trace("  pg: " + sql);
             if (asOwner)
                 Pg("SET ROLE " + Translator.Quote(_dboRole));
             try
             {
-                using (NpgsqlCommand cmd = Command(sql))
+                using (NpgsqlCommand cmd = Command(sql, parameters))
                 {
                     lock (_attentionLock)
                         _running = cmd;
@@ -622,7 +630,9 @@ namespace LormeVexServer.Stubs.SqlServer
                             long rows = 0;
                             do
                             {
-                                if (reader.FieldCount > 0)
+                                if (reader.FieldCount > 0 && outputs != null)
+                                    SendRows(reader, outputs);
+                                else if (reader.FieldCount > 0 && !(reader.FieldCount == 1 && reader.GetDataTypeName(0) == "void"))
                                 {
                                     rows = SendRows(reader, null);
                                     sent = true;
@@ -638,9 +648,9 @@ namespace LormeVexServer.Stubs.SqlServer
                                 {
                                     switch (st.StatementType)
                                     {
-                                        case StatementType.Insert: case StatementType.CreateTableAs: curCmd = CmdInsert; break;
-                                        case StatementType.Update: curCmd = CmdUpdate; break;
-                                        case StatementType.Delete: curCmd = CmdDelete; break;
+                                        case Npgsql.StatementType.Insert: case Npgsql.StatementType.CreateTableAs: curCmd = CmdInsert; break;
+                                        case Npgsql.StatementType.Update: curCmd = CmdUpdate; break;
+                                        case Npgsql.StatementType.Delete: curCmd = CmdDelete; break;
                                     }
                                 }
                                 rows = curCmd != 0 ? (long)st.Rows : 0;

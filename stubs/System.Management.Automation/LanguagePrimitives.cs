@@ -283,7 +283,29 @@ namespace System.Management.Automation
                 return null;
             }
 
+            IEnumerator enumerator = obj as IEnumerator;
+            if (enumerator != null)
+            {
+                return new EnumeratorAdapter(enumerator);
+            }
+
             return obj as IEnumerable;
+        }
+
+        /// <summary>Lets an IEnumerator (such as $hashtable.GetEnumerator()) be enumerated once.</summary>
+        private sealed class EnumeratorAdapter : IEnumerable
+        {
+            private readonly IEnumerator _enumerator;
+
+            public EnumeratorAdapter(IEnumerator enumerator)
+            {
+                _enumerator = enumerator;
+            }
+
+            public IEnumerator GetEnumerator()
+            {
+                return _enumerator;
+            }
         }
 
         internal static string ConvertToString(object value)

@@ -600,6 +600,16 @@ namespace System.Management.Automation.Internal
                 context.ScriptScope = scope;
             }
 
+            // A dot-sourced script shares its caller's variables, but not the caller's automatic ones.
+            var savedAutomatic = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+            if (_mode == ScriptScopeMode.DotSource)
+            {
+                foreach (string name in AutomaticVariables)
+                {
+                    savedAutomatic[name] = scope.GetLocal(name);
+                }
+            }
+
             try
             {
                 var external = _info as ExternalScriptInfo;
@@ -661,10 +671,17 @@ namespace System.Management.Automation.Internal
             }
             finally
             {
+                foreach (KeyValuePair<string, Variable> pair in savedAutomatic)
+                {
+                    scope.RestoreLocal(pair.Key, pair.Value);
+                }
+
                 context.CurrentScope = savedScope;
                 context.ScriptScope = savedScriptScope;
             }
         }
+
+        private static readonly string[] AutomaticVariables = { "MyInvocation", "PSScriptRoot", "PSCommandPath", "input", "args", "PSBoundParameters" };
     }
 
     /// <summary>An argument of a command: a name (-Name) and/or a value.</summary>

@@ -1202,6 +1202,12 @@ namespace System.Management.Automation.Internal
             while (!AtEnd && !IsArgumentSeparator(Cur))
             {
                 char c = Cur;
+                if (c == '(' && (literal.Length > 0 || expression.Parts.Count > 0))
+                {
+                    // Type(args) after New-Object: the parenthesis starts the next argument.
+                    break;
+                }
+
                 if (c == '`' && _pos + 1 < _text.Length)
                 {
                     _pos++;

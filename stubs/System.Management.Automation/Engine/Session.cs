@@ -80,6 +80,26 @@ namespace System.Management.Automation.Internal
             return value;
         }
 
+        /// <summary>A copy of the variable of this scope itself (not of a parent), or null.</summary>
+        public Variable GetLocal(string name)
+        {
+            Variable v;
+            return _variables.TryGetValue(name, out v) ? new Variable { Value = v.Value, Constraint = v.Constraint } : null;
+        }
+
+        /// <summary>Puts back a variable saved with GetLocal (null removes it).</summary>
+        public void RestoreLocal(string name, Variable saved)
+        {
+            if (saved == null)
+            {
+                _variables.Remove(name);
+            }
+            else
+            {
+                _variables[name] = saved;
+            }
+        }
+
         public void SetConstrained(string name, object value, Type constraint)
         {
             _variables[name] = new Variable { Value = value, Constraint = constraint };
