@@ -54,7 +54,7 @@ namespace LormeVexServer.Tests
         public void FailingScriptExitsNonZero()
         {
             string script = Path.Combine(Scratch.NewFolder(), "Fails.ps1");
-            File.WriteAllText(script, "param([string]$uiLevel)\nthrow \"broken\"\n");
+            File.WriteAllText(script, "throw \"broken\"\n");
 
             Assert.NotEqual(0, DeploymentCenter.Run(script, "-uiLevel", "2"));
         }

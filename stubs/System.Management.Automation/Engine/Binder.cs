@@ -153,6 +153,7 @@ namespace System.Management.Automation.Internal
         public readonly List<string> SetNames = new List<string>();
         public string DefaultSet;
         public bool SupportsShouldProcess;
+        public bool IsAdvanced;
 
         public static CommandMeta ForCmdlet(Type type)
         {
@@ -269,6 +270,7 @@ namespace System.Management.Automation.Internal
                 index++;
             }
 
+            meta.IsAdvanced = block.IsAdvanced;
             if (block.IsAdvanced)
             {
                 meta.AddCommonParameters();
@@ -393,6 +395,17 @@ namespace System.Management.Automation.Internal
                 }
 
                 ParameterMeta p = meta.Find(arg.Name);
+                if (p == null && allowRemaining && !meta.IsAdvanced)
+                {
+                    // A plain script takes the names it doesn't declare into $args, as PowerShell does.
+                    result.Remaining.Add("-" + arg.Name);
+                    if (arg.FromApi || arg.HasValue)
+                    {
+                        result.Remaining.Add(arg.Value);
+                    }
+                    continue;
+                }
+
                 if (p == null)
                 {
                     throw new ParameterBindingException(string.Format(
