@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 
 namespace LormeVexServer.Tests
 {
@@ -28,6 +31,50 @@ namespace LormeVexServer.Tests
                 }
                 return process.ExitCode;
             }
+        }
+    }
+
+    /// <summary>
+    /// Runs the program's Main in this process, answering the message box it shows; returns the
+    /// box's caption and text.
+    /// </summary>
+    internal static class MessageBoxes
+    {
+        internal static string[] Answer(Action run)
+        {
+            string[] shown = null;
+            Thread answer = new Thread(() =>
+            {
+                for (int i = 0; i < 600 && shown == null; i++)
+                {
+                    Thread.Sleep(100);
+                    foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
+                            .OrderByDescending(t => t == null ? 0 : t.Length).First();
+                        shown = new string[] { box.Text, text };
+                        box.Invoke((MethodInvoker)box.Close);
+                    }
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            run();
+            answer.Join();
+            return shown;
+        }
+
+        internal static int Main(params string[] args)
+        {
+            MethodInfo main = typeof(LormeVexServer.Install.UI.RunScriptForm).Assembly.EntryPoint;
+            int exitCode = (int)main.Invoke(null, new object[] { args });
+            // Main leaves its instance mutex to the process's exit; this process goes on.
+            using (Mutex instance = Mutex.OpenExisting(@"Global\LormeVexServer.Install.Program"))
+            {
+                instance.ReleaseMutex();
+            }
+            return exitCode;
         }
     }
 

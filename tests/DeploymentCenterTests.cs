@@ -59,6 +59,29 @@ namespace LormeVexServer.Tests
             Assert.NotEqual(0, DeploymentCenter.Run(script, "-uiLevel", "2"));
         }
 
+        [Fact]
+        public void HelpAndAMissingScriptAreReported()
+        {
+            int exitCode = 1;
+            string[] help = MessageBoxes.Answer(() => exitCode = MessageBoxes.Main("/?"));
+            Assert.Equal(0, exitCode);
+            Assert.Contains("MelmeRen.exe", help[1]);
+
+            string[] missing = MessageBoxes.Answer(() => exitCode = MessageBoxes.Main("/nowhere/NoSuchScript.ps1"));
+            Assert.Contains("NoSuchScript.ps1", missing[1]);
+            Assert.Equal(-1, exitCode);
+        }
+
+        [Fact]
+        public void SecondInstanceIsRefused()
+        {
+            using (new Mutex(true, @"Global\LormeVexServer.Install.Program"))
+            {
+                string[] refused = MessageBoxes.Answer(() => MessageBoxes.Main());
+                Assert.Contains("already running", refused[1]);
+            }
+        }
+
         private static MelmeRenSection ShippedSection()
         {
             // The shipped config, with its product root made absolute: the test runner is not
