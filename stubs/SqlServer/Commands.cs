@@ -58,6 +58,14 @@ namespace LormeVexServer.Stubs.SqlServer
                         throw NotSupported("CREATE " + w1);
                     if (w1 == "TABLE" && t.Count > 2 && t[2].Kind == TokKind.Word && t[2].Text.StartsWith("#"))
                         t = Insert(t, 1, "TEMP");
+                    if (w1 == "OR" && Up(t, 2) == "ALTER")   // CREATE OR ALTER -> CREATE OR REPLACE
+                    {
+                        t = new List<Tok>(t);
+                        t[2] = new Tok { Kind = TokKind.Word, Text = "REPLACE", Space = true };
+                    }
+                    string what = w1 == "OR" ? Up(t, 3) : w1;
+                    if ((what == "PROC" || what == "PROCEDURE" || what == "FUNCTION" || what == "TRIGGER") && !t.Exists(x => x.Kind == TokKind.Dollar))
+                        throw NotSupported("T-SQL bodies of procedures, functions and triggers (write them for PostgreSQL: LANGUAGE plpgsql AS $$ ... $$)");
                     break;
                 case "ALTER":
                     if (w1 == "DATABASE") { AlterDatabase(t); return; }
@@ -115,6 +123,12 @@ namespace LormeVexServer.Stubs.SqlServer
                     throw NotSupported(Up(t, 0) + " (T-SQL variables, loops and the like)");
                 case "SELECT":
                     t = SelectIntoTemp(t);
+                    break;
+                case "INSERT":   // INSERT t ... -> INSERT INTO t ...
+                    if (w1 != "INTO") t = Insert(t, 1, "INTO");
+                    break;
+                case "DELETE":   // DELETE t WHERE ... -> DELETE FROM t WHERE ...
+                    if (w1 != "FROM") t = Insert(t, 1, "FROM");
                     break;
             }
             string sql = _tr.Render(t);

@@ -181,6 +181,12 @@ namespace LormeVexServer.Stubs.SqlServer
             "ROLLBACK", "SAVE", "RAISERROR", "GO", "MERGE"
         };
 
+        static readonly HashSet<string> IfExistsAfter = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "TABLE", "VIEW", "INDEX", "SCHEMA", "FUNCTION", "PROCEDURE", "PROC", "TRIGGER", "SEQUENCE", "TYPE", "DATABASE",
+            "COLUMN", "CONSTRAINT", "EXTENSION", "ROLE", "USER", "LOGIN", "DOMAIN"
+        };
+
         public static List<Stmt> Parse(string sql)
         {
             List<Tok> toks = Tokenize(sql);
@@ -293,18 +299,21 @@ namespace LormeVexServer.Stubs.SqlServer
                 return true;
             switch (w)
             {
-                case "SELECT":
-                    return first.Is("INSERT") || first.Is("WITH") || first.Is("DECLARE") || prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || prev.Is("AS");
-                case "SET":
-                    return first.Is("UPDATE") || first.Is("ALTER") || prev.Is("ON") || prev.Is("DELETE") || prev.Is("UPDATE");
-                case "INSERT": case "UPDATE": case "DELETE":
-                    return prev.Is("ON") || prev.Is(",") || prev.Is("FOR") || prev.Is("AFTER") || prev.Is("OF");
+                case "SELECT":  // INSERT ... SELECT, WITH x AS (...) SELECT, UNION [ALL] SELECT
+                    return (first.Is("INSERT") && !cur.Exists(t => t.Is("SELECT") || t.Is("VALUES"))) || (first.Is("WITH") && prev.Is(")")) ||
+                           prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || prev.Is("AS");
+                case "SET":     // UPDATE t SET, ALTER ... SET, ON DELETE SET NULL
+                    return first.Is("UPDATE") || first.Is("ALTER") || prev.Is("DELETE") || prev.Is("UPDATE");
+                case "INSERT": case "UPDATE": case "DELETE":   // ON DELETE CASCADE, FOR INSERT, UPDATE
+                    return (prev.Is("ON") && (first.Is("CREATE") || first.Is("ALTER"))) || prev.Is(",") || prev.Is("FOR") || prev.Is("AFTER") || prev.Is("OF");
                 case "DROP": case "ALTER":
                     return first.Is("ALTER");
                 case "EXEC": case "EXECUTE":
                     return first.Is("INSERT");
+                case "ROLLBACK": // ALTER DATABASE x SET SINGLE_USER WITH ROLLBACK IMMEDIATE
+                    return prev.Is("WITH");
                 case "IF": // DROP TABLE IF EXISTS, CREATE SCHEMA IF NOT EXISTS ...
-                    return prev.Kind == TokKind.Word && (first.Is("DROP") || first.Is("CREATE") || first.Is("ALTER"));
+                    return IfExistsAfter.Contains(prev.Text) && prev.Kind == TokKind.Word && (first.Is("DROP") || first.Is("CREATE") || first.Is("ALTER"));
                 default:
                     return false;
             }

@@ -104,9 +104,10 @@ namespace LormeVexServer.Stubs.SqlServer
                     {
                         lock (_attentionLock)
                         {
+                            Trace("attention" + (_running != null ? ": cancelling the running command" : ""));
                             _attention = true;
                             if (_running != null)
-                                try { _running.Cancel(); } catch { }
+                                try { _running.Cancel(); } catch (Exception ex) { Trace("cancel failed: " + ex.Message); }
                         }
                     }
                     _queue.Add(m);
@@ -296,11 +297,11 @@ namespace LormeVexServer.Stubs.SqlServer
                 return;
             }
 
-            if ((m.Status & 0x18) != 0)
-                ResetConnection((m.Status & 0x10) != 0);
             TdsReader r = new TdsReader(m.Payload, 0);
             try
             {
+                if ((m.Status & 0x18) != 0)
+                    ResetConnection((m.Status & 0x10) != 0);
                 EnsureConnection();
                 switch (m.Type)
                 {
@@ -324,6 +325,12 @@ namespace LormeVexServer.Stubs.SqlServer
             catch (SqlError e)
             {
                 Error(e);
+                Done(DONE, DoneError, 0, 0);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("[{0}] {1}", _id, e);
+                Error(new SqlError(50000, 16, "SQL Server stand-in: " + e.Message));
                 Done(DONE, DoneError, 0, 0);
             }
             FlushPending(false);
@@ -503,7 +510,7 @@ namespace LormeVexServer.Stubs.SqlServer
                 return;
             bool transactionControl = t[0].Is("BEGIN") || t[0].Is("COMMIT") || t[0].Is("ROLLBACK") || t[0].Is("SAVE");
             if (transactionControl)
-                Statement(t);
+                Translate(() => Statement(t));
             else
                 Guarded(() => Statement(t));
         }

@@ -308,7 +308,7 @@ namespace LormeVexServer.Stubs.SqlServer
                     }
                     if (b == null) return DBNull.Value;
                     if (!text) return b;
-                    return (t == 0xE7 || t == 0xEF) ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
+                    return (t == 0xE7 || t == 0xEF) ? Encoding.Unicode.GetString(b) : Latin1(b);
                 }
                 // text, ntext, image: four-byte lengths.
                 case 0x22: case 0x23: case 0x63:
@@ -319,7 +319,7 @@ namespace LormeVexServer.Stubs.SqlServer
                     if (len == -1) return DBNull.Value;
                     byte[] b = r.Bytes(len);
                     if (t == 0x22) return b;
-                    return t == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
+                    return t == 0x63 ? Encoding.Unicode.GetString(b) : Latin1(b);
                 }
                 case 0xF1: // xml
                 {
@@ -334,6 +334,14 @@ namespace LormeVexServer.Stubs.SqlServer
                 default:
                     throw new SqlError(8016, 16, string.Format("The stand-in does not support parameters of TDS type 0x{0:X2}.", t));
             }
+        }
+
+        /// <summary>varchar/text parameters: the stand-in's collation is Latin-1 (code points 0-255).</summary>
+        private static string Latin1(byte[] b)
+        {
+            char[] c = new char[b.Length];
+            for (int i = 0; i < b.Length; i++) c[i] = (char)b[i];
+            return new string(c);
         }
 
         private static int Int24(TdsReader r)

@@ -70,7 +70,7 @@ namespace LormeVexServer.Stubs.SqlServer
             for (int i = 0; i < toks.Count; i++)
             {
                 string view = CatalogName(toks, i);
-                if (view != null && Catalog.IsObjectLevel(view)) _objectCatalog = true;
+                if ((view != null && Catalog.IsObjectLevel(view)) || (toks[i].IsName && toks[i].Lower == "information_schema")) _objectCatalog = true;
             }
 
             // SELECT [DISTINCT] TOP n ... -> SELECT ... LIMIT n
