@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/bin/Debug"
 bash ../../stubs/Microsoft.Web.Administration/seed-inetstp.sh "$PWD/wwwroot"
+bash ../../stubs/SqlServer/start.sh >/dev/null
 export MONO_IOMAP=all
 if [ -z "${DISPLAY:-}" ]; then
     exec xvfb-run -a mono MelmeRen.exe "$@"
