@@ -47,16 +47,29 @@ namespace LormeVexServer.Community.ConnectionLink
 			}
 						
 						
-			// The key orders the ids so that (7, 3) and (3, 7) share one cache entry, but the
-			// delegate still receives u1 and u2 in the caller's order, so the path is cached in
-			// whichever direction was asked first.
+			// The key orders the ids so that (7, 3) and (3, 7) share one cache entry, and the path
+			// is always searched from the user with the lower id, so a cached path has one
+			// direction; it is turned round when the caller asked the other way.
 			int userId1 = Math.Min(u1.ID, u2.ID);
 			int userId2 = Math.Max(u1.ID, u2.ID);
+			IUser lower = (u1.ID == userId1) ? u1 : u2;
+			IUser higher = (u1.ID == userId1) ? u2 : u1;
 				
 			// On a cache miss the factory search runs and its result is kept for the configured
 			// ShortestPathCacheTime.
-			return (UserCollection) CacheHandler.GetCachedObject(m_getShortestPathCacheObjectDelegate, new object[]{u1,u2}, new TimeSpan(ConnectionLinkModule.Instance.GetSettings().ShortestPathCacheTime.Ticks), ConnectionLinkModule.Instance.UniqueName, SHORTEST_PATH_CACHE_STR, userId1.ToString(), userId2.ToString());
+			UserCollection path = (UserCollection) CacheHandler.GetCachedObject(m_getShortestPathCacheObjectDelegate, new object[]{lower,higher}, new TimeSpan(ConnectionLinkModule.Instance.GetSettings().ShortestPathCacheTime.Ticks), ConnectionLinkModule.Instance.UniqueName, SHORTEST_PATH_CACHE_STR, userId1.ToString(), userId2.ToString());
 
+			if (lower == u1)
+			{
+				return path;
+			}
+
+			UserCollection reversed = new UserCollection();
+			for (int i = path.Count - 1; i >= 0; i--)
+			{
+				reversed.Add(path[i]);
+			}
+			return reversed;
 		}
 		#endregion	
 		

@@ -350,9 +350,20 @@ namespace LormeVexServer.Community.ConnectionLink
 			ConnectionLinkVertex v1 = m_graph.GetVertex(contactContainerUserId);
 			ConnectionLinkVertex v2 = m_graph.GetVertex(contactUserId);
 
-			// Adds the edge only in the container's direction; the reverse direction is added when
-			// the other user's relation event arrives.
-			v1.AddEdge(v2);
+			// A user whose first relation this is has no vertex yet.
+			if(v1 == null)
+			{
+				v1 = new ConnectionLinkVertex(contactContainerUserId);
+				m_graph.AddVertex(v1);
+			}
+			if(v2 == null)
+			{
+				v2 = new ConnectionLinkVertex(contactUserId);
+				m_graph.AddVertex(v2);
+			}
+
+			// Both directions, as BuildGraph makes them.
+			m_graph.AddEdge(v1, v2);
 		}
 		
 		internal void RemoveEdge(int contactContainerUserId, int contactUserId)
@@ -360,7 +371,7 @@ namespace LormeVexServer.Community.ConnectionLink
 			ConnectionLinkVertex v1 = m_graph.GetVertex(contactContainerUserId);
 			ConnectionLinkVertex v2 = m_graph.GetVertex(contactUserId);
 
-			v1.RemoveEdge(v2);
+			m_graph.RemoveEdge(v1, v2);
 		}
 		
 		/// <summary>

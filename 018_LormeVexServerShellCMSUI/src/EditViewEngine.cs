@@ -28,9 +28,9 @@ namespace LormeVexServer.Shell.CMS.UI
                 return new ViewEngineResult(Enumerable.Empty<string>());
             }
 
-            // Skips the 7 characters of "~LormeVexUI/" and resolves the rest against the UI path, e.g.
+            // Skips the 12 characters of "~LormeVexUI/" and resolves the rest against the UI path, e.g.
             // "~LormeVexUI/Edit/Default.aspx" becomes "Edit/Default.aspx" under the UI folder.
-            string path = LormeVexServer.UriSupport.ResolveUrlFromUIBySettings(viewName.Substring(7));
+            string path = LormeVexServer.UriSupport.ResolveUrlFromUIBySettings(viewName.Substring(12));
 
             return new ViewEngineResult(new LegacyWebFormsView(path), this);
         }

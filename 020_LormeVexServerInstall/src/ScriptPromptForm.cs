@@ -131,8 +131,8 @@ namespace LormeVexServer.Install
         }
 
         /// <summary>
-        /// Returns one value per field name, or an empty dictionary when the dialog is not
-        /// confirmed. Duplicate field names make Add throw ArgumentException.
+        /// Returns one value per field name. Closing without OK throws UserCancelException, as
+        /// PromptForChoice does. Duplicate field names make Add throw ArgumentException.
         /// </summary>
         internal Dictionary<string, PSObject> Prompt(string caption, string message, Collection<FieldDescription> descriptions)
         {
@@ -235,6 +235,10 @@ namespace LormeVexServer.Install
                             metadataCollection.Add(control.Name, new PSObject(textControl.Text));
                     }
                 }
+            }
+            else
+            {
+                throw new UserCancelException();
             }
 
             return metadataCollection;

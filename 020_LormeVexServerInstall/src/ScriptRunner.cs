@@ -96,8 +96,21 @@ namespace LormeVexServer.Install
             }
             else
             {
-                _progressForm.Show();
-                _runThread.Start(this);
+                // The caller's message loop runs in another AppDomain, and Mono keeps each
+                // domain's window messages apart, so the window gets a loop of its own here;
+                // otherwise the first Invoke from the script would wait for ever. The script
+                // starts once the window is shown. DoEvents sends the closed window's last
+                // requests to the display, as no loop of this domain runs after it. The loop
+                // runs in the background, so closing the main window still ends the program.
+                _progressForm.Shown += (sender, e) => _runThread.Start(this);
+                Thread formThread = new Thread(() =>
+                    {
+                        System.Windows.Forms.Application.Run(_progressForm);
+                        System.Windows.Forms.Application.DoEvents();
+                    });
+                formThread.SetApartmentState(ApartmentState.STA);
+                formThread.IsBackground = true;
+                formThread.Start();
             }
 
             // In async mode this returns before the script has run, so it is whatever ExitCode

@@ -15,7 +15,10 @@ namespace LormeVexServer.Cmo.Chart
         VisitsAndPageViews = 0
     }
 
-    public partial class App : Application
+    /// <summary>
+    /// Built as WPF, on the stand-in base that has the Silverlight Application members.
+    /// </summary>
+    public partial class App : SilverlightApplication
     {
         private const string ChartTypeParamName = "ChartType";
         private const string HiddenFieldIDParamName = "HiddenFieldID";

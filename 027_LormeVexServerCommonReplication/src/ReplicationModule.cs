@@ -39,9 +39,16 @@ namespace LormeVexServer.Common.Replication
 		private readonly Hashtable m_failCount = new Hashtable();
 
 		const int MAX_ALLOWED_FAILURES = 5;
+		const int PORTION_SIZE = 65536;
 		const string TEMP_FILEEXT = "_proxyrequest";
 
         private readonly Hashtable m_loopBackIgnores = new Hashtable();
+
+		// Paths written here for another server's request, with the time until which the watcher's
+		// events on them are not sent back. The staging through TEMP_FILEEXT relies on the watcher
+		// reporting renames; Mono's reports a rename as a delete and a create of the two names.
+		private readonly Hashtable m_replicatedPaths = Hashtable.Synchronized(new Hashtable());
+		const int REPLICATED_PATH_SECONDS = 2;
 
 		AutoResetEvent m_queueEvent = new AutoResetEvent(false);
 		Queue m_requestQueue = Queue.Synchronized(new Queue());
@@ -79,6 +86,30 @@ namespace LormeVexServer.Common.Replication
                 SubscriptionCommunicator.Instance.StartCacheReplication(r);
 				SubscriptionCommunicator.Instance.CacheReplicationNotification += 
 						new CacheReplicationEventHandler(Instance_CacheReplicationNotification);
+
+				// Files are replicated through the replication service, when one is configured: the
+				// sections are watched, the queue is sent on its own thread, and the other servers'
+				// requests are carried out here.
+				if (c.Subscriber.ServiceAddress.Length > 0)
+				{
+					SubscriptionCommunicator.Instance.StartFileReplication(new FileReplicationSettings(
+						c.Subscriber.ServerName,
+						c.Subscriber.SiteName,
+						c.Subscriber.ServiceAddress,
+						c.Subscriber.ServicePort));
+					SubscriptionCommunicator.Instance.FileReplicationNotification +=
+						new FileReplicationEventHandler(Instance_FileReplicationNotification);
+					SubscriptionCommunicator.Instance.FileRenameNotification +=
+						new FileRenameEventHandler(Instance_FileRenameNotification);
+					m_subscriber = SubscriptionCommunicator.Instance.Subscribe();
+
+					WatchSectionPaths();
+
+					Thread queueThread = new Thread(new ThreadStart(ProcessQueue));
+					queueThread.IsBackground = true;
+					queueThread.Name = "Replication queue";
+					queueThread.Start();
+				}
 			}
 
             try
@@ -189,6 +220,17 @@ namespace LormeVexServer.Common.Replication
 			}
 		}
 
+		private void MarkReplicatedPath(string fullPath)
+		{
+			m_replicatedPaths[fullPath] = DateTime.UtcNow.AddSeconds(REPLICATED_PATH_SECONDS);
+		}
+
+		private bool IsReplicatedPath(string fullPath)
+		{
+			object until = m_replicatedPaths[fullPath];
+			return until != null && (DateTime)until > DateTime.UtcNow;
+		}
+
 		private void Instance_FileReplicationNotification(FileReplicationEventArgs args)
 		{
 			string sectionPath = SectionSettings.GetSectionPath(args.ReplicationRequest.Section);
@@ -197,6 +239,7 @@ namespace LormeVexServer.Common.Replication
 			{
 				string fullpath = Path.Combine(sectionPath, args.ReplicationRequest.FilePath);
 				string tempPath = fullpath + TEMP_FILEEXT;
+				MarkReplicatedPath(fullpath);
 				
 				//if DownloadFileRequest
 				if (args.ReplicationRequest.Action == FileRequestAction.Download)
@@ -212,7 +255,7 @@ namespace LormeVexServer.Common.Replication
 							File.Move(fullpath, tempPath);
 						}
 
-						string tempdir = tempPath.Substring(0, tempPath.LastIndexOf("\\"));
+						string tempdir = Path.GetDirectoryName(tempPath);
 						
 						if (!Directory.Exists(tempdir))
 						{
@@ -228,7 +271,7 @@ namespace LormeVexServer.Common.Replication
 							{
 								// An empty portion marks the end of the content. A portion that
 								// never comes back empty keeps this loop running.
-								portion = args.ReplicationRequest.GetDownloadableContent(m_subscriber).GetNextPortion();
+								portion = args.ReplicationRequest.GetDownloadableContent(m_subscriber).GetNextPortion(PORTION_SIZE);
 
 								if (portion.Length == 0)
 								{
@@ -339,6 +382,8 @@ namespace LormeVexServer.Common.Replication
 						} while (exceptionOccurred);
 					}
 				}
+
+				MarkReplicatedPath(fullpath);
 			}
 		}
 
@@ -353,6 +398,8 @@ namespace LormeVexServer.Common.Replication
 				string oldPath = Path.Combine(sectionPath, args.RenameRequest.OldName);
 				string newPath = Path.Combine(sectionPath, args.RenameRequest.NewName);
 				string tempPath = newPath + TEMP_FILEEXT;
+				MarkReplicatedPath(oldPath);
+				MarkReplicatedPath(newPath);
 									
 				if (args.RenameRequest.FileType == FileType.File)
 				{
@@ -384,7 +431,7 @@ namespace LormeVexServer.Common.Replication
 			string section = (string)m_watchers[sender];
 			
 			//some programs creates temp files that are never intended to be sent to subscribers, exclude these .tmp files
-			if (e.FullPath.IndexOf(TEMP_FILEEXT) > -1)
+			if (e.FullPath.IndexOf(TEMP_FILEEXT) > -1 || IsReplicatedPath(e.FullPath))
 			{
 				return;
 			}
@@ -441,6 +488,13 @@ namespace LormeVexServer.Common.Replication
 				//enqueue request
 				m_requestQueue.Enqueue(receivedRequest);
 		    }
+
+			// A directory can arrive with its content (moved or copied in), and that content raises no
+			// events of its own, so it is queued as well.
+			if (action == FileRequestAction.Download && fileType == FileType.Directory)
+			{
+				EnqueueRecursiveFileRequests(section, new DirectoryInfo(e.FullPath));
+			}
 
 			//signal active thread to empty queue
 		    if (m_requestQueue.Count > 0)

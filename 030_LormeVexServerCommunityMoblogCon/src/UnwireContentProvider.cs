@@ -85,7 +85,7 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
       {
         IMmsContent content = null;
 
-        string contentName = HttpContext.Current.Server.UrlDecode(nodeContent.GetAttribute("name"));
+        string contentName = HttpUtility.UrlDecode(nodeContent.GetAttribute("name"));
         string contentUri = nodeContent.InnerText;
         Uri contentLocation;
         if (!Uri.TryCreate(contentUri, UriKind.Absolute, out contentLocation)
@@ -169,7 +169,7 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
 
         if (textNode != null)
         {
-          string contName = HttpContext.Current.Server.UrlDecode(textNode.GetAttribute("src"));
+          string contName = HttpUtility.UrlDecode(textNode.GetAttribute("src"));
           if (contName != null)
           {
             if (hashContent.Contains(contName))
@@ -180,7 +180,7 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
         }
         if (imgNode != null)
         {
-          string contName = HttpContext.Current.Server.UrlDecode(imgNode.GetAttribute("src"));
+          string contName = HttpUtility.UrlDecode(imgNode.GetAttribute("src"));
           if (contName != null)
           {
             if (hashContent.Contains(contName))
@@ -191,7 +191,7 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
         }
         if (audioNode != null)
         {
-          string contName = HttpContext.Current.Server.UrlDecode(audioNode.GetAttribute("src"));
+          string contName = HttpUtility.UrlDecode(audioNode.GetAttribute("src"));
           if (contName != null)
           {
             if (hashContent.Contains(contName))
@@ -202,7 +202,7 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
         }
         if (videoNode != null)
         {
-          string contName = HttpContext.Current.Server.UrlDecode(videoNode.GetAttribute("src"));
+          string contName = HttpUtility.UrlDecode(videoNode.GetAttribute("src"));
           if (contName != null)
           {
             if (hashContent.Contains(contName))

@@ -239,6 +239,44 @@ namespace LormeVexServer.Common.Services.Replication.Subscriber
             }
         }
 
+        /// <summary>
+        /// Reaches the replication service at the address and port of the settings (Remoting over TCP,
+        /// object "RequestHandler") and makes the subscriber the service calls back, whose requests are
+        /// handed on to this communicator's notifications. Subscribe() then registers it.
+        /// </summary>
+        public void StartFileReplication(FileReplicationSettings settings)
+        {
+            m_fileReplicationSettings = settings;
+            if ((settings != null) && !string.IsNullOrEmpty(settings.ServerAddress) && (settings.ServerPort != 0))
+            {
+                RegisterRemotingChannel();
+                m_requestHandler = (LormeVexServer.Common.Services.Replication.Shared.IRequestHandler) System.Activator.GetObject(
+                    typeof(LormeVexServer.Common.Services.Replication.Shared.IRequestHandler),
+                    "tcp://" + settings.ServerAddress + ":" + settings.ServerPort + "/RequestHandler");
+                var subscriber = new ReplicationSubscriber(settings.SubscriberName, settings.InstanceName);
+                subscriber.FileReplicationNotification += HandleFileReplicationNotification;
+                subscriber.FileRenameNotification += HandleFileRenameNotification;
+                subscriber.CacheReplicationNotification += HandleCacheReplicationNotification;
+                subscriber.ProtocolObjectReplicationNotification += HandleProtocolObjectNotification;
+                m_subscriber = subscriber;
+            }
+        }
+
+        private static void RegisterRemotingChannel()
+        {
+            if (System.Runtime.Remoting.Channels.ChannelServices.GetChannel("tcp") != null)
+                return;
+
+            // The service calls the subscriber back and receivers read file content from the sending
+            // server, so this server listens too (on a port of the system's choosing).
+            var serverProvider = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
+            serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            var properties = new System.Collections.Hashtable();
+            properties["port"] = 0;
+            System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Tcp.TcpChannel(
+                properties, new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider(), serverProvider), false);
+        }
+
         public void Ping()
         {
             if (m_requestHandler != null)

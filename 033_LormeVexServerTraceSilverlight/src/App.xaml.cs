@@ -9,7 +9,10 @@ using System.Windows.Threading;
 
 namespace LormeVexServer.Trace.Silverlight
 {
-    public partial class App : Application
+    /// <summary>
+    /// Built as WPF, on the stand-in base that has the Silverlight Application members.
+    /// </summary>
+    public partial class App : SilverlightApplication
     {
         public static string ClientId;
 
@@ -53,7 +56,7 @@ namespace LormeVexServer.Trace.Silverlight
             {
                 // A missing service address aborts startup before RootVisual is set, so
                 // Application_Exit then finds no StartPage to save.
-                throw new ArgumentNullException("Missing initParam: visitorservice");
+                throw new ArgumentNullException("visitorservice", "Missing initParam: visitorservice");
             }
 
             Uri traceServiceUri = null;
@@ -71,7 +74,7 @@ namespace LormeVexServer.Trace.Silverlight
             }
             else
             {
-                throw new ArgumentNullException("Missing initParam: traceservice");
+                throw new ArgumentNullException("traceservice", "Missing initParam: traceservice");
             }
 
             string rememberLayout = string.Empty;
@@ -122,13 +125,13 @@ namespace LormeVexServer.Trace.Silverlight
             {
                 // Replacing "." with the culture's separator lets "2.5" parse as 2.5 under a
                 // culture that writes "2,5".
-                moveToHistoryAfter = moveToHistoryAfter.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
+                moveToHistoryAfter = moveToHistoryAfter.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 double.TryParse(moveToHistoryAfter, out MoveToHistoryAfter);
             }
             // The variable is reused here and holds the removeFromHistoryAfter text.
             if (e.InitParams.TryGetValue("removeFromHistoryAfter", out moveToHistoryAfter))
             {
-                moveToHistoryAfter = moveToHistoryAfter.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
+                moveToHistoryAfter = moveToHistoryAfter.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 double.TryParse(moveToHistoryAfter, out RemoveFromHistoryAfter);
             }
 

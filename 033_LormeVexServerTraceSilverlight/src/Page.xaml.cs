@@ -58,7 +58,7 @@ namespace LormeVexServer.Trace.Silverlight
 
         private const string _connectionErrorMessage = "Connection failed, retrying...";
 
-        private ApplicationSettings settings;
+        private ApplicationSettings settings = new ApplicationSettings();
         private TraceServiceClient traceClient;
         private DuplexServiceClient visitorClient;
         private DispatcherTimer pollTimer;
@@ -303,6 +303,17 @@ namespace LormeVexServer.Trace.Silverlight
 
                 SiteTree.SiteHighways = e.Result;
             });
+        }
+
+        /// <summary>
+        /// Builds the push client for the visitor service; ConnectDuplexClient then subscribes it.
+        /// </summary>
+        private void RegisterDuplexClient()
+        {
+            visitorClient = new DuplexServiceClient(new PollingDuplexHttpBinding(), new EndpointAddress(visitorServiceUrl));
+            visitorClient.SendToClientReceived += visitorClient_SendToClientReceived;
+            visitorClient.SendToServiceCompleted += visitorClient_SendToServiceCompleted;
+            visitorClient.InnerChannel.Faulted += visitorClient_InnerChannel_Faulted;
         }
 
         private void ConnectDuplexClient()

@@ -101,7 +101,7 @@ namespace LormeVexServer.Community.Moblog
 			string senderMsIsdn = reader.GetString(MoblogFactory.MessageColumn.SenderMsIsdn);
 			int pageId = reader.GetInt32(MoblogFactory.MessageColumn.PageId);
 
-			m_sender = new MessageRecipient(senderName, senderMsIsdn);
+			m_sender = new MessageRecipient(senderMsIsdn, senderName);
 			// Recipients and content are loaded by separate factory calls while this reader is
 			// still open on the message row.
 			m_recipients = MoblogFactory.GetMessageRecipients(id);
@@ -222,7 +222,7 @@ namespace LormeVexServer.Community.Moblog
 	/// Represents a collection of Mms content objects
 	/// </summary>
 	[Serializable]
-	public class MmsContentCollection : System.Collections.CollectionBase
+	public class MmsContentCollection : System.Collections.CollectionBase, System.Collections.IEnumerable
 	{
 
 

@@ -25,12 +25,12 @@ namespace IECaptSvc
                 // log4net設定ファイルの読み込み
                 XmlConfigurator.Configure();
                 host.Open();
+                LogWriter.Debug("host opened");
             }
             catch (Exception e)
             {
                 LogWriter.Error(e);
             }
-            LogWriter.Debug("host opened");
         }
 
         protected override void OnStop()

@@ -20,15 +20,15 @@ namespace IECaptSvc
                     // log4net設定ファイルの読み込み
                     XmlConfigurator.Configure();
                     host.Open();
+                    LogWriter.Debug("host opened");
                 }
                 catch (Exception e)
                 {
                     LogWriter.Error(e);
                 }
-                LogWriter.Debug("host opened");
 
                 Console.WriteLine("Service started........");
-                Console.WriteLine("Press enter to exit........");
+                Console.WriteLine("Press q to exit........");
 
                 while (113 != Console.Read())
                 {

@@ -20,7 +20,7 @@ namespace SiteCenterExample
                 "LormeVex World",
                 "lormevexWorld",
                 "myAppMenuItem",
-                new Uri("http://world.episerver.com"),
+                new Uri("http://world.example/"),
                 sortIndex: 0));
 
             return menuList;

@@ -522,9 +522,27 @@ namespace LormeVexServer.Stubs.SqlServer
             if (role == null || !IsUser(role))
                 throw new SqlError(15151, 16, string.Format("Cannot drop the user '{0}', because it does not exist or you do not have permission.", name));
             string q = Translator.Quote(role);
-            Pg("REVOKE CONNECT ON DATABASE " + Translator.Quote(_pg.Database) + " FROM " + q);
-            foreach (string r in new[] { "db_owner", "db_datareader", "db_datawriter" })
-                RoleMember(r, role, false);
+            // A user lives in its database and a login in master, so in SQL Server a DROP USER in one
+            // transaction never holds up a DROP LOGIN in another; in PostgreSQL both change the same shared
+            // rows (the database's ACL, the role's memberships). So inside a transaction the user is dropped
+            // at once on a connection of its own (a rollback does not bring it back).
+            NpgsqlConnection session = _pg;
+            if (_tranCount > 0)
+                _pg = Open(_login, _password, session.Database);
+            try
+            {
+                Pg("REVOKE CONNECT ON DATABASE " + Translator.Quote(_pg.Database) + " FROM " + q);
+                foreach (string r in new[] { "db_owner", "db_datareader", "db_datawriter" })
+                    RoleMember(r, role, false);
+            }
+            finally
+            {
+                if (_pg != session)
+                {
+                    _pg.Dispose();
+                    _pg = session;
+                }
+            }
             Done(Token, 0, 0, 0);
         }
 

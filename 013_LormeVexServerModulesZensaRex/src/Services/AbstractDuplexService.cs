@@ -63,7 +63,12 @@ namespace LormeVexServer.Modules.ZensaRex.Services
 
         protected void PushMessageToClient(string clientSessionId, object message)
         {
-            IUniversalDuplexContractAsync clientChannel = clients[clientSessionId];
+            IUniversalDuplexContractAsync clientChannel;
+            // A client that left after the caller took its list of sessions is skipped.
+            if (!clients.TryGetValue(clientSessionId, out clientChannel))
+            {
+                return;
+            }
             // Builds a new Message for each client, because a Message can be sent only once.
             Message myMessage = Message.CreateMessage(MessageVersion.Soap11, "urn:none", new ObjectBodyWriter(message, knownTypes));
             // The state carries the session id so that a failed push can drop that client.

@@ -30,6 +30,10 @@ namespace LormeVexServer.Shell.CMS.Hosting
         /// ahead when the caller also asks to replace.
         /// </summary>
         SuccessWithReplace = 1,
-        Success = 2
+        Success = 2,
+        /// <summary>
+        /// FileNotImageWarning means the file is not an image, which the upload page warns of.
+        /// </summary>
+        FileNotImageWarning = 3
     };
 }

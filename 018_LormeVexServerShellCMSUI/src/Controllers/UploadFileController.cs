@@ -42,13 +42,13 @@ namespace LormeVexServer.Shell.CMS.UI.Controllers
 
             var uploadService = new FileUpload(targetDirectoryPath, fileName, newPageFolderId);
             FileUploadResult validationStatus = uploadService.ValidateUpload();
-            if (!IsFileImage(fileName))
+            if (validationStatus.Status != FileUploadStatus.Failure && !IsFileImage(fileName))
             {
                 validationStatus.Status = FileUploadStatus.FileNotImageWarning;
                 validationStatus.StatusMessage = LanguageManager.Instance.Translate("/shell/cms/hosting/fileupload/fileisnotimage");
             }
             
-            return Json(new { MessageType = (validationStatus.Status.ToString()), Message = validationStatus.StatusMessage });
+            return Json(new { MessageType = (validationStatus.Status.ToString()), Message = validationStatus.StatusMessage }, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -64,7 +64,10 @@ namespace LormeVexServer.Shell.CMS.UI.Controllers
         public ActionResult Upload(string targetDirectoryPath, string altText, string imagePresets, int newPageFolderId, bool replaceFile)
         {
             if (Request.Files.Count == 0)
+            {
+                ViewData["ImagePresets"] = PopulateImagePresetList();
                 return View("Index");
+            }
 
             HttpPostedFileBase file = Request.Files[0];
             string fileName = Path.GetFileName(file.FileName);

@@ -133,10 +133,25 @@ namespace LormeVexServer.Install.UI
                 CREDUI_FLAGS.GENERIC_CREDENTIALS;
 
             // Prompt the user
-            CredUIReturnCodes dw = CredUIPromptForCredentials(
-                ref credUI, targetName,
-                IntPtr.Zero, 0, userBuilder, 100,
-                passWordBuilder, 100, ref bSave, credFlags);
+            CredUIReturnCodes dw;
+            try
+            {
+                dw = CredUIPromptForCredentials(
+                    ref credUI, targetName,
+                    IntPtr.Zero, 0, userBuilder, 100,
+                    passWordBuilder, 100, ref bSave, credFlags);
+            }
+            catch (DllNotFoundException)
+            {
+                // Without credui (outside Windows) the prompt window asks for the same two values.
+                var fields = new Collection<FieldDescription>();
+                fields.Add(new FieldDescription("UserName") { Label = "User name", IsMandatory = true });
+                fields.Add(new FieldDescription("Password") { Label = "Password", IsMandatory = true });
+                Dictionary<string, PSObject> values = new ScriptPromptForm().Prompt(caption, message, fields);
+                userBuilder = new StringBuilder(values["UserName"].BaseObject.ToString());
+                passWordBuilder = new StringBuilder(values["Password"].BaseObject.ToString());
+                dw = CredUIReturnCodes.NO_ERROR;
+            }
 
             // Check the error code, if its not success, then return null.
             if (dw == CredUIReturnCodes.NO_ERROR)

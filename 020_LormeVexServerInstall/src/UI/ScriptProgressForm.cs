@@ -43,15 +43,15 @@ namespace LormeVexServer.Install.UI
             {
                 case ProgressType.Information :
                 case ProgressType.Verbose :
-                    // The font is built from the current selection font, so family and size are
-                    // kept and only the style changes.
-                    WriteText(message, Color.Black, new Font(ProgressRichTextBox.SelectionFont, FontStyle.Regular));
+                    // The font is built from the log's own font, so family and size are kept and
+                    // only the style changes (Mono throws on SelectionFont at an empty last line).
+                    WriteText(message, Color.Black, new Font(ProgressRichTextBox.Font, FontStyle.Regular));
                     return;
                 case ProgressType.Warning :
-                    WriteText(message, Color.Red, new Font(ProgressRichTextBox.SelectionFont, FontStyle.Regular));
+                    WriteText(message, Color.Red, new Font(ProgressRichTextBox.Font, FontStyle.Regular));
                     return;
                 case ProgressType.Error :
-                    WriteText(message, Color.Red, new Font(ProgressRichTextBox.SelectionFont, FontStyle.Bold));
+                    WriteText(message, Color.Red, new Font(ProgressRichTextBox.Font, FontStyle.Bold));
                     return;
             }
         }

@@ -2,7 +2,7 @@ using System.Management.Automation;
 
 namespace LormeVexServer.Install.Packaging.Cmdlets
 {
-    [Cmdlet("Get", "LormeVexAddOns")]
+    [Cmdlet("Get", "LormeVexAddOns", DefaultParameterSetName = "Installed")]
     public class GetAddOnsCmdLet : PackagingCmdLet
     {
         #region Constants

@@ -7,8 +7,9 @@ using System.Windows.Forms;
 
 using LormeVexServer.Install.WebServer;
 using LormeVexServer.Install.Common;
+using LormeVexServer.Install.Database;
+using LormeVexServer.Install.UI;
 using LormeVexServer.Install.Wizard.Properties;
-using LormeVexServer.Install.SqlServer;
 
 namespace LormeVexServer.Install.Wizard.Controls
 {
@@ -72,7 +73,7 @@ namespace LormeVexServer.Install.Wizard.Controls
 			int hiddenOtherApps = 0;
 			
 			// populate our tree with all sites that have LormeVexServer installed.
-			foreach (WebApplication webApp in IIS.Instance.Sites)
+			foreach (WebApplication webApp in new IIS().Sites)
 			{
 				// An LormeVexServer site is added as one node tagged with the site itself, and its
 				// child applications are not listed.
@@ -227,7 +228,7 @@ namespace LormeVexServer.Install.Wizard.Controls
 				// blocks leaving the page.
 				if (!e.Error && ValidateDatabaseConnection)
 				{
-					e.Error = !SqlServerDiscovery.TestConnection(SelectedApplication.SiteDbConnectionString);
+					e.Error = !DatabaseConnectionFactory.IsValidConnection(SelectedApplication.SiteDbConnectionString, SelectedApplication.SiteDbProvider);
 					if (e.Error)
 					{
 						MessageBox.Show(Resources.InvalidDatabaseConnection, Resources.ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);

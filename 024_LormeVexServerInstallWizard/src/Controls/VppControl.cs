@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using LormeVexServer.Install.Extensions;
+using LormeVexServer.Install.UI;
+using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.WebServer;
 using LormeVexServer.Install.Wizard.Properties;
 
@@ -152,9 +155,9 @@ namespace LormeVexServer.Install.Wizard.Controls
         /// </summary>
         private bool ValidatePathNotUnderWebSite()
         {
-            // Stops at the first conflicting entry in IIS.Instance.Sites, and the error shown
+            // Stops at the first conflicting entry in IIS's sites, and the error shown
             // names that site.
-            foreach (WebApplication app in IIS.Instance.Sites)
+            foreach (WebApplication app in new IIS().Sites)
             {
                 if (!ValidatePathNotUnderWebSite(app))
                     return false;

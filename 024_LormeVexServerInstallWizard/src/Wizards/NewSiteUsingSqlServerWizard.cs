@@ -1,4 +1,7 @@
 using System;
+using LormeVexServer.Install.UI;
+using LormeVexServer.Install.UI.Controls;
+using LormeVexServer.Install.UI.Wizards;
 using LormeVexServer.Install.Wizard.Controls;
 using LormeVexServer.Install.Wizard.Properties;
 
@@ -6,7 +9,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
 {
     /// <summary>
     /// Same as NewSiteWizard, but with a SQL Server page placed after the site page and a modules
-    /// page. Database values are held by the helper.
+    /// page. Database values are held by the helper, which adds the SQL Server page.
     /// </summary>
     [WizardSummaryAttribute(ResourcesClass = typeof(Resources), TitleResourceId = "SummaryTitleReadyToInstall")]
     public class NewSiteUsingSqlServerWizard : NewSiteWizard
@@ -14,13 +17,12 @@ namespace LormeVexServer.Install.Wizard.Wizards
         /// <summary>
         /// Holds the database settings; the properties below only pass through to it.
         /// </summary>
-        SqlServerWizardHelper _helper;
-        SqlServerControl _sqlServerControl;
+        SqlServerWizardHelper<SqlServerControl> _helper;
 
         public NewSiteUsingSqlServerWizard()
             : base()
         {
-            _helper = new SqlServerWizardHelper(this);
+            _helper = new SqlServerWizardHelper<SqlServerControl>(this, 1);
             Title = LormeVexServer.Install.Wizard.Properties.Resources.NewSiteWithSqlServerWizardTitle;
 
             ShowSummaryPage = true;
@@ -59,36 +61,36 @@ namespace LormeVexServer.Install.Wizard.Wizards
         [WizardSummaryItem(DescriptionResourceId = "UseWindowsAuthentication", CategoryResourceId = "DatabaseAccess")]
         public Boolean ConnectToDbWithWindowsAuthentication
         {
-            get { return this._helper.ConnectToDbWithWindowsAuthentication; }
-            set { this._helper.ConnectToDbWithWindowsAuthentication = value; }
+            get { return this._helper.InstallerUseWindowsAuthentication; }
+            set { this._helper.InstallerUseWindowsAuthentication = value; }
         }
 
         [WizardSummaryItem(DescriptionResourceId = "DatabaseLoginName", CategoryResourceId = "DatabaseAccess")]
         public String DatabaseLoginName
         {
-            get { return this._helper.DatabaseLoginName; }
-            set { this._helper.DatabaseLoginName = value; }
+            get { return this._helper.InstallerDatabaseLoginName; }
+            set { this._helper.InstallerDatabaseLoginName = value; }
         }
 
         [WizardSummaryItem(DescriptionResourceId = "DatabasePassword", CategoryResourceId = "DatabaseAccess", MaskInput=true)]
         public String DatabaseLoginPassword
         {
-            get { return this._helper.DatabaseLoginPassword; }
-            set { this._helper.DatabaseLoginPassword = value; }
+            get { return this._helper.InstallerDatabaseLoginPassword; }
+            set { this._helper.InstallerDatabaseLoginPassword = value; }
         }
 
         [WizardSummaryItem(DescriptionResourceId = "LormeVexDbUserName", CategoryResourceId = "DatabaseSettings")]
         public String LormeVexDbUserName
         {
-            get { return this._helper.LormeVexDbUserName; }
-            set { this._helper.LormeVexDbUserName = value; }
+            get { return this._helper.ProductDatabaseLoginName; }
+            set { this._helper.ProductDatabaseLoginName = value; }
         }
 
         [WizardSummaryItem(DescriptionResourceId = "LormeVexDbPassword", CategoryResourceId = "DatabaseSettings", MaskInput=true)]
         public String LormeVexDbPassword
         {
-            get { return this._helper.LormeVexDbPassword; }
-            set { this._helper.LormeVexDbPassword = value; }
+            get { return this._helper.ProductDatabaseLoginPassword; }
+            set { this._helper.ProductDatabaseLoginPassword = value; }
         }
 
         [WizardSummaryItem(DescriptionResourceId = "ExistingDatabase", CategoryResourceId = "DatabaseSettings")]
@@ -105,23 +107,24 @@ namespace LormeVexServer.Install.Wizard.Wizards
 
         public String DatabaseConnectionString
         {
-            get { return this._helper.DatabaseConnectionString; }
+            get { return this._helper.ProductDatabaseConnectionString; }
         }
         
+
+        /// <summary>
+        /// The database values and the SQL Server page.
+        /// </summary>
+        public SqlServerWizardHelper<SqlServerControl> Database
+        {
+            get { return _helper; }
+        }
 
         protected override void PreShow()
         {
             CreateWebSiteControl siteControl = AddSiteControl();
 
-            _sqlServerControl = new SqlServerControl(this);
             // The page gets the explicitly set server name or, if none is set, a detected guess.
-            _sqlServerControl.SQLServerName = _helper.GetDatabaseServerNameWithDetection();
-            _sqlServerControl.SQLServerPort =this.DatabaseServerPort;
-            _sqlServerControl.UseWindowsAuthentication = this.ConnectToDbWithWindowsAuthentication;
-            _sqlServerControl.LoginName = this.DatabaseLoginName;
-            _sqlServerControl.LoginPassword = this.DatabaseLoginPassword;
-            _sqlServerControl.UserPassword = this.LormeVexDbPassword;
-            Pages.Add(_sqlServerControl);
+            _helper.PreShow();
 
             AddVppControl(siteControl);
             AddModulesControl();
@@ -133,37 +136,13 @@ namespace LormeVexServer.Install.Wizard.Wizards
         /// Reads the pages back in their page order; the database name and user come from the SQL
         /// page, not from the generated values.
         /// </summary>
-        protected internal override void PostShow()
+        protected override void PostShow()
         {
             ReadSiteControl();
-            this.DatabaseServerName = _sqlServerControl.SQLServerName;
-            this.DatabaseServerPort = _sqlServerControl.SQLServerPort;
-            this.DatabaseName = _sqlServerControl.DatabaseName;
-            this.ConnectToDbWithWindowsAuthentication = _sqlServerControl.UseWindowsAuthentication;
-            this.DatabaseLoginName = _sqlServerControl.LoginName;
-            this.DatabaseLoginPassword = _sqlServerControl.LoginPassword;
-            this.LormeVexDbUserName = _sqlServerControl.UserName;
-            this.LormeVexDbPassword = _sqlServerControl.UserPassword;
+            _helper.PostShow();
             ReadVppControl();
             ReadModulesControl();
             ReadLicenseControl();
-        }
-
-        protected override void SeedNameUpdated(string newSeedName)
-        {
-            base.SeedNameUpdated(newSeedName);
-            SetVariableValues();
-        }
-
-        /// <summary>
-        /// The base fills in the site and VPP pages; the generated database name and user are then
-        /// pushed into the SQL page, which must already exist.
-        /// </summary>
-        protected override void SetVariableValues()
-        {
-            base.SetVariableValues();
-            _sqlServerControl.DatabaseName = this.DatabaseName;
-            _sqlServerControl.UserName = this.LormeVexDbUserName;
         }
     }
 }

@@ -1,3 +1,7 @@
+using LormeVexServer.Install.UI;
+using LormeVexServer.Install.UI.Controls;
+using LormeVexServer.Install.UI.Wizards;
+
 namespace LormeVexServer.Install.Wizard.Wizards
 {
 	/// <summary>
@@ -11,11 +15,10 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		/// </summary>
 		System.Resources.ResourceManager _resources;
 		/// <summary>
-		/// Holds all the database settings. The properties below only forward to it, so the wizard
-		/// keeps no copy of its own.
+		/// Holds all the database settings and adds the SQL Server page. The properties below only
+		/// forward to it, so the wizard keeps no copy of its own.
 		/// </summary>
-		SqlServerWizardHelper _helper;
-		Controls.SqlServerControl _sqlServerControl;
+		SqlServerWizardHelper<SqlServerControl> _helper;
 
 		/// <summary>
 		/// Constructor
@@ -24,7 +27,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		{
 			// Created before anything else, because every property getter and setter goes through
 			// it.
-			_helper = new SqlServerWizardHelper(this);
+			_helper = new SqlServerWizardHelper<SqlServerControl>(this, 0);
 			Title = Properties.Resources.NewSqlServerDatabaseWizardTitle;
 			// Turns on the summary page. The resource ids on the properties tagged
 			// WizardSummaryItem must be keys in Properties.Resources, such as DatabaseSettings and
@@ -83,8 +86,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		[WizardSummaryItem(DescriptionResourceId = "UseWindowsAuthentication", CategoryResourceId = "DatabaseAccess")]
 		public bool ConnectToDbWithWindowsAuthentication
 		{
-			get { return _helper.ConnectToDbWithWindowsAuthentication; }
-			set { _helper.ConnectToDbWithWindowsAuthentication = value; }
+			get { return _helper.InstallerUseWindowsAuthentication; }
+			set { _helper.InstallerUseWindowsAuthentication = value; }
 		}
 
 		/// <summary>
@@ -94,8 +97,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		[WizardSummaryItem(DescriptionResourceId = "DatabaseLoginName", CategoryResourceId = "DatabaseAccess")]
 		public string DatabaseLoginName
 		{
-			get { return _helper.DatabaseLoginName; }
-			set { _helper.DatabaseLoginName = value; }
+			get { return _helper.InstallerDatabaseLoginName; }
+			set { _helper.InstallerDatabaseLoginName = value; }
 		}
 
 		/// <summary>
@@ -105,8 +108,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		[WizardSummaryItem(DescriptionResourceId = "DatabasePassword", CategoryResourceId = "DatabaseAccess", MaskInput = true)]
 		public string DatabaseLoginPassword
 		{
-			get { return _helper.DatabaseLoginPassword; }
-			set { _helper.DatabaseLoginPassword = value; }
+			get { return _helper.InstallerDatabaseLoginPassword; }
+			set { _helper.InstallerDatabaseLoginPassword = value; }
 		}
 
 		/// <summary>
@@ -116,8 +119,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		[WizardSummaryItem(DescriptionResourceId = "LormeVexDbUserName", CategoryResourceId = "DatabaseSettings")]
 		public string LormeVexDbUserName
 		{
-			get { return _helper.LormeVexDbUserName; }
-			set { _helper.LormeVexDbUserName = value; }
+			get { return _helper.ProductDatabaseLoginName; }
+			set { _helper.ProductDatabaseLoginName = value; }
 		}
 
 		/// <summary>
@@ -127,8 +130,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		[WizardSummaryItem(DescriptionResourceId = "LormeVexDbPassword", CategoryResourceId = "DatabaseSettings", MaskInput = true)]
 		public string LormeVexDbPassword
 		{
-			get { return _helper.LormeVexDbPassword; }
-			set { _helper.LormeVexDbPassword = value; }
+			get { return _helper.ProductDatabaseLoginPassword; }
+			set { _helper.ProductDatabaseLoginPassword = value; }
 		}
 
 		/// <summary>
@@ -165,7 +168,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		/// <value>The database connection string.</value>
 		public string DatabaseConnectionString
 		{
-			get { return _helper.DatabaseConnectionString; }
+			get { return _helper.ProductDatabaseConnectionString; }
 		}
 
 		public global::System.Resources.ResourceManager Resources
@@ -184,69 +187,32 @@ namespace LormeVexServer.Install.Wizard.Wizards
 		}
 
 		/// <summary>
+		/// The database values and the SQL Server page.
+		/// </summary>
+		public SqlServerWizardHelper<SqlServerControl> Database
+		{
+			get { return _helper; }
+		}
+
+		/// <summary>
 		/// Pres the show.
 		/// </summary>
 		protected override void PreShow()
 		{
-			// create page control
-			_sqlServerControl = new Controls.SqlServerControl(this);
+			// create page control; the helper fills it and adds it to the wizard
+			_helper.PreShow();
 			// This wizard only creates a new database, so the page must not offer an existing one.
-			_sqlServerControl.AllowSelectExistingDatabase = false;
-			// Filled by detection rather than read from DatabaseServerName.
-			_sqlServerControl.SQLServerName = _helper.GetDatabaseServerNameWithDetection();
-			_sqlServerControl.SQLServerPort = DatabaseServerPort;
-			_sqlServerControl.UseWindowsAuthentication = ConnectToDbWithWindowsAuthentication;
-			_sqlServerControl.LoginName = DatabaseLoginName;
-			_sqlServerControl.LoginPassword = DatabaseLoginPassword;
-			_sqlServerControl.UserPassword = LormeVexDbPassword;
-
-			// add page to wizard
-			Pages.Add(_sqlServerControl);
-
-			// Must come after the page control is created, because SetVariableValues writes into
-			// it.
-			SetVariableValues();
+			_helper.SqlServerControl.AllowSelectExistingDatabase = false;
 		}
 
 		/// <summary>
 		/// Posts the show.
 		/// </summary>
-		protected internal override void PostShow()
+		protected override void PostShow()
 		{
 			// Copies every page field back into the helper. Values chosen on the page replace
 			// those set in PreShow or derived from the seed name.
-			DatabaseServerName = _sqlServerControl.SQLServerName;
-			DatabaseServerPort = _sqlServerControl.SQLServerPort;
-			DatabaseName = _sqlServerControl.DatabaseName;
-			ConnectToDbWithWindowsAuthentication = _sqlServerControl.UseWindowsAuthentication;
-			DatabaseLoginName = _sqlServerControl.LoginName;
-			DatabaseLoginPassword = _sqlServerControl.LoginPassword;
-			LormeVexDbUserName = _sqlServerControl.UserName;
-			LormeVexDbPassword = _sqlServerControl.UserPassword;
-		}
-
-		/// <summary>
-		/// Seeds the name of the updated.
-		/// </summary>
-		/// <param name="newSeedName">The new seed name.</param>
-		protected override void SeedNameUpdated(string newSeedName)
-		{
-			// The base handler runs first. Then the database name and user name on the page are
-			// overwritten with the current property values, which discards any edits in those two
-			// fields.
-			base.SeedNameUpdated(newSeedName);
-
-			SetVariableValues();
-		}
-
-		/// <summary>
-		/// Sets the variable values.
-		/// </summary>
-		protected virtual void SetVariableValues()
-		{
-			// Requires _sqlServerControl, which exists only after PreShow has run.
-			_sqlServerControl.DatabaseName = DatabaseName;
-			_sqlServerControl.UserName = LormeVexDbUserName;
+			_helper.PostShow();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using LormeVexServer.Install.Wizard.Controls;
 using LormeVexServer.Install.Common;
+using LormeVexServer.Install.UI;
 using System.Resources;
 using LormeVexServer.Install.Wizard.Properties;
 using LormeVexServer.Install.WebServer;
@@ -64,7 +65,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
             Pages.Add(_appSelectorControl);
         }
 
-        protected internal override void PostShow()
+        protected override void PostShow()
         {
             //this costum control does not need to save any values, it modifies the property SelectedApplication
             //on the wizard

@@ -103,7 +103,7 @@ namespace LormeVexServer.Common.Gadgets.Util
             _routeValues[_selectedRouteParameterName] = item.Status;
             var viewLink = _helper.ViewLink(string.Format(_itemLinkTextFormatString,
                                                           item.Title,
-                                                          item.Count), item.Title, _actionName, "", "", _routeValues);
+                                                          item.Count), item.Title, _actionName, "", new { }, _routeValues);
             _writer.Write(viewLink);
             _writer.RenderEndTag();
         }

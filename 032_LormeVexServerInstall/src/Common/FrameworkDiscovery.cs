@@ -7,8 +7,8 @@ namespace LormeVexServer.Install.Common
 {
     /// <summary>
     /// Finds the folders of the installed .NET Framework versions, %WINDIR%\Microsoft.NET\Framework[64]\v*.
-    /// Where there is no Windows folder (Mono on another system), the folder of the running runtime
-    /// stands for every version.
+    /// Where there is no Windows folder (Mono on another system), the NetFramework folder beside this
+    /// assembly, which holds stand-ins of the framework's tools and scripts, stands for every version.
     /// </summary>
     public static class FrameworkDiscovery
     {
@@ -83,7 +83,7 @@ namespace LormeVexServer.Install.Common
             string windowsDirectory = Environment.GetEnvironmentVariable("WINDIR");
             if (String.IsNullOrEmpty(windowsDirectory))
             {
-                directory = new DirectoryInfo(RuntimeEnvironment.GetRuntimeDirectory());
+                directory = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(typeof(FrameworkDiscovery).Assembly.Location), "NetFramework"));
                 return directory.Exists;
             }
 

@@ -193,13 +193,13 @@ namespace LormeVexServer.Install.MetaData
 
 		private bool IsModuleAction(string fullScriptPath)
 		{
-			var pattern = @".*\\\d+[.]\d+[.]\d+[.]\d+\\.*\\Modules\\.*\\.*.ps1";
+			var pattern = @".*[\\/]\d+[.]\d+[.]\d+[.]\d+[\\/](.*[\\/])?Modules[\\/].*[\\/].*.ps1";
 			return Regex.IsMatch(fullScriptPath, pattern);
 		}
 
 		private string GetProductNameFromPath(string fullScriptPath)
 		{
-			string pattern = ".*\\\\(.*)\\\\\\d+[.]\\d+[.]\\d+[.]\\d+.*";
+			string pattern = ".*[\\\\/](.*)[\\\\/]\\d+[.]\\d+[.]\\d+[.]\\d+.*";
 			return Regex.Match(fullScriptPath, pattern).Groups[1].Value;
 		}
 
@@ -208,7 +208,7 @@ namespace LormeVexServer.Install.MetaData
 			// Captures from the last \Modules\ up to the last backslash before the file name. For
 			// example, ...\Modules\Mod\a.ps1 gives "Mod", and nested folders stay in the result.
 			// Without a match the result is an empty string.
-			string pattern = ".*\\\\Modules\\\\(.*)\\\\.*.ps1";
+			string pattern = ".*[\\\\/]Modules[\\\\/](.*)[\\\\/].*.ps1";
 			return Regex.Match(fullScriptPath, pattern).Groups[1].Value;
 		}
 
@@ -216,7 +216,7 @@ namespace LormeVexServer.Install.MetaData
 		{
 			// Takes the last four-part version in the path. Without one, the Version constructor
 			// gets an empty string and throws.
-			var pattern = @".*\\(\d+[.]\d+[.]\d+[.]\d+).*";
+			var pattern = @".*[\\/](\d+[.]\d+[.]\d+[.]\d+).*";
 			var versionString = Regex.Match(fullScriptPath, pattern).Groups[1].Value;
 			return new Version(versionString);
 		}

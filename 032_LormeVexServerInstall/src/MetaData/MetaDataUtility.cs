@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using Microsoft.Win32;
 using LormeVexServer.Install.Common;
@@ -7,10 +8,20 @@ namespace LormeVexServer.Install.MetaData
 {
     public static class MetaDataUtility
     {
+        /// <summary>
+        /// The folder named by the setting CompatibilityMatrixDirectoryPath of the program's config
+        /// (relative to the program's folder), or else the ProgramFiles folder by convention.
+        /// </summary>
         public static string CompatibilityMatrixDirectoryPath
         {
             get
             {
+                string configuredPath = ConfigurationManager.AppSettings["CompatibilityMatrixDirectoryPath"];
+                if (!string.IsNullOrEmpty(configuredPath))
+                {
+                    return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configuredPath);
+                }
+
                 // Resolved each call from the ProgramFiles folder of the current process.
                 return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"LormeVexServer\Shared\Install");
             }

@@ -152,9 +152,8 @@ namespace LormeVexServer.Install.WebServer
             // result is ignored.
             TimeSpan.TryParse(timeOut, out timeoutTimeSpan);
 
-            // An empty pipelineMode falls back to Integrated; a null value throws, because Length
-            // is read here.
-            if(pipelineMode.Length < 1)
+            // An empty or missing pipelineMode falls back to Integrated.
+            if(string.IsNullOrEmpty(pipelineMode))
                 pipelineMode = "Integrated";
             
             // An empty runtimeVersion falls back to v2.0; null throws here as well.

@@ -347,7 +347,7 @@ namespace LormeVexServer.Trace.Silverlight.Controls
                     siteTree.Add(chidShape);
                     // The z-index of a freshly added shape is kept so OnMouseLeave can undo the
                     // hover raise to 100.
-                    defaultZIndex = (int)chidShape.GetValue(Canvas.ZIndexProperty);
+                    chidShape.defaultZIndex = (int)chidShape.GetValue(Canvas.ZIndexProperty);
                     this.ChildNodes.Add(childNode, chidShape);
                     newLine = new Line();
                     newLine.Stroke = new SolidColorBrush(Color.FromArgb(255, 71, 71, 71));

@@ -203,9 +203,9 @@ namespace LormeVexServer.Trace.Silverlight.Controls
         {
             isMouseDown = true;
             lastMousePosition = e.GetPosition(canvas);
-            // Hit testing uses the host coordinates of this control; the first NodeShape found
-            // becomes the selection, and a click on empty space clears it.
-            IEnumerable<UIElement> elements = VisualTreeHelper.FindElementsInHostCoordinates(lastMousePosition, this);
+            // Hit testing takes the click in host coordinates; the first NodeShape found becomes
+            // the selection, and a click on empty space clears it.
+            IEnumerable<UIElement> elements = HostVisualTreeHelper.FindElementsInHostCoordinates(e.GetPosition(null), this);
             if (elements == null)
             {
                 return;

@@ -20,6 +20,78 @@ namespace LormeVexServer.Community.Moblog.Data
     /// </summary>
     public class MoblogFactory : FrameworkFactoryBase
     {
+        #region Column indexes
+
+        /// <summary>
+        /// Column indexes of a message row.
+        /// </summary>
+        internal class MessageColumn
+        {
+            internal const int Id = 0;
+            internal const int ShortCode = 1;
+            internal const int MediaCode = 2;
+            internal const int SenderName = 3;
+            internal const int SenderMsIsdn = 4;
+            internal const int PageId = 5;
+            internal const int Presentation = 6;
+        }
+
+        /// <summary>
+        /// Column indexes shared by every content row.
+        /// </summary>
+        internal class MmsContentColumn
+        {
+            internal const int Id = 0;
+            internal const int Name = 1;
+            internal const int MmsContentType = 2;
+        }
+
+        internal class MmsTextContentColumn
+        {
+            internal const int Text = 3;
+        }
+
+        internal class MmsImageContentColumn
+        {
+            internal const int ImageId = 4;
+        }
+
+        internal class MmsSoundContentColumn
+        {
+            internal const int SoundDocumentId = 5;
+        }
+
+        internal class MmsVideoContentColumn
+        {
+            internal const int VideoDocumentId = 5;
+        }
+
+        /// <summary>
+        /// Column indexes shared by every destination filter row.
+        /// </summary>
+        internal class MessageDestinationFilterColumn
+        {
+            internal const int Id = 0;
+            internal const int ShortCode = 1;
+            internal const int MediaCode = 2;
+            internal const int SiteId = 3;
+        }
+
+        /// <summary>
+        /// Column indexes of an MMS destination filter row, after the shared ones.
+        /// </summary>
+        internal class MmsDestinationFilterColumn
+        {
+            internal const int ImageDestinationType = 4;
+            internal const int ImageGalleryId = 5;
+            internal const int SoundDestinationType = 6;
+            internal const int SoundDocumentArchiveId = 7;
+            internal const int VideoDestinationType = 8;
+            internal const int VideoDocumentArchiveId = 9;
+        }
+
+        #endregion
+
         #region Filter
 
         #region Private classes
@@ -69,7 +141,7 @@ namespace LormeVexServer.Community.Moblog.Data
                 m_soundDestination = mmsFilter.SoundDestination;
                 m_videoDestination = mmsFilter.VideoDestination;
 
-                // A gallery ID is sent only for the Selected destination; for None or MyPage the
+                // A gallery ID is sent only for the Selected destination; for Ignore or MyPage the
                 // column stays NULL, even when a gallery object is set on the filter.
                 if (mmsFilter.ImageDestination == MmsContentDestination.Selected)
                 {
@@ -683,7 +755,7 @@ namespace LormeVexServer.Community.Moblog.Data
 
             MyPage.MyPage page = GetMyPageByMsIsdn(mms.Sender.MsIsdn, filter.Site);
 
-            // The order counter is not increased for parts whose destination is None, so it
+            // The order counter is not increased for parts whose destination is Ignore, so it
             // numbers only stored parts. For example, with text, a skipped image, and then a
             // sound, the orders are 0 and 1.
             int order = 0;
@@ -699,7 +771,7 @@ namespace LormeVexServer.Community.Moblog.Data
                 // branch. They are not stored, but they still increase the order.
                 if (content.GetType() == typeof(MmsImageContent))
                 {
-                    if (mmsFilter.ImageDestination == MmsContentDestination.None)
+                    if (mmsFilter.ImageDestination == MmsContentDestination.Ignore)
                     {
                         continue;
                     }
@@ -710,7 +782,7 @@ namespace LormeVexServer.Community.Moblog.Data
                 }
                 else if (content.GetType() == typeof(MmsSoundContent))
                 {
-                    if (mmsFilter.SoundDestination == MmsContentDestination.None)
+                    if (mmsFilter.SoundDestination == MmsContentDestination.Ignore)
                     {
                         continue;
                     }
@@ -721,7 +793,7 @@ namespace LormeVexServer.Community.Moblog.Data
                 }
                 else if (content.GetType() == typeof(MmsVideoContent))
                 {
-                    if (mmsFilter.VideoDestination == MmsContentDestination.None)
+                    if (mmsFilter.VideoDestination == MmsContentDestination.Ignore)
                     {
                         continue;
                     }
@@ -773,7 +845,7 @@ namespace LormeVexServer.Community.Moblog.Data
             }
             else
             {
-                // The destination None never reaches this point because AddMmsContent skips those
+                // The destination Ignore never reaches this point because AddMmsContent skips those
                 // parts, so only an unknown destination value throws here.
                 throw new ArgumentException("Invalid MmsDestinationFilter.VideoDestination", "mmsFilter");
             }
@@ -951,10 +1023,9 @@ namespace LormeVexServer.Community.Moblog.Data
         {
             if (tc.Text != null)
             {
-                // Only the text is upper-cased, so the match succeeds only when MediaCode is
-                // stored in upper case. For example, with code "PIC", the text "pic hello" becomes
-                // " hello" before trimming.
-                if (tc.Text.ToUpper().StartsWith(mms.MediaCode))
+                // Both are upper-cased, so the code matches in any case. For example, with code
+                // "PIC", the text "pic hello" becomes " hello" before trimming.
+                if (tc.Text.ToUpper().StartsWith(mms.MediaCode.ToUpper()))
                 {
                     // An empty char array makes TrimStart remove leading white space. So "PIC
                     // hello" with code "PIC" becomes "hello".

@@ -85,6 +85,7 @@ namespace LormeVexServer.Shell.CMS.UI.Models.RecentlyChangedPages
                 }
 
                 this.FilterAndToRecentlyChangedPageList(logItems, recentlyChangedPages);
+                queryInfo.StartSequence = logItems[logItems.Count - 1].SequenceNumber;
             }
 
             this.RemoveExtraHits(recentlyChangedPages, takeCount);

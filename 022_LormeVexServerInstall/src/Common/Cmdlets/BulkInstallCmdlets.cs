@@ -3,7 +3,7 @@ using System.Management.Automation;
 
 namespace LormeVexServer.Install.Common.Cmdlets
 {
-    [Cmdlet(VerbsLifecycle.Begin, "LormeVexBulkInstall", SupportsShouldProcess = false)]
+    [Cmdlet("Begin", "LormeVexBulkInstall", SupportsShouldProcess = false)]
     public class BeginBulkInstallCmdlet : InstallationCmdlet
     {
         protected override void ProcessRecord()
@@ -14,7 +14,7 @@ namespace LormeVexServer.Install.Common.Cmdlets
         }
     }
 
-    [Cmdlet(VerbsLifecycle.Commit, "LormeVexBulkInstall", SupportsShouldProcess = false)]
+    [Cmdlet("Commit", "LormeVexBulkInstall", SupportsShouldProcess = false)]
     public class CommitBulkInstallCmdlet : InstallationCmdlet
     {
         protected override void ProcessRecord()

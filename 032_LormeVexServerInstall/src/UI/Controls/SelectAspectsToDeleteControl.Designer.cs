@@ -253,6 +253,7 @@ namespace LormeVexServer.Install.UI.Controls
 			this.DeleteDatabaseCheckBox.TabIndex = 0;
 			this.DeleteDatabaseCheckBox.Text = "Delete the database";
 			this.DeleteDatabaseCheckBox.UseVisualStyleBackColor = true;
+			this.DeleteDatabaseCheckBox.CheckedChanged += new System.EventHandler(this.DeleteDatabaseCheckBox_CheckedChanged);
 			// 
 			// ExternalOptionsGroupBox
 			// 

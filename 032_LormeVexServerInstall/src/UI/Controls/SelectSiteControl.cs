@@ -59,8 +59,8 @@ namespace LormeVexServer.Install.UI.Controls
         /// </summary>
         protected virtual void PopulateSiteTree(WebServerTreeView tree)
         {
-            webServerTreeView.PopulateTree(ShouldListApplication);
-            webServerTreeView.ExpandAll();
+            tree.PopulateTree(ShouldListApplication);
+            tree.ExpandAll();
         }
 
         protected override void OnLoad(EventArgs e)

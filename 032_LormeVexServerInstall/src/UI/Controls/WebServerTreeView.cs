@@ -120,9 +120,9 @@ namespace LormeVexServer.Install.UI.Controls
 		/// <param name="maxVersion">The maximum version to display</param>
 		public void PopulateTreeWithCMSSites(Version minVersion, Version maxVersion)
 		{
-			// Only bin\episerver.dll under the application's physical path decides whether it
+			// Only bin\LormeVexServer.dll under the application's physical path decides whether it
 			// matches.
-			PopulateTree(app => MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\episerver.dll"), minVersion, maxVersion));
+			PopulateTree(app => MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\LormeVexServer.dll"), minVersion, maxVersion));
 		}
 
 		/// <summary>

@@ -30,6 +30,8 @@ namespace LormeVexServer.Install.UI.Wizards
 
             SetWindowTitle(string.Format(LormeVexServer.Install.Properties.Resources.WizardFrameFormTitleFormat, LormeVexServer.Install.Properties.Resources.ApplicationName, GetType().Assembly.GetName().Version));
             TypeOfWizard = WizardType.Uninstall;
+            // Fixed window height in pixels, so the whole delete options page fits.
+            Height = 700;
 
             DeleteApplicationPoolIfEmpty = true;
             DeleteApplicationFilesFolder = true;

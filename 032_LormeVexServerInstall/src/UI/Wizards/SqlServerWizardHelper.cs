@@ -381,6 +381,7 @@ namespace LormeVexServer.Install.UI.Wizards
             InstallerUseWindowsAuthentication = _dbControl.InstallerUseWindowsAuthentication;
             InstallerDatabaseLoginName = _dbControl.InstallerLoginName;
             InstallerDatabaseLoginPassword = _dbControl.InstallerLoginPassword;
+            ProductUseWindowsAuthentication = _dbControl.ProductUseWindowsAuthentication;
             ProductDatabaseLoginName = _dbControl.ProductLoginName;
             ProductDatabaseLoginPassword = _dbControl.ProductLoginPassword;
         }

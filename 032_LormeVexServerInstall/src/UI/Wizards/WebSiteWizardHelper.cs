@@ -148,7 +148,7 @@ namespace LormeVexServer.Install.UI.Wizards
             set { _siteName.Value = value; }
         }
         
-        [WizardSummaryItem(DescriptionResourceId = "ApplicationName", CategoryResourceId = "SiteSettings")]
+        [WizardSummaryItem(DescriptionResourceId = "WebApplicationName", CategoryResourceId = "SiteSettings")]
         public string ApplicationName 
         {
             get { return _wizard.ReplaceSeedName(_applicationName.Value, 80); }

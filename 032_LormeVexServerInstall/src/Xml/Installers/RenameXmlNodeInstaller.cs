@@ -77,9 +77,8 @@ namespace LormeVexServer.Install.Xml.Installers
         {
             XmlDocument doc = sourceNode.OwnerDocument;
 
-            // CreateElement with no namespace URI leaves the new element outside any namespace,
-            // whatever the old one had.
-            XmlElement newNode = doc.CreateElement(_newName);
+            // The new element keeps the namespace of the old one.
+            XmlElement newNode = doc.CreateElement(_newName, sourceNode.NamespaceURI);
 
             // Children and attributes are copied into lists first, since moving them empties the
             // live collections during iteration.
@@ -98,10 +97,8 @@ namespace LormeVexServer.Install.Xml.Installers
                 }
             }
             XmlNode oldNode = sourceNode.ParentNode;
-            oldNode.RemoveChild(sourceNode);
-            // The new element is appended last in the parent, so a renamed element moves to the
-            // end of its siblings.
-            oldNode.AppendChild(newNode);
+            // The new element takes the place of the old one among its siblings.
+            oldNode.ReplaceChild(newNode, sourceNode);
         }
 
     }

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<p class="folder-empty">This folder is empty.</p>

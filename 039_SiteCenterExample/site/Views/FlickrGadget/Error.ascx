@@ -1,0 +1,3 @@
+<%@ Control Language="C#" %>
+<%@ Import Namespace="SiteCenterExample.Models" %>
+<p class="gadget-error">The feed <%: ((FlickrSettings)Model).RSSUrl %> could not be read.</p>

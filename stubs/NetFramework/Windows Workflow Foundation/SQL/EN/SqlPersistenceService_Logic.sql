@@ -1,0 +1,3 @@
+-- Stand-in for SqlPersistenceService_Logic.sql of the .NET Framework 3.0 folder (Windows Workflow Foundation\SQL\EN):
+-- the procedures of the SQL workflow persistence service. Nothing here calls them, so none is made; the file is
+-- here because the install runs it after the schema script.
