@@ -283,13 +283,15 @@ namespace System.Management.Automation
                 return null;
             }
 
-            IEnumerator enumerator = obj as IEnumerator;
-            if (enumerator != null)
+            // A C# iterator is both; as an IEnumerable it starts from the beginning.
+            IEnumerable enumerable = obj as IEnumerable;
+            if (enumerable != null)
             {
-                return new EnumeratorAdapter(enumerator);
+                return enumerable;
             }
 
-            return obj as IEnumerable;
+            IEnumerator enumerator = obj as IEnumerator;
+            return enumerator != null ? new EnumeratorAdapter(enumerator) : null;
         }
 
         /// <summary>Lets an IEnumerator (such as $hashtable.GetEnumerator()) be enumerated once.</summary>
