@@ -10,7 +10,9 @@ namespace LormeVexServer.Install
         Warning,
         Error,
         Debug,
-        Verbose
+        Verbose,
+        Info,
+        GeneralCommand
     }
 }
 

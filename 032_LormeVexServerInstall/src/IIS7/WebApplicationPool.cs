@@ -76,7 +76,13 @@ namespace LormeVexServer.Install.IIS7
             // Name is copied once at construction, so later renames of the underlying pool are not
             // reflected.
             Name = appPool.Name;
+            RuntimeVersion = appPool.ManagedRuntimeVersion;
         }
+
+        /// <summary>
+        /// Gets the .NET runtime version of the pool, for example "v2.0", as it was at construction.
+        /// </summary>
+        public string RuntimeVersion { get; private set; }
 
         public ApplicationPool IISEntity
         {

@@ -71,6 +71,8 @@ namespace LormeVexServer.Install.UI
 					break;
 
 				case ProgressType.Verbose:
+				case ProgressType.Info:
+				case ProgressType.GeneralCommand:
 					WriteVerbose(e.Message);
 					break;
 			}

@@ -12,6 +12,10 @@ namespace LormeVexServer.Install.UI
         /// Has the same value as High, so the two compare equal.
         /// </summary>
         [Obsolete("Use High instead")]
-        Important = Importance.High
+        Important = Importance.High,
+        /// <summary>
+        /// Has the same value as High, so a warning is shown in red on the summary page.
+        /// </summary>
+        Warning = Importance.High
     }
 }

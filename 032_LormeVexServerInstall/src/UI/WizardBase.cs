@@ -21,7 +21,15 @@ namespace LormeVexServer.Install.UI
             Uninstall,
             Upgrade,
             /// <summary>An action type that names none of the wizard types.</summary>
-            Unknown
+            Unknown,
+            NewInstallationSite,
+            AddModuleOnSite,
+            UpgradeModuleOnSite,
+            LormeVexServer,
+            InstallNewProduct,
+            UpgradeProduct,
+            NewDatabaseOptions,
+            NiceToHave
         };
 
         protected string _title;
@@ -142,14 +150,16 @@ namespace LormeVexServer.Install.UI
         /// Adds an entry only when OriginalValue is non-empty. SetUniqueName writes the chosen name
         /// into Value and leaves OriginalValue untouched.
         /// </summary>
-        protected internal void AppendUniqueNameEntry(List<UniqueNameEntry> entries, VersionedReferenceTypeValue<string> versionedValue, int maxStringLength, IsUniqueNameDelegate uniqueNameHandler, bool trimWhiteSpace)
+        /// <param name="addToSeedNameList">True for a name that must hold no white space (database,
+        /// login and user names): the seeded name is entered with its white space removed.</param>
+        protected internal void AppendUniqueNameEntry(List<UniqueNameEntry> entries, VersionedReferenceTypeValue<string> versionedValue, int maxStringLength, IsUniqueNameDelegate uniqueNameHandler, bool addToSeedNameList)
             {
                 if (!String.IsNullOrEmpty(versionedValue.OriginalValue))
                 {
                     string replacedName = ReplaceSeedName(versionedValue.OriginalValue, maxStringLength);
                     entries.Add(new UniqueNameEntry
                     {
-                        InputName = trimWhiteSpace ? replacedName.TrimAll() : replacedName,
+                        InputName = addToSeedNameList ? replacedName.TrimAll() : replacedName,
                         IsUnique = uniqueNameHandler,
                         SetUniqueName = delegate(string name) { versionedValue.Value = name; }
                     });

@@ -113,12 +113,17 @@ namespace LormeVexServer.Install.UI
                     switch (_wizard.TypeOfWizard)
                     {
                         case WizardBase.WizardType.Install:
+                        case WizardBase.WizardType.NewInstallationSite:
+                        case WizardBase.WizardType.AddModuleOnSite:
+                        case WizardBase.WizardType.InstallNewProduct:
                             _steps[_steps.Count - 1].Button2Text = Resources.WizardInstallButton;
                             break;
                         case WizardBase.WizardType.Uninstall:
                             _steps[_steps.Count - 1].Button2Text = Resources.WizardUninstallButton;
                             break;
                         case WizardBase.WizardType.Upgrade:
+                        case WizardBase.WizardType.UpgradeModuleOnSite:
+                        case WizardBase.WizardType.UpgradeProduct:
                             _steps[_steps.Count - 1].Button2Text = Resources.WizardUpgradeButton;         
                             break;
                     }

@@ -360,6 +360,35 @@ namespace LormeVexServer.Install.WebServer
         }
 
         /// <summary>
+        /// Gets the full path of the application's data folder (App_Data), or null when the
+        /// application has none.
+        /// </summary>
+        public string AppDataPath
+        {
+            get
+            {
+                string appDataPath = Path.Combine(PhysicalPath, "App_Data");
+                return Directory.Exists(appDataPath) ? appDataPath : null;
+            }
+        }
+
+        /// <summary>
+        /// Returns a path read from the application's configuration as a full path. Environment
+        /// variables are expanded; a path that is not rooted, or starts with "~" (the application
+        /// root), is taken relative to PhysicalPath. A rooted path is returned as it is.
+        /// </summary>
+        /// <param name="path">The path, for example "~/App_Data/Index" or "%ProgramData%\Index".</param>
+        public string RebasePhysicalPath(string path)
+        {
+            string expandedPath = Environment.ExpandEnvironmentVariables(path);
+            if (expandedPath.StartsWith("~"))
+            {
+                expandedPath = expandedPath.TrimStart('~', '/', '\\');
+            }
+            return Path.Combine(PhysicalPath, expandedPath);
+        }
+
+        /// <summary>
         /// Gets the URL for the current site
         /// </summary>
         public Uri SiteUrl

@@ -21,6 +21,7 @@ namespace LormeVexServer.Install.UI.Controls
 		private WriteProtectedControlContainer _pathContainer;
 		private string originalTitle;
 		private CreateWebSiteControl _siteControl;
+		private Lazy<string> _sitePath;
 		#endregion
 
 		#region Constructor (to set up initial values)
@@ -40,6 +41,17 @@ namespace LormeVexServer.Install.UI.Controls
 	
 			// Setup event handling
 			wizard.ValidatingStep += new EventHandler<StepValidationEventArgs>(Wizard_ValidatingStep);
+		}
+
+		/// <summary>
+		/// Creates a folder path control.
+		/// </summary>
+		/// <param name="wizard">The wizard that the control should be displayed on.</param>
+		/// <param name="sitePath">The path of the target web site, read when the page is validated.</param>
+		public FolderPathControl(WizardBase wizard, Lazy<string> sitePath)
+			: this(wizard, (CreateWebSiteControl)null)
+		{
+			_sitePath = sitePath;
 		}
 		#endregion
 
@@ -71,6 +83,12 @@ namespace LormeVexServer.Install.UI.Controls
 				FolderGroupBox.Text = string.Format(originalTitle, value);
 			}
 		}
+
+		/// <summary>
+		/// Gets or sets whether a folder that already holds files or folders is accepted without
+		/// asking the user.
+		/// </summary>
+		public bool AllowNonEmptyDirectory { get; set; }
 		#endregion
 
 		#region Class event handling
@@ -105,14 +123,15 @@ namespace LormeVexServer.Install.UI.Controls
 					bool doTest = true;
 					DirectoryInfo dirInfo = new DirectoryInfo(PathTextBox.Text);
 
-					if (_siteControl != null)
+					string sitePath = _siteControl != null ? _siteControl.SitePath : (_sitePath != null ? _sitePath.Value : null);
+					if (sitePath != null)
 					{
-						DirectoryInfo siteDirInfo = new DirectoryInfo(_siteControl.SitePath);
+						DirectoryInfo siteDirInfo = new DirectoryInfo(sitePath);
 						DirectoryInfo vppDirInfo = new DirectoryInfo(PathTextBox.Text);
 						// The folder is rejected if it equals the site folder (ignoring case),
 						// lies inside it, or its text starts with the site path text
 						// (case-sensitive).
-						if (string.Compare(siteDirInfo.FullName, vppDirInfo.FullName, true) == 0 || siteDirInfo.Contains(vppDirInfo) || PathTextBox.Text.StartsWith(_siteControl.SitePath))
+						if (string.Compare(siteDirInfo.FullName, vppDirInfo.FullName, true) == 0 || siteDirInfo.Contains(vppDirInfo) || PathTextBox.Text.StartsWith(sitePath))
 						{
 							ErrorProvider.SetError(PathTextBox, string.Format(Resources.PathUnderSitePathFormat, siteDirInfo.Name));
 							e.Error = true;
@@ -126,7 +145,7 @@ namespace LormeVexServer.Install.UI.Controls
 						doTest = false;
 					}
 
-					if (doTest)
+					if (doTest && !AllowNonEmptyDirectory)
 					{
 						if (dirInfo.Exists)
 						{

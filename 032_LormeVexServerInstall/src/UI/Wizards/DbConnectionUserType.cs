@@ -13,6 +13,10 @@ namespace LormeVexServer.Install.UI.Wizards
         /// one used at run time.
         /// </summary>
         Installer,
-        LormeVexServer
+        LormeVexServer,
+        /// <summary>
+        /// Has the same value as Installer, so the two compare equal.
+        /// </summary>
+        InstallerUser = Installer
     }
 }

@@ -312,6 +312,14 @@ namespace LormeVexServer.Install.UI.Wizards
 
         #endregion
 
+        /// <summary>
+        /// The page is inserted first.
+        /// </summary>
+        public SqlServerWizardHelper(WizardBase wizard)
+            : this(wizard, 0)
+        {
+        }
+
         public SqlServerWizardHelper(WizardBase wizard, int pageIndex)
             : base(wizard)
         {

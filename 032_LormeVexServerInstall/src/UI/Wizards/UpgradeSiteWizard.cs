@@ -33,6 +33,7 @@ namespace LormeVexServer.Install.UI.Wizards
             SetWindowTitle(string.Format(Resources.WizardFrameFormTitleFormat, Resources.ApplicationName, GetType().Assembly.GetName().Version));
             // Fixed window height in pixels.
             Height = 700;
+            Site = new WebSiteWizardHelper(this);
         }
 
         /// <summary>
@@ -54,6 +55,21 @@ namespace LormeVexServer.Install.UI.Wizards
             InstallerUseWindowsAuthentication = DbControl.InstallerUseWindowsAuthentication;
             InstallerDatabaseLoginName = DbControl.InstallerLoginName;
             InstallerDatabaseLoginPassword = DbControl.InstallerLoginPassword;
+            InitializeWebSiteHelper();
+        }
+
+        /// <summary>
+        /// Copies the selected application's site name, application name, path, application pool
+        /// and bindings into Site. Other Site values, such as ExternalFilesPath, are left as they are.
+        /// </summary>
+        protected void InitializeWebSiteHelper()
+        {
+            WebApplication app = SelectedApplication;
+            Site.SiteName = app.SiteName;
+            Site.ApplicationName = app.ApplicationName;
+            Site.SitePath = app.PhysicalPath;
+            Site.AppPoolName = app.AppPoolName;
+            Site.SiteBindingsCollection = app.Bindings;
         }
 
         /// <summary>
@@ -86,6 +102,11 @@ namespace LormeVexServer.Install.UI.Wizards
 
         protected SelectSiteControl SelectSiteControl { get; set; }
         protected SqlServerControl DbControl { get; set; }
+
+        /// <summary>
+        /// The web site settings of the selected application, filled by InitializeWebSiteHelper.
+        /// </summary>
+        public WebSiteWizardHelper Site { get; protected set; }
 
         /// <summary>
         /// Summary values come from the selected site's connection string and are empty before a
