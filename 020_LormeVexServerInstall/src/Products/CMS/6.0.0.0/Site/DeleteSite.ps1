@@ -1,6 +1,6 @@
 # Shows the delete site wizard, then removes what the user chose there: the web application, its
 # application pool when no other application uses it, the site's folder and its page files folder,
-# and the related sites.
+# the related sites, and the site's database and its login.
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0
 
 $wizard = New-Object LormeVexServer.Install.UI.Wizards.DeleteSiteWizard
@@ -10,6 +10,7 @@ $app = $wizard.SelectedWebApplication
 $tryRemoveAppPool = $wizard.DeleteApplicationPoolIfEmpty
 # Read from the site's web.config before its folder goes.
 $pageFilesPath = $app.GetVppPhysicalPath("Page Files")
+$database = New-Object LormeVexServer.Install.SqlServer.SqlServerConnectionFactory $app.SiteDbConnectionString
 
 Set-LormeVexProgressStatus -Status "Removing the web application"
 Remove-LormeVexWebApp -SiteName $app.SiteName -ApplicationName $app.ApplicationName -TryRemoveAppPool:$tryRemoveAppPool
@@ -29,5 +30,17 @@ if ($wizard.DeleteExternalFiles -and $pageFilesPath)
     $force = $wizard.ForceDeleteReadOnlyExternalFiles
     Set-LormeVexProgressStatus -Status "Removing the page files folder"
     Remove-LormeVexDirectory -DirectoryPath $pageFilesPath -ForceDelete:$force
+}
+# The login and the database are dropped by commands of their own, each committed by itself.
+if ($wizard.DeleteDatabase)
+{
+    $loginName = ""
+    if (-not $wizard.UseWindowsAuthentication) { $loginName = $wizard.DatabaseLoginName }
+    Set-LormeVexProgressStatus -Status "Removing the database"
+    if ($wizard.DeleteDatabaseLogin -and $database.SQLServerLoginName)
+    {
+        Remove-LormeVexSqlSvrUser -SqlServerName $database.ServerName -SqlServerPort $database.ServerPort -DatabaseName $database.DatabaseName -LoginName $loginName -LoginPassword $wizard.DatabasePassword -UserName $database.SQLServerLoginName -RemoveLogin -IgnoreMissingDatabaseUser
+    }
+    Remove-LormeVexSqlSvrDB -SqlServerName $database.ServerName -SqlServerPort $database.ServerPort -DatabaseName $database.DatabaseName -LoginName $loginName -LoginPassword $wizard.DatabasePassword
 }
 Write-Host "Site $($app.SiteName) deleted"
