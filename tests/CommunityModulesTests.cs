@@ -103,7 +103,7 @@ namespace LormeVexServer.Tests
                 Assert.True(security.GetUser(user.ID).Removed);
                 security.RemoveGroup(juniors);
                 Assert.Null(security.GetGroupByName(juniors.Name));
-                Assert.Equal(0, security.GetChildGroups(editors).Count);
+                Assert.Empty(security.GetChildGroups(editors));
             });
         }
 
@@ -151,7 +151,7 @@ namespace LormeVexServer.Tests
                 child = security.AddGroup(child);
                 parent.ParentGroups.Add(child);
                 Assert.Contains("infinite iteration", Assert.Throws<FrameworkException>(() => security.UpdateGroup(parent)).Message);
-                Assert.Equal(0, security.GetParentGroups(parent).Count);
+                Assert.Empty(security.GetParentGroups(parent));
             });
         }
 

@@ -137,11 +137,11 @@ namespace LormeVexServer.Common.Attributes.DataTypes
 
 namespace LormeVexServer.Common.Queries
 {
-    public abstract class CriterionBase
+    public abstract partial class CriterionBase
     {
     }
 
-    public class StringCriterion : CriterionBase
+    public partial class StringCriterion : CriterionBase
     {
         private string m_value;
 

@@ -161,7 +161,7 @@ namespace LormeVexServer.Common.Cache
     /// A typed list of entities that can be cached and cloned.
     /// </summary>
     [Serializable]
-    public abstract class CacheableCollectionBase<TItem, TCollection> : CollectionBase, ICloneable
+    public abstract partial class CacheableCollectionBase<TItem, TCollection> : CollectionBase, ICloneable
         where TCollection : CacheableCollectionBase<TItem, TCollection>, new()
     {
         private bool m_readOnly;

@@ -9,7 +9,7 @@ using System.Net;
 
 namespace LormeVexServer.Common.Configuration
 {
-    public class LormeVexServerCommonSection : ConfigurationSection
+    public partial class LormeVexServerCommonSection : ConfigurationSection
     {
         public const string SectionName = "lormeVexServerCommon";
 

@@ -118,7 +118,7 @@ namespace LormeVexServer.Common
 
     public delegate void LormeVexServerCommonEventHandler(string sender, LormeVexServerCommonEventArgs e);
 
-    public class LormeVexServerCommonEventArgs : EventArgs
+    public partial class LormeVexServerCommonEventArgs : EventArgs
     {
         private readonly object m_object;
 
@@ -224,7 +224,10 @@ namespace LormeVexServer.Common.Sorting
     public enum SortingDirection
     {
         Ascending,
-        Descending
+        Descending,
+        // The older names of the two directions (the Mail sample source uses them).
+        Forward = Ascending,
+        Reverse = Descending
     }
 }
 

@@ -20,7 +20,7 @@ using LormeVexServer.Common.Exceptions;
 
 namespace LormeVexServer.Common.Security
 {
-    public interface IUser : IFrameworkEntity
+    public partial interface IUser : IFrameworkEntity
     {
         string UserName { get; set; }
         string GivenName { get; set; }
@@ -51,7 +51,7 @@ namespace LormeVexServer.Common.Security
     }
 
     [Serializable]
-    public class UserCollection : CacheableCollectionBase<IUser, UserCollection>
+    public partial class UserCollection : CacheableCollectionBase<IUser, UserCollection>
     {
         public UserCollection()
         {
@@ -74,7 +74,7 @@ namespace LormeVexServer.Common.Security
         }
     }
 
-    public interface ISecurityHandler
+    public partial interface ISecurityHandler
     {
         string DisplayName { get; }
         string UniqueName { get; }
@@ -145,7 +145,7 @@ namespace LormeVexServer.Common.Security
     }
 
     [Serializable]
-    public abstract class SecurityHandler : ISecurityHandler
+    public abstract partial class SecurityHandler : ISecurityHandler
     {
         public const int SystemSettingsSection = 1;
 
@@ -361,7 +361,7 @@ namespace LormeVexServer.Common.Security
     }
 
     [Serializable]
-    public class User : FrameworkEntityBase, IUser
+    public partial class User : FrameworkEntityBase, IUser
     {
         public const string CacheModule = "LormeVexServer.Common.Security";
 

@@ -8,7 +8,7 @@ using LormeVexServer.Common.Configuration;
 
 namespace LormeVexServer.Community.Configuration
 {
-    public class LormeVexServerCommunitySection : ConfigurationSection
+    public partial class LormeVexServerCommunitySection : ConfigurationSection
     {
         public const string SectionName = "lormeVexServerCommunity";
 

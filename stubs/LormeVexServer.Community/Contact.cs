@@ -23,12 +23,16 @@ namespace LormeVexServer.Community.Contact
     public enum Perspective
     {
         Mine = 0,
-        Theirs = 1
+        Theirs = 1,
+        // The later name of Mine (the RelatePlus templates use it).
+        FromInitiator = Mine
     }
 
     public enum ContactRelationSortField
     {
-        ContactUserName
+        ContactUserName,
+        AliasFriend,
+        DateCreated
     }
 
     public class ContactRelationSortOrder
@@ -68,7 +72,7 @@ namespace LormeVexServer.Community.Contact
         }
     }
 
-    public class ContactRelation
+    public partial class ContactRelation
     {
         private int m_id;
         private readonly ContactContainer m_container;
@@ -114,7 +118,7 @@ namespace LormeVexServer.Community.Contact
         }
     }
 
-    public class ContactRelationCollection : CollectionBase
+    public partial class ContactRelationCollection : CollectionBase
     {
         public void Add(ContactRelation relation)
         {
@@ -149,7 +153,7 @@ namespace LormeVexServer.Community.Contact
         }
     }
 
-    public static class ContactHandler
+    public partial class ContactHandler
     {
         private const string SENDER = "Contact";
 

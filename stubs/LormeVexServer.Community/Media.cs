@@ -16,7 +16,7 @@ using LormeVexServer.Common.Security;
 
 namespace LormeVexServer.Community.ImageGallery
 {
-    public class ImageGallery
+    public partial class ImageGallery
     {
         private int m_id;
         private readonly string m_name;
@@ -47,7 +47,7 @@ namespace LormeVexServer.Community.ImageGallery
         }
     }
 
-    public class Image
+    public partial class Image
     {
         private int m_id;
         private string m_name;
@@ -132,7 +132,7 @@ namespace LormeVexServer.Community.ImageGallery
         }
     }
 
-    public static class ImageGalleryHandler
+    public partial class ImageGalleryHandler
     {
         public static ImageGallery AddImageGallery(ImageGallery gallery)
         {
@@ -358,7 +358,7 @@ namespace LormeVexServer.Community.DocumentArchive
 
 namespace LormeVexServer.Community.MyPage
 {
-    public class MyPage
+    public partial class MyPage
     {
         private readonly int m_id;
         private readonly int m_userId;
@@ -429,7 +429,7 @@ namespace LormeVexServer.Community.MyPage
         }
     }
 
-    public static class MyPageHandler
+    public partial class MyPageHandler
     {
         /// <summary>
         /// The user's page, made with its own image gallery and document archive when it has none.

@@ -1,0 +1,464 @@
+// Stand-in for the Community framework (LormeVexServer.Community): the blog and forum modules as the
+// RelatePlus templates (019) call them. Blogs (a MyPage's blog, a club's wall) with their entries and
+// the comments on entries; the entry query (by blog, blog type, status and header); forums with their
+// rooms, the topics of rooms and the replies to topics. Tables in Templates.sql.
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using LormeVexServer.Common;
+using LormeVexServer.Common.Queries;
+using LormeVexServer.Common.Security;
+using LormeVexServer.Common.Sorting;
+using LormeVexServer.Data.Entity;
+
+namespace LormeVexServer.Community.Blog
+{
+    public enum BlogType
+    {
+        Default,
+        MyBlog,
+        Wall
+    }
+
+    [Serializable]
+    public class Blog : IEntity
+    {
+        internal Blog(object[] row)
+        {
+            ID = (int)row[0];
+            Header = (string)row[1];
+            BlogType = (BlogType)(int)row[2];
+            AuthorUserID = (int)row[3];
+            OwnerType = (string)row[4];
+            OwnerID = row[5] == null ? 0 : (int)row[5];
+            OwnerContext = (string)row[6];
+            Status = (EntityStatus)(int)row[7];
+        }
+
+        public int ID { get; private set; }
+        public string Header { get; private set; }
+        public BlogType BlogType { get; private set; }
+        public EntityStatus Status { get; private set; }
+        internal int AuthorUserID { get; private set; }
+        internal string OwnerType { get; private set; }
+        internal int OwnerID { get; private set; }
+        internal string OwnerContext { get; private set; }
+
+        public IAuthor Author
+        {
+            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
+        }
+
+        public EntityOwner OwnedBy
+        {
+            get { return EntityOwner.Read(OwnerType, OwnerID, OwnerContext); }
+        }
+    }
+
+    [Serializable]
+    public class Entry : IEntity
+    {
+        internal Entry(object[] row)
+        {
+            ID = (int)row[0];
+            BlogID = (int)row[1];
+            Header = (string)row[2];
+            Body = (string)row[3];
+            AuthorUserID = (int)row[4];
+            Status = (EntityStatus)(int)row[5];
+            Created = (DateTime)row[6];
+        }
+
+        public int ID { get; private set; }
+        internal int BlogID { get; private set; }
+        public string Header { get; private set; }
+        public string Body { get; private set; }
+        internal int AuthorUserID { get; private set; }
+        public EntityStatus Status { get; private set; }
+        public DateTime Created { get; private set; }
+
+        public Blog Blog
+        {
+            get { return BlogHandler.Instance.GetBlog(BlogID); }
+        }
+
+        public IAuthor Author
+        {
+            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
+        }
+    }
+
+    [Serializable]
+    public class EntryCollection : List<Entry>
+    {
+    }
+
+    [Serializable]
+    public class EntryComment : IEntity
+    {
+        internal EntryComment(object[] row)
+        {
+            ID = (int)row[0];
+            EntryID = (int)row[1];
+            Header = (string)row[2];
+            Body = (string)row[3];
+            AuthorUserID = (int)row[4];
+            Created = (DateTime)row[5];
+        }
+
+        public int ID { get; private set; }
+        internal int EntryID { get; private set; }
+        public string Header { get; private set; }
+        public string Body { get; private set; }
+        internal int AuthorUserID { get; private set; }
+        public DateTime Created { get; private set; }
+
+        public Entry Entry
+        {
+            get { return BlogHandler.Instance.GetEntry(EntryID); }
+        }
+
+        public IAuthor Author
+        {
+            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
+        }
+    }
+
+    public class BlogHandler
+    {
+        private const string BlogColumns = "SELECT intID, strHeader, intBlogType, intAuthorUserID, strOwnerType, intOwnerID, strOwnerContext, intStatus FROM tblLormeVexServerCommunityBlog ";
+        internal const string EntryColumns = "SELECT intID, intBlogID, strHeader, strBody, intAuthorUserID, intStatus, datCreated FROM tblLormeVexServerCommunityBlogEntry ";
+        private static readonly BlogHandler m_instance = new BlogHandler();
+
+        public static BlogHandler Instance
+        {
+            get { return m_instance; }
+        }
+
+        public Blog GetBlog(int id)
+        {
+            return CommunityData.Query(BlogColumns + "WHERE intID = @p0", id).Select(r => new Blog(r)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The blog the entity owns in the context, made (by the author) when it has none yet.
+        /// </summary>
+        internal Blog GetOwnedBlog(object owner, int ownerId, string context, BlogType blogType, IUser author)
+        {
+            string ownerType = owner.GetType().FullName;
+            Blog blog = CommunityData.Query(BlogColumns + "WHERE strOwnerType = @p0 AND intOwnerID = @p1 AND strOwnerContext = @p2", ownerType, ownerId, context)
+                .Select(r => new Blog(r)).FirstOrDefault();
+            if (blog == null)
+            {
+                int id = Convert.ToInt32(CommunityData.Scalar(
+                    "INSERT INTO tblLormeVexServerCommunityBlog (strHeader, intBlogType, intAuthorUserID, strOwnerType, intOwnerID, strOwnerContext, intStatus) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) RETURNING intID",
+                    author == null ? context : author.Alias, blogType, author == null ? 0 : author.ID, ownerType, ownerId, context, EntityStatus.Active));
+                blog = GetBlog(id);
+            }
+            return blog;
+        }
+
+        public Entry GetEntry(int id)
+        {
+            return CommunityData.Query(EntryColumns + "WHERE intID = @p0", id).Select(r => new Entry(r)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// One page (from 1) of the blog's active entries, the newest first, and the number of all.
+        /// </summary>
+        public EntryCollection GetEntries(Blog blog, int page, int pageSize, out int totalItems)
+        {
+            List<Entry> all = CommunityData.Query(EntryColumns + "WHERE intBlogID = @p0 AND intStatus = @p1 ORDER BY datCreated DESC, intID DESC", blog.ID, EntityStatus.Active)
+                .Select(r => new Entry(r)).ToList();
+            totalItems = all.Count;
+            EntryCollection entries = new EntryCollection();
+            entries.AddRange(all.Skip(Math.Max(0, (page - 1) * pageSize)).Take(pageSize));
+            return entries;
+        }
+
+        public Entry AddEntry(Blog blog, string header, string body, IUser author)
+        {
+            int id = Convert.ToInt32(CommunityData.Scalar(
+                "INSERT INTO tblLormeVexServerCommunityBlogEntry (intBlogID, strHeader, strBody, intAuthorUserID, intStatus) VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING intID",
+                blog.ID, header, body, author == null ? 0 : author.ID, EntityStatus.Active));
+            Entry entry = GetEntry(id);
+            Search.SearchHandler.UpdateIndex(entry);
+            return entry;
+        }
+
+        /// <summary>
+        /// Marks the entry removed; it is no longer listed.
+        /// </summary>
+        public void RemoveEntry(Entry entry)
+        {
+            CommunityData.Execute("UPDATE tblLormeVexServerCommunityBlogEntry SET intStatus = @p1 WHERE intID = @p0", entry.ID, EntityStatus.Removed);
+        }
+
+        public EntryComment GetEntryComment(int id)
+        {
+            return CommunityData.Query("SELECT intID, intEntryID, strHeader, strBody, intAuthorUserID, datCreated FROM tblLormeVexServerCommunityBlogEntryComment WHERE intID = @p0", id)
+                .Select(r => new EntryComment(r)).FirstOrDefault();
+        }
+    }
+}
+
+namespace LormeVexServer.Community.Blog.Queries
+{
+    [Serializable]
+    public class BlogTypeCriterion : CriterionBase
+    {
+        public BlogType? Value { get; set; }
+    }
+
+    [Serializable]
+    public class BlogCriterion : CriterionBase
+    {
+        public BlogTypeCriterion BlogType { get; set; }
+        public IntegerCriterion ID { get; set; }
+        public EntityStatusCriterion Status { get; set; }
+    }
+
+    /// <summary>
+    /// Blog entries by their blog (type, ID, status) and header; the newest first.
+    /// </summary>
+    [Serializable]
+    public class EntryQuery : QueryBase
+    {
+        public BlogCriterion Blog { get; set; }
+        public StringCriterion Header { get; set; }
+
+        public override IList GetResult()
+        {
+            List<Entry> entries = CommunityData.Query(BlogHandler.EntryColumns + "ORDER BY datCreated DESC, intID DESC").Select(r => new Entry(r)).ToList();
+            return entries.Where(e => Header == null || Header.IsMatch(e.Header)).Where(e => Blog == null || Matches(e.Blog)).ToList();
+        }
+
+        private bool Matches(Blog blog)
+        {
+            if (blog == null)
+                return false;
+            if (Blog.BlogType != null && Blog.BlogType.Value.HasValue && blog.BlogType != Blog.BlogType.Value.Value)
+                return false;
+            if (Blog.ID != null && Blog.ID.Value.HasValue && blog.ID != Blog.ID.Value.Value)
+                return false;
+            return Blog.Status == null || !Blog.Status.Value.HasValue || blog.Status == Blog.Status.Value.Value;
+        }
+    }
+}
+
+namespace LormeVexServer.Community.Forum
+{
+    public enum TopicSortField
+    {
+        CreationDate
+    }
+
+    [Serializable]
+    public class TopicSortOrder : SortOrder
+    {
+        public TopicSortOrder(TopicSortField field, SortingDirection direction) : base(direction)
+        {
+            Field = field;
+        }
+
+        public TopicSortField Field { get; private set; }
+    }
+
+    [Serializable]
+    public class Forum : IEntity
+    {
+        internal Forum(object[] row)
+        {
+            ID = (int)row[0];
+            Header = (string)row[1];
+            OwnerType = (string)row[2];
+            OwnerID = row[3] == null ? 0 : (int)row[3];
+        }
+
+        public int ID { get; private set; }
+        public string Header { get; private set; }
+        internal string OwnerType { get; private set; }
+        internal int OwnerID { get; private set; }
+
+        /// <summary>
+        /// The owner of the forum (a club's forum), or an owner without entity.
+        /// </summary>
+        public EntityOwner OwnedBy
+        {
+            get { return EntityOwner.Read(OwnerType, OwnerID, null); }
+        }
+
+        public RoomCollection Rooms
+        {
+            get { return ForumHandler.Instance.GetRooms(this); }
+        }
+    }
+
+    [Serializable]
+    public class RoomBase : IEntity
+    {
+        internal RoomBase(object[] row)
+        {
+            ID = (int)row[0];
+            ForumID = (int)row[1];
+            Header = (string)row[2];
+            Description = (string)row[3];
+        }
+
+        public int ID { get; private set; }
+        internal int ForumID { get; private set; }
+        public string Header { get; private set; }
+        public string Description { get; private set; }
+
+        public Forum Forum
+        {
+            get { return ForumHandler.Instance.GetForum(ForumID); }
+        }
+    }
+
+    [Serializable]
+    public class RoomCollection : List<RoomBase>
+    {
+    }
+
+    [Serializable]
+    public class Reply : IEntity
+    {
+        internal Reply(object[] row)
+        {
+            ID = (int)row[0];
+            AuthorUserID = (int)row[1];
+            Created = (DateTime)row[2];
+            Modified = (DateTime)row[3];
+        }
+
+        public int ID { get; private set; }
+        internal int AuthorUserID { get; private set; }
+        public DateTime Created { get; private set; }
+        public DateTime Modified { get; private set; }
+
+        public bool Changed
+        {
+            get { return Modified > Created; }
+        }
+
+        public IAuthor Author
+        {
+            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
+        }
+    }
+
+    [Serializable]
+    public class Topic : IEntity
+    {
+        internal Topic(object[] row)
+        {
+            ID = (int)row[0];
+            RoomID = (int)row[1];
+            Header = (string)row[2];
+            Body = (string)row[3];
+            AuthorUserID = (int)row[4];
+            Status = (EntityStatus)(int)row[5];
+            Created = (DateTime)row[6];
+        }
+
+        public int ID { get; private set; }
+        internal int RoomID { get; private set; }
+        public string Header { get; private set; }
+        public string Body { get; private set; }
+        internal int AuthorUserID { get; private set; }
+        public EntityStatus Status { get; private set; }
+        public DateTime Created { get; private set; }
+
+        public RoomBase Room
+        {
+            get { return ForumHandler.Instance.GetRoom(RoomID); }
+        }
+
+        public IAuthor Author
+        {
+            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
+        }
+
+        /// <summary>
+        /// The latest reply, or null when the topic has none.
+        /// </summary>
+        public Reply LastReply
+        {
+            get
+            {
+                return CommunityData.Query("SELECT intID, intAuthorUserID, datCreated, datModified FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0 ORDER BY datCreated DESC, intID DESC LIMIT 1", ID)
+                    .Select(r => new Reply(r)).FirstOrDefault();
+            }
+        }
+
+        public int NumReplies
+        {
+            get { return Convert.ToInt32(CommunityData.Scalar("SELECT count(*) FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0", ID)); }
+        }
+    }
+
+    [Serializable]
+    public class MessageCollection : List<Topic>
+    {
+    }
+
+    public class ForumHandler
+    {
+        private const string TopicColumns = "SELECT intID, intRoomID, strHeader, strBody, intAuthorUserID, intStatus, datCreated FROM tblLormeVexServerCommunityForumTopic ";
+        private static readonly ForumHandler m_instance = new ForumHandler();
+
+        public static ForumHandler Instance
+        {
+            get { return m_instance; }
+        }
+
+        public Forum GetForum(int id)
+        {
+            return CommunityData.Query("SELECT intID, strHeader, strOwnerType, intOwnerID FROM tblLormeVexServerCommunityForum WHERE intID = @p0", id).Select(r => new Forum(r)).FirstOrDefault();
+        }
+
+        public RoomBase GetRoom(int id)
+        {
+            return CommunityData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intID = @p0", id).Select(r => new RoomBase(r)).FirstOrDefault();
+        }
+
+        public RoomCollection GetRooms(Forum forum)
+        {
+            RoomCollection rooms = new RoomCollection();
+            rooms.AddRange(CommunityData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intForumID = @p0 ORDER BY intID", forum.ID).Select(r => new RoomBase(r)));
+            return rooms;
+        }
+
+        public Topic GetTopic(int id)
+        {
+            return CommunityData.Query(TopicColumns + "WHERE intID = @p0 AND intStatus <> @p1", id, EntityStatus.Removed).Select(r => new Topic(r)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Marks the topic removed.
+        /// </summary>
+        public void RemoveTopic(Topic topic)
+        {
+            CommunityData.Execute("UPDATE tblLormeVexServerCommunityForumTopic SET intStatus = @p1 WHERE intID = @p0", topic.ID, EntityStatus.Removed);
+        }
+
+        /// <summary>
+        /// One page (from 1) of the topics of the rooms with the status, by creation date, and the
+        /// number of all of them.
+        /// </summary>
+        public MessageCollection GetTopics(RoomCollection rooms, EntityStatus status, int page, int pageSize, out int totalItems, params TopicSortOrder[] sortOrder)
+        {
+            int[] roomIds = rooms.Select(r => r.ID).ToArray();
+            bool ascending = sortOrder != null && sortOrder.Length > 0 && sortOrder[0].Direction == SortingDirection.Ascending;
+            List<Topic> all = CommunityData.Query(TopicColumns + "WHERE intRoomID = ANY(@p0) AND intStatus = @p1 ORDER BY datCreated " + (ascending ? "ASC" : "DESC") + ", intID", roomIds, status)
+                .Select(r => new Topic(r)).ToList();
+            totalItems = all.Count;
+            MessageCollection topics = new MessageCollection();
+            topics.AddRange(all.Skip(Math.Max(0, (page - 1) * pageSize)).Take(pageSize));
+            return topics;
+        }
+    }
+}
