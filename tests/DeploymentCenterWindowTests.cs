@@ -12,11 +12,9 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
-using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Configuration;
 using LormeVexServer.Install.MetaData;
 using LormeVexServer.Install.ProductDiscovery;
-using LormeVexServer.Install.UI;
 using Microsoft.Win32;
 using Xunit;
 
@@ -94,9 +92,11 @@ namespace LormeVexServer.Tests
                 X.Key(null, "Return");
 
                 Until(() => File.Exists(Path.Combine(sitePath, "web.config")));
+                // Close turns on once the run has finished; closing the window is what tells the
+                // main window, which then offers to refresh.
                 Until(() =>
                 {
-                    X.Click("^Close$");
+                    X.TryClick("^Close$");
                     return window.Driver.RefreshShown();
                 });
             }
@@ -125,9 +125,11 @@ namespace LormeVexServer.Tests
                 XmlDocument webConfig = new XmlDocument();
                 webConfig.Load(Path.Combine(site, "web.config"));
                 Assert.Equal("Shop", webConfig.SelectSingleNode("/configuration/appSettings/add[@key='statisticsModule']/@value").Value);
+                // Close turns on once the run has finished; closing the window is what tells the
+                // main window, which then offers to refresh.
                 Until(() =>
                 {
-                    X.Click("^Close$");
+                    X.TryClick("^Close$");
                     return window.Driver.RefreshShown();
                 });
             }
@@ -155,7 +157,7 @@ namespace LormeVexServer.Tests
             string script = Path.Combine(folder, "Ask.ps1");
             File.WriteAllText(script, AskScript);
 
-            using (Process process = Start(script, "-output", output))
+            int exitCode = RunAnswering(() =>
             {
                 X.Key(X.Find("^User name:$"), "Tab");
                 X.Type("admin");
@@ -166,36 +168,34 @@ namespace LormeVexServer.Tests
                 X.Key(X.Find("^port:$"), "Tab");
                 X.Type("home");
                 X.Key(null, "Tab");
+                X.Type("8o8o");
+                X.Key(null, "Return");
+                // The typed field refuses the value and the prompt stays; back from OK to mend it.
+                X.Key(null, "shift+Tab shift+Tab End BackSpace BackSpace BackSpace BackSpace");
                 X.Type("8080");
                 X.Key(null, "Tab");
                 X.Key(null, "space");
                 X.Key(null, "Return");
 
-                X.Click("^No$");
+                X.Click("^&No$");
                 X.Click("^OK$");
+            }, script, "-output", output);
 
-                Assert.True(process.WaitForExit(60000));
-                Assert.Equal(0, process.ExitCode);
-            }
-            Assert.Equal("home|8080|True|admin|secret|1", File.ReadAllText(output).Trim());
+            Assert.Equal(0, exitCode);
+            Assert.Equal("home|8080|True|admin|secret|1", File.ReadAllText(output));
         }
 
         [Fact]
-        public void CancelledChoiceEndsTheRunAsCancelled()
+        public void CancelOfAValuePromptOrOfAChoiceEndsTheRunAsCancelled()
         {
             string folder = Scratch.NewFolder();
             string output = Path.Combine(folder, "out.txt");
             string script = Path.Combine(folder, "Choose.ps1");
             File.WriteAllText(script, ChoiceScript);
 
-            using (Process process = Start(script, "-output", output))
-            {
-                X.Click("^Cancel$");
-
-                // A failure would keep the progress window open; a cancel closes it and ends the run.
-                Assert.True(process.WaitForExit(60000));
-                Assert.NotEqual(0, process.ExitCode);
-            }
+            // A failure would keep the progress window open; a cancel closes it and ends the run.
+            Assert.NotEqual(0, RunAnswering(() => X.Click("^Cancel$"), script, "-output", output));
+            Assert.NotEqual(0, RunAnswering(() => X.Click("^Cancel$"), script, "-output", output, "-name", "given"));
             Assert.False(File.Exists(output));
         }
 
@@ -248,7 +248,7 @@ namespace LormeVexServer.Tests
 
             Assert.Equal(new[] { "Own", "Stats" }, matrix.GetCompatibleModules("CMS", "1.0.0.0").Select(a => a.DisplayName).OrderBy(n => n));
             Assert.Equal(new[] { "Stats" }, matrix.GetCompatibleModules("CMS", "2.0.0.0").Select(a => a.DisplayName));
-            Assert.Empty(matrix.GetCompatibleModules("CMS", "1.5.0.0").Where(a => a.DisplayName == "Own"));
+            Assert.Empty(matrix.GetCompatibleModules("CMS", "2.1.0.0"));
             Assert.Empty(matrix.GetCompatibleModules("Other", "1.0.0.0"));
         }
 
@@ -271,14 +271,33 @@ namespace LormeVexServer.Tests
             return "<add path=\"" + path + "\" displayName=\"" + displayName + "\" />";
         }
 
-        private static Process Start(params string[] args)
+        /// <summary>
+        /// Runs a script from the command line while the user answers its windows; ends the
+        /// program if a step failed and left it waiting.
+        /// </summary>
+        private static int RunAnswering(System.Action answer, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono",
                 "MelmeRen.exe " + string.Join(" ", args.Select(a => "\"" + a + "\"").ToArray()));
             start.WorkingDirectory = DeploymentCenter.Folder;
             start.UseShellExecute = false;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            return Process.Start(start);
+            using (Process process = Process.Start(start))
+            {
+                try
+                {
+                    answer();
+                    Assert.True(process.WaitForExit(60000));
+                    return process.ExitCode;
+                }
+                finally
+                {
+                    if (!process.HasExited)
+                    {
+                        process.Kill();
+                    }
+                }
+            }
         }
 
         internal static void Until(Func<bool> condition)
@@ -299,7 +318,7 @@ namespace LormeVexServer.Tests
             + "[System.IO.File]::WriteAllText($output, \"$title|$($port + 0)|$cache|$($account.UserName)|$($account.GetNetworkCredential().Password)|$answer\")\n";
 
         private const string ChoiceScript =
-            "param([string]$output)\n"
+            "param([Parameter(Mandatory=$true)][string]$name, [string]$output)\n"
             + "$choices = [System.Management.Automation.Host.ChoiceDescription[]]((New-Object System.Management.Automation.Host.ChoiceDescription \"&Yes\"), (New-Object System.Management.Automation.Host.ChoiceDescription \"&No\"))\n"
             + "$null = $host.UI.PromptForChoice(\"Confirm\", \"Go on?\", $choices, 0)\n"
             + "[System.IO.File]::WriteAllText($output, \"went on\")\n";
@@ -326,257 +345,298 @@ namespace LormeVexServer.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
         }
-    }
 
-    /// <summary>
-    /// The Deployment Center's window started the way the program starts it (its Main, in an
-    /// AppDomain of its own with a copy of the program's config), with the given product roots,
-    /// matrix address and folder, and web server file. Disposing closes it.
-    /// </summary>
-    internal sealed class Window : IDisposable
-    {
-        private readonly AppDomain _domain;
-        private readonly Thread _thread;
-
-        internal Window(string roots, Uri matrixUri = null, string matrixFolder = null, string applicationHost = null)
+        /// <summary>
+        /// The Deployment Center's window started the way the program starts it (its Main, in an
+        /// AppDomain of its own with a copy of the program's config), with the given product roots,
+        /// matrix address and folder, and web server file. Disposing closes it.
+        /// </summary>
+        private sealed class Window : IDisposable
         {
-            string folder = Scratch.NewFolder();
-            string config = File.ReadAllText(Path.Combine(DeploymentCenter.Folder, "MelmeRen.exe.config"));
-            config = Regex.Replace(config, "<roots>.*</roots>", "<roots>" + roots + "</roots>", RegexOptions.Singleline);
-            config = Regex.Replace(config, "compatibilityMatrixUri=\"[^\"]*\"", "compatibilityMatrixUri=\"" + (matrixUri ?? new Uri("http://127.0.0.1:1/none.xml")) + "\"");
-            config = Regex.Replace(config, "key=\"CompatibilityMatrixDirectoryPath\" value=\"[^\"]*\"", "key=\"CompatibilityMatrixDirectoryPath\" value=\"" + (matrixFolder ?? folder) + "\"");
-            config = Regex.Replace(config, "key=\"ApplicationHostConfigPath\" value=\"[^\"]*\"", "key=\"ApplicationHostConfigPath\" value=\"" + (applicationHost ?? Path.Combine(folder, "applicationHost.config")) + "\"");
-            config = config.Replace("initializeData=\"Logs/", "initializeData=\"" + folder + "/Logs/");
-            File.WriteAllText(Path.Combine(folder, "MelmeRen.exe.config"), config);
+            private readonly AppDomain _domain;
+            private readonly Thread _thread;
 
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = DeploymentCenter.Folder;
-            setup.ConfigurationFile = Path.Combine(folder, "MelmeRen.exe.config");
-            _domain = AppDomain.CreateDomain("Deployment Center", null, setup);
-            _thread = new Thread(() => _domain.ExecuteAssembly(Path.Combine(DeploymentCenter.Folder, "MelmeRen.exe")));
-            _thread.SetApartmentState(ApartmentState.STA);
-            _thread.Start();
-            Driver = (WindowDriver)_domain.CreateInstanceAndUnwrap(typeof(WindowDriver).Assembly.FullName, typeof(WindowDriver).FullName);
-            // Loaded once the compatibility download has come back, whatever its result.
-            DeploymentCenterWindowTests.Until(Driver.Loaded);
-        }
-
-        internal WindowDriver Driver { get; private set; }
-
-        public void Dispose()
-        {
-            Driver.Close();
-            _thread.Join(30000);
-            _domain.DoCallBack(WindowDriver.Flush);
-        }
-    }
-
-    /// <summary>
-    /// Works the window from inside its AppDomain, on its own thread, as the user would.
-    /// </summary>
-    public class WindowDriver : MarshalByRefObject
-    {
-        public override object InitializeLifetimeService()
-        {
-            return null;
-        }
-
-        public bool Loaded()
-        {
-            return Form != null && Form.IsHandleCreated
-                && (bool)Form.Invoke((Func<bool>)(() => !Control("CompatibilityLabel").Visible));
-        }
-
-        public long Handle()
-        {
-            return (long)Form.Invoke((Func<long>)(() => Form.Handle.ToInt64()));
-        }
-
-        /// <summary>The action tree as paths; versions still showing "Loading..." are opened again first.</summary>
-        public string[] Nodes()
-        {
-            return (string[])Form.Invoke((Func<string[]>)(() =>
+            internal Window(string roots, Uri matrixUri = null, string matrixFolder = null, string applicationHost = null)
             {
-                List<string> paths = new List<string>();
-                AddNodes(((TreeView)Control("InstallationTreeView")).Nodes, "", paths);
-                return paths.ToArray();
-            }));
-        }
+                string folder = Scratch.NewFolder();
+                string config = File.ReadAllText(Path.Combine(DeploymentCenter.Folder, "MelmeRen.exe.config"));
+                config = Regex.Replace(config, "<roots>.*</roots>", "<roots>" + roots + "</roots>", RegexOptions.Singleline);
+                config = Regex.Replace(config, "compatibilityMatrixUri=\"[^\"]*\"", "compatibilityMatrixUri=\"" + (matrixUri ?? new Uri("http://127.0.0.1:1/none.xml")) + "\"");
+                config = Regex.Replace(config, "key=\"CompatibilityMatrixDirectoryPath\" value=\"[^\"]*\"", "key=\"CompatibilityMatrixDirectoryPath\" value=\"" + (matrixFolder ?? folder) + "\"");
+                config = Regex.Replace(config, "key=\"ApplicationHostConfigPath\" value=\"[^\"]*\"", "key=\"ApplicationHostConfigPath\" value=\"" + (applicationHost ?? Path.Combine(folder, "applicationHost.config")) + "\"");
+                config = config.Replace("initializeData=\"Logs/", "initializeData=\"" + folder + "/Logs/");
+                File.WriteAllText(Path.Combine(folder, "MelmeRen.exe.config"), config);
 
-        public void FocusActionTree()
-        {
-            Form.Invoke((MethodInvoker)(() =>
-            {
-                ((TabControl)Control("deploymentCenterTabs")).SelectedIndex = 1;
-                Control("InstallationTreeView").Focus();
-            }));
-        }
-
-        /// <summary>Picks the action in the All Actions tree and presses Run.</summary>
-        public void Run(string path)
-        {
-            Nodes();
-            Form.Invoke((MethodInvoker)(() =>
-            {
-                ((TabControl)Control("deploymentCenterTabs")).SelectedIndex = 1;
-                TreeView tree = (TreeView)Control("InstallationTreeView");
-                tree.SelectedNode = Find(tree.Nodes, path.Split('/'), 0);
-                ((Button)Control("RunButton")).PerformClick();
-            }));
-        }
-
-        public void SelectSite(string name)
-        {
-            Form.Invoke((MethodInvoker)(() =>
-            {
-                TreeView sites = (TreeView)Control("webApplications");
-                sites.ExpandAll();
-                sites.SelectedNode = All(sites.Nodes).Single(n => n.Text == name);
-            }));
-        }
-
-        public bool RefreshShown()
-        {
-            return (bool)Form.Invoke((Func<bool>)(() => Control("refreshLabel").Visible));
-        }
-
-        public void Close()
-        {
-            Form.Invoke((MethodInvoker)(() => Form.Close()));
-        }
-
-        /// <summary>Sends this domain's last window requests to the display once its loop has ended.</summary>
-        public static void Flush()
-        {
-            Application.DoEvents();
-        }
-
-        private static Form Form
-        {
-            get { return Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null; }
-        }
-
-        private static Control Control(string name)
-        {
-            return Form.Controls.Find(name, true).Single();
-        }
-
-        private static void AddNodes(TreeNodeCollection nodes, string parent, List<string> paths)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                if (node.Nodes.Count > 0 && node.Nodes[0].Text == "Loading...")
+                AppDomainSetup setup = new AppDomainSetup();
+                setup.ApplicationBase = DeploymentCenter.Folder;
+                setup.ConfigurationFile = Path.Combine(folder, "MelmeRen.exe.config");
+                _domain = AppDomain.CreateDomain("Deployment Center", null, setup);
+                _thread = new Thread(() =>
                 {
-                    // Mono raises AfterExpand for the first expand before the window listens to it.
-                    node.Collapse();
-                    node.Expand();
-                }
-                paths.Add(parent + node.Text);
-                AddNodes(node.Nodes, parent + node.Text + "/", paths);
-            }
-        }
-
-        private static TreeNode Find(TreeNodeCollection nodes, string[] names, int index)
-        {
-            TreeNode node = nodes.Cast<TreeNode>().Single(n => n.Text == names[index]);
-            return index == names.Length - 1 ? node : Find(node.Nodes, names, index + 1);
-        }
-
-        private static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
-        {
-            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
-        }
-    }
-
-    /// <summary>
-    /// Serves one compatibility matrix on a free loopback port.
-    /// </summary>
-    internal sealed class MatrixServer : IDisposable
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        internal MatrixServer(string matrix)
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Uri = new Uri("http://127.0.0.1:" + port + "/compatibility/compatibilitymatrix.xml");
-            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            _listener.Start();
-            new Thread(() =>
-            {
+                    try
+                    {
+                        _domain.ExecuteAssembly(Path.Combine(DeploymentCenter.Folder, "MelmeRen.exe"));
+                    }
+                    catch (AppDomainUnloadedException)
+                    {
+                        // Disposed while still open.
+                    }
+                });
+                _thread.SetApartmentState(ApartmentState.STA);
+                _thread.IsBackground = true;
+                _thread.Start();
+                Driver = (WindowDriver)_domain.CreateInstanceAndUnwrap(typeof(WindowDriver).Assembly.FullName, typeof(WindowDriver).FullName);
                 try
                 {
-                    while (true)
-                    {
-                        HttpListenerContext context = _listener.GetContext();
-                        byte[] body = Encoding.UTF8.GetBytes(matrix);
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
+                    // Loaded once the compatibility download has come back, whatever its result.
+                    DeploymentCenterWindowTests.Until(Driver.Loaded);
                 }
-                catch (Exception)
+                catch
                 {
-                    // The listener was stopped.
+                    Dispose();
+                    throw;
                 }
-            }) { IsBackground = true }.Start();
-        }
-
-        internal Uri Uri { get; private set; }
-
-        public void Dispose()
-        {
-            _listener.Close();
-        }
-    }
-
-    /// <summary>
-    /// Finds, clicks and types into windows on the X display with xdotool, as a user would.
-    /// </summary>
-    internal static class X
-    {
-        internal static string Find(string name)
-        {
-            string found = "";
-            DeploymentCenterWindowTests.Until(() =>
-            {
-                found = Xdotool("search --onlyvisible --name \"" + name + "\"").Trim();
-                return found.Length > 0;
-            });
-            Thread.Sleep(300);
-            return found.Split('\n').Last();
-        }
-
-        internal static void Click(string name)
-        {
-            Xdotool("mousemove --window " + Find(name) + " 4 4 click 1");
-        }
-
-        internal static void Key(object window, string key)
-        {
-            if (window != null)
-            {
-                Xdotool("mousemove --window " + window + " 4 4");
             }
-            Xdotool("key " + key);
-        }
 
-        internal static void Type(string text)
-        {
-            Xdotool("type --delay 20 \"" + text + "\"");
-        }
+            internal WindowDriver Driver { get; private set; }
 
-        private static string Xdotool(string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments);
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            using (Process process = Process.Start(start))
+            public void Dispose()
             {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
+                Driver.Close();
+                if (_thread.Join(30000))
+                {
+                    _domain.DoCallBack(WindowDriver.Flush);
+                }
+                try
+                {
+                    AppDomain.Unload(_domain);
+                }
+                catch (CannotUnloadAppDomainException)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Works the window from inside its AppDomain, on its own thread, as the user would.
+        /// </summary>
+        public class WindowDriver : MarshalByRefObject
+        {
+            public override object InitializeLifetimeService()
+            {
+                return null;
+            }
+
+            public bool Loaded()
+            {
+                return Form != null && Form.IsHandleCreated
+                    && (bool)Form.Invoke((Func<bool>)(() => !Control("CompatibilityLabel").Visible));
+            }
+
+            public long Handle()
+            {
+                return (long)Form.Invoke((Func<long>)(() => Form.Handle.ToInt64()));
+            }
+
+            /// <summary>The action tree as paths; versions still showing "Loading..." are opened again first.</summary>
+            public string[] Nodes()
+            {
+                return (string[])Form.Invoke((Func<string[]>)(() =>
+                {
+                    List<string> paths = new List<string>();
+                    AddNodes(((TreeView)Control("InstallationTreeView")).Nodes, "", paths);
+                    return paths.ToArray();
+                }));
+            }
+
+            public void FocusActionTree()
+            {
+                Form.Invoke((MethodInvoker)(() =>
+                {
+                    ((TabControl)Control("deploymentCenterTabs")).SelectedIndex = 1;
+                    Control("InstallationTreeView").Focus();
+                }));
+            }
+
+            /// <summary>Picks the action in the All Actions tree and presses Run.</summary>
+            public void Run(string path)
+            {
+                Nodes();
+                Form.Invoke((MethodInvoker)(() =>
+                {
+                    ((TabControl)Control("deploymentCenterTabs")).SelectedIndex = 1;
+                    TreeView tree = (TreeView)Control("InstallationTreeView");
+                    tree.SelectedNode = Find(tree.Nodes, path.Split('/'), 0);
+                    ((Button)Control("RunButton")).PerformClick();
+                }));
+            }
+
+            public void SelectSite(string name)
+            {
+                Form.Invoke((MethodInvoker)(() =>
+                {
+                    TreeView sites = (TreeView)Control("webApplications");
+                    sites.ExpandAll();
+                    sites.SelectedNode = All(sites.Nodes).Single(n => n.Text == name);
+                }));
+            }
+
+            public bool RefreshShown()
+            {
+                return (bool)Form.Invoke((Func<bool>)(() => Control("refreshLabel").Visible));
+            }
+
+            public void Close()
+            {
+                if (Form != null)
+                {
+                    Form.BeginInvoke((MethodInvoker)(() => Form.Close()));
+                }
+            }
+
+            /// <summary>Sends this domain's last window requests to the display once its loop has ended.</summary>
+            public static void Flush()
+            {
+                Application.DoEvents();
+            }
+
+            private static Form Form
+            {
+                get { return Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null; }
+            }
+
+            private static Control Control(string name)
+            {
+                return Form.Controls.Find(name, true).Single();
+            }
+
+            private static void AddNodes(TreeNodeCollection nodes, string parent, List<string> paths)
+            {
+                foreach (TreeNode node in nodes)
+                {
+                    if (node.Nodes.Count > 0 && node.Nodes[0].Text == "Loading...")
+                    {
+                        // Mono raises AfterExpand for the first expand before the window listens to it.
+                        node.Collapse();
+                        node.Expand();
+                    }
+                    paths.Add(parent + node.Text);
+                    AddNodes(node.Nodes, parent + node.Text + "/", paths);
+                }
+            }
+
+            private static TreeNode Find(TreeNodeCollection nodes, string[] names, int index)
+            {
+                TreeNode node = nodes.Cast<TreeNode>().Single(n => n.Text == names[index]);
+                return index == names.Length - 1 ? node : Find(node.Nodes, names, index + 1);
+            }
+
+            private static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+            {
+                return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+            }
+        }
+
+        /// <summary>
+        /// Serves one compatibility matrix on a free loopback port.
+        /// </summary>
+        private sealed class MatrixServer : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+
+            internal MatrixServer(string matrix)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Uri = new Uri("http://127.0.0.1:" + port + "/compatibility/compatibilitymatrix.xml");
+                _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                _listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext context = _listener.GetContext();
+                            byte[] body = Encoding.UTF8.GetBytes(matrix);
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                            context.Response.Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The listener was stopped.
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            internal Uri Uri { get; private set; }
+
+            public void Dispose()
+            {
+                _listener.Close();
+            }
+        }
+
+        /// <summary>
+        /// Finds, clicks and types into windows on the X display with xdotool, as a user would.
+        /// </summary>
+        private static class X
+        {
+            internal static string Find(string name)
+            {
+                string found = "";
+                DeploymentCenterWindowTests.Until(() =>
+                {
+                    found = Xdotool("search --onlyvisible --name \"" + name + "\"").Trim();
+                    return found.Length > 0;
+                });
+                Thread.Sleep(300);
+                return found.Split('\n').Last();
+            }
+
+            internal static void Click(string name)
+            {
+                Xdotool("mousemove --window " + Find(name) + " 4 4 click 1");
+            }
+
+            /// <summary>Clicks the window if it is shown now.</summary>
+            internal static void TryClick(string name)
+            {
+                string found = Xdotool("search --onlyvisible --name \"" + name + "\"").Trim();
+                if (found.Length > 0)
+                {
+                    Xdotool("mousemove --window " + found.Split('\n').Last() + " 4 4 click 1");
+                }
+            }
+
+            internal static void Key(object window, string key)
+            {
+                if (window != null)
+                {
+                    Xdotool("mousemove --window " + window + " 4 4");
+                }
+                Xdotool("key " + key);
+            }
+
+            internal static void Type(string text)
+            {
+                Xdotool("type --delay 20 \"" + text + "\"");
+            }
+
+            private static string Xdotool(string arguments)
+            {
+                ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments);
+                start.UseShellExecute = false;
+                start.RedirectStandardOutput = true;
+                using (Process process = Process.Start(start))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output;
+                }
             }
         }
     }

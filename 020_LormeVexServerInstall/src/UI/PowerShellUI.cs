@@ -93,14 +93,37 @@ namespace LormeVexServer.Install.UI
             }
             else
             {
-                return new ScriptPromptForm().Prompt(caption, message, descriptions);
+                return OnProgressFormThread(() => new ScriptPromptForm().Prompt(caption, message, descriptions));
             }
         }
 
         public override int PromptForChoice(string caption, string message, Collection<ChoiceDescription> choices,
                                             int defaultChoice)
         {
-            return new ScriptPromptForm().PromptForChoice(caption, message, choices, defaultChoice);
+            return OnProgressFormThread(() => new ScriptPromptForm().PromptForChoice(caption, message, choices, defaultChoice));
+        }
+
+        /// <summary>
+        /// Shows a prompt on the thread of the progress window while that is open. Mono loses
+        /// window events when two threads of one AppDomain read them at once, and the prompt then
+        /// hangs; Mono's Invoke also wraps what the prompt throws, which is unwrapped here.
+        /// </summary>
+        private T OnProgressFormThread<T>(Func<T> prompt)
+        {
+            ScriptProgressForm progressForm = _progressForm;
+            if (progressForm == null || !progressForm.InvokeRequired)
+            {
+                return prompt();
+            }
+
+            try
+            {
+                return (T)progressForm.Invoke(prompt);
+            }
+            catch (System.Reflection.TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
         }
 
         public override PSCredential PromptForCredential(
@@ -147,7 +170,7 @@ namespace LormeVexServer.Install.UI
                 var fields = new Collection<FieldDescription>();
                 fields.Add(new FieldDescription("UserName") { Label = "User name", IsMandatory = true });
                 fields.Add(new FieldDescription("Password") { Label = "Password", IsMandatory = true });
-                Dictionary<string, PSObject> values = new ScriptPromptForm().Prompt(caption, message, fields);
+                Dictionary<string, PSObject> values = OnProgressFormThread(() => new ScriptPromptForm().Prompt(caption, message, fields));
                 userBuilder = new StringBuilder(values["UserName"].BaseObject.ToString());
                 passWordBuilder = new StringBuilder(values["Password"].BaseObject.ToString());
                 dw = CredUIReturnCodes.NO_ERROR;

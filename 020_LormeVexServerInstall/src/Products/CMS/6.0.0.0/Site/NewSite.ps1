@@ -17,7 +17,8 @@ Set-LormeVexProgressStatus -Status "Creating the site folder"
 New-LormeVexDirectory -DirectoryPath $bin
 Copy-LormeVexFile -SourceFilePath (Join-Path $scriptFolder "web.config") -DestinationFilePath $webConfig
 Update-LormeVexXmlFile -TargetFilePath $webConfig -ModificationFilePath (Join-Path $scriptFolder "SiteSettings.xml") -Namespaces "lv=http://LormeVexServer.Configuration.LormeVexServerSection" -Replaces "#siteName#=$siteName;#siteUrl#=$siteUrl"
-Copy-LormeVexFile -SourceFilePath (Join-Path $scriptFolder "AssemblyMarker.txt") -DestinationFilePath (Join-Path $bin "LormeVexServer.dll")
+# The CMS engine of this version is the one beside the program.
+Copy-LormeVexFile -SourceFilePath (Join-Path ([System.AppDomain]::CurrentDomain.BaseDirectory) "LormeVexServer.dll") -DestinationFilePath (Join-Path $bin "LormeVexServer.dll")
 Copy-LormeVexFile -SourceFilePath (Join-Path $scriptFolder "AssemblyMarker.txt") -DestinationFilePath (Join-Path $bin "LormeVexServer.Framework.dll")
 
 Set-LormeVexProgressStatus -Status "Creating the application pool and the web application"
