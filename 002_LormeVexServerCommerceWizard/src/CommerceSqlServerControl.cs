@@ -86,7 +86,7 @@ namespace LormeVexServer.Commerce.Wizard
             }
         }
 
-        public bool UseExistingDatabase
+        public bool UseOnlyExistingDatabase
         {
             get; set;
         }

@@ -610,7 +610,7 @@ namespace LormeVexServer.Commerce.Wizard
         /// <param name="databaseServer">Name of the server housing the database</param>
         /// <param name="databaseName">Name of the database to create the dboUser for</param>
         /// <param name="dboUser">Login for the Windows Authenicated dboUser</param>
-        /// <param name="setupDir">The installation directory for setup from the EPiserver box</param>
+        /// <param name="setupDir">The installation directory for setup from the LormeVexServer box</param>
         private void AddWinAuthDbo(string databaseServer, string databaseName, string dboUser, string setupDir)
         {
             // The escaped name goes into the SQL text. The check for "already exists" below uses

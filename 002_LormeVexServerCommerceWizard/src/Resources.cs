@@ -190,6 +190,12 @@ namespace LormeVexServer.Commerce.Wizard {
             }
         }
         
+        internal static string InstallCommerceWizardTitle {
+            get {
+                return ResourceManager.GetString("InstallCommerceWizardTitle", resourceCulture);
+            }
+        }
+        
         internal static string InvalidSqlDatabaseName {
             get {
                 return ResourceManager.GetString("InvalidSqlDatabaseName", resourceCulture);
@@ -235,6 +241,12 @@ namespace LormeVexServer.Commerce.Wizard {
         internal static string NotInstalledFulltextService {
             get {
                 return ResourceManager.GetString("NotInstalledFulltextService", resourceCulture);
+            }
+        }
+        
+        internal static string ProductName {
+            get {
+                return ResourceManager.GetString("ProductName", resourceCulture);
             }
         }
         

@@ -11,7 +11,7 @@ using LormeVexServer.Install.Xml;
 
 namespace LormeVexServer.Community.Install
 {
-	class Utilities
+	public class Utilities
 	{
         /// <summary>
         /// Reads the common framework connection string from web.config under applicationPath.
@@ -80,7 +80,7 @@ namespace LormeVexServer.Community.Install
 		/// Returns true only if tblLormeVexServerCommonUser exists as a user table. A SqlException gives
 		/// false; other exceptions propagate.
 		/// </summary>
-		internal static bool LormeVexServerCommonFrameworkInstalled(SqlServerConnectionFactory sqlFactory, bool useTransaction)
+		public static bool LormeVexServerCommonFrameworkInstalled(SqlServerConnectionFactory sqlFactory, bool useTransaction)
 		{
 			try
 			{

@@ -42,7 +42,7 @@ namespace LormeVexServer.Framework.Install.Upgrade
                     var store = StoreDefinition.Get(storeName);
                     if (store != null)
                     {
-                        ProgressWrapper.WriteProgress(ProgressType.Message, "Remapping DDS type: " + _type);
+                        ProgressWrapper.WriteProgress(ProgressType.Info, "Remapping DDS type: " + _type);
                         // Renames run before Remap so that stored columns already carry the new
                         // names when they are matched against the type's current properties.
                         foreach (var propertyChange in PropertyChanges)

@@ -13,7 +13,9 @@ using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Mail.Install.Controls;
+using LormeVexServer.Community.Install;
+using LormeVexServer.Community.Install.Controls;
+using RelatePlus.Wizard.Controls;
 using LormeVexServer.Mail.Install.Properties;
 
 namespace LormeVexServer.Mail.Install.Wizards

@@ -286,7 +286,7 @@ namespace LormeVexServer.Mail.Sources.SampleSource
 			return new Recipient(
 				reader.GetGuid(5),					// ID
 				reader.GetString(3),				// Address
-				reader.GetBoolean(4),				// Active
+				!reader.GetBoolean(4),				// Unsubscribed (the column holds the subscribed state)
 				reader.GetGuid(6), ac);				// RecipientContainerID
 		}
 

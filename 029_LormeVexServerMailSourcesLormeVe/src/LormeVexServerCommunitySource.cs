@@ -207,7 +207,8 @@ namespace LormeVexServer.Mail.Sources.LormeVexServerCommunity
                 foreach (IUser u in users)
                 {
                     Recipient r = GetRecipient(u, container);
-                    if (r != null)
+                    // A site's container holds the users of that site only.
+                    if (r != null && IsSiteUser(u, container.Site))
                         rc.Add(r);
                 }
             });
@@ -333,11 +334,11 @@ namespace LormeVexServer.Mail.Sources.LormeVexServerCommunity
 
                             Core.Site.Site site = (Core.Site.Site)SiteHandler.Instance.GetSite(siteId);
 
-                            // A missing site or subscription attribute ends the whole read with
-                            // break, so rows after it give no container.
+                            // A missing site or subscription attribute gives no container for that
+                            // row; the rows after it still do.
                             if (site == null || CommunitySystem.CurrentContext.DefaultSecurity.NewUser.GetAttribute(m_subscriptionUserAttributeName) == null)
                             {
-                                break;
+                                continue;
                             }
                             else
                             {
@@ -393,9 +394,18 @@ namespace LormeVexServer.Mail.Sources.LormeVexServerCommunity
             userQuery[m_subscriptionUserAttributeName] = bc;
 
             int totalItems = 0;
-            // Page size one keeps the query small; only totalItems is needed.
-            QueryHandler.Instance.GetQueryResult<IUser, UserCollection>(userQuery, m_explicitCacheTime, 1, 1, out totalItems); // setting pageSize to one as we need just the count
-            return totalItems;
+            // Without a site page size one keeps the query small, as only totalItems is needed; a
+            // site counts the users of that site only.
+            UserCollection users = QueryHandler.Instance.GetQueryResult<IUser, UserCollection>(userQuery, m_explicitCacheTime, 1, site == null ? 1 : int.MaxValue, out totalItems);
+            return site == null ? totalItems : users.Cast<IUser>().Count(u => IsSiteUser(u, site));
+        }
+
+        /// <summary>
+        /// Determines whether the user is one of the site's users; every user is when there is no site.
+        /// </summary>
+        private static bool IsSiteUser(IUser user, ISite site)
+        {
+            return site == null || CommunitySystem.CurrentContext.DefaultSecurity.GetSiteUsers(site).Contains(user);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace LormeVexServer.Core
     /// Points at a page: its ID and, for one version of it, the work ID.
     /// </summary>
     [DataContract]
-    public class PageReference
+    public partial class PageReference
     {
         public PageReference()
         {
@@ -256,6 +256,7 @@ namespace LormeVexServer
                     }
                 }
                 AddTypeProperties(connection, page);
+                AddPageDetails(connection, page);
                 return page;
             }
         }

@@ -18,7 +18,8 @@ namespace LormeVexServer.PlugIn
     public enum PlugInArea
     {
         None = 0,
-        Reports = 1
+        Reports = 1,
+        AdminMenu = 2
     }
 
     [AttributeUsage(AttributeTargets.Class)]

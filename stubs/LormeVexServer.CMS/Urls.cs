@@ -27,7 +27,7 @@ namespace LormeVexServer
         }
     }
 
-    public class UrlBuilder
+    public partial class UrlBuilder
     {
         private readonly string _url;
 
@@ -38,7 +38,7 @@ namespace LormeVexServer
 
         public override string ToString()
         {
-            return _url;
+            return Build();
         }
 
         public static implicit operator string(UrlBuilder url)

@@ -49,7 +49,7 @@ namespace LormeVexServer.Web
 
 namespace LormeVexServer.Personalization
 {
-    public class LormeVexServerProfile
+    public partial class LormeVexServerProfile
     {
         private readonly string _userName;
 

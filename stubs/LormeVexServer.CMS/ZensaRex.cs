@@ -123,7 +123,7 @@ namespace LormeVexServer
     /// <summary>
     /// A web form showing a CMS page: the page is given by the "id" of the query string.
     /// </summary>
-    public class PageBase : System.Web.UI.Page
+    public partial class PageBase : System.Web.UI.Page
     {
         public PageReference CurrentPageLink
         {

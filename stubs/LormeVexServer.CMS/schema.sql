@@ -58,3 +58,8 @@ CREATE TABLE IF NOT EXISTS cms_profile_favourite (
     virtual_path text NOT NULL,
     PRIMARY KEY (user_name, virtual_path)
 );
+-- language: the language of the user interface the user chose (LormeVexServerProfile.Language).
+CREATE TABLE IF NOT EXISTS cms_profile_language (
+    user_name text PRIMARY KEY,
+    language text NOT NULL
+);

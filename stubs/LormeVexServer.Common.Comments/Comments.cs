@@ -13,10 +13,13 @@ namespace LormeVexServer.Common
         Unchecked = 2,
         Disapproved = 3,
         Deleted = 4,
-        PermanentlyDeleted = 5
+        PermanentlyDeleted = 5,
+        Active = 6,
+        Published = 7,
+        Removed = 8
     }
 
-    public interface IAuthor
+    public partial interface IAuthor
     {
         string Name { get; }
     }
@@ -24,7 +27,7 @@ namespace LormeVexServer.Common
 
 namespace LormeVexServer.Common.Comments
 {
-    public interface IComment
+    public partial interface IComment
     {
         EntityStatus Status { get; }
         object CommentedEntity { get; }
@@ -56,7 +59,7 @@ namespace LormeVexServer.Common.Reporting
 
 namespace LormeVexServer.Common.Uri
 {
-    public class UriProvider
+    public partial class UriProvider
     {
         /// <summary>
         /// The public address of an entity; null when it has none.
@@ -67,7 +70,7 @@ namespace LormeVexServer.Common.Uri
         }
     }
 
-    public class UriProviderHandler
+    public partial class UriProviderHandler
     {
         private static readonly UriProviderHandler _instance = new UriProviderHandler();
         private UriProvider _provider = new UriProvider();

@@ -6,7 +6,8 @@
 // the user query selects users by attribute values; module access rights: a user listed for a module,
 // or in a group listed for it, may administrate it. Queries and criteria are serializable, as the Mail
 // source stores them. The query classes are partial, so other parts can add their criteria. The
-// database handler service also reads and writes outside a transaction of its own (the Mail sources).
+// database handler service also runs work, readers, scalars and commands as the Mail sources call them
+// (on the transaction open on the thread, if any).
 
 using System;
 using System.Collections;

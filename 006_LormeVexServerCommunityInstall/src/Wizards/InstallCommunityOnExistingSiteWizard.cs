@@ -204,7 +204,7 @@ namespace LormeVexServer.Community.Install.Wizards
 
         protected FolderPathControl AddFileStoreControl()
         {
-            _fileStoreFolder = new FolderPathControl(this, null);
+            _fileStoreFolder = new FolderPathControl(this, (CreateWebSiteControl)null);
             _fileStoreFolder.FolderDisplayName = Resources.FileStoreFolder;
             Pages.Add(_fileStoreFolder);
             return _fileStoreFolder;

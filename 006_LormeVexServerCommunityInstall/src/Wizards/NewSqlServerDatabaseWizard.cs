@@ -7,7 +7,6 @@ using LormeVexServer.Install.Common;
 using System.Resources;
 using System.Data.SqlClient;
 using LormeVexServer.Community.Install.Controls;
-using LormeVexServer.Installer.DataAccess.Sql;
 using LormeVexServer.Install.SqlServer;
 
 namespace LormeVexServer.Community.Install.Wizards

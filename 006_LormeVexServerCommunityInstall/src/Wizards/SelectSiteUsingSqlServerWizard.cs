@@ -2,7 +2,6 @@ using LormeVexServer.Community.Install.Properties;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
-using LormeVexServer.Installer.DataAccess.Sql;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Community.Install.Controls;
 

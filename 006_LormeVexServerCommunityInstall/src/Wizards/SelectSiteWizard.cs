@@ -173,7 +173,7 @@ namespace LormeVexServer.Community.Install.Wizards
         protected FolderPathControl AddFileStoreControl()
         {
             // The default path is null, so the folder starts empty until the user picks one.
-            _fileStoreFolder = new FolderPathControl(this, null);
+            _fileStoreFolder = new FolderPathControl(this, (CreateWebSiteControl)null);
             _fileStoreFolder.FolderDisplayName = Resources.FileStoreFolder;
             Pages.Add(_fileStoreFolder);
             return _fileStoreFolder;

@@ -8,7 +8,6 @@ using LormeVexServer.Install.Common;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Installer.DataAccess.Sql;
 
 namespace LormeVexServer.Community.Install.Wizards
 {

@@ -5,7 +5,6 @@ using LormeVexServer.Community.Club.Queries;
 using LormeVexServer.Community.Web.Extension;
 using LormeVexServer.Data.Entity;
 using LormeVexServer.Framework.Localization;
-using LormeVexServer.Common.Settings;
 using LormeVexServer.Mail.Core;
 using LormeVexServer.Mail.Core.Site;
 using LormeVexServer.Mail.Sources.DalviNex;
@@ -54,7 +53,7 @@ namespace LormeVexServer.Mail.Sources.DalviNex.Web
                 {
                     // Only sites the current user can administrate are offered, besides the
                     // all-sites entry added above.
-                    if (SiteHandler.Instance.GetTotalUserSiteAccessRights(DefaultSecurity.CurrentUser, site).Administrate)
+                    if (SiteHandler.Instance.GetTotalUserSiteAccessRights(LormeVexServer.Common.Settings.DefaultSecurity.CurrentUser, site).Administrate)
                         dropDownSite.Items.Add(new ListItem(site.Name, site.ID.ToString()));
                 }
             }
@@ -72,7 +71,7 @@ namespace LormeVexServer.Mail.Sources.DalviNex.Web
         private void CheckAccess()
         {
             // Get access rights to module and site
-            LormeVexServer.Common.Security.IUser user = DefaultSecurity.CurrentUser;
+            LormeVexServer.Common.Security.IUser user = LormeVexServer.Common.Settings.DefaultSecurity.CurrentUser;
             LormeVexServer.Common.Security.IModuleAccessRights moduleAccess = user.GetTotalModuleAccessRights(Mail.Core.LormeVexServerMailModule.Instance.UniqueName);
             ISite site = SiteHandler.Instance.GetSite(Convert.ToInt32(dropDownSite.SelectedValue));
 

@@ -4,9 +4,7 @@ using System.IO;
 
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.UI;
-using LormeVexServer.Install.UI.SummaryColumns;
 using LormeVexServer.Install.UI.Controls;
-using LormeVexServer.Install.IIS7;
 using LormeVexServer.Install.WebServer;
 using LormeVexServer.Install.MetaData;
 using LormeVexServer.Search.Install.Properties;

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.UI;
-using LormeVexServer.Install.UI.SummaryColumns;
 using LormeVexServer.Install.MetaData;
 using LormeVexServer.Search.Install.Properties;
 

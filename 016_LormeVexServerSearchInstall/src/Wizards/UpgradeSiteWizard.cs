@@ -8,7 +8,6 @@ using System.Text;
 using System.Globalization;
 using System.Data.SqlClient;
 using System.IO;
-using LormeVexServer.Install.IIS7;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Search.Install.Properties;
 
@@ -85,6 +84,14 @@ namespace LormeVexServer.Search.Install.Wizards
         protected override void PostShow()
         {
             InitializeWebSiteHelper();
+        }
+
+        /// <summary>
+        /// Search has no database page, so leaving the site page needs none of the base class's
+        /// database handling.
+        /// </summary>
+        public override void OnStepChanging(UserControl currentStep, int currentStepIndex, UserControl nextStep, int nextStepIndex, ref bool skipNextStep)
+        {
         }
 
         void UpgradeSiteWizard_ValidatingStep(object sender, StepValidationEventArgs e)

@@ -75,7 +75,7 @@ namespace LormeVexServer.Templates.RelatePlus.Blogs
             // author must be a UserAuthor or the cast throws.
             PartialRouteData routeData = new PartialRouteData()
             {
-                BasePathRoot = PageBase.MyBlogPage.PageLink,
+                BasePathRoot = Pages.Base.PageBase.MyBlogPage.PageLink,
                 PartialVirtualPath = string.Format("{0}/", SlugEncode(((Common.UserAuthor)blog.Author).User.UserName))
             };
             return routeData;
@@ -99,7 +99,7 @@ namespace LormeVexServer.Templates.RelatePlus.Blogs
             // "user1" gives ".../user1/Hello-2fWorld/".
             PartialRouteData routeData = new PartialRouteData()
             {
-                BasePathRoot = PageBase.MyBlogPage.PageLink,
+                BasePathRoot = Pages.Base.PageBase.MyBlogPage.PageLink,
                 PartialVirtualPath = string.Format("{0}/{1}/", SlugEncode(((Common.UserAuthor)blogEntry.Blog.Author).User.UserName), SlugEncode(blogEntry.Header.Trim()))
             };
             return routeData;

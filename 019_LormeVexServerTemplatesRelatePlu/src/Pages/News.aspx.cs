@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using LormeVexServer.Common.Entity;
-using LormeVexServer.Common.Settings;
 using LormeVexServer.Community.Forum;
 using LormeVexServer.Core;
 using LormeVexServer.DataAbstraction;
@@ -115,15 +114,17 @@ namespace LormeVexServer.Templates.RelatePlus.Pages
         private void BindCMSPageRatings()
         {
             cmsEntityPageRatings.Enabled = CurrentPage.IsCommentsAndRatingEnabled();
-            cmsEntityPageRatings.CurrentEntity = new Sample.DynamicDataStoreEntity.CMSPageEntity(CurrentPage.PageGuid, CurrentPage.LanguageID, CurrentPage.WorkPageID);
+            // Left to the control, which loads (or stores) the page's entity: ratings are kept by the
+            // stored entity's ID.
+            cmsEntityPageRatings.CurrentEntity = null;
             cmsEntityPageRatings.DataBind();
         }
 
         private void UpdatePageAverageRating()
         {
-            // A fresh entity is built rather than reusing CurrentEntity, so the average is read
-            // anew after a rating.
-            cmsEntityPageRatings.CurrentEntity = new Sample.DynamicDataStoreEntity.CMSPageEntity(CurrentPage.PageGuid, CurrentPage.LanguageID, CurrentPage.WorkPageID);
+            // The control's entity is cleared, so it is read anew (the stored one, whose ratings
+            // count) after a rating.
+            cmsEntityPageRatings.CurrentEntity = null;
             articleAverageRate.Rate = cmsEntityPageRatings.CurrentEntity.AvgRating;
         }
 

@@ -20,7 +20,6 @@ using LormeVexServer.Common.Security;
 using LormeVexServer.Common.Security.OpenID;
 using LormeVexServer.Community.Configuration;
 using LormeVexServer.Templates.RelatePlus.WebControls;
-using LormeVexServer.Common.Settings;
 using DotNetOpenAuth.OpenId.Provider;
 
 namespace LormeVexServer.Templates.RelatePlus.Pages

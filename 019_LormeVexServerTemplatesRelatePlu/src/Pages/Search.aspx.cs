@@ -216,7 +216,7 @@ namespace LormeVexServer.Templates.RelatePlus.Pages
             {
                 // The text is encoded here, and Query decodes it again on the result page.
                 string key = HttpUtility.UrlEncode(textSearch);
-                string searchUrl = ((PageBase)((Control)Page)).GetSearchPageUrl(key);
+                string searchUrl = ((Base.PageBase)((Control)Page)).GetSearchPageUrl(key);
                 // Keeps the filter currently chosen; if none is set, the result page falls back to
                 // "all".
                 if (!string.IsNullOrEmpty(this.hfFilter.Value))

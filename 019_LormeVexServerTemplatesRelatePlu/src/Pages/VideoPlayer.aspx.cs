@@ -18,7 +18,7 @@ using LormeVexServer.Templates.RelatePlus.UserControls.VideoUserControls;
 
 namespace LormeVexServer.Templates.RelatePlus.Pages
 {
-    public class VideoPlayer : PageBase
+    public class VideoPlayer : Base.PageBase
     {
         protected HyperLink hlBack;
         protected Panel pnlDirectLink;

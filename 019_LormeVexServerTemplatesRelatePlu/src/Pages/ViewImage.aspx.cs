@@ -17,7 +17,7 @@ using Image = LormeVexServer.Community.ImageGallery.Image;
 
 namespace LormeVexServer.Templates.RelatePlus.Pages
 {
-    public class ViewImage : PageBase
+    public class ViewImage : Base.PageBase
     {
         private Image _currentImage;
 

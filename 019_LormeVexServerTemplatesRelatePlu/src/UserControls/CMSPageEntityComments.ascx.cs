@@ -259,7 +259,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
         {
             if (this.CurrentEntity == null)
             {
-                ((PageBase)this.Page).GeneralErrorRedirect();
+                ((Pages.Base.PageBase)this.Page).GeneralErrorRedirect();
                 return;
             }
 

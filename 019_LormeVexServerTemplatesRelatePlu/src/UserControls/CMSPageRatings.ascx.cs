@@ -1,8 +1,8 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using LormeVexServer.Common.Data;
 using LormeVexServer.Templates.RelatePlus.UserControls.Base;
+using UserControlBase = LormeVexServer.Templates.RelatePlus.UserControls.Base.UserControlBase;
 using LormeVexServer.Templates.RelatePlus.WebControls;
 using AjaxControlToolkit;
 using System.Web.UI.WebControls.WebParts;

@@ -114,7 +114,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                 }
                 else
                 {
-                    login.DestinationPageUrl = CurrentUser.GetMyPageUri().ToString();
+                    login.DestinationPageUrl = Pages.Base.PageBase.MyPage.LinkURL;
                 }
 
                 // Rebuilt on every bind so the validator messages follow the current language.
@@ -160,7 +160,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
             // absolute URLs included, is replaced by the member page link.
             if (!Uri.IsWellFormedUriString(login.DestinationPageUrl,UriKind.Relative))
             {
-                login.DestinationPageUrl = PageBase.MyPage.LinkURL;
+                login.DestinationPageUrl = Pages.Base.PageBase.MyPage.LinkURL;
             }
 
             // Update the current login details to hold the user openid identifier (if any) provided by the 

@@ -76,7 +76,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                     user = CommunitySystem.CurrentContext.DefaultSecurity.AddUser(user);
 
                     FormsAuthentication.SetAuthCookie(user.UserName, false);
-                    Response.Redirect(PageBase.StartPage.LinkURL);
+                    Response.Redirect(Pages.Base.PageBase.StartPage.LinkURL);
                 }
             }
             else
@@ -88,7 +88,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                 user.OpenIDs.Add(new OpenID(claimedIdentifier, friendlyIdentifierForDisplay));
                 SecurityHandler.Instance.UpdateUser(user);
                 FormsAuthentication.SetAuthCookie(user.UserName, false);
-                Response.Redirect(PageBase.StartPage.LinkURL);
+                Response.Redirect(Pages.Base.PageBase.StartPage.LinkURL);
             }
         }
 
@@ -240,7 +240,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
 
                         FormsAuthentication.SetAuthCookie(existingUser.UserName, false);
                     });
-                    Response.Redirect(PageBase.MyPage.LinkURL);
+                    Response.Redirect(Pages.Base.PageBase.MyPage.LinkURL);
 
                 }
                 else

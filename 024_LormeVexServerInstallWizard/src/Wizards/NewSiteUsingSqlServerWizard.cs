@@ -1,4 +1,6 @@
 using System;
+using LormeVexServer.Install.CMS.UI.Controls;
+using LormeVexServer.Install.CMS.UI.Wizards;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
@@ -121,7 +123,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
 
         protected override void PreShow()
         {
-            CreateWebSiteControl siteControl = AddSiteControl();
+            CreateCMSWebSiteControl siteControl = AddSiteControl();
 
             // The page gets the explicitly set server name or, if none is set, a detected guess.
             _helper.PreShow();

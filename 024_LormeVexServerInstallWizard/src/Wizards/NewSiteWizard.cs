@@ -9,27 +9,28 @@ using LormeVexServer.Install.MetaData;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
-using LormeVexServer.Install.Wizard.Controls;
+using LormeVexServer.Install.CMS.UI.Controls;
 using System.Resources;
-using LormeVexServer.Install.Wizard.Properties;
+using LormeVexServer.Install.CMS.Properties;
 using LormeVexServer.Install.WebServer;
 
-namespace LormeVexServer.Install.Wizard.Wizards
+namespace LormeVexServer.Install.CMS.UI.Wizards
 {
     /// <summary>
     /// Wizard for a new site without a database. Generated names and paths come from templates in
     /// which the seed name (site name plus application name) is substituted; once
     /// GenerateUniqueValues has been called they are made unique against IIS and the file system
-    /// whenever the seed name changes. The site values are held by the web site helper.
+    /// whenever the seed name changes. The site values are held by the web site helper. The site
+    /// page asks for the path of the user interface too, and the licence page checks the licence.
     /// </summary>
     [WizardSummaryAttribute(ResourcesClass = typeof(Resources), TitleResourceId = "SummaryTitleReadyToInstall")]
     public class NewSiteWizard : WizardBase
     {
-        readonly WebSiteWizardHelper<CreateWebSiteControl> _site;
+        readonly WebSiteWizardHelper<CreateCMSWebSiteControl> _site;
         ResourceManager _resources;
-        VppControl _vppControl;
+        FolderPathControl _vppControl;
         ModuleSelectionControl _modulesControl;
-        SelectLicenseControl _licenseControl;
+        SelectCMSLicenseControl _licenseControl;
 
         public NewSiteWizard()
             : base()
@@ -37,9 +38,9 @@ namespace LormeVexServer.Install.Wizard.Wizards
             // The helper starts with the default binding: all host names on port 80 over http,
             // which it moves off a port already taken when values are made unique. Its page goes
             // first.
-            _site = new WebSiteWizardHelper<CreateWebSiteControl>(this, 0);
+            _site = new WebSiteWizardHelper<CreateCMSWebSiteControl>(this, 0);
 
-            Title = LormeVexServer.Install.Wizard.Properties.Resources.NewSiteWithoutDbWizardTitle;
+            Title = LormeVexServer.Install.CMS.Properties.Resources.NewSiteWithoutDbWizardTitle;
 
             ShowSummaryPage = true;
         }
@@ -47,7 +48,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
         /// <summary>
         /// The site values and the site page.
         /// </summary>
-        public WebSiteWizardHelper<CreateWebSiteControl> Site
+        public WebSiteWizardHelper<CreateCMSWebSiteControl> Site
         {
             get { return _site; }
         }
@@ -60,29 +61,32 @@ namespace LormeVexServer.Install.Wizard.Wizards
             get { return _site.SiteBindingsCollection.GetFirstBindingWithSwitch("default") ?? _site.SiteBindingsCollection.First(); }
         }
 
-        protected CreateWebSiteControl AddSiteControl()
+        protected CreateCMSWebSiteControl AddSiteControl()
         {
             // Any change to the site or application name on the page recomputes the seed name,
             // and through SeedNameUpdated that regenerates the other pages' values.
             _site.PreShow();
+            _site.SiteControl.LormeVexUIRelativePath = LormeVexUIPath;
             return _site.SiteControl;
         }
 
         protected void ReadSiteControl()
         {
             _site.PostShow();
+            LormeVexUIPath = _site.SiteControl.LormeVexUIRelativePath;
         }
 
-        protected VppControl AddVppControl(CreateWebSiteControl siteControl)
+        protected FolderPathControl AddVppControl(CreateCMSWebSiteControl siteControl)
         {
-            _vppControl = new VppControl(this, siteControl);
+            _vppControl = new FolderPathControl(this, siteControl);
+            _vppControl.FolderDisplayName = LormeVexServer.Install.CMS.Properties.Resources.VppFolderDisplayName;
             Pages.Add(_vppControl);
             return _vppControl;
         }
 
         protected void ReadVppControl()
         {
-            VppPath = _vppControl.VppPath;
+            VppPath = _vppControl.Path;
         }
 
         protected ModuleSelectionControl AddModulesControl()
@@ -102,9 +106,9 @@ namespace LormeVexServer.Install.Wizard.Wizards
             SelectedModules = _modulesControl.GetSelectedActions();
         }
 
-        protected SelectLicenseControl AddLicenseControl()
+        protected SelectCMSLicenseControl AddLicenseControl()
         {
-            _licenseControl = new SelectLicenseControl(this);
+            _licenseControl = new SelectCMSLicenseControl(this);
             _licenseControl.LicenseFilePath = LicenseFilePath;
             Pages.Add(_licenseControl);
             return _licenseControl;
@@ -121,7 +125,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
         /// </summary>
         protected virtual void SetVariableValues()
         {
-            _vppControl.VppPath = this.VppPath;
+            _vppControl.Path = this.VppPath;
         }
 
         [WizardSummaryItem(DescriptionResourceId = "SiteName", CategoryResourceId = "SiteSettings")]
@@ -242,7 +246,7 @@ namespace LormeVexServer.Install.Wizard.Wizards
                     return false;
                 }
                 string name = Path.GetFileName(LicenseFilePath);
-                return String.Compare(name, "license.config", true) != 0 && String.Compare(name, Environment.MachineName + "license.config", true) != 0;
+                return String.Compare(name, "license.config", true) != 0 && String.Compare(name, System.Environment.MachineName + "license.config", true) != 0;
             }
         }
 

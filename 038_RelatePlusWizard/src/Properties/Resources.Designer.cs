@@ -753,7 +753,7 @@ namespace RelatePlus.Wizard.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to License file could not be found.  A license file can be obtained from the LormeVexServer Product / Service Centre at: http://www.episerver.com/services..
+        ///   Looks up a localized string similar to License file could not be found.  A license file can be obtained from the LormeVexServer Product / Service Centre at: http://license.example/public/..
         /// </summary>
         internal static string LicenseNotFound {
             get {

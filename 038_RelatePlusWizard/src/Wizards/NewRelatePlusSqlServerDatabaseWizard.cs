@@ -3,21 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ElektroPost.Licensing;
-using LormeVexServer.Install.Wizard;
-using LormeVexServer.Install.Wizard.Controls;
-using LormeVexServer.Install.Wizard.Wizards;
+using LormeVexServer.Install.UI;
+using LormeVexServer.Install.UI.Controls;
 using RelatePlus.Wizard.Controls;
 using RelatePlus.Wizard.Properties;
 
 namespace RelatePlus.Wizard.Wizards
 {
     [WizardSummary(ResourcesClass = typeof(Resources), TitleResourceId = "SummaryTitleReadyToInstall")]
-    public class NewRelatePlusSqlServerDatabaseWizard : NewSiteUsingSqlServerWizard
+    public class NewRelatePlusSqlServerDatabaseWizard : LormeVexServer.Install.Wizard.Wizards.NewSiteUsingSqlServerWizard
     {
         public NewRelatePlusSqlServerDatabaseWizard()
         {
-            Title = Resources.WizardTitleCreateRelateSqlSite;
+            Title = Properties.Resources.WizardTitleCreateRelateSqlSite;
         }
 
         [WizardSummaryItem(DescriptionResourceId = "RenameLicenseFile", CategoryResourceId = "LicenseSettings")]
@@ -78,7 +76,7 @@ namespace RelatePlus.Wizard.Wizards
             var sqlControl = Pages.Where(p => p is SqlServerControl).FirstOrDefault();
             // The search is recursive because the group box is nested inside the page. If no
             // SqlServerControl page exists, sqlControl is null and this line throws.
-            var sqlUserGroupBox = sqlControl.Controls.Find("UserGroupBox", true).FirstOrDefault() as GroupBox;
+            var sqlUserGroupBox = sqlControl.Controls.Find("ProductLoginGroupBox", true).FirstOrDefault() as GroupBox;
             if (sqlUserGroupBox != null)
             {
                 sqlUserGroupBox.Text = "Enter the name of the user you want Relate+ to use when accessing the database or select an existing one from the list";
@@ -98,9 +96,9 @@ namespace RelatePlus.Wizard.Wizards
 
         protected virtual void RemoveModuleSelectionControl()
         {
+            // The base adds the modules page only when there are modules to choose, so without one
+            // there is nothing to remove.
             var moduleSelectionControl = Pages.Where(p => p is ModuleSelectionControl).SingleOrDefault();
-            if (moduleSelectionControl == null)
-                throw new InvalidOperationException("'ThisShouldNeverHappenException'. No ModuleSelectionControl found among the Pages controls.");
             Pages.Remove(moduleSelectionControl);
 
         }
@@ -121,11 +119,11 @@ namespace RelatePlus.Wizard.Wizards
             var selectLicenseFileGroupBox = selectLicenseControl.Controls.Find("LicenseFileGroupBox", false).FirstOrDefault() as GroupBox;
             if (selectLicenseFileGroupBox != null)
             {
-                selectLicenseFileGroupBox.Text = Resources.SelectCMSLicenseFile;
-                var selectLicenseInfoLabel = selectLicenseFileGroupBox.Controls.Find("InfoLabel", false).FirstOrDefault() as Label;
+                selectLicenseFileGroupBox.Text = Properties.Resources.SelectCMSLicenseFile;
+                var selectLicenseInfoLabel = selectLicenseFileGroupBox.Controls.Find("OptionalLicenseInfoLabel", false).FirstOrDefault() as Label;
                 if (selectLicenseInfoLabel != null)
                 {
-                    selectLicenseInfoLabel.Text = Resources.SelectingCMSLicenseOptional;
+                    selectLicenseInfoLabel.Text = Properties.Resources.SelectingCMSLicenseOptional;
                 }
             }
 

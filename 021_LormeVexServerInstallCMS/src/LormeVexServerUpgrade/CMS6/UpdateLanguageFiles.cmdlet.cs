@@ -4,7 +4,6 @@ using System.Xml;
 using LormeVexServer.Install.Common.AppDomains;
 using LormeVexServer.Install.Common.Cmdlets;
 using LormeVexServer.Install.CMS.Common;
-using LormeVexServer.Install.ProgressReport;
 using LormeVexServer.Install.WebServer;
 using System.Management.Automation;
 using System.Text.RegularExpressions;

@@ -4,11 +4,7 @@ using LormeVexServer.Install;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.AppDomains;
 using LormeVexServer.Install.Common.Cmdlets;
-using LormeVexServer.Install.Common.Result;
 using LormeVexServer.Install.CMS.Common;
-using LormeVexServer.Install.Common.Utilities;
-using LormeVexServer.Install.Environment;
-using LormeVexServer.Install.ProgressReport;
 using LormeVexServer.Install.WebServer;
 using LormeVexServer.XForms;
 using System.Management.Automation;
@@ -32,7 +28,7 @@ namespace LormeVexServerUpgrade.CMS6
         protected override void ProcessRecord()
         {
             RunInAppDomainInstaller installer = new RunInAppDomainInstaller(true, this.InstallationManager, this.SelectedSite);
-            installer.CreateAndAddInstaller<XFormNameDecoder>();
+            installer.CreateAndAddInstaller<XFormNameDecoder>().ProgressWrapper = new CrossDomainProgressWrapper(this.InstallationManager);
             this.InstallationManager.Install(installer);
         }
 

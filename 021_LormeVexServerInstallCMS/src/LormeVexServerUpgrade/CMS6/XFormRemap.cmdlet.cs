@@ -6,12 +6,7 @@ using LormeVexServer.Install;
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.Common.AppDomains;
 using LormeVexServer.Install.Common.Cmdlets;
-using LormeVexServer.Install.Common.Data;
-using LormeVexServer.Install.Common.Result;
 using LormeVexServer.Install.CMS.Common;
-using LormeVexServer.Install.Common.Utilities;
-using LormeVexServer.Install.Environment;
-using LormeVexServer.Install.ProgressReport;
 using LormeVexServer.Install.WebServer;
 using LormeVexServer.XForms;
 using System.Management.Automation;
@@ -46,7 +41,7 @@ namespace LormeVexServerUpgrade.CMS6
         protected override void ProcessRecord()
         {
             RunInAppDomainInstaller installer = new RunInAppDomainInstaller(true, this.InstallationManager, this.SelectedSite);
-            installer.CreateAndAddInstaller<XFormRemap>();
+            installer.CreateAndAddInstaller<XFormRemap>().ProgressWrapper = new CrossDomainProgressWrapper(this.InstallationManager);
             this.InstallationManager.Install(installer);
         }
 

@@ -44,7 +44,7 @@ namespace LormeVexServer.Install.CMS.UI.Controls
                         e.Error = true;
                         errors.SetError(pathBox, Resources.SelectedZipRequired);
                     }
-                    else if (!File.Exists(Environment.ExpandEnvironmentVariables(SelectedZipPath)))
+                    else if (!File.Exists(System.Environment.ExpandEnvironmentVariables(SelectedZipPath)))
                     {
                         e.Error = true;
                         errors.SetError(pathBox, Resources.SelectedZipNotFound);

@@ -3,9 +3,7 @@ using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.WebServer;
 using System.IO;
 using LormeVexServer.Install.UI.Wizards;
-using LormeVexServer.Install.WebServer.Iis;
 using LormeVexServer.Install.Common;
-using LormeVexServer.Install.WebServer.IIS;
 using LormeVexServer.Install.UI;
 
 namespace LormeVexServer.Install.CMS.UI.Wizards
@@ -88,6 +86,14 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
 
             // The site selection page is added after the pages from base.PreShow.
             this.Pages.Add(this._selectSiteControl);
+        }
+
+        protected override void PostShow()
+        {
+            base.PostShow();
+            // Read while the window is open: the site tree does not keep its selection after it
+            // closes on every runtime.
+            this._selectedApplication = this.SelectedApplication;
         }
     }
 }

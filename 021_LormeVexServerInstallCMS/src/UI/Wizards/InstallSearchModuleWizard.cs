@@ -1,6 +1,5 @@
 using LormeVexServer.Install.Common;
 using LormeVexServer.Install.UI;
-using LormeVexServer.Install.UI.Actions;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
 using LormeVexServer.Install.WebServer;

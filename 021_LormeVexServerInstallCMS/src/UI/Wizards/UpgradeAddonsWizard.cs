@@ -1,9 +1,6 @@
 using System.Windows.Forms;
 using System.IO;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Install.WebServer.Iis;
-using LormeVexServer.Install.WebServer.IIS;
-using LormeVexServer.Install.WebServer.Apache;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;

@@ -1,16 +1,11 @@
 using System.Windows.Forms;
 using System.IO;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Install.WebServer.Iis;
-using LormeVexServer.Install.WebServer.IIS;
-using LormeVexServer.Install.WebServer.Apache;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Controls;
 using LormeVexServer.Install.UI.Wizards;
 using System.Xml.XPath;
 using LormeVexServer.Install.Common;
-using LormeVexServer.Install.CMS.Actions;
-using LormeVexServer.Install.Data;
 using System.Data.SqlClient;
 
 namespace LormeVexServer.Install.CMS.UI.Wizards
@@ -44,12 +39,16 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
         }
 
         /// <summary>
-        /// Overridden so the base post-show steps are not run for this wizard.
+        /// Overridden so the base post-show steps are not run for this wizard. Only the site picked
+        /// is kept, read while the window is open: the site tree does not keep its selection after
+        /// it closes on every runtime.
         /// </summary>
         protected override void PostShow()
         {
-            // Do nothing
+            _selectedApplication = SelectSiteControl.SelectedApplication;
         }
+
+        private WebApplication _selectedApplication;
 
         private System.Resources.ResourceManager _resources;
 
@@ -68,13 +67,13 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
         public VersionRange MirroringServiceVersions { get; set; }
 
         /// <summary>
-        /// Always read live from the selection control, with no caching or setter.
+        /// Read from the selection control until the wizard is finished, with no setter.
         /// </summary>
         public override WebApplication SelectedApplication
         {
             get
             {
-                return SelectSiteControl.SelectedApplication;
+                return _selectedApplication ?? SelectSiteControl.SelectedApplication;
             }
         }
 

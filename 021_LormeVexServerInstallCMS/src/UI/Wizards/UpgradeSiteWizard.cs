@@ -24,12 +24,13 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
 			Title = CmsResources.UpgradeSiteWizardTitle;
             CMSVersions = new VersionRange("6.0.530.0");
 			SetBannerImage(CmsResources.wizardTitleBar);
-			ValidatingStep += UpgradeSiteWizard_ValidatingStep;
 		}
 
 		protected override void PreShow()
 		{
 			base.PreShow();
+			// The checks of the site page fill the folder page, so they come with the pages.
+			ValidatingStep += UpgradeSiteWizard_ValidatingStep;
 			AddVppControl(base.SelectSiteControl);
 
             // The page reads the selected application through a delegate, so it sees the choice

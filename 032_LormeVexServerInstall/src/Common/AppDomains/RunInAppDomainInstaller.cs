@@ -72,7 +72,8 @@ namespace LormeVexServer.Install.Common.AppDomains
         /// <returns>A proxy to the installer created.</returns>
         public T CreateAndAddInstaller<T>(params object[] constructorArguments) where T : Installer
         {
-            return (T)Host.CreateInstaller(typeof(T).Assembly.Location, typeof(T).FullName, constructorArguments);
+            // The assembly is loaded from its folder, not from a shadow copy the host may run.
+            return (T)Host.CreateInstaller(new Uri(typeof(T).Assembly.CodeBase).LocalPath, typeof(T).FullName, constructorArguments);
         }
 
         public override void Install(IDictionary stateSaver)
@@ -144,7 +145,7 @@ namespace LormeVexServer.Install.Common.AppDomains
                     _appDomain.SetData(".appVPath", _virtualDirectory);
 
                     Type hostType = typeof(AppDomainInstallerHost);
-                    _host = (AppDomainInstallerHost)_appDomain.CreateInstanceFromAndUnwrap(hostType.Assembly.Location, hostType.FullName);
+                    _host = (AppDomainInstallerHost)_appDomain.CreateInstanceFromAndUnwrap(new Uri(hostType.Assembly.CodeBase).LocalPath, hostType.FullName);
                 }
                 return _host;
             }

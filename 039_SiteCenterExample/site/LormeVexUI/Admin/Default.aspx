@@ -1,5 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="LormeVexServer.ChangeLog" %>
+<%@ Register TagPrefix="Community" TagName="CommunityMenu" Src="~/LormeVexServerCommunity/CommunityMenu.ascx" %>
 <div class="cms-admin">
     <h1>Admin mode</h1>
     <h2>Reports</h2>
@@ -11,4 +12,6 @@
         <li><%: dependency.DisplayName %>, changes since <%: dependency.OldestDependentChangeDate.ToShortDateString() %></li>
     <% } %>
     </ul>
+    <h2>Community</h2>
+    <Community:CommunityMenu runat="server" />
 </div>

@@ -6,7 +6,7 @@ using LormeVexServer.Framework.Localization;
 using LormeVexServer.PlugIn;
 using LormeVexServer.Web;
 
-namespace LormeVexServer.Templates.RelatePlus.Templates.RelatePlus.CmsModules
+namespace LormeVexServer.Templates.RelatePlus.CmsModules
 {
 
     [PagePlugIn(DisplayName = "Community context menu", Description = "Adds Community item to page context menu.", SortIndex = 2000, RequireLicenseForLoad = false)]

@@ -11,7 +11,7 @@ using LormeVexServer.Web;
 using System;
 using System.Linq;
 
-namespace LormeVexServer.Templates.RelatePlus.Templates.RelatePlus.InitializationModules
+namespace LormeVexServer.Templates.RelatePlus.InitializationModules
 {
     [ModuleDependency(typeof(LormeVexServer.Web.InitializationModule))]
     public class SearchHandlerModule : IInitializableModule

@@ -14,7 +14,7 @@ using LormeVexServer.Community;
 using LormeVexServer.CommonLibrary;
 using LormeVexServer.Configuration;
 
-namespace LormeVexServer.Templates.RelatePlus.Templates.RelatePlus.UserControls
+namespace LormeVexServer.Templates.RelatePlus.UserControls
 {
 	public partial class RssFeed : UserControlBase
 	{

@@ -1,4 +1,4 @@
-namespace LormeVexServer.Templates.RelatePlus.Templates.RelatePlus.UserControls
+namespace LormeVexServer.Templates.RelatePlus.UserControls
 {
     public partial class RssFeed
     {

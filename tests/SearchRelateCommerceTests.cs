@@ -1,0 +1,351 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace LormeVexServer.Tests
+{
+    /// <summary>
+    /// The Search, Relate+ and Commerce wizards, each shown by a script of its shipped product root
+    /// and driven here as a user clicks through them, the install each leads to, and the rules of
+    /// their pages.
+    /// </summary>
+    public class SearchRelateCommerceTests
+    {
+        private static readonly string Products = Path.Combine(DeploymentCenter.Folder, "Products");
+        private static readonly string Search = Path.Combine(Products, "Search/6.0.0.0/Site");
+        private static readonly ResourceManager InstallResources = new ResourceManager("LormeVexServer.Install.Properties.Resources", typeof(LormeVexServer.Install.UI.WizardBase).Assembly);
+
+        #region Search
+
+        [Fact]
+        public void NewSearchSiteIsCreatedWithItsIndexingServiceAndIndexFolder()
+        {
+            string sites = Scratch.NewFolder();
+            string name = "search" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                Exception error = RunScript(Path.Combine(Search, "NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                string index = Path.Combine(sites, "Indexes", name);
+                Assert.NotNull(SiteNode(name));
+                Assert.True(File.Exists(Path.Combine(sites, name, "bin/LormeVexServer.Search.IndexingService.dll")));
+                Assert.True(Directory.Exists(index));
+                XmlDocument config = new XmlDocument();
+                config.Load(Path.Combine(sites, name, "web.config"));
+                Assert.Equal(index, config.SelectSingleNode("/configuration/appSettings/add[@key='searchIndexDirectory']/@value").Value);
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+        }
+
+        [Fact]
+        public void AnIndexFolderInsideTheNewSiteIsRefused()
+        {
+            string sites = Scratch.NewFolder();
+            string message = null;
+
+            RunScript(Path.Combine(Search, "NewSite.ps1"), new[] { "siteName", "searchInside", "sitesPath", sites, "port", Port() },
+                wizard => Click(wizard, "Button2"),
+                wizard =>
+                {
+                    Find(wizard, "PathTextBox").Text = Path.Combine(sites, "searchInside", "index");
+                    Click(wizard, "Button2");
+                    message = ErrorOn(wizard, "PathTextBox");
+                    Click(wizard, "Button3");
+                });
+
+            Assert.Equal(string.Format(InstallResources.GetString("PathUnderSitePathFormat"), "searchInside"), message);
+            Assert.False(Directory.Exists(Path.Combine(sites, "searchInside")));
+        }
+
+        [Fact]
+        public void SearchIsInstalledOnAnExistingSite()
+        {
+            string folder;
+            string name = NewCmsSite(out folder);
+            string index = Path.Combine(Scratch.NewFolder(), "index");
+            try
+            {
+                Exception error = RunScript(Path.Combine(Search, "SelectSite.ps1"), new string[0],
+                    wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
+                    wizard =>
+                    {
+                        Find(wizard, "PathTextBox").Text = index;
+                        Click(wizard, "Button2");
+                    },
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.True(File.Exists(Path.Combine(folder, "bin/LormeVexServer.Search.IndexingService.dll")));
+                Assert.True(Directory.Exists(index));
+                XmlDocument config = new XmlDocument();
+                config.Load(Path.Combine(folder, "web.config"));
+                Assert.Equal(index, config.SelectSingleNode("/configuration/appSettings/add[@key='searchIndexDirectory']/@value").Value);
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+        }
+
+        [Fact]
+        public void SearchSiteIsUpgradedWithThisVersionsIndexingService()
+        {
+            string folder;
+            string name = NewCmsSite(out folder);
+            string service = Path.Combine(folder, "bin/LormeVexServer.Search.IndexingService.dll");
+            File.Copy(Path.Combine(DeploymentCenter.Folder, "LormeVexServer.Search.IndexingService.dll"), service);
+            File.Delete(Path.Combine(folder, "bin/LormeVexServer.dll"));
+            File.SetLastWriteTime(service, new DateTime(2001, 1, 1));
+            try
+            {
+                Exception error = RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
+                    wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.True(File.GetLastWriteTime(service).Year > 2001);
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+        }
+
+        [Fact]
+        public void UpgradeIsRefusedForASiteWhoseOlderCmsRunsOnTheVersion2Runtime()
+        {
+            string folder;
+            string name = NewCmsSite(out folder);
+            File.Copy(Path.Combine(DeploymentCenter.Folder, "LormeVexServer.Search.IndexingService.dll"), Path.Combine(folder, "bin/LormeVexServer.Search.IndexingService.dll"));
+            string[] shown = null;
+            bool stayed = false;
+            try
+            {
+                RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
+                    wizard =>
+                    {
+                        SelectSite(wizard, name);
+                        shown = MessageBoxes.Answer(() => Click(wizard, "Button2"));
+                        stayed = Find(wizard, "webServerTreeView").Visible;
+                        Click(wizard, "Button3");
+                    });
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+
+            Assert.Equal("Warning", shown[0]);
+            Assert.Contains("Versions installed:" + Environment.NewLine + "LormeVexServer CMS", shown[1]);
+            Assert.True(stayed);
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private static string Port()
+        {
+            return new Random().Next(30000, 40000).ToString();
+        }
+
+        /// <summary>
+        /// Creates a site with the CMS product's New Site action on a version 2.0 pool, and gives it
+        /// the CMS engine's assembly, as an installed CMS site has.
+        /// </summary>
+        private static string NewCmsSite(out string folder)
+        {
+            string name = "cms" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            folder = Path.Combine(Scratch.NewFolder(), name);
+            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Products, "CMS/6.0.0.0/Site/NewSite.ps1"), "-siteName", name, "-sitePath", folder, "-port", Port()));
+            File.Copy(Path.Combine(DeploymentCenter.Folder, "LormeVexServer.dll"), Path.Combine(folder, "bin/LormeVexServer.dll"), true);
+            return name;
+        }
+
+        private static XmlNode SiteNode(string name)
+        {
+            XmlDocument config = new XmlDocument();
+            config.Load(Path.Combine(DeploymentCenter.Folder, "applicationHost.config"));
+            return config.SelectSingleNode("//sites/site[@name='" + name + "']");
+        }
+
+        private static void RemoveSite(string name)
+        {
+            Microsoft.Web.Administration.ServerManager server = new Microsoft.Web.Administration.ServerManager();
+            if (server.Sites[name] != null)
+            {
+                string pool = server.Sites[name].Applications[0].ApplicationPoolName;
+                server.Sites.Remove(server.Sites[name]);
+                if (server.ApplicationPools[pool] != null)
+                {
+                    server.ApplicationPools.Remove(server.ApplicationPools[pool]);
+                }
+                server.CommitChanges();
+            }
+        }
+
+        /// <summary>
+        /// Runs a shipped script with its parameters in a runspace of the PowerShell engine, as the
+        /// Deployment Center does, while the steps drive the wizard it shows. Returns what the run
+        /// threw.
+        /// </summary>
+        private static Exception RunScript(string script, string[] parameters, params Action<Form>[] steps)
+        {
+            Exception error = null;
+            Drive(() =>
+            {
+                try
+                {
+                    using (Runspace runspace = RunspaceFactory.CreateRunspace())
+                    {
+                        runspace.Open();
+                        using (Pipeline pipeline = runspace.CreatePipeline())
+                        {
+                            Command command = new Command(script);
+                            for (int i = 0; i < parameters.Length; i += 2)
+                            {
+                                command.Parameters.Add(parameters[i], parameters[i + 1]);
+                            }
+                            pipeline.Commands.Add(command);
+                            pipeline.Invoke();
+                        }
+                    }
+                }
+                catch (RuntimeException ex)
+                {
+                    error = ex;
+                }
+            }, steps);
+            return error;
+        }
+
+        /// <summary>
+        /// Runs the action while another thread performs each step on the open wizard window, on
+        /// the window's own thread. A step that fails or hangs closes every window.
+        /// </summary>
+        private static void Drive(Action run, params Action<Form>[] steps)
+        {
+            Exception stepError = null;
+            Thread driver = new Thread(() =>
+            {
+                try
+                {
+                    foreach (Action<Form> step in steps)
+                    {
+                        Form wizard = OpenWizard();
+                        IAsyncResult done = wizard.BeginInvoke((MethodInvoker)delegate { step(wizard); });
+                        if (!done.AsyncWaitHandle.WaitOne(60000))
+                        {
+                            throw new TimeoutException("The wizard did not finish a step");
+                        }
+                        wizard.EndInvoke(done);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    stepError = ex;
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        form.BeginInvoke((MethodInvoker)delegate { form.Close(); });
+                    }
+                }
+            });
+            driver.Start();
+            run();
+            driver.Join();
+            if (stepError != null)
+            {
+                throw new InvalidOperationException("A wizard step failed", stepError);
+            }
+        }
+
+        private static Form OpenWizard()
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end)
+            {
+                Form wizard = Application.OpenForms.Cast<Form>().ToArray()
+                    .FirstOrDefault(f => f.GetType().Name == "WizardFrameForm" && f.IsHandleCreated && f.Visible);
+                if (wizard != null)
+                {
+                    return wizard;
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException("No wizard window opened");
+        }
+
+        /// <summary>
+        /// The named control of the page on show.
+        /// </summary>
+        private static Control Find(Form wizard, string name)
+        {
+            return wizard.Controls.Find(name, true).Single(c => Shown(c));
+        }
+
+        private static bool Shown(Control control)
+        {
+            for (Control c = control; c != null; c = c.Parent)
+            {
+                if (c is UserControl && c.Parent != null && c.Parent.Name == "InstallationPanel")
+                {
+                    return c.Visible;
+                }
+            }
+            return true;
+        }
+
+        private static void Click(Form wizard, string button)
+        {
+            ((Button)Find(wizard, button)).PerformClick();
+        }
+
+        private static void SelectSite(Form wizard, string name)
+        {
+            TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
+            sites.SelectedNode = sites.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+        }
+
+        /// <summary>
+        /// The message the page on show gives the named control through its error provider.
+        /// </summary>
+        private static string ErrorOn(Form wizard, string name)
+        {
+            Control control = Find(wizard, name);
+            Control page = control.Parent;
+            while (!(page is UserControl))
+            {
+                page = page.Parent;
+            }
+            for (Type type = page.GetType(); type != typeof(UserControl); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    ErrorProvider errors = field.GetValue(page) as ErrorProvider;
+                    if (errors != null && errors.GetError(control).Length > 0)
+                    {
+                        return errors.GetError(control);
+                    }
+                }
+            }
+            return null;
+        }
+
+        #endregion
+    }
+}
