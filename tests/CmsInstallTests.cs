@@ -21,7 +21,7 @@ namespace LormeVexServer.Tests
     /// clicked through) while this CMS version is registered as its setup does, for the tests of
     /// the CMS install snap-in.
     /// </summary>
-    public class CmsSite
+    public class CmsSite : IDisposable
     {
         public const string SqlServer = "127.0.0.1";
         public const string SqlPort = "14330";
@@ -60,6 +60,11 @@ namespace LormeVexServer.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(ProductKey);
             }
+        }
+
+        public void Dispose()
+        {
+            CmsInstallTests.RemoveSite(Name);
         }
 
         public string Name { get; private set; }
@@ -145,7 +150,7 @@ namespace LormeVexServer.Tests
                 wizard => { SelectSite(wizard, _site.Name); Click(wizard, "Button2"); });
 
             Assert.Null(error);
-            Assert.Single(ListPages("-pageName", "News archive").Where(p => p.EndsWith("under 3")));
+            Assert.Single(ListPages("-pageName", "News archive"), p => p.EndsWith("under 3"));
             Assert.Empty(ListPages("-pageName", "About us"));
         }
 
@@ -233,9 +238,12 @@ namespace LormeVexServer.Tests
                 },
                 wizard => Click(wizard, "Button2"));
 
+            string path = SitePath(site);
+            RemoveSite(site);
+            RemoveSite(older);
             Assert.Null(error);
             Assert.Equal(new[] { site }, offered);
-            Assert.True(File.Exists(Path.Combine(SitePath(site), "modules/Gadgets/gadgets.txt")));
+            Assert.True(File.Exists(Path.Combine(path, "modules/Gadgets/gadgets.txt")));
         }
 
         [Fact]
@@ -247,9 +255,11 @@ namespace LormeVexServer.Tests
                 wizard => { SelectSite(wizard, service); Click(wizard, "Button2"); },
                 wizard => Click(wizard, "Button2"));
 
+            string path = SitePath(service);
+            RemoveSite(service);
             Assert.Null(error);
             XmlDocument webConfig = new XmlDocument();
-            webConfig.Load(Path.Combine(SitePath(service), "web.config"));
+            webConfig.Load(Path.Combine(path, "web.config"));
             Assert.Equal("6.0.0.0", webConfig.SelectSingleNode("//appSettings/add[@key='lormevexVersion']/@value").Value);
         }
 
@@ -281,6 +291,22 @@ namespace LormeVexServer.Tests
             Assert.IsType<LormeVexServer.Install.UI.UserCancelException>(error.InnerException);
             Assert.Equal("This path is too easy to guess. Choose another path for the user interface.", errors[0]);
             Assert.Equal("The file is not a valid LormeVexServer CMS license file.", errors[1]);
+        }
+
+        internal static void RemoveSite(string name)
+        {
+            using (Microsoft.Web.Administration.ServerManager server = new Microsoft.Web.Administration.ServerManager())
+            {
+                if (server.Sites[name] != null)
+                {
+                    server.Sites.Remove(server.Sites[name]);
+                }
+                if (server.ApplicationPools[name] != null)
+                {
+                    server.ApplicationPools.Remove(server.ApplicationPools[name]);
+                }
+                server.CommitChanges();
+            }
         }
 
         private string[] ListPages(params string[] criteria)
@@ -560,7 +586,12 @@ namespace LormeVexServer.Tests
         private static void SelectSite(Form wizard, string name)
         {
             TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
-            sites.SelectedNode = sites.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+            TreeNode site = sites.Nodes[0].Nodes.Cast<TreeNode>().SingleOrDefault(n => n.Text == name);
+            if (site == null)
+            {
+                throw new InvalidOperationException("The site " + name + " is not offered: " + string.Join(", ", SiteNames(wizard)));
+            }
+            sites.SelectedNode = site;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace LormeVexServer.Tests
                 for (int i = 0; i < 600 && shown == null; i++)
                 {
                     Thread.Sleep(100);
-                    foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToArray())
                     {
                         string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                             .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))

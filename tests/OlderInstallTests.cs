@@ -66,7 +66,7 @@ namespace LormeVexServer.Tests
 
             ClickThroughWizard(Path.Combine(Older, "NewSite.ps1"), null, "siteName", name, "sitesPath", sites);
 
-            Assert.True(Directory.Exists(Path.Combine(sites, name + "VPP")));
+            Assert.True(Directory.Exists(Path.Combine(sites, "VPP", name)));
             XmlDocument webConfig = new XmlDocument();
             webConfig.Load(Path.Combine(sites, name, "web.config"));
             Assert.StartsWith("http://", webConfig.SelectSingleNode("/configuration/appSettings/add[@key='siteUrl']/@value").Value);

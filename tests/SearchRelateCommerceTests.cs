@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
@@ -21,7 +22,9 @@ namespace LormeVexServer.Tests
     {
         private static readonly string Products = Path.Combine(DeploymentCenter.Folder, "Products");
         private static readonly string Search = Path.Combine(Products, "Search/6.0.0.0/Site");
+        private static readonly string RelatePlus = Path.Combine(Products, "RelatePlus/6.0.0.0");
         private static readonly ResourceManager InstallResources = new ResourceManager("LormeVexServer.Install.Properties.Resources", typeof(LormeVexServer.Install.UI.WizardBase).Assembly);
+        private static readonly ResourceManager RelateResources = new ResourceManager("RelatePlus.Wizard.Properties.Resources", Assembly.LoadFrom(Path.Combine(DeploymentCenter.Folder, "RelatePlus.Wizard.dll")));
 
         #region Search
 
@@ -140,7 +143,7 @@ namespace LormeVexServer.Tests
                     wizard =>
                     {
                         SelectSite(wizard, name);
-                        shown = MessageBoxes.Answer(() => Click(wizard, "Button2"));
+                        shown = Answer(() => Click(wizard, "Button2"));
                         stayed = Find(wizard, "webServerTreeView").Visible;
                         Click(wizard, "Button3");
                     });
@@ -155,9 +158,178 @@ namespace LormeVexServer.Tests
             Assert.True(stayed);
         }
 
+        [Fact]
+        public void LeavingTheUpgradeSitePageWithNoSiteChosenAsksForOne()
+        {
+            string[] shown = null;
+            bool stayed = false;
+
+            RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
+                wizard =>
+                {
+                    shown = Answer(() => Click(wizard, "Button2"));
+                    stayed = Find(wizard, "webServerTreeView").Visible;
+                    Click(wizard, "Button3");
+                });
+
+            Assert.Equal(new[] { InstallResources.GetString("ApplicationSelectionErrorCaption"), string.Format(InstallResources.GetString("ApplicationSelectionError"), "LormeVexServer Search") }, shown);
+            Assert.True(stayed);
+        }
+
+        #endregion
+
+        #region Relate+
+
+        [Fact]
+        public void NewRelatePlusSiteIsCreatedWithItsDatabaseAdministratorAndMailServer()
+        {
+            string sites = Scratch.NewFolder();
+            string name = "relate" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string port = Port();
+            try
+            {
+                Exception error = RunScript(Path.Combine(RelatePlus, "Site/NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", port },
+                    wizard => Click(wizard, "Button2"),
+                    wizard => FillSqlPage(wizard),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard =>
+                    {
+                        Find(wizard, "txtDatabaseUserPassword").Text = "Admin!pass1";
+                        Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass1";
+                        Click(wizard, "Button2");
+                    },
+                    wizard =>
+                    {
+                        FillMailPage(wizard, "http://localhost:" + port + "/");
+                        ((RadioButton)Find(wizard, "MailServerAuthLoginRadioButton")).Checked = true;
+                        Find(wizard, "MailServerAccountTextBox").Text = "mailer";
+                        Find(wizard, "MailServerPasswordTextBox").Text = "secret";
+                        Click(wizard, "Button2");
+                    },
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.NotNull(SiteNode(name));
+                Assert.True(File.Exists(Path.Combine(sites, name, "bin/LormeVexServer.dll")));
+                Assert.True(File.Exists(Path.Combine(sites, name, "bin/LormeVexServer.Community.dll")));
+                Assert.True(Directory.Exists(Path.Combine(sites, "VPP", name)));
+                XmlDocument config = new XmlDocument();
+                config.Load(Path.Combine(sites, name, "web.config"));
+                XmlNode smtp = config.SelectSingleNode("/configuration/system.net/mailSettings/smtp");
+                Assert.Equal(new[] { "news@mail.test", "mail.test", "25", "mailer", "secret" },
+                    new[] { smtp.Attributes["from"].Value, smtp.FirstChild.Attributes["host"].Value, smtp.FirstChild.Attributes["port"].Value, smtp.FirstChild.Attributes["userName"].Value, smtp.FirstChild.Attributes["password"].Value });
+                Assert.Equal(new[] { name + "Admin" }, Sql.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
+                Assert.NotEmpty(Sql.Query(name, "SELECT Name FROM tblPageType"));
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+        }
+
+        [Fact]
+        public void AdministratorAndMailPagesRefuseWhatTheirFieldsDoNotAllow()
+        {
+            string sites = Scratch.NewFolder();
+            string passwords = null;
+            string[] mail = null;
+
+            RunScript(Path.Combine(RelatePlus, "Site/NewSite.ps1"), new[] { "siteName", "relateRefused", "sitesPath", sites, "port", Port() },
+                wizard => Click(wizard, "Button2"),
+                wizard => FillSqlPage(wizard),
+                wizard => Click(wizard, "Button2"),
+                wizard => Click(wizard, "Button2"),
+                wizard =>
+                {
+                    Find(wizard, "txtDatabaseUserPassword").Text = "Admin!pass1";
+                    Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass2";
+                    Click(wizard, "Button2");
+                    passwords = ErrorOn(wizard, "txtDatabaseUserPasswordValidate");
+                    Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass1";
+                    Click(wizard, "Button2");
+                },
+                wizard =>
+                {
+                    FillMailPage(wizard, "http://localhost/");
+                    Find(wizard, "MailServerAddressTextBox").Text = "smtp.example.com";
+                    Find(wizard, "MailServerPortTextBox").Text = "smtp";
+                    Find(wizard, "MailingFromEmailTextBox").Text = "news";
+                    Click(wizard, "Button2");
+                    mail = new[] { ErrorOn(wizard, "MailServerAddressTextBox"), ErrorOn(wizard, "MailServerPortTextBox"), ErrorOn(wizard, "MailingFromEmailTextBox"), ErrorOn(wizard, "EditorFromAddressTextBox") };
+                    Click(wizard, "Button3");
+                });
+
+            Assert.Equal("Passwords not the same", passwords);
+            Assert.Equal(new[] { "The mail server specified is not a valid IP address or DNS name.", "Value is not a valid port number.", RelateResources.GetString("InvalidEmailAddress"), null }, mail);
+            Assert.Empty(Sql.Query("master", "SELECT name FROM sys.databases WHERE name = 'relateRefused'"));
+        }
+
         #endregion
 
         #region Helpers
+
+        /// <summary>
+        /// Fills the SQL Server page with the stand-in's address and its sa login, and a password for
+        /// the product's login, and goes on.
+        /// </summary>
+        private static void FillSqlPage(Form wizard)
+        {
+            // Through the page's properties, as leaving each field does.
+            Control page = Find(wizard, "SQLServerComboBox").Parent.Parent;
+            page.GetType().GetProperty("SQLServerName").SetValue(page, "127.0.0.1");
+            page.GetType().GetProperty("SQLServerPort").SetValue(page, int.Parse(Sql.Port));
+            page.GetType().GetProperty("InstallerUseWindowsAuthentication").SetValue(page, false);
+            page.GetType().GetProperty("InstallerLoginName").SetValue(page, "sa");
+            page.GetType().GetProperty("InstallerLoginPassword").SetValue(page, Sql.Password);
+            page.GetType().GetProperty("ProductLoginPassword").SetValue(page, "Pass!word123");
+            Click(wizard, "Button2");
+        }
+
+        private static void FillMailPage(Form wizard, string siteUrl)
+        {
+            Find(wizard, "MailServerAddressTextBox").Text = "mail.test";
+            Find(wizard, "MailServerPortTextBox").Text = "25";
+            Find(wizard, "WebSiteUrlTextBox").Text = siteUrl;
+            Find(wizard, "EditorFromAddressTextBox").Text = "editor@mail.test";
+            Find(wizard, "MailingFromNameTextBox").Text = "News";
+            Find(wizard, "MailingFromEmailTextBox").Text = "news@mail.test";
+        }
+
+        /// <summary>
+        /// The SQL Server stand-in as SqlServer.exe.config sets it up.
+        /// </summary>
+        private static class Sql
+        {
+            internal static readonly string Port = Setting("port");
+            internal static readonly string Password = Setting("saPassword");
+
+            /// <summary>Runs a query in a database as sa; returns the first column of each row.</summary>
+            internal static string[] Query(string database, string sql)
+            {
+                using (SqlConnection connection = new SqlConnection("Data Source=127.0.0.1," + Port + ";Initial Catalog=" + database + ";User ID=sa;Password=" + Password))
+                using (SqlCommand command = new SqlCommand(sql, connection))
+                {
+                    connection.Open();
+                    using (SqlDataReader reader = command.ExecuteReader())
+                    {
+                        System.Collections.Generic.List<string> rows = new System.Collections.Generic.List<string>();
+                        while (reader.Read())
+                        {
+                            rows.Add(Convert.ToString(reader[0]));
+                        }
+                        return rows.ToArray();
+                    }
+                }
+            }
+
+            private static string Setting(string key)
+            {
+                XmlDocument config = new XmlDocument();
+                config.Load(Path.Combine(DeploymentCenter.Folder, "SqlServer.exe.config"));
+                return config.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']/@value").Value;
+            }
+        }
 
         private static string Port()
         {
@@ -229,6 +401,7 @@ namespace LormeVexServer.Tests
                 catch (RuntimeException ex)
                 {
                     error = ex;
+                    Console.WriteLine("DEBUG " + ex.ErrorRecord.InvocationInfo.PositionMessage);
                 }
             }, steps);
             return error;
@@ -288,6 +461,36 @@ namespace LormeVexServer.Tests
                 Thread.Sleep(100);
             }
             throw new TimeoutException("No wizard window opened");
+        }
+
+        /// <summary>
+        /// Runs the action on the wizard's thread while another thread closes the first message box
+        /// it shows; returns the box's caption and text.
+        /// </summary>
+        private static string[] Answer(Action run)
+        {
+            string[] shown = null;
+            Thread answer = new Thread(() =>
+            {
+                for (int i = 0; i < 300 && shown == null; i++)
+                {
+                    Thread.Sleep(100);
+                    Form box = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                    if (box != null)
+                    {
+                        string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
+                            .OrderByDescending(t => t == null ? 0 : t.Length).First();
+                        shown = new string[] { box.Text, text };
+                        box.Invoke((MethodInvoker)box.Close);
+                    }
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            run();
+            answer.Join();
+            return shown;
         }
 
         /// <summary>

@@ -322,7 +322,7 @@ namespace LormeVexServer
 
         /// <summary>
         /// The page's right-click menu: on for logged-in users; its items are rendered at the end of
-        /// the page's form.
+        /// the page's form (with the page's startup scripts).
         /// </summary>
         public ContextMenu ContextMenu
         {
@@ -337,8 +337,8 @@ namespace LormeVexServer
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (Form != null && ContextMenu.IsMenuEnabled && ContextMenu.Menu.Items.Count > 0)
-                Form.Controls.Add(new LiteralControl(ContextMenu.Render()));
+            if (ContextMenu.IsMenuEnabled && ContextMenu.Menu.Items.Count > 0)
+                ClientScript.RegisterStartupScript(typeof(PageBase), "ContextMenu", ContextMenu.Render(), false);
         }
     }
 }

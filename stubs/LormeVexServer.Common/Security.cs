@@ -386,12 +386,15 @@ namespace LormeVexServer.Common.Security
         private List<int> m_storedGroupIds = new List<int>();
         private Hashtable m_siteAccessRights = new Hashtable();
 
-        /// <summary>A user known by its ID only; the rest is loaded on first use.</summary>
+        /// <summary>A user known by its ID only; the rest is loaded on first use. A new user (no ID yet)
+        /// starts with the current culture.</summary>
         protected User(int id, ISecurityHandler securityHandler) : base(id)
         {
             m_handler = securityHandler;
             m_loaded = id < 1;
             m_passwordProvider = PasswordProvider.Default;
+            if (id < 1)
+                m_culture = CultureInfo.CurrentCulture;
         }
 
         protected User(int id, string userName, byte[] passWord, PasswordProvider passwordProvider, string givenName, string surName,

@@ -189,11 +189,12 @@ namespace LormeVexServer.Community.Blog
         }
 
         /// <summary>
-        /// Marks the entry removed; it is no longer listed.
+        /// Marks the entry removed; it is no longer listed, nor found by a search.
         /// </summary>
         public void RemoveEntry(Entry entry)
         {
             CommunityData.Execute("UPDATE tblLormeVexServerCommunityBlogEntry SET intStatus = @p1 WHERE intID = @p0", entry.ID, EntityStatus.Removed);
+            CommunityData.Execute("DELETE FROM tblLormeVexServerCommunitySearchIndex WHERE strEntityType = @p0 AND intEntityID = @p1", typeof(Entry).FullName, entry.ID);
         }
 
         public EntryComment GetEntryComment(int id)

@@ -16,6 +16,7 @@ namespace LormeVexServer.Community.Install.Wizards
     public class InstallCommunityModuleWizard : InstallModuleWizard
     {
         private SelectSiteControl _selectSiteControl;
+        private WebApplication _selectedApplication;
 
         public InstallCommunityModuleWizard(string scriptPath)
             : base(scriptPath)
@@ -36,11 +37,11 @@ namespace LormeVexServer.Community.Install.Wizards
             get
             {
                 // The page is created only in PreShow, so this is null before the wizard is shown.
-                if (_selectSiteControl != null)
+                if (_selectedApplication == null && _selectSiteControl != null)
                 {
                     return _selectSiteControl.SelectedApplication;
                 }
-                return null;
+                return _selectedApplication;
             }
         }
 
@@ -64,6 +65,14 @@ namespace LormeVexServer.Community.Install.Wizards
             // are filtered, so it must be set by then or this throws.
             _selectSiteControl.ShouldListApplication = (app) => WebServerTreeView.MatchAssembly(Path.Combine(app.PhysicalPath, @"bin\LormeVexServer.Community.dll"), CommunityVersions.StartVersion, CommunityVersions.EndVersion);
             Pages.Add(_selectSiteControl);
+        }
+
+        protected override void PostShow()
+        {
+            base.PostShow();
+            // Kept here, as the other wizards keep their pages' values: once the window is closed
+            // the site tree no longer gives its selection.
+            _selectedApplication = _selectSiteControl.SelectedApplication;
         }
     }
 }

@@ -10,8 +10,6 @@ using LormeVexServer.Install.Common;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Community.Install.Properties;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Install.Localization;
-using LormeVexServer.Install.Api;
 
 namespace LormeVexServer.Community.Install.Wizards
 {

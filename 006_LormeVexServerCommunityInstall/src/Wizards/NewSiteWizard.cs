@@ -8,9 +8,6 @@ using LormeVexServer.Install.Common;
 using LormeVexServer.Community.Install.Properties;
 using LormeVexServer.Install.UI;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Install.Localization;
-using LormeVexServer.Install.Api;
-using LormeVexServer.Install.UI.DataBinding;
 
 namespace LormeVexServer.Community.Install.Wizards
 {

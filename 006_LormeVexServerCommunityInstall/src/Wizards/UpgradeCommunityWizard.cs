@@ -10,7 +10,6 @@ using LormeVexServer.Install.Common;
 using System.Resources;
 using System.Collections.Generic;
 using LormeVexServer.Install.WebServer;
-using LormeVexServer.Install.ConfigFiles;
 using System.IO;
 
 namespace LormeVexServer.Community.Install.Wizards

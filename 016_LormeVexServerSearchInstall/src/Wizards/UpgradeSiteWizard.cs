@@ -86,19 +86,11 @@ namespace LormeVexServer.Search.Install.Wizards
             InitializeWebSiteHelper();
         }
 
-        /// <summary>
-        /// Search has no database page, so leaving the site page needs none of the base class's
-        /// database handling.
-        /// </summary>
-        public override void OnStepChanging(UserControl currentStep, int currentStepIndex, UserControl nextStep, int nextStepIndex, ref bool skipNextStep)
-        {
-        }
-
         void UpgradeSiteWizard_ValidatingStep(object sender, StepValidationEventArgs e)
         {
-            // The check runs only when leaving the site page and the selected application has a
-            // physical path.
-            if (e.CurrentPage == SelectSiteControl && SelectSiteControl.SelectedApplication.PhysicalPath != null)
+            // The check runs only when leaving the site page with an application selected; without
+            // one, the site page itself asks for it.
+            if (e.CurrentPage == SelectSiteControl && SelectSiteControl.SelectedApplication != null)
             {
                 var appPools = LormeVexServer.Install.IIS7.WebApplicationPool.GetApplicationPools();
                 // FirstOrDefault gives null when no pool matches the name, and the type test below

@@ -53,7 +53,7 @@ INSERT INTO cms_site (name, start_page_id) VALUES ('RelatePlus', 1) ON CONFLICT 
 -- Members. The password is kept as 16 bytes of salt and the SHA-256 of salt and password.
 INSERT INTO tblLormeVexServerCommonUser (intID, strUserName, binPassword, strPasswordProvider, strGivenName, strSurName, strEMail, datBirthDate, strCulture, blnRemoved, strAlias, datCreateDate)
     SELECT id, name, salt || sha256(salt || convert_to(name, 'UTF8')), 'LormeVexServer.Common.Security.PasswordProvider, LormeVexServer.Common',
-        given, sur, name || '@example.com', '1980-05-05', 'en-US', removed, alias, now() - (id || ' days')::interval
+        given, sur, name || '@example.com', '1980-05-05', 'en-US', removed, alias, now() - ((10 - id) || ' days')::interval
     FROM (VALUES (1, 'alice', 'Alice', 'Andersson', 'Alice A', false), (2, 'bob', 'Bob', 'Berg', 'Bob B', false),
                  (3, 'carol', 'Carol', 'Carlsson', 'Carol C', false), (4, 'erin', 'Erin', 'Ek', 'Erin E', false),
                  (5, 'gone', 'Gone', 'Away', 'Gone G', true)) AS u (id, name, given, sur, alias, removed),
@@ -68,6 +68,9 @@ INSERT INTO tblLormeVexServerCommonGroupUser (intGroupID, intUserID) VALUES (1, 
 INSERT INTO tblLormeVexServerCommunityImageGallery (intID, strName, intAuthorUserID, intStatus, intParentID) VALUES
     (1, 'alice', 1, 7, 0), (2, 'Holiday', 1, 7, 1), (3, 'bob', 2, 7, 0), (4, 'Work in progress', 2, 2, 3), (5, 'Drafts', 1, 2, 1)
     ON CONFLICT DO NOTHING;
+INSERT INTO tblLormeVexServerCommunityImageGallery (intID, strName, intAuthorUserID, intStatus, intParentID, strOwnerType, intOwnerID, strOwnerContext) VALUES
+    (6, 'Blog images', 1, 7, 0, 'LormeVexServer.Community.Blog.Blog', 1, NULL)
+    ON CONFLICT DO NOTHING;
 SELECT setval(pg_get_serial_sequence('tbllormevexservercommunityimagegallery', 'intid'), GREATEST(100, (SELECT max(intID) FROM tblLormeVexServerCommunityImageGallery)));
 INSERT INTO tblLormeVexServerCommunityDocumentArchive (intID, strName) VALUES (1, 'alice'), (2, 'bob') ON CONFLICT DO NOTHING;
 SELECT setval(pg_get_serial_sequence('tbllormevexservercommunitydocumentarchive', 'intid'), GREATEST(100, (SELECT max(intID) FROM tblLormeVexServerCommunityDocumentArchive)));
@@ -78,7 +81,9 @@ INSERT INTO tblLormeVexServerCommunityImage (intID, intImageGalleryID, strName, 
     (2, 2, 'Lost file', 'An image whose file is gone.', ''::bytea, 1, 6, NULL, NULL, NULL),
     (3, 1, 'Alice', 'Portrait', decode('89504e470d0a1a0a0000000d4948445200000050000000500802000000017365fa0000007549444154789cedcf0109002010c0408399c99cc63286b03f5880dddae78e6a7d3f000606060606061e13703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e703de07ac0f51eac8e241d5792e4720000000049454e44ae426082', 'hex'), 1, 6, 'LormeVexServer.Community.MyPage.MyPage', 1, 'portrait'),
     (4, 2, 'Blocked', 'Removed by a moderator.', decode('89504e470d0a1a0a0000000d49484452000000a00000006408020000008ed4acd80000010149444154789cedd10109002010c0c08f6344631bc114228c830b30d89cbd089bef053c65709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc17106c7191c67709cc171171180adb051eb91920000000049454e44ae426082', 'hex'), 1, 8, NULL, NULL, NULL),
-    (5, 3, 'Bob at work', 'Not checked yet.', decode('89504e470d0a1a0a0000000d49484452000000500000003c08020000007e45aadb0000006049444154789cedcf0109002010c040e318d138463586b03f5880dddaf78c6a7d3f000606060606061e13703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e70bd07474e715ab79562ca0000000049454e44ae426082', 'hex'), 2, 2, NULL, NULL, NULL)
+    (5, 3, 'Bob at work', 'Not checked yet.', decode('89504e470d0a1a0a0000000d49484452000000500000003c08020000007e45aadb0000006049444154789cedcf0109002010c040e318d138463586b03f5880dddaf78c6a7d3f000606060606061e13703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e703de07ac0f580eb01d703ae075c0fb81e70bd07474e715ab79562ca0000000049454e44ae426082', 'hex'), 2, 2, NULL, NULL, NULL),
+    (6, 6, 'Blog picture', 'In a blog post.', ''::bytea, 1, 6, NULL, NULL, NULL),
+    (7, 1, 'Photography logo', 'The club logo.', ''::bytea, 2, 6, 'LormeVexServer.Community.Club.Club', 1, 'logotype')
     ON CONFLICT DO NOTHING;
 SELECT setval(pg_get_serial_sequence('tbllormevexservercommunityimage', 'intid'), GREATEST(100, (SELECT max(intID) FROM tblLormeVexServerCommunityImage)));
 
@@ -121,21 +126,23 @@ INSERT INTO tblLormeVexServerCommunityVideo (intID, strHeader, strBody, strUrl, 
     (4, 'Unchecked video', 'Not checked yet.', '~/Templates/RelatePlus/Styles/unchecked.mp4', 2, 2, 1)
     ON CONFLICT DO NOTHING;
 
--- alice's blog (her MyPage's) with two entries, in the search index.
+-- alice's blog (her MyPage's) with two entries, in the search index; the Photography club's wall.
 INSERT INTO tblLormeVexServerCommunityBlog (intID, strHeader, intBlogType, intAuthorUserID, strOwnerType, intOwnerID, strOwnerContext, intStatus) VALUES
-    (1, 'Alice A', 1, 1, 'LormeVexServer.Community.MyPage.MyPage', 1, 'MyBlog', 6)
+    (1, 'Alice A', 1, 1, 'LormeVexServer.Community.MyPage.MyPage', 1, 'MyBlog', 6),
+    (2, 'Photography wall', 2, 2, 'LormeVexServer.Community.Club.Club', 1, 'Wall', 6)
     ON CONFLICT DO NOTHING;
 SELECT setval(pg_get_serial_sequence('tbllormevexservercommunityblog', 'intid'), GREATEST(100, (SELECT max(intID) FROM tblLormeVexServerCommunityBlog)));
 INSERT INTO tblLormeVexServerCommunityBlogEntry (intID, intBlogID, strHeader, strBody, intAuthorUserID, intStatus, datCreated) VALUES
     (1, 1, 'Hello World', 'My first post about the summer contest.', 1, 6, now() - interval '5 days'),
-    (2, 1, 'Second/post', 'More pictures from the holiday.', 1, 6, now() - interval '1 day')
+    (2, 1, 'Second/post', 'More pictures from the holiday.', 1, 6, now() - interval '1 day'),
+    (3, 2, 'Meeting on Friday', 'Bring your camera.', 2, 6, now() - interval '2 hours')
     ON CONFLICT DO NOTHING;
 SELECT setval(pg_get_serial_sequence('tbllormevexservercommunityblogentry', 'intid'), GREATEST(100, (SELECT max(intID) FROM tblLormeVexServerCommunityBlogEntry)));
 INSERT INTO tblLormeVexServerCommunitySearchIndex (strIndexID, strItemType, strEntityType, intEntityID, strTitle, strText, strCategories)
     SELECT substr(h, 7, 2) || substr(h, 5, 2) || substr(h, 3, 2) || substr(h, 1, 2) || '-' || substr(h, 11, 2) || substr(h, 9, 2) || '-' ||
            substr(h, 15, 2) || substr(h, 13, 2) || '-' || substr(h, 17, 4) || '-' || substr(h, 21, 12),
            'LormeVexServer.Community.Blog.Entry', 'LormeVexServer.Community.Blog.Entry', id, header, body, 'Entry'
-    FROM (SELECT intID AS id, strHeader AS header, strBody AS body, md5('LormeVexServer.Community.Blog.Entry:' || intID) AS h FROM tblLormeVexServerCommunityBlogEntry) AS e
+    FROM (SELECT intID AS id, strHeader AS header, strBody AS body, md5('LormeVexServer.Community.Blog.Entry:' || intID) AS h FROM tblLormeVexServerCommunityBlogEntry WHERE intBlogID = 1) AS e
     ON CONFLICT DO NOTHING;
 
 -- The sample articles as entities of the dynamic data store, their tags, and a comment.

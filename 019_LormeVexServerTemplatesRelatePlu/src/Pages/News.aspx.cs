@@ -91,9 +91,9 @@ namespace LormeVexServer.Templates.RelatePlus.Pages
 
         private void BindTags()
         {
-            // Tags are read from the stored entity for this page's guid and language with work id
-            // 0, while ratings and comments below use the current WorkPageID.
-            ltNewsEntry.Entity = Sample.DynamicDataStoreEntity.CMSPageEntityHandler.Instance.GetEntity(CurrentEntity.PageGuid, CurrentEntity.PageLanguage, 0);
+            // Tags are read from the stored entity for this page's guid, language and version, as
+            // ratings and comments below are.
+            ltNewsEntry.Entity = Sample.DynamicDataStoreEntity.CMSPageEntityHandler.Instance.GetEntity(CurrentEntity.PageGuid, CurrentEntity.PageLanguage, CurrentEntity.PageWorkID);
             ltNewsEntry.DataBind();
 
             // The cloud holds site-wide tags, not just this article's, capped by the control's

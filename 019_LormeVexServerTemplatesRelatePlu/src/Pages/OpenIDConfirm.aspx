@@ -10,7 +10,7 @@
         <li>Identity: <asp:Label ID="identityUrlLabel" runat="server" /></li>
         <li id="liShowEdit" runat="server" visible="false"><asp:Label ID="lbShowEdit" runat="server" /></li>
     </ul>
-    <uc:ProfileFields ID="profileFields" runat="server" Visible="false" />
+    <uc:ProfileFields ID="profileFields" runat="server" />
     <p>Do you want to log in to this site?
         <rp:Button ID="btnYes" runat="server" Text="Yes" OnClick="Yes_Click" />
         <rp:Button ID="btnNo" runat="server" Text="No" OnClick="No_Click" CausesValidation="false" />

@@ -68,7 +68,11 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                     user.Alias = this.GetValueOrDefault(txtNickname, friendlyIdentifierForDisplay.Crop(15));
 
                     DateTime birthday = LormeVexServer.Templates.RelatePlus.Properties.Settings.Default.DefaultUserBirthdate;
-                    DateTime.TryParseExact(txtBirthDate.Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out birthday);
+                    DateTime parsedBirthday;
+                    if (DateTime.TryParseExact(txtBirthDate.Value, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedBirthday))
+                    {
+                        birthday = parsedBirthday;
+                    }
                     user.BirthDate = birthday;
 
                     user.OpenIDs.Add(new OpenID(claimedIdentifier, friendlyIdentifierForDisplay));
@@ -183,7 +187,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
             if (Page.IsValid)
             {
                 // Check if email or username already exists
-                IUser existingUser = CommunitySystem.CurrentContext.DefaultSecurity.GetUserByUserName(txtEmail.Text);
+                IUser existingUser = CommunitySystem.CurrentContext.DefaultSecurity.GetUserByUserName(string.IsNullOrEmpty(ClaimedIdentifier) ? txtEmail.Text : ClaimedIdentifier);
                 if (existingUser == null && !SecurityHandler.Instance.GetUsersByEMail(txtEmail.Text.Trim()).Any())
                 {
                     // Add user to community DB table
@@ -206,9 +210,9 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                             existingUser.BirthDate = LormeVexServer.Templates.RelatePlus.Properties.Settings.Default.DefaultUserBirthdate;
                         }
 
-                        if (!string.IsNullOrEmpty(txtCulture.Value))
+                        if (!string.IsNullOrEmpty(txtLanguage.Value))
                         {
-                            existingUser.Culture = new CultureInfo(txtCulture.Value);
+                            existingUser.Culture = new CultureInfo(txtLanguage.Value);
                         }
                         existingUser = CommunitySystem.CurrentContext.DefaultSecurity.AddUser(existingUser);
                         //Clone the user for editing
@@ -235,7 +239,6 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
                         }
 
                         // Save new user with openID
-                        existingUser.Culture = new CultureInfo(txtCulture.Value);
                         SecurityHandler.Instance.UpdateUser(existingUser);
 
                         FormsAuthentication.SetAuthCookie(existingUser.UserName, false);

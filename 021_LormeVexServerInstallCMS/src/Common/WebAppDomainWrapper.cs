@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Security.Policy;
 using System.IO;
 
@@ -32,13 +33,14 @@ namespace LormeVexServer.Install.CMS.Common
         /// For instance, do not instantiate classes that access the database server or read the encryptionkey in the web install AppDomain.
         /// </summary>
         /// <typeparam name="T">The type to create an instance of, it must derive from MarshalByRefObject.</typeparam>
-        public T CreateInstance<T>() where T : MarshalByRefObject
+        /// <param name="args">The arguments of the constructor of T; serializable or MarshalByRefObject.</param>
+        public T CreateInstance<T>(params object[] args) where T : MarshalByRefObject
         {
             string assemblyName = typeof(T).Assembly.FullName;
             string typeName = typeof(T).FullName;
             // The object lives in the web domain and the caller gets a proxy, so every call on it
             // crosses the domain boundary.
-            return (T)Domain.CreateInstanceAndUnwrap(assemblyName, typeName);
+            return (T)Domain.CreateInstanceAndUnwrap(assemblyName, typeName, false, BindingFlags.Default, null, args, null, null);
         }
 
         public void Dispose()

@@ -127,9 +127,8 @@ namespace RelatePlus.Wizard.Controls
                 }
                 int portNumber;
 
-                Int32.TryParse(MailServerPortTextBox.Text, out portNumber);
-                // Accepts 0 to 65535, so "70000" is marked invalid.
-                if (portNumber < 0 || portNumber > 65535)
+                // Accepts 0 to 65535, so "70000" is marked invalid, and so is text that is no number.
+                if (!Int32.TryParse(MailServerPortTextBox.Text, out portNumber) || portNumber < 0 || portNumber > 65535)
                 {
                     ErrorProvider.SetError(MailServerPortTextBox, string.Format(Properties.Resources.ValueIsNotAValidPortNumber, MailServerPortTextBox.Text));
                     e.Error = true;

@@ -74,7 +74,7 @@ namespace RelatePlus.Wizard.Controls
             ValidateLicensefile(e, LicenseFilePathTextBox.Text, LicenseFileGroupBox, communityRelateLicenses);
 
             // Also check if the CMS license passed to block unnecessary installation
-            var wizardFlowControl = Controls.Find("SelectLicenseControl", true);
+            var wizardFlowControl = Controls.Find("SelectCMSLicenseControl", true);
             // If no control with that name exists among this control's children, the CMS check is
             // skipped.
             if (wizardFlowControl != null && wizardFlowControl.Count() > 0)

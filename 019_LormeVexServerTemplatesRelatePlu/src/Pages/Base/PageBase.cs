@@ -141,6 +141,18 @@ namespace LormeVexServer.Templates.RelatePlus.Pages.Base
 
         #region Texts and redirects
 
+        /// <summary>
+        /// A page asked for about a member (userId) who does not exist gets the general error page.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            if (Request.QueryString["userId"] != null && DisplayUser == null)
+            {
+                GeneralErrorRedirect();
+            }
+            base.OnLoad(e);
+        }
+
         public string Translate(string key)
         {
             return LanguageManager.Instance.Translate(key);

@@ -451,7 +451,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls.ClubUserControls
                 Club club = result.CreateWritableClone() as Club;
 
                 // If the current user is owner of the club, remove the ownership.
-                if (club.Owner == this.CurrentUser)
+                if (club.Owner != null && club.Owner.ID == this.CurrentUser.ID)
                 {
                     club.Owner = null;
                     ClubHandler.Instance.UpdateClub(club);

@@ -48,14 +48,13 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls.ImageGalleryUserContr
         #region Public Methods
         public override void DataBind()
         {
-            txtImageTitle.Text = CurrentImage.Header;
-            txtImageDescription.Text = CurrentImage.Body;
-            txtImageTags.Text = CurrentImage.Tags.GetTextBoxString();
-
             valTitleRequired.ErrorMessage = GetErrorMessage("/imagegallery/titlerequired");
 
             if (CurrentImage != null)
             {
+                txtImageTitle.Text = CurrentImage.Header;
+                txtImageDescription.Text = CurrentImage.Body;
+                txtImageTags.Text = CurrentImage.Tags.GetTextBoxString();
                 imgCurrentImage.ImageUrl = CurrentImage.GetThumbnailUri(Utils.ImageSize.Large).ToString();
                 imgCurrentImage.AlternateText = CurrentImage.Header;
             }

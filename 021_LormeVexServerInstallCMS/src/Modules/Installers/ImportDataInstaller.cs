@@ -1,7 +1,9 @@
+using System;
 using System.Collections;
 using System.Configuration.Install;
-using LormeVexServer.Enterprise;
+using LormeVexServer.Core;
 using LormeVexServer.Install.CMS.Common;
+using LormeVexServer.Install.Common.AppDomains;
 using LormeVexServer.Install.Xml.Installers;
 
 namespace LormeVexServer.Install.CMS.Modules.Installers
@@ -53,7 +55,8 @@ namespace LormeVexServer.Install.CMS.Modules.Installers
             // nested.
             using (WebAppDomainWrapper webAppDomainWrapper = new WebAppDomainWrapper(_destinationDirectory))
             {
-                using (DataImporterWrapper dataImporter = webAppDomainWrapper.CreateInstance<DataImporterWrapper>())
+                using (DataImporterWrapper dataImporter = webAppDomainWrapper.CreateInstance<DataImporterWrapper>(
+                    new CrossDomainProgressWrapper(_installationManager), _destinationDirectory, _virtualDirectory, _importSource, _destination, TimeSpan.Zero))
                 {
                     // Initialize must come before Import so the importer works against this site's
                     // paths.
@@ -110,17 +113,18 @@ namespace LormeVexServer.Install.CMS.Modules.Installers
         {
             base.Rollback(savedState);
 
-            DataImporter importStatus = (DataImporter)savedState[importStateKey];
+            ImportLog importStatus = (ImportLog)savedState[importStateKey];
             // No saved entry means Install never reached the save step, so nothing is deleted.
             if (importStatus != null)
             {
                 // Pages are deleted inside a fresh web domain, the same way the import ran.
                 using (WebAppDomainWrapper webAppDomainWrapper = new WebAppDomainWrapper(_destinationDirectory))
                 {
-                    using (DataImporterWrapper dataImporter = webAppDomainWrapper.CreateInstance<DataImporterWrapper>())
+                    using (DataImporterWrapper dataImporter = webAppDomainWrapper.CreateInstance<DataImporterWrapper>(
+                        new CrossDomainProgressWrapper(_installationManager), _destinationDirectory, _virtualDirectory, _importSource, _destination, TimeSpan.Zero))
                     {
                         dataImporter.Initialize(_destinationDirectory, _virtualDirectory);
-                        dataImporter.Delete(((ExportImportBase)importStatus).CopiedPageLink);
+                        dataImporter.Delete(new PageReference(importStatus.CopiedPageLinkID));
                     }
                 }
             }

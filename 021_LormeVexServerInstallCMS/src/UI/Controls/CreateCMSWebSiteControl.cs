@@ -19,6 +19,9 @@ namespace LormeVexServer.Install.CMS.UI.Controls
 			: base(wizard)
 		{
 			InitializeComponent();
+			// The bindings of the base page reach its bottom; they make room for the user interface
+			// group below them.
+			BindingsDataGridViewControl.Parent.Height -= LormeVexUIGroupBox.Height + 6;
 
 			AddBindingsSwitch("default", Install.CMS.Properties.Resources.DefaultBindingHeaderText);
 			AddBindingsSwitch("uiBinding", Install.CMS.Properties.Resources.UIBindingHeaderText);

@@ -6,7 +6,7 @@
     {
         int id;
         int.TryParse(Request.QueryString["imageGalleryId"], out id);
-        ImageGallery gallery = ImageGalleryHandler.Instance.GetImageGallery(id);
+        ImageGallery gallery = ImageGalleryHandler.GetImageGallery(id);
         litTitle.Text = gallery == null ? "Image galleries" : HttpUtility.HtmlEncode(gallery.Header);
         rptImages.DataSource = gallery == null ? null : gallery.Images;
         rptImages.DataBind();

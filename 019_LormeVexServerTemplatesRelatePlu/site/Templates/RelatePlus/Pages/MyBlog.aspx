@@ -4,7 +4,7 @@
 <script runat="server">
     // The blogs page: below it, the blog partial router routes /blogs/<member>/[<entry>/] here with the
     // blog (BlogPost) and entry (BlogEntry) in the route data; the blog's entries, or the one entry.
-    RouteData Routed { get { return (RouteData)Context.Items["RouteData"]; } }
+    System.Web.Routing.RouteData Routed { get { return (System.Web.Routing.RouteData)Context.Items["RouteData"]; } }
 
     protected override void OnLoad(EventArgs e)
     {

@@ -118,7 +118,7 @@ namespace LormeVexServer.Sample.DynamicDataStoreEntity
         public static CMSPageEntity GetCMSPageEntity(this PageData pageData)
         {
             // Returns null when no entity is stored for this page GUID, language and version.
-            return CMSPageEntityHandler.Instance.GetEntity(pageData.PageGuid, pageData.LanguageBranch, pageData.WorkPageID);
+            return CMSPageEntityHandler.Instance.GetEntity(pageData.PageGuid, pageData.LanguageID, pageData.WorkPageID);
         }
     }
     #endregion

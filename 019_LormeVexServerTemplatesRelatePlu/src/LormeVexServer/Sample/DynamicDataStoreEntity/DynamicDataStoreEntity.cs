@@ -67,15 +67,15 @@ namespace LormeVexServer.Sample.DynamicDataStoreEntity
 
         public override object CreateWritableClone()
         {
-            object result = base.CreateWritableClone();
-            _isReadOnly = false;
+            DynamicDataStoreEntity result = (DynamicDataStoreEntity)base.CreateWritableClone();
+            result._isReadOnly = false;
             return result;
         }
 
         public override void MakeReadOnly()
         {
             base.MakeReadOnly();
-            _isReadOnly = false;
+            _isReadOnly = true;
         }
     }
 }

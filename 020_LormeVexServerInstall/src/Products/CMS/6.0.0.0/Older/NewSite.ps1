@@ -11,13 +11,13 @@ Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0
 
 $scriptFolder = Split-Path $MyInvocation.MyCommand.Path
 
-$wizard = New-Object LormeVexServer.Install.Wizard.Wizards.NewSiteWizard
+$wizard = New-Object LormeVexServer.Install.CMS.UI.Wizards.NewSiteWizard
 $wizard.SeedName = $siteName
 $wizard.SiteName = "#seedname#"
 $wizard.SitePath = Join-Path $sitesPath "#seedname#"
-$wizard.VppPath = Join-Path $sitesPath "#seedname#VPP"
+$wizard.VppPath = Join-Path (Join-Path $sitesPath "VPP") "#seedname#"
 $wizard.AppPoolName = "#seedname#"
-$wizard.LormeVexUIPath = "/ui/"
+$wizard.LormeVexUIPath = "/lvui/"
 $wizard.UseSeedNameUpdating = $true
 $wizard.GenerateUniqueValues()
 $shown = $wizard.Show()

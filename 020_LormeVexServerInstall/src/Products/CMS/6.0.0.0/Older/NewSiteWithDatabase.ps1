@@ -16,11 +16,11 @@ $wizard = New-Object LormeVexServer.Install.Wizard.Wizards.NewSiteUsingSqlServer
 $wizard.SeedName = $siteName
 $wizard.SiteName = "#seedname#"
 $wizard.SitePath = Join-Path $sitesPath "#seedname#"
-$wizard.VppPath = Join-Path $sitesPath "#seedname#VPP"
+$wizard.VppPath = Join-Path (Join-Path $sitesPath "VPP") "#seedname#"
 $wizard.AppPoolName = "#seedname#"
 $wizard.DatabaseName = "#seedname#"
 $wizard.LormeVexDbUserName = "#seedname#User"
-$wizard.LormeVexUIPath = "/ui/"
+$wizard.LormeVexUIPath = "/lvui/"
 $wizard.UseSeedNameUpdating = $true
 $wizard.GenerateUniqueValues()
 $shown = $wizard.Show()
