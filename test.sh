@@ -1,5 +1,7 @@
 #!/usr/bin/env bash
-# Builds the solution and runs the tests under Mono (Windows Forms under Xvfb).
+# Builds the solution and runs the tests under Mono (Windows Forms under Xvfb), one test class to a
+# process, so that what one class leaves in the runtime (app domains, statics) can't reach another.
+# Arguments, if any, go to the xunit runner for a single run instead (e.g. -class, -method).
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -7,4 +9,16 @@ dotnet build LormeVexServer.sln -nologo -v q
 bash stubs/Microsoft.Web.Administration/seed-inetstp.sh "$PWD/bin/Debug/wwwroot"
 bash stubs/SqlServer/start.sh >/dev/null
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none "$@"
+if [ $# -gt 0 ]; then
+    exec xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none "$@"
+fi
+failed=""
+for file in tests/*Tests.cs; do
+    class="LormeVexServer.Tests.$(basename "$file" .cs)"
+    timeout 900 xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none -class "$class" || failed="$failed $class"
+done
+if [ -n "$failed" ]; then
+    echo "Failed:$failed"
+    exit 1
+fi
+echo "All test classes passed."

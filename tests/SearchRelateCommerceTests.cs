@@ -23,6 +23,7 @@ namespace LormeVexServer.Tests
         private static readonly string Products = Path.Combine(DeploymentCenter.Folder, "Products");
         private static readonly string Search = Path.Combine(Products, "Search/6.0.0.0/Site");
         private static readonly string RelatePlus = Path.Combine(Products, "RelatePlus/6.0.0.0");
+        private static readonly string Commerce = Path.Combine(Products, "Commerce/6.0.0.0/Install/InstallCommerce.ps1");
         private static readonly ResourceManager InstallResources = new ResourceManager("LormeVexServer.Install.Properties.Resources", typeof(LormeVexServer.Install.UI.WizardBase).Assembly);
         private static readonly ResourceManager RelateResources = new ResourceManager("RelatePlus.Wizard.Properties.Resources", Assembly.LoadFrom(Path.Combine(DeploymentCenter.Folder, "RelatePlus.Wizard.dll")));
 
@@ -265,6 +266,210 @@ namespace LormeVexServer.Tests
             Assert.Empty(Sql.Query("master", "SELECT name FROM sys.databases WHERE name = 'relateRefused'"));
         }
 
+        [Fact]
+        public void RelatePlusSiteWithTheOlderWizardIsCreatedWithoutAModulesPage()
+        {
+            string sites = Scratch.NewFolder();
+            string name = "relatel" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string[] pages = null;
+            string productLogin = null;
+            try
+            {
+                Exception error = RunScript(Path.Combine(RelatePlus, "Site/NewSiteWithLicense.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
+                    wizard =>
+                    {
+                        pages = wizard.Controls.Find("InstallationPanel", true).Single().Controls.Cast<Control>().Select(c => c.GetType().Name).ToArray();
+                        Click(wizard, "Button2");
+                    },
+                    wizard =>
+                    {
+                        productLogin = Find(wizard, "ProductLoginGroupBox").Text;
+                        FillSqlPage(wizard);
+                    },
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard =>
+                    {
+                        Find(wizard, "txtDatabaseUserPassword").Text = "Admin!pass1";
+                        Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass1";
+                        Click(wizard, "Button2");
+                    },
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.Equal(new[] { "CreateCMSWebSiteControl", "SqlServerControl", "FolderPathControl", "SelectRelateLicenseControl", "CommunityAdminCredentialsControl", "SummaryControl" }, pages);
+                Assert.StartsWith("Enter the name of the user you want Relate+ to use", productLogin);
+                Assert.NotNull(SiteNode(name));
+                Assert.True(File.Exists(Path.Combine(sites, name, "bin/LormeVexServer.Community.dll")));
+                Assert.Equal(new[] { name + "Admin" }, Sql.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
+            }
+            finally
+            {
+                RemoveSite(name);
+            }
+        }
+
+        [Fact]
+        public void TheRelatePlusLicencePageChecksBothTheRelatePlusAndTheCmsLicence()
+        {
+            string folder = Scratch.NewFolder();
+            string relate = Path.Combine(folder, "relate.config");
+            string cms = Path.Combine(folder, "cms.config");
+            File.WriteAllText(relate, "<license><product name=\"LormeVexServerRelate+\" /></license>");
+            File.WriteAllText(cms, "<license><product name=\"LormeVexServer\" /></license>");
+            string[] errors = null;
+
+            RunScript(Path.Combine(RelatePlus, "Site/NewSiteWithLicense.ps1"), new[] { "siteName", "relateLicence", "sitesPath", folder, "port", Port() },
+                wizard => Click(wizard, "Button2"),
+                wizard => FillSqlPage(wizard),
+                wizard => Click(wizard, "Button2"),
+                wizard =>
+                {
+                    Control page = Find(wizard, "SelectRelateLicenseControl");
+                    Control cmsPage = page.Controls.Find("SelectCMSLicenseControl", true).Single();
+                    Control relateBox = page.Controls.Find("LicenseFileGroupBox", true).First(c => c.Parent.Name == "FileSelectionFlowControl");
+                    relateBox.Controls["LicenseFilePathTextBox"].Text = relate;
+                    cmsPage.Controls.Find("LicenseFilePathTextBox", true).Single().Text = cms;
+                    Click(wizard, "Button2");
+                    errors = new[] { ErrorOn(relateBox), ErrorOn(cmsPage.Parent), Find(wizard, "SelectRelateLicenseControl").Visible.ToString(), cmsPage.Controls.Find("OptionalLicenseInfoLabel", true).Single().Text };
+                    Click(wizard, "Button3");
+                });
+
+            Assert.Equal(new[] { RelateResources.GetString("InvalidLicenseFileFormat"), RelateResources.GetString("InvalidLicenseFileFormat"), "True", RelateResources.GetString("SelectingCMSLicenseOptional") }, errors);
+        }
+
+        [Fact]
+        public void DeleteRelatePlusSiteListsOnlySitesWithBothCmsAndCommunityAndRemovesTheChosenOne()
+        {
+            string relateFolder, cmsFolder;
+            string relate = NewCmsSite(out relateFolder);
+            string cms = NewCmsSite(out cmsFolder);
+            File.Copy(Path.Combine(DeploymentCenter.Folder, "LormeVexServer.Community.dll"), Path.Combine(relateFolder, "bin/LormeVexServer.Community.dll"));
+            string[] listed = null;
+            try
+            {
+                Exception error = RunScript(Path.Combine(RelatePlus, "Site/DeleteSite.ps1"), new string[0],
+                    wizard =>
+                    {
+                        TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
+                        listed = sites.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).Where(n => n == relate || n == cms).ToArray();
+                        SelectSite(wizard, relate);
+                        Click(wizard, "Button2");
+                    },
+                    wizard =>
+                    {
+                        ((CheckBox)Find(wizard, "DeleteApplicationFilesFolderCheckBox")).Checked = true;
+                        Click(wizard, "Button2");
+                    },
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.Equal(new[] { relate }, listed);
+                Assert.Null(SiteNode(relate));
+                Assert.False(Directory.Exists(relateFolder));
+            }
+            finally
+            {
+                RemoveSite(relate);
+                RemoveSite(cms);
+            }
+        }
+
+        [Fact]
+        public void NewRelatePlusDatabaseHasTheCmsAndCommunityTablesAndTheProductsLogin()
+        {
+            string name = "relatedb" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            Exception error = RunScript(Path.Combine(RelatePlus, "Database/NewDatabase.ps1"), new[] { "databaseName", name },
+                wizard => FillSqlPage(wizard),
+                wizard => Click(wizard, "Button2"));
+
+            Assert.Null(error);
+            Assert.NotEmpty(Sql.Query(name, "SELECT Name FROM tblPageType"));
+            Assert.Equal(new[] { "6.0.0.0" }, Sql.Query(name, "SELECT strValue FROM tblLormeVexServerCommonSetting WHERE strKey = 'LormeVexServerCommunity_version'"));
+            Assert.Equal(new[] { name + "User" }, Sql.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + name + "User'"));
+        }
+
+        #endregion
+
+        #region Commerce
+
+        [Fact(Skip = "The Commerce database page asks SQL Server whether full-text search is installed; the SQL Server stand-in answers no (stubs/SqlServer/Translator.cs)")]
+        public void CommerceIsInstalledOnASiteWithItsDatabaseAndCommerceManager()
+        {
+            string folder;
+            string site = NewCmsSite(out folder);
+            string sites = Scratch.NewFolder();
+            string manager = "manager" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string[] features = null;
+            try
+            {
+                Exception error = RunScript(Commerce, new[] { "managerSiteName", manager, "sitesPath", sites, "port", Port() },
+                    wizard =>
+                    {
+                        CheckedListBox list = (CheckedListBox)Find(wizard, "FeatureSelectorListBox");
+                        features = list.Items.Cast<object>().Select(f => f + "=" + list.GetItemChecked(list.Items.IndexOf(f))).ToArray();
+                        Click(wizard, "Button2");
+                    },
+                    wizard => { SelectSite(wizard, site); Click(wizard, "Button2"); },
+                    wizard => FillSqlPage(wizard),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"));
+
+                Assert.Null(error);
+                Assert.Equal(new[] { "Commerce=True", "Commerce Manager=True" }, features);
+                Assert.NotNull(SiteNode(manager));
+                Assert.True(Directory.Exists(Path.Combine(sites, "SharedFiles", manager)));
+                XmlDocument config = new XmlDocument();
+                config.Load(Path.Combine(folder, "web.config"));
+                Assert.Contains("Initial Catalog=" + manager, config.SelectSingleNode("/configuration/connectionStrings/add[@name='EcfSqlConnection']/@connectionString").Value);
+                Assert.Equal(new[] { manager + "User" }, Sql.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + manager + "User'"));
+            }
+            finally
+            {
+                RemoveSite(site);
+                RemoveSite(manager);
+            }
+        }
+
+        [Fact]
+        public void CommerceKeepsItsCoreFeatureAndRefusesADatabaseNameSqlServerDoesNotAllow()
+        {
+            string folder;
+            string site = NewCmsSite(out folder);
+            string sites = Scratch.NewFolder();
+            bool core = false;
+            string error = null;
+            try
+            {
+                RunScript(Commerce, new[] { "managerSiteName", "managerRefused", "sitesPath", sites, "port", Port() },
+                    wizard =>
+                    {
+                        CheckedListBox list = (CheckedListBox)Find(wizard, "FeatureSelectorListBox");
+                        list.SetItemChecked(0, false);
+                        core = list.GetItemChecked(0);
+                        Click(wizard, "Button2");
+                    },
+                    wizard => { SelectSite(wizard, site); Click(wizard, "Button2"); },
+                    wizard =>
+                    {
+                        Control page = Find(wizard, "SQLServerComboBox").Parent.Parent;
+                        page.GetType().GetProperty("DatabaseName").SetValue(page, "shop-db");
+                        FillSqlPage(wizard);
+                        error = ErrorOn(wizard, "DatabaseNameComboBox");
+                        Click(wizard, "Button3");
+                    });
+            }
+            finally
+            {
+                RemoveSite(site);
+            }
+
+            Assert.True(core);
+            Assert.Equal("The database name contains characters that are not allowed: -", error);
+        }
+
         #endregion
 
         #region Helpers
@@ -401,7 +606,6 @@ namespace LormeVexServer.Tests
                 catch (RuntimeException ex)
                 {
                     error = ex;
-                    Console.WriteLine("DEBUG " + ex.ErrorRecord.InvocationInfo.PositionMessage);
                 }
             }, steps);
             return error;
@@ -414,6 +618,7 @@ namespace LormeVexServer.Tests
         private static void Drive(Action run, params Action<Form>[] steps)
         {
             Exception stepError = null;
+            ManualResetEvent finished = new ManualResetEvent(false);
             Thread driver = new Thread(() =>
             {
                 try
@@ -428,6 +633,10 @@ namespace LormeVexServer.Tests
                         }
                         wizard.EndInvoke(done);
                     }
+                    if (!finished.WaitOne(60000))
+                    {
+                        throw new TimeoutException("The wizard stayed open after its last step");
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -440,6 +649,7 @@ namespace LormeVexServer.Tests
             });
             driver.Start();
             run();
+            finished.Set();
             driver.Join();
             if (stepError != null)
             {
@@ -529,7 +739,14 @@ namespace LormeVexServer.Tests
         /// </summary>
         private static string ErrorOn(Form wizard, string name)
         {
-            Control control = Find(wizard, name);
+            return ErrorOn(Find(wizard, name));
+        }
+
+        /// <summary>
+        /// The message the page holding the control gives it through its error provider.
+        /// </summary>
+        private static string ErrorOn(Control control)
+        {
             Control page = control.Parent;
             while (!(page is UserControl))
             {

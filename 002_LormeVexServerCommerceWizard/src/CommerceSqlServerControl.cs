@@ -161,7 +161,7 @@ namespace LormeVexServer.Commerce.Wizard
         {
             var connectionStringBuilder = new SqlConnectionStringBuilder();
 
-            connectionStringBuilder.DataSource = SQLServerName;
+            connectionStringBuilder.DataSource = SQLServerName + "," + SQLServerPort;
             connectionStringBuilder.ConnectTimeout = 10;
 
             if (InstallerUseWindowsAuthentication)

@@ -376,7 +376,7 @@ namespace LormeVexServer.Commerce.Wizard
             get
             {
                 var builder = new SqlConnectionStringBuilder();
-                builder.DataSource = CommerceManagerDatabase.DatabaseServerName;
+                builder.DataSource = CommerceManagerDatabase.DatabaseServerName + "," + CommerceManagerDatabase.DatabaseServerPort;
                 builder.ConnectTimeout = 10;
                 builder.InitialCatalog = CommerceManagerDatabase.DatabaseName;
 

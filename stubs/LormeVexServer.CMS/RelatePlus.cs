@@ -226,10 +226,18 @@ namespace LormeVexServer
     public partial class DataFactory
     {
         /// <summary>
-        /// The page's GUID, language, version and creation, and its property values.
+        /// The page's GUID, language, version and creation, and its property values (on a site whose
+        /// database has them: schema-relateplus.sql).
         /// </summary>
         private static void AddPageDetails(NpgsqlConnection connection, PageData page)
         {
+            using (NpgsqlCommand command = Database.Command(connection, "SELECT to_regclass('cms_page_property_value') IS NOT NULL"))
+            {
+                if (!(bool)command.ExecuteScalar())
+                {
+                    return;
+                }
+            }
             using (NpgsqlCommand command = Database.Command(connection, "SELECT guid, language, work_id, created, created_by FROM cms_page WHERE id = @id", "id", page.PageLink.ID))
             using (NpgsqlDataReader reader = command.ExecuteReader())
             {

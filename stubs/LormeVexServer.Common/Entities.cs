@@ -223,11 +223,12 @@ namespace LormeVexServer.Common.Sorting
 {
     public enum SortingDirection
     {
-        Ascending,
-        Descending,
-        // The older names of the two directions (the Mail sample source uses them).
-        Forward = Ascending,
-        Reverse = Descending
+        // Forward and Reverse are the older names of the two directions (the Mail sample source
+        // uses them). Declared in this order, a direction prints by its newer name on Mono.
+        Forward = 0,
+        Ascending = 0,
+        Descending = 1,
+        Reverse = 1
     }
 }
 

@@ -13,6 +13,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
     /// Logs in with an OpenID: sends the visitor to the OpenID's provider, asking for the profile
     /// fields, and reads the answer when the visitor comes back. A known OpenID logs its user in; an
     /// unknown one is offered to the OpenID registration box (of the master page) and to the login box.
+    /// Shown to visitors only.
     /// </summary>
     public partial class OpenIDAuthentication : UserControlBase
     {
@@ -22,6 +23,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            Visible = CurrentUser == null;
             if (IsPostBack || CurrentUser != null)
                 return;
             IAuthenticationResponse response = new OpenIdRelyingParty().GetResponse();

@@ -13,6 +13,7 @@
     class SampleAuthor : IAuthor
     {
         public string Name { get; set; }
+        public EntityStatus Status { get; set; }
     }
 
     class SampleComment : IComment
@@ -21,6 +22,10 @@
         public object CommentedEntity { get; set; }
         public IAuthor Author { get; set; }
         public string Text { get; set; }
+        public int ID { get; set; }
+        public string Header { get; set; }
+        public string Body { get; set; }
+        public DateTime Created { get; set; }
     }
 
     class SampleReportedContent : IReportedItemContent

@@ -19,7 +19,7 @@ $db = $wizard.Database
 Set-LormeVexProgressStatus -Status "Creating the database $($db.DatabaseName)"
 Begin-LormeVexBulkInstall
 New-LormeVexSqlSvrDB -SqlServerName $db.DatabaseServerName -SqlServerPort $db.DatabaseServerPort -DatabaseName $db.DatabaseName -LoginName $db.InstallerDatabaseLoginName -LoginPassword $db.InstallerDatabaseLoginPassword -LormeVexScriptPath (Join-Path $products "CMS/6.0.0.0/CMS/CMSDatabase.sql") -LormeVexServerScript
-Execute-LormeVexSqlSvrScript -SqlServerName $db.DatabaseServerName -SqlServerPort $db.DatabaseServerPort -DatabaseName $db.DatabaseName -LoginName $db.InstallerDatabaseLoginName -LoginPassword $db.InstallerDatabaseLoginPassword -ScriptPath (Join-Path $products "Community/6.0.0.0/Database/Community.sql") -LormeVexServerScript
+Execute-LormeVexSqlSvrScript -SqlServerName $db.DatabaseServerName -SqlServerPort $db.DatabaseServerPort -DatabaseName $db.DatabaseName -LoginName $db.InstallerDatabaseLoginName -LoginPassword $db.InstallerDatabaseLoginPassword -ScriptPath (Join-Path $products "Community/6.0.0.0/Database/Community.sql")
 Add-LormeVexSqlSvrUser -SqlServerName $db.DatabaseServerName -SqlServerPort $db.DatabaseServerPort -DatabaseName $db.DatabaseName -LoginName $db.InstallerDatabaseLoginName -LoginPassword $db.InstallerDatabaseLoginPassword -UserName $db.ProductDatabaseLoginName -UserPassword $db.ProductDatabaseLoginPassword
 Commit-LormeVexBulkInstall
 Write-Host "Relate+ database $($db.DatabaseName) created"
