@@ -15,7 +15,11 @@ fi
 failed=""
 for file in tests/*Tests.cs; do
     class="LormeVexServer.Tests.$(basename "$file" .cs)"
-    timeout 900 xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none -class "$class" || failed="$failed $class"
+    # Mono 6.8 now and then fails to load a generic type inside Npgsql or a collection (a runtime
+    # fault, gone on the next start): a class that fails is run once more before it counts.
+    timeout 900 xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none -class "$class" \
+        || timeout 900 xvfb-run -a mono "$runner" bin/Debug/tests.dll -parallel none -class "$class" \
+        || failed="$failed $class"
 done
 if [ -n "$failed" ]; then
     echo "Failed:$failed"
