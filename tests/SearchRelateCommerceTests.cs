@@ -394,7 +394,7 @@ namespace LormeVexServer.Tests
 
         #region Commerce
 
-        [Fact(Skip = "The Commerce database page asks SQL Server whether full-text search is installed; the SQL Server stand-in answers no (stubs/SqlServer/Translator.cs)")]
+        [Fact]
         public void CommerceIsInstalledOnASiteWithItsDatabaseAndCommerceManager()
         {
             string folder;

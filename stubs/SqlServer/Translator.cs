@@ -17,6 +17,8 @@ namespace LormeVexServer.Stubs.SqlServer
         /// <summary>Names (without @) of the parameters sent with the command.</summary>
         public HashSet<string> Params = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+        const string FullTextInstalled = "(CASE WHEN EXISTS (SELECT 1 FROM pg_catalog.pg_ts_config) THEN 1 ELSE 0 END)";
+
         static readonly Dictionary<string, string> Types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "nvarchar", "varchar" }, { "nchar", "char" }, { "ntext", "text" }, { "datetime", "timestamp(3)" },
@@ -390,11 +392,13 @@ namespace LormeVexServer.Stubs.SqlServer
                 case "scope_identity": text = "lastval()"; break;
                 case "suser_sname": case "suser_name": case "system_user": text = "session_user"; break;
                 case "user_name": text = "current_user"; break;
-                case "fulltextserviceproperty": text = "0"; break;  // SQL Server full-text search is not there
+                case "fulltextserviceproperty":   // PostgreSQL's own text search stands for it: there when it has a configuration
+                    text = "(CASE lower(" + a0 + ") WHEN 'isfulltextinstalled' THEN " + FullTextInstalled + " ELSE NULL END)";
+                    break;
                 case "serverproperty":
                     text = "(CASE lower(" + a0 + ") WHEN 'productversion' THEN '10.50.1600.1' WHEN 'productlevel' THEN 'RTM'" +
                            " WHEN 'edition' THEN 'Stand-in on PostgreSQL' WHEN 'engineedition' THEN '3' WHEN 'isintegratedsecurityonly' THEN '0'" +
-                           " WHEN 'isfulltextinstalled' THEN '0' WHEN 'collation' THEN 'SQL_Latin1_General_CP1_CI_AS' ELSE NULL END)";
+                           " WHEN 'isfulltextinstalled' THEN " + FullTextInstalled + "::varchar WHEN 'collation' THEN 'SQL_Latin1_General_CP1_CI_AS' ELSE NULL END)";
                     break;
                 case "db_name":
                     text = args.Count == 0 || a0.Trim().Length == 0
