@@ -4,8 +4,6 @@
 // <applicationPoolDefaults>.
 
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
@@ -34,15 +32,19 @@ namespace Microsoft.Web.Administration
         Unknown = 4
     }
 
-    public sealed class ApplicationPoolCollection : IEnumerable<ApplicationPool>
+    public sealed class ApplicationPoolCollection : ConfigurationElementCollectionBase<ApplicationPool>
     {
         private ServerManager _serverManager;
-        private XElement _poolsElement;
 
         internal ApplicationPoolCollection(ServerManager serverManager, XElement poolsElement)
+            : base(poolsElement, null, "add")
         {
             _serverManager = serverManager;
-            _poolsElement = poolsElement;
+        }
+
+        internal override ApplicationPool Wrap(XElement element)
+        {
+            return new ApplicationPool(_serverManager, element);
         }
 
         /// <summary>
@@ -50,11 +52,7 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public ApplicationPool this[string name]
         {
-            get
-            {
-                XElement element = ServerManager.FindByName(_poolsElement.Elements("add"), name);
-                return element == null ? null : new ApplicationPool(_serverManager, element);
-            }
+            get { return Find("name", name); }
         }
 
         /// <summary>
@@ -62,78 +60,43 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public ApplicationPool CreateElement()
         {
-            return new ApplicationPool(_serverManager, new XElement("add"));
+            return Wrap(new XElement("add"));
         }
 
         public ApplicationPool Add(ApplicationPool element)
         {
-            if (this[element.Name] != null)
-            {
-                throw new InvalidOperationException(string.Format("Cannot add duplicate collection entry: an application pool named '{0}' already exists.", element.Name));
-            }
-            ServerManager.AddAfterLast(_poolsElement, element.Element);
+            AddUnique(element.Element, "name", string.Format("an application pool named '{0}' already exists.", element.Name));
             return element;
-        }
-
-        public void Remove(ApplicationPool element)
-        {
-            element.Element.Remove();
-        }
-
-        public IEnumerator<ApplicationPool> GetEnumerator()
-        {
-            List<ApplicationPool> pools = new List<ApplicationPool>();
-            foreach (XElement element in _poolsElement.Elements("add"))
-            {
-                pools.Add(new ApplicationPool(_serverManager, element));
-            }
-            return pools.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
-    public sealed class ApplicationPool
+    public sealed class ApplicationPool : ConfigurationElement
     {
         const string DefaultRuntimeVersion = "v4.0";
 
         private ServerManager _serverManager;
-        private XElement _element;
 
         internal ApplicationPool(ServerManager serverManager, XElement element)
+            : base(element)
         {
             _serverManager = serverManager;
-            _element = element;
-        }
-
-        internal XElement Element
-        {
-            get { return _element; }
         }
 
         public string Name
         {
-            get { return (string)_element.Attribute("name"); }
-            set { _element.SetAttributeValue("name", value); }
+            get { return (string)Element.Attribute("name"); }
+            set { Element.SetAttributeValue("name", value); }
         }
 
         public ManagedPipelineMode ManagedPipelineMode
         {
             get
             {
-                string text = GetInheritedAttribute("managedPipelineMode");
-                if (text == null)
-                {
-                    return ManagedPipelineMode.Integrated;
-                }
-                return (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), text, true);
+                return ServerManager.ParseEnum(GetInheritedAttribute("managedPipelineMode"), ManagedPipelineMode.Integrated);
             }
             set
             {
-                _element.SetAttributeValue("managedPipelineMode", value.ToString());
+                Element.SetAttributeValue("managedPipelineMode", value.ToString());
             }
         }
 
@@ -141,18 +104,17 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                string text = GetInheritedAttribute("managedRuntimeVersion");
-                return text ?? DefaultRuntimeVersion;
+                return GetInheritedAttribute("managedRuntimeVersion") ?? DefaultRuntimeVersion;
             }
             set
             {
-                _element.SetAttributeValue("managedRuntimeVersion", value);
+                Element.SetAttributeValue("managedRuntimeVersion", value);
             }
         }
 
         public ApplicationPoolProcessModel ProcessModel
         {
-            get { return new ApplicationPoolProcessModel(_element, _serverManager.ApplicationPoolDefaultsElement); }
+            get { return new ApplicationPoolProcessModel(Element, _serverManager.ApplicationPoolDefaultsElement); }
         }
 
         /// <summary>
@@ -163,7 +125,7 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                string text = (string)_element.Attribute("state");
+                string text = (string)Element.Attribute("state");
                 if (text == null)
                 {
                     return ObjectState.Started;
@@ -182,7 +144,7 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public ObjectState Start()
         {
-            _serverManager.WritePoolState(_element, ObjectState.Started);
+            _serverManager.WritePoolState(Element, ObjectState.Started);
             return ObjectState.Started;
         }
 
@@ -191,22 +153,13 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public ObjectState Stop()
         {
-            _serverManager.WritePoolState(_element, ObjectState.Stopped);
+            _serverManager.WritePoolState(Element, ObjectState.Stopped);
             return ObjectState.Stopped;
         }
 
         private string GetInheritedAttribute(string name)
         {
-            if (_element.Attribute(name) != null)
-            {
-                return (string)_element.Attribute(name);
-            }
-            XElement defaults = _serverManager.ApplicationPoolDefaultsElement;
-            if (defaults != null && defaults.Attribute(name) != null)
-            {
-                return (string)defaults.Attribute(name);
-            }
-            return null;
+            return ServerManager.FirstAttribute(name, Element, _serverManager.ApplicationPoolDefaultsElement);
         }
     }
 
@@ -231,12 +184,7 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                string text = GetAttribute("identityType");
-                if (text == null)
-                {
-                    return ProcessModelIdentityType.ApplicationPoolIdentity;
-                }
-                return (ProcessModelIdentityType)Enum.Parse(typeof(ProcessModelIdentityType), text, true);
+                return ServerManager.ParseEnum(GetAttribute("identityType"), ProcessModelIdentityType.ApplicationPoolIdentity);
             }
         }
 
@@ -265,22 +213,7 @@ namespace Microsoft.Web.Administration
 
         private string GetAttribute(string name)
         {
-            string text = GetAttribute(_owner, name);
-            if (text == null && _defaultsOwner != null)
-            {
-                text = GetAttribute(_defaultsOwner, name);
-            }
-            return text;
-        }
-
-        private static string GetAttribute(XElement owner, string name)
-        {
-            XElement processModel = owner.Element("processModel");
-            if (processModel == null)
-            {
-                return null;
-            }
-            return (string)processModel.Attribute(name);
+            return ServerManager.FirstAttribute(name, _owner.Element("processModel"), _defaultsOwner == null ? null : _defaultsOwner.Element("processModel"));
         }
     }
 }

@@ -216,6 +216,30 @@ namespace Microsoft.Web.Administration
             return null;
         }
 
+        /// <summary>
+        /// The attribute from the first of the elements that sets it (a missing element sets
+        /// nothing), or null.
+        /// </summary>
+        internal static string FirstAttribute(string name, params XElement[] elements)
+        {
+            foreach (XElement element in elements)
+            {
+                if (element != null && element.Attribute(name) != null)
+                {
+                    return (string)element.Attribute(name);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// An enum value as the file spells it (in any case); missing when the file does not set it.
+        /// </summary>
+        internal static T ParseEnum<T>(string text, T missing) where T : struct
+        {
+            return text == null ? missing : (T)Enum.Parse(typeof(T), text, true);
+        }
+
         internal static XElement FindByName(IEnumerable<XElement> elements, string name)
         {
             return FindByAttribute(elements, "name", name);
@@ -261,12 +285,7 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                XElement defaults = _sitesElement.Element("applicationDefaults");
-                if (defaults == null || defaults.Attribute("applicationPool") == null)
-                {
-                    return string.Empty;
-                }
-                return (string)defaults.Attribute("applicationPool");
+                return ServerManager.FirstAttribute("applicationPool", _sitesElement.Element("applicationDefaults")) ?? string.Empty;
             }
         }
     }

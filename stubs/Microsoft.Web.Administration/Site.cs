@@ -3,21 +3,22 @@
 // applicationHost.config-style document the ServerManager holds in memory.
 
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
 {
-    public sealed class SiteCollection : IEnumerable<Site>
+    public sealed class SiteCollection : ConfigurationElementCollectionBase<Site>
     {
-        private XElement _sitesElement;
-
         internal SiteCollection(XElement sitesElement)
+            : base(sitesElement, null, "site")
         {
-            _sitesElement = sitesElement;
+        }
+
+        internal override Site Wrap(XElement element)
+        {
+            return new Site(element);
         }
 
         /// <summary>
@@ -25,11 +26,7 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public Site this[string name]
         {
-            get
-            {
-                XElement element = ServerManager.FindByName(_sitesElement.Elements("site"), name);
-                return element == null ? null : new Site(element);
-            }
+            get { return Find("name", name); }
         }
 
         /// <summary>
@@ -38,13 +35,8 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public Site Add(string name, string physicalPath, int port)
         {
-            if (this[name] != null)
-            {
-                throw new InvalidOperationException(string.Format("Cannot add duplicate collection entry: a site named '{0}' already exists.", name));
-            }
-
             int id = 0;
-            foreach (XElement site in _sitesElement.Elements("site"))
+            foreach (XElement site in Owner.Elements("site"))
             {
                 int siteId;
                 if (int.TryParse((string)site.Attribute("id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out siteId) && siteId > id)
@@ -59,68 +51,44 @@ namespace Microsoft.Web.Administration
                 ApplicationCollection.CreateApplicationElement("/", physicalPath),
                 new XElement("bindings",
                     BindingCollection.CreateBindingElement("*:" + port.ToString(CultureInfo.InvariantCulture) + ":", "http")));
-            ServerManager.AddAfterLast(_sitesElement, element);
+            AddUnique(element, "name", string.Format("a site named '{0}' already exists.", name));
             return new Site(element);
-        }
-
-        public void Remove(Site element)
-        {
-            element.Element.Remove();
-        }
-
-        public IEnumerator<Site> GetEnumerator()
-        {
-            List<Site> sites = new List<Site>();
-            foreach (XElement element in _sitesElement.Elements("site"))
-            {
-                sites.Add(new Site(element));
-            }
-            return sites.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
-    public sealed class Site
+    public sealed class Site : ConfigurationElement
     {
-        private XElement _element;
-
         internal Site(XElement element)
+            : base(element)
         {
-            _element = element;
-        }
-
-        internal XElement Element
-        {
-            get { return _element; }
         }
 
         public string Name
         {
-            get { return (string)_element.Attribute("name"); }
+            get { return (string)Element.Attribute("name"); }
         }
 
         public ApplicationCollection Applications
         {
-            get { return new ApplicationCollection(_element); }
+            get { return new ApplicationCollection(Element); }
         }
 
         public BindingCollection Bindings
         {
-            get { return new BindingCollection(_element); }
+            get { return new BindingCollection(Element); }
         }
     }
 
-    public sealed class ApplicationCollection : IEnumerable<Application>
+    public sealed class ApplicationCollection : ConfigurationElementCollectionBase<Application>
     {
-        private XElement _siteElement;
-
         internal ApplicationCollection(XElement siteElement)
+            : base(siteElement, null, "application")
         {
-            _siteElement = siteElement;
+        }
+
+        internal override Application Wrap(XElement element)
+        {
+            return new Application(element);
         }
 
         internal static XElement CreateApplicationElement(string path, string physicalPath)
@@ -130,50 +98,13 @@ namespace Microsoft.Web.Administration
                 VirtualDirectoryCollection.CreateVirtualDirectoryElement("/", physicalPath));
         }
 
-        public int Count
-        {
-            get
-            {
-                int count = 0;
-                foreach (XElement element in _siteElement.Elements("application"))
-                {
-                    count++;
-                }
-                return count;
-            }
-        }
-
         /// <summary>
-        /// The application at that position, in the order of the file; the root application is
-        /// the first one of a site made by SiteCollection.Add.
-        /// </summary>
-        public Application this[int index]
-        {
-            get
-            {
-                int i = 0;
-                foreach (XElement element in _siteElement.Elements("application"))
-                {
-                    if (i == index)
-                    {
-                        return new Application(element);
-                    }
-                    i++;
-                }
-                throw new ArgumentOutOfRangeException("index");
-            }
-        }
-
-        /// <summary>
-        /// The application with that virtual path ("/", "/shop"), or null.
+        /// The application with that virtual path ("/", "/shop"), or null. By position (this[int]),
+        /// the root application is the first one of a site made by SiteCollection.Add.
         /// </summary>
         public Application this[string path]
         {
-            get
-            {
-                XElement element = ServerManager.FindByAttribute(_siteElement.Elements("application"), "path", path);
-                return element == null ? null : new Application(element);
-            }
+            get { return Find("path", path); }
         }
 
         /// <summary>
@@ -182,53 +113,22 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public Application Add(string path, string physicalPath)
         {
-            if (this[path] != null)
-            {
-                throw new InvalidOperationException(string.Format("Cannot add duplicate collection entry: the site '{0}' already has an application '{1}'.", (string)_siteElement.Attribute("name"), path));
-            }
             XElement element = CreateApplicationElement(path, physicalPath);
-            ServerManager.AddAfterLast(_siteElement, element);
+            AddUnique(element, "path", string.Format("the site '{0}' already has an application '{1}'.", (string)Owner.Attribute("name"), path));
             return new Application(element);
-        }
-
-        public void Remove(Application element)
-        {
-            element.Element.Remove();
-        }
-
-        public IEnumerator<Application> GetEnumerator()
-        {
-            List<Application> applications = new List<Application>();
-            foreach (XElement element in _siteElement.Elements("application"))
-            {
-                applications.Add(new Application(element));
-            }
-            return applications.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
-    public sealed class Application
+    public sealed class Application : ConfigurationElement
     {
-        private XElement _element;
-
         internal Application(XElement element)
+            : base(element)
         {
-            _element = element;
-        }
-
-        internal XElement Element
-        {
-            get { return _element; }
         }
 
         public string Path
         {
-            get { return (string)_element.Attribute("path"); }
+            get { return (string)Element.Attribute("path"); }
         }
 
         /// <summary>
@@ -239,11 +139,11 @@ namespace Microsoft.Web.Administration
         {
             get
             {
-                if (_element.Attribute("applicationPool") != null)
+                if (Element.Attribute("applicationPool") != null)
                 {
-                    return (string)_element.Attribute("applicationPool");
+                    return (string)Element.Attribute("applicationPool");
                 }
-                XElement site = _element.Parent;
+                XElement site = Element.Parent;
                 while (site != null)
                 {
                     XElement defaults = site.Element("applicationDefaults");
@@ -257,23 +157,26 @@ namespace Microsoft.Web.Administration
             }
             set
             {
-                _element.SetAttributeValue("applicationPool", value);
+                Element.SetAttributeValue("applicationPool", value);
             }
         }
 
         public VirtualDirectoryCollection VirtualDirectories
         {
-            get { return new VirtualDirectoryCollection(_element); }
+            get { return new VirtualDirectoryCollection(Element); }
         }
     }
 
-    public sealed class VirtualDirectoryCollection
+    public sealed class VirtualDirectoryCollection : ConfigurationElementCollectionBase<VirtualDirectory>
     {
-        private XElement _applicationElement;
-
         internal VirtualDirectoryCollection(XElement applicationElement)
+            : base(applicationElement, null, "virtualDirectory")
         {
-            _applicationElement = applicationElement;
+        }
+
+        internal override VirtualDirectory Wrap(XElement element)
+        {
+            return new VirtualDirectory(element);
         }
 
         internal static XElement CreateVirtualDirectoryElement(string path, string physicalPath)
@@ -283,79 +186,46 @@ namespace Microsoft.Web.Administration
                 new XAttribute("physicalPath", physicalPath ?? string.Empty));
         }
 
-        public int Count
-        {
-            get
-            {
-                int count = 0;
-                foreach (XElement element in _applicationElement.Elements("virtualDirectory"))
-                {
-                    count++;
-                }
-                return count;
-            }
-        }
-
-        public VirtualDirectory this[int index]
-        {
-            get
-            {
-                int i = 0;
-                foreach (XElement element in _applicationElement.Elements("virtualDirectory"))
-                {
-                    if (i == index)
-                    {
-                        return new VirtualDirectory(element);
-                    }
-                    i++;
-                }
-                throw new ArgumentOutOfRangeException("index");
-            }
-        }
-
         /// <summary>
         /// Adds a virtual directory; its path is relative to the application ("/images").
         /// </summary>
         public VirtualDirectory Add(string path, string physicalPath)
         {
-            if (ServerManager.FindByAttribute(_applicationElement.Elements("virtualDirectory"), "path", path) != null)
-            {
-                throw new InvalidOperationException(string.Format("Cannot add duplicate collection entry: the application '{0}' already has a virtual directory '{1}'.", (string)_applicationElement.Attribute("path"), path));
-            }
             XElement element = CreateVirtualDirectoryElement(path, physicalPath);
-            ServerManager.AddAfterLast(_applicationElement, element);
+            AddUnique(element, "path", string.Format("the application '{0}' already has a virtual directory '{1}'.", (string)Owner.Attribute("path"), path));
             return new VirtualDirectory(element);
         }
     }
 
-    public sealed class VirtualDirectory
+    public sealed class VirtualDirectory : ConfigurationElement
     {
-        private XElement _element;
-
         internal VirtualDirectory(XElement element)
+            : base(element)
         {
-            _element = element;
         }
 
         public string Path
         {
-            get { return (string)_element.Attribute("path"); }
+            get { return (string)Element.Attribute("path"); }
         }
 
         public string PhysicalPath
         {
-            get { return (string)_element.Attribute("physicalPath"); }
-            set { _element.SetAttributeValue("physicalPath", value ?? string.Empty); }
+            get { return (string)Element.Attribute("physicalPath"); }
+            set { Element.SetAttributeValue("physicalPath", value ?? string.Empty); }
         }
     }
 
-    public sealed class BindingCollection : IEnumerable<Binding>
+    public sealed class BindingCollection : ConfigurationElementCollectionBase<Binding>
     {
-        private XElement _siteElement;
-
         internal BindingCollection(XElement siteElement)
+            : base(siteElement, "bindings", "binding")
         {
-            _siteElement = siteElement;
+        }
+
+        internal override Binding Wrap(XElement element)
+        {
+            return new Binding(element);
         }
 
         internal static XElement CreateBindingElement(string bindingInformation, string bindingProtocol)
@@ -367,7 +237,7 @@ namespace Microsoft.Web.Administration
 
         public void Clear()
         {
-            XElement bindings = _siteElement.Element("bindings");
+            XElement bindings = Owner.Element("bindings");
             if (bindings != null)
             {
                 bindings.RemoveNodes();
@@ -380,49 +250,28 @@ namespace Microsoft.Web.Administration
         /// </summary>
         public Binding Add(string bindingInformation, string bindingProtocol)
         {
-            XElement bindings = ServerManager.GetOrAddElement(_siteElement, "bindings");
+            XElement bindings = ServerManager.GetOrAddElement(Owner, "bindings");
             XElement element = CreateBindingElement(bindingInformation, bindingProtocol);
             bindings.Add(element);
             return new Binding(element);
         }
-
-        public IEnumerator<Binding> GetEnumerator()
-        {
-            List<Binding> list = new List<Binding>();
-            XElement bindings = _siteElement.Element("bindings");
-            if (bindings != null)
-            {
-                foreach (XElement element in bindings.Elements("binding"))
-                {
-                    list.Add(new Binding(element));
-                }
-            }
-            return list.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
     }
 
-    public sealed class Binding
+    public sealed class Binding : ConfigurationElement
     {
-        private XElement _element;
-
         internal Binding(XElement element)
+            : base(element)
         {
-            _element = element;
         }
 
         public string Protocol
         {
-            get { return (string)_element.Attribute("protocol"); }
+            get { return (string)Element.Attribute("protocol"); }
         }
 
         public string BindingInformation
         {
-            get { return (string)_element.Attribute("bindingInformation"); }
+            get { return (string)Element.Attribute("bindingInformation"); }
         }
 
         /// <summary>

@@ -129,6 +129,17 @@ namespace System.Management.Automation
             return _commandRuntime;
         }
 
+        /// <summary>The runtime, for a member whose argument must not be null.</summary>
+        private ICommandRuntime Runtime(string member, object argument, string argumentName)
+        {
+            if (argument == null)
+            {
+                throw new ArgumentNullException(argumentName);
+            }
+
+            return Runtime(member);
+        }
+
         /// <summary>Writes an object to the output; an enumerable is written as one object.</summary>
         public void WriteObject(object sendToPipeline)
         {
@@ -144,52 +155,27 @@ namespace System.Management.Automation
         /// <summary>Reports a non-terminating error.</summary>
         public void WriteError(ErrorRecord errorRecord)
         {
-            if (errorRecord == null)
-            {
-                throw new ArgumentNullException("errorRecord");
-            }
-
-            Runtime("WriteError").WriteError(errorRecord);
+            Runtime("WriteError", errorRecord, "errorRecord").WriteError(errorRecord);
         }
 
         public void WriteWarning(string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException("text");
-            }
-
-            Runtime("WriteWarning").WriteWarning(text);
+            Runtime("WriteWarning", text, "text").WriteWarning(text);
         }
 
         public void WriteVerbose(string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException("text");
-            }
-
-            Runtime("WriteVerbose").WriteVerbose(text);
+            Runtime("WriteVerbose", text, "text").WriteVerbose(text);
         }
 
         public void WriteDebug(string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException("text");
-            }
-
-            Runtime("WriteDebug").WriteDebug(text);
+            Runtime("WriteDebug", text, "text").WriteDebug(text);
         }
 
         public void WriteProgress(ProgressRecord progressRecord)
         {
-            if (progressRecord == null)
-            {
-                throw new ArgumentNullException("progressRecord");
-            }
-
-            Runtime("WriteProgress").WriteProgress(progressRecord);
+            Runtime("WriteProgress", progressRecord, "progressRecord").WriteProgress(progressRecord);
         }
 
         public void WriteCommandDetail(string text)

@@ -146,71 +146,31 @@ namespace System.Management.Automation.Host
         public string Label
         {
             get { return _label; }
-            set
-            {
-                if (value == null)
-                {
-                    throw new PSArgumentNullException("value");
-                }
-
-                _label = value;
-            }
+            set { _label = FieldDescription.NotNull(value, "value"); }
         }
 
         /// <summary>The short name of the value's type (string when not set).</summary>
         public string ParameterTypeName
         {
-            get
-            {
-                if (string.IsNullOrEmpty(_parameterTypeName))
-                {
-                    SetParameterType(typeof(string));
-                }
-
-                return _parameterTypeName;
-            }
+            get { return TypeNamePart(() => _parameterTypeName); }
         }
 
         /// <summary>The full name of the value's type (System.String when not set).</summary>
         public string ParameterTypeFullName
         {
-            get
-            {
-                if (string.IsNullOrEmpty(_parameterTypeFullName))
-                {
-                    SetParameterType(typeof(string));
-                }
-
-                return _parameterTypeFullName;
-            }
+            get { return TypeNamePart(() => _parameterTypeFullName); }
         }
 
         /// <summary>The assembly-qualified name of the value's type.</summary>
         public string ParameterAssemblyFullName
         {
-            get
-            {
-                if (string.IsNullOrEmpty(_parameterAssemblyFullName))
-                {
-                    SetParameterType(typeof(string));
-                }
-
-                return _parameterAssemblyFullName;
-            }
+            get { return TypeNamePart(() => _parameterAssemblyFullName); }
         }
 
         public string HelpMessage
         {
             get { return _helpMessage; }
-            set
-            {
-                if (value == null)
-                {
-                    throw new PSArgumentNullException("value");
-                }
-
-                _helpMessage = value;
-            }
+            set { _helpMessage = FieldDescription.NotNull(value, "value"); }
         }
 
         public bool IsMandatory { get; set; }
@@ -218,6 +178,27 @@ namespace System.Management.Automation.Host
         public PSObject DefaultValue { get; set; }
 
         public Collection<Attribute> Attributes { get; } = new Collection<Attribute>();
+
+        internal static string NotNull(string value, string paramName)
+        {
+            if (value == null)
+            {
+                throw new PSArgumentNullException(paramName);
+            }
+
+            return value;
+        }
+
+        /// <summary>One of the type's names; the type is string when that name is not set.</summary>
+        private string TypeNamePart(Func<string> part)
+        {
+            if (string.IsNullOrEmpty(part()))
+            {
+                SetParameterType(typeof(string));
+            }
+
+            return part();
+        }
 
         /// <summary>Sets ParameterTypeName, ParameterTypeFullName and ParameterAssemblyFullName from the type.</summary>
         public void SetParameterType(Type parameterType)
@@ -252,12 +233,7 @@ namespace System.Management.Automation.Host
         public ChoiceDescription(string label, string helpMessage)
             : this(label)
         {
-            if (helpMessage == null)
-            {
-                throw new PSArgumentNullException("helpMessage");
-            }
-
-            _helpMessage = helpMessage;
+            _helpMessage = FieldDescription.NotNull(helpMessage, "helpMessage");
         }
 
         public string Label
@@ -268,15 +244,7 @@ namespace System.Management.Automation.Host
         public string HelpMessage
         {
             get { return _helpMessage; }
-            set
-            {
-                if (value == null)
-                {
-                    throw new PSArgumentNullException("value");
-                }
-
-                _helpMessage = value;
-            }
+            set { _helpMessage = FieldDescription.NotNull(value, "value"); }
         }
     }
 }

@@ -82,17 +82,8 @@ namespace System.Management.Automation
 
         public static bool Equals(object first, object second, bool ignoreCase, IFormatProvider formatProvider)
         {
-            first = PSObject.Unwrap(first);
-            second = PSObject.Unwrap(second);
-            if (first == AutomationNull.Value)
-            {
-                first = null;
-            }
-
-            if (second == AutomationNull.Value)
-            {
-                second = null;
-            }
+            first = Operators.Unwrap(first);
+            second = Operators.Unwrap(second);
 
             if (first == null)
             {
@@ -108,7 +99,7 @@ namespace System.Management.Automation
             if (s1 != null)
             {
                 string s2 = second as string ?? ConvertToString(second);
-                return string.Compare(s1, s2, ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture) == 0;
+                return string.Compare(s1, s2, StringComparisonFor(ignoreCase)) == 0;
             }
 
             if (IsNumeric(first.GetType()) && IsNumeric(second.GetType()))
@@ -127,7 +118,7 @@ namespace System.Management.Automation
                 converted = PSObject.Unwrap(converted);
                 if (converted is string && first is string)
                 {
-                    return string.Compare((string)first, (string)converted, ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture) == 0;
+                    return string.Compare((string)first, (string)converted, StringComparisonFor(ignoreCase)) == 0;
                 }
 
                 return first.Equals(converted);
@@ -149,17 +140,8 @@ namespace System.Management.Automation
 
         public static int Compare(object first, object second, bool ignoreCase, IFormatProvider formatProvider)
         {
-            first = PSObject.Unwrap(first);
-            second = PSObject.Unwrap(second);
-            if (first == AutomationNull.Value)
-            {
-                first = null;
-            }
-
-            if (second == AutomationNull.Value)
-            {
-                second = null;
-            }
+            first = Operators.Unwrap(first);
+            second = Operators.Unwrap(second);
 
             if (first == null)
             {
@@ -190,7 +172,7 @@ namespace System.Management.Automation
             if (s1 != null)
             {
                 string s2 = second as string ?? ConvertToString(second);
-                return string.Compare(s1, s2, ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture);
+                return string.Compare(s1, s2, StringComparisonFor(ignoreCase));
             }
 
             if (IsNumeric(first.GetType()))
@@ -308,6 +290,11 @@ namespace System.Management.Automation
             {
                 return _enumerator;
             }
+        }
+
+        private static StringComparison StringComparisonFor(bool ignoreCase)
+        {
+            return ignoreCase ? StringComparison.InvariantCultureIgnoreCase : StringComparison.InvariantCulture;
         }
 
         internal static string ConvertToString(object value)

@@ -439,19 +439,19 @@ namespace System.Management.Automation
                 throw new ArgumentOutOfRangeException("activityId", activityId, "The activity id must not be negative.");
             }
 
-            if (string.IsNullOrEmpty(activity))
-            {
-                throw new ArgumentException("The activity cannot be null or empty.", "activity");
-            }
-
-            if (string.IsNullOrEmpty(statusDescription))
-            {
-                throw new ArgumentException("The status description cannot be null or empty.", "statusDescription");
-            }
-
             _id = activityId;
-            _activity = activity;
-            _status = statusDescription;
+            _activity = NotEmpty(activity, "activity", "activity");
+            _status = NotEmpty(statusDescription, "status description", "statusDescription");
+        }
+
+        private static string NotEmpty(string value, string what, string paramName)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                throw new ArgumentException("The " + what + " cannot be null or empty.", paramName);
+            }
+
+            return value;
         }
 
         public int ActivityId
@@ -476,29 +476,13 @@ namespace System.Management.Automation
         public string Activity
         {
             get { return _activity; }
-            set
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    throw new ArgumentException("The activity cannot be null or empty.", "value");
-                }
-
-                _activity = value;
-            }
+            set { _activity = NotEmpty(value, "activity", "value"); }
         }
 
         public string StatusDescription
         {
             get { return _status; }
-            set
-            {
-                if (string.IsNullOrEmpty(value))
-                {
-                    throw new ArgumentException("The status description cannot be null or empty.", "value");
-                }
-
-                _status = value;
-            }
+            set { _status = NotEmpty(value, "status description", "value"); }
         }
 
         public string CurrentOperation

@@ -75,6 +75,24 @@ namespace System.Management.Automation.Internal
     {
         /// <summary>Runs the statement, writing its output to output.</summary>
         public abstract void Execute(ExecutionContext context, IPipe output);
+
+        /// <summary>Runs one pass of a loop's body; false when the body breaks out of the loop.</summary>
+        protected static bool RunPass(StatementBlock body, ExecutionContext context, IPipe output)
+        {
+            try
+            {
+                body.Execute(context, output);
+            }
+            catch (BreakException)
+            {
+                return false;
+            }
+            catch (ContinueException)
+            {
+            }
+
+            return true;
+        }
     }
 
     /// <summary>Statements run in order.</summary>
@@ -274,16 +292,9 @@ namespace System.Management.Automation.Internal
             {
                 context.CheckStopped();
                 context.SetVariable(Variable, item);
-                try
-                {
-                    Body.Execute(context, output);
-                }
-                catch (BreakException)
+                if (!RunPass(Body, context, output))
                 {
                     break;
-                }
-                catch (ContinueException)
-                {
                 }
             }
         }
@@ -299,16 +310,9 @@ namespace System.Management.Automation.Internal
             while (LanguagePrimitives.IsTrue(AssignmentStatement.EvaluateValue(context, Condition)))
             {
                 context.CheckStopped();
-                try
-                {
-                    Body.Execute(context, output);
-                }
-                catch (BreakException)
+                if (!RunPass(Body, context, output))
                 {
                     break;
-                }
-                catch (ContinueException)
-                {
                 }
             }
         }

@@ -72,6 +72,34 @@ namespace System.Management.Automation.Internal
             }
         }
 
+        /// <summary>
+        /// Whether the last part of the path is a wildcard (with * or ?); when it is, the folder
+        /// to look in ("." when the path names none) and the pattern.
+        /// </summary>
+        internal static bool SplitWildcard(string path, out string dir, out string pattern)
+        {
+            dir = null;
+            pattern = IO.Path.GetFileName(path);
+            if (pattern.IndexOfAny(new[] { '*', '?' }) < 0)
+            {
+                return false;
+            }
+
+            dir = IO.Path.GetDirectoryName(path);
+            dir = string.IsNullOrEmpty(dir) ? "." : dir;
+            return true;
+        }
+
+        /// <summary>The non-terminating error of a path that does not exist.</summary>
+        internal void WritePathNotFound(string path)
+        {
+            WriteError(new ErrorRecord(
+                new ItemNotFoundException(string.Format(CultureInfo.InvariantCulture, "Cannot find path '{0}' because it does not exist.", path)),
+                "PathNotFound,Microsoft.PowerShell.Commands." + GetType().Name,
+                ErrorCategory.ObjectNotFound,
+                path));
+        }
+
         internal static string Normalize(string path)
         {
             if (Path.DirectorySeparatorChar == '/' && path.IndexOf('\\') >= 0 && !(path.Length >= 2 && path[1] == ':'))
@@ -532,11 +560,9 @@ namespace System.Management.Automation.Internal
             string normalized = Normalize(path);
             try
             {
-                string leaf = IO.Path.GetFileName(normalized);
-                if (leaf.IndexOfAny(new[] { '*', '?' }) >= 0)
+                string dir, leaf;
+                if (SplitWildcard(normalized, out dir, out leaf))
                 {
-                    string dir = IO.Path.GetDirectoryName(normalized);
-                    dir = string.IsNullOrEmpty(dir) ? "." : dir;
                     if (!Directory.Exists(dir))
                     {
                         return false;
@@ -737,11 +763,9 @@ namespace System.Management.Automation.Internal
             foreach (string path in Path)
             {
                 string normalized = Normalize(path);
-                string leaf = IO.Path.GetFileName(normalized);
-                if (leaf.IndexOfAny(new[] { '*', '?' }) >= 0)
+                string dir, leaf;
+                if (SplitWildcard(normalized, out dir, out leaf))
                 {
-                    string dir = IO.Path.GetDirectoryName(normalized);
-                    dir = string.IsNullOrEmpty(dir) ? "." : dir;
                     if (Directory.Exists(dir))
                     {
                         foreach (FileSystemInfo item in new DirectoryInfo(dir).GetFileSystemInfos(leaf).OrderBy(i => i.Name, StringComparer.OrdinalIgnoreCase))
@@ -763,11 +787,7 @@ namespace System.Management.Automation.Internal
                 }
                 else
                 {
-                    WriteError(new ErrorRecord(
-                        new ItemNotFoundException(string.Format(CultureInfo.InvariantCulture, "Cannot find path '{0}' because it does not exist.", path)),
-                        "PathNotFound,Microsoft.PowerShell.Commands.GetItemCommand",
-                        ErrorCategory.ObjectNotFound,
-                        path));
+                    WritePathNotFound(path);
                 }
             }
         }
@@ -805,21 +825,16 @@ namespace System.Management.Automation.Internal
                     continue;
                 }
 
-                string leaf = IO.Path.GetFileName(normalized);
-                if (leaf.IndexOfAny(new[] { '*', '?' }) >= 0)
+                string wildcardDir, leaf;
+                if (SplitWildcard(normalized, out wildcardDir, out leaf))
                 {
-                    dir = IO.Path.GetDirectoryName(normalized);
-                    dir = string.IsNullOrEmpty(dir) ? "." : dir;
+                    dir = wildcardDir;
                     filter = leaf;
                 }
 
                 if (!Directory.Exists(dir))
                 {
-                    WriteError(new ErrorRecord(
-                        new ItemNotFoundException(string.Format(CultureInfo.InvariantCulture, "Cannot find path '{0}' because it does not exist.", path)),
-                        "PathNotFound,Microsoft.PowerShell.Commands.GetChildItemCommand",
-                        ErrorCategory.ObjectNotFound,
-                        path));
+                    WritePathNotFound(path);
                     continue;
                 }
 

@@ -5,7 +5,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Reflection;
 using System.Xml;
 
@@ -333,37 +332,16 @@ namespace System.Management.Automation.Internal
 
             Type type = target.GetType();
             var candidates = new List<MethodBase>();
-            foreach (MethodInfo m in type.GetMethods(InstanceFlags))
-            {
-                if (string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    candidates.Add(m);
-                }
-            }
-
+            AddNamed(candidates, type.GetMethods(InstanceFlags), name);
             if (candidates.Count == 0)
             {
                 foreach (Type i in type.GetInterfaces())
                 {
-                    foreach (MethodInfo m in i.GetMethods())
-                    {
-                        if (string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase))
-                        {
-                            candidates.Add(m);
-                        }
-                    }
+                    AddNamed(candidates, i.GetMethods(), name);
                 }
             }
 
-            if (candidates.Count == 0)
-            {
-                throw new RuntimeException(string.Format(
-                    CultureInfo.InvariantCulture,
-                    "Method invocation failed because [{0}] does not contain a method named '{1}'.",
-                    type.FullName, name));
-            }
-
-            return InvokeBest(candidates, target, name, args);
+            return InvokeNamed(candidates, type, target, name, args);
         }
 
         public static object InvokeStatic(Type type, string name, object[] args)
@@ -374,14 +352,24 @@ namespace System.Management.Automation.Internal
             }
 
             var candidates = new List<MethodBase>();
-            foreach (MethodInfo m in type.GetMethods(StaticFlags))
+            AddNamed(candidates, type.GetMethods(StaticFlags), name);
+            return InvokeNamed(candidates, type, null, name, args);
+        }
+
+        private static void AddNamed(List<MethodBase> candidates, MethodInfo[] methods, string name)
+        {
+            foreach (MethodInfo m in methods)
             {
                 if (string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase))
                 {
                     candidates.Add(m);
                 }
             }
+        }
 
+        /// <summary>Calls the best of the methods of type named name; there must be one at least.</summary>
+        private static object InvokeNamed(List<MethodBase> candidates, Type type, object target, string name, object[] args)
+        {
             if (candidates.Count == 0)
             {
                 throw new RuntimeException(string.Format(
@@ -390,7 +378,7 @@ namespace System.Management.Automation.Internal
                     type.FullName, name));
             }
 
-            return InvokeBest(candidates, null, name, args);
+            return InvokeBest(candidates, target, name, args);
         }
 
         /// <summary>Creates an object with the constructor that fits the arguments (New-Object, [T]::new).</summary>
@@ -430,11 +418,7 @@ namespace System.Management.Automation.Internal
 
             if (best == null)
             {
-                bool countMatches = candidates.Any(c => c.GetParameters().Length == args.Length);
-                string message = countMatches
-                    ? string.Format(CultureInfo.InvariantCulture, "Cannot find an overload for \"{0}\" and the argument count: \"{1}\".", name, args.Length)
-                    : string.Format(CultureInfo.InvariantCulture, "Cannot find an overload for \"{0}\" and the argument count: \"{1}\".", name, args.Length);
-                throw new MethodException(message);
+                throw new MethodException(string.Format(CultureInfo.InvariantCulture, "Cannot find an overload for \"{0}\" and the argument count: \"{1}\".", name, args.Length));
             }
 
             try

@@ -1307,127 +1307,55 @@ namespace System.Management.Automation.Internal
 
         // ------------------------------------------------------------------ expressions
 
+        /// <summary>
+        /// The binary operator levels, loosest first: -and -or -xor; the comparisons; + -; * / %;
+        /// -f. Each finds its operator at the current position (a dash word is given without its
+        /// dash) or gives null; an operator's operands are expressions of the levels after it,
+        /// and operators of one level group from the left.
+        /// </summary>
+        private static readonly Func<Parser, string>[] BinaryOperatorLevels =
+        {
+            p => { string word = p.PeekDashWord(); return word == "and" || word == "or" || word == "xor" ? word : null; },
+            p => { string word = p.PeekDashWord(); return word != null && ComparisonWords.Contains(word) ? word : null; },
+            p =>
+            {
+                char c = p.Cur;
+                return (c == '+' && p.Peek(1) != '=' && p.Peek(1) != '+') || (c == '-' && p.Peek(1) != '=' && p.Peek(1) != '-' && !char.IsLetter(p.Peek(1)))
+                    ? c.ToString() : null;
+            },
+            p => { char c = p.Cur; return (c == '*' || c == '/' || c == '%') && p.Peek(1) != '=' ? c.ToString() : null; },
+            p => p.PeekDashWord() == "f" ? "f" : null,
+        };
+
         private Expression ParseExpression()
         {
-            return ParseLogical();
+            return ParseBinary(0);
         }
 
-        private Expression ParseLogical()
+        private Expression ParseBinary(int level)
         {
-            int start = _pos;
-            Expression left = ParseComparison();
-            while (true)
+            if (level == BinaryOperatorLevels.Length)
             {
-                int save = _pos;
-                SkipSpaces();
-                string word = PeekDashWord();
-                if (word == "and" || word == "or" || word == "xor")
-                {
-                    _pos += word.Length + 1;
-                    SkipSpacesAndNewlines();
-                    Expression right = ParseComparison();
-                    left = Finish(new BinaryExpression { Operator = word, Left = left, Right = right }, start);
-                }
-                else
-                {
-                    _pos = save;
-                    return left;
-                }
+                return ParseUnary();
             }
-        }
 
-        private Expression ParseComparison()
-        {
             int start = _pos;
-            Expression left = ParseAdditive();
+            Expression left = ParseBinary(level + 1);
             while (true)
             {
                 int save = _pos;
                 SkipSpaces();
-                string word = PeekDashWord();
-                if (word != null && ComparisonWords.Contains(word))
-                {
-                    _pos += word.Length + 1;
-                    SkipSpacesAndNewlines();
-                    Expression right = ParseAdditive();
-                    left = Finish(new BinaryExpression { Operator = word, Left = left, Right = right }, start);
-                }
-                else
+                string op = BinaryOperatorLevels[level](this);
+                if (op == null)
                 {
                     _pos = save;
                     return left;
                 }
-            }
-        }
 
-        private Expression ParseAdditive()
-        {
-            int start = _pos;
-            Expression left = ParseMultiplicative();
-            while (true)
-            {
-                int save = _pos;
-                SkipSpaces();
-                char c = Cur;
-                if ((c == '+' && Peek(1) != '=' && Peek(1) != '+') || (c == '-' && Peek(1) != '=' && Peek(1) != '-' && !char.IsLetter(Peek(1))))
-                {
-                    _pos++;
-                    SkipSpacesAndNewlines();
-                    Expression right = ParseMultiplicative();
-                    left = Finish(new BinaryExpression { Operator = c.ToString(), Left = left, Right = right }, start);
-                }
-                else
-                {
-                    _pos = save;
-                    return left;
-                }
-            }
-        }
-
-        private Expression ParseMultiplicative()
-        {
-            int start = _pos;
-            Expression left = ParseFormat();
-            while (true)
-            {
-                int save = _pos;
-                SkipSpaces();
-                char c = Cur;
-                if ((c == '*' || c == '/' || c == '%') && Peek(1) != '=')
-                {
-                    _pos++;
-                    SkipSpacesAndNewlines();
-                    Expression right = ParseFormat();
-                    left = Finish(new BinaryExpression { Operator = c.ToString(), Left = left, Right = right }, start);
-                }
-                else
-                {
-                    _pos = save;
-                    return left;
-                }
-            }
-        }
-
-        private Expression ParseFormat()
-        {
-            int start = _pos;
-            Expression left = ParseUnary();
-            while (true)
-            {
-                int save = _pos;
-                SkipSpaces();
-                if (PeekDashWord() == "f")
-                {
-                    _pos += 2;
-                    SkipSpacesAndNewlines();
-                    Expression right = ParseUnary();
-                    left = Finish(new BinaryExpression { Operator = "f", Left = left, Right = right }, start);
-                }
-                else
-                {
-                    _pos = save;
-                    return left;
-                }
+                _pos += char.IsLetter(op[0]) ? op.Length + 1 : op.Length;
+                SkipSpacesAndNewlines();
+                Expression right = ParseBinary(level + 1);
+                left = Finish(new BinaryExpression { Operator = op, Left = left, Right = right }, start);
             }
         }
 
