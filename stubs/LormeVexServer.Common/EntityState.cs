@@ -174,6 +174,25 @@ namespace LormeVexServer.Common
         }
     }
 
+    /// <summary>
+    /// A sort order by one of a module's sort fields.
+    /// </summary>
+    [Serializable]
+    public class SortOrder<TField> : SortOrder
+    {
+        private readonly TField m_field;
+
+        public SortOrder(TField field, Sorting.SortingDirection direction) : base(direction)
+        {
+            m_field = field;
+        }
+
+        public TField Field
+        {
+            get { return m_field; }
+        }
+    }
+
     public partial class LormeVexServerCommonEventArgs
     {
         private readonly string m_id;

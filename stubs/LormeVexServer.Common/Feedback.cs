@@ -22,18 +22,10 @@ namespace LormeVexServer.Common.Comments
     }
 
     [Serializable]
-    public class CommentSortOrder : SortOrder
+    public class CommentSortOrder : SortOrder<CommentSortField>
     {
-        private readonly CommentSortField m_field;
-
-        public CommentSortOrder(CommentSortField field, SortingDirection direction) : base(direction)
+        public CommentSortOrder(CommentSortField field, SortingDirection direction) : base(field, direction)
         {
-            m_field = field;
-        }
-
-        public CommentSortField Field
-        {
-            get { return m_field; }
         }
     }
 
@@ -252,18 +244,10 @@ namespace LormeVexServer.Common.Visits
     }
 
     [Serializable]
-    public class VisitableEntitySortOrder : SortOrder
+    public class VisitableEntitySortOrder : SortOrder<VisitableEntitySortField>
     {
-        private readonly VisitableEntitySortField m_field;
-
-        public VisitableEntitySortOrder(VisitableEntitySortField field, SortingDirection direction) : base(direction)
+        public VisitableEntitySortOrder(VisitableEntitySortField field, SortingDirection direction) : base(field, direction)
         {
-            m_field = field;
-        }
-
-        public VisitableEntitySortField Field
-        {
-            get { return m_field; }
         }
     }
 

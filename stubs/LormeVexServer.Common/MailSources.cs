@@ -225,20 +225,7 @@ namespace LormeVexServer.Common.Queries
         public override IList GetResult()
         {
             ArrayList users = new ArrayList();
-            List<int> userIds = null;
-            foreach (KeyValuePair<string, CriterionBase> attribute in m_attributes)
-            {
-                List<int> matching = new List<int>();
-                using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommonFindUsersByAttribute", attribute.Key, GetValue(attribute.Value)))
-                {
-                    while (reader.Read())
-                    {
-                        if (userIds == null || userIds.Contains(reader.GetInt32(0)))
-                            matching.Add(reader.GetInt32(0));
-                    }
-                }
-                userIds = matching;
-            }
+            List<int> userIds = FindUserIds(m_attributes);
             if (userIds == null)
             {
                 users.AddRange(Settings.DefaultSecurity.GetUsers());
@@ -251,6 +238,29 @@ namespace LormeVexServer.Common.Queries
                     users.Add(user);
             }
             return users;
+        }
+
+        /// <summary>
+        /// The IDs of the users whose attributes have all the values the criteria give; null without
+        /// criteria.
+        /// </summary>
+        internal static List<int> FindUserIds(IEnumerable<KeyValuePair<string, CriterionBase>> attributes)
+        {
+            List<int> userIds = null;
+            foreach (KeyValuePair<string, CriterionBase> attribute in attributes)
+            {
+                List<int> matching = new List<int>();
+                using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommonFindUsersByAttribute", attribute.Key, GetValue(attribute.Value)))
+                {
+                    while (reader.Read())
+                    {
+                        if (userIds == null || userIds.Contains(reader.GetInt32(0)))
+                            matching.Add(reader.GetInt32(0));
+                    }
+                }
+                userIds = matching;
+            }
+            return userIds;
         }
 
         /// <summary>

@@ -2,17 +2,21 @@
 // call them. A tag is a name; an entity's tags are kept with the user who set them
 // (tblLormeVexServerCommonEntityTag, Templates.sql); a tag cloud counts how often each tag is set, over
 // all entities or those of one type, set by one user or since a date, the most used first. Also the
-// plain SQL helper of these additions (parameters by name, as @p0, @p1, ...).
+// plain SQL helper of these additions (parameters by name, as @p0, @p1, ...), which the Community
+// stand-in uses too.
 
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using LormeVexServer.Common.Data;
 using LormeVexServer.Common.Security;
 using LormeVexServer.Data.Entity;
 using Npgsql;
+
+[assembly: InternalsVisibleTo("LormeVexServer.Community")]
 
 namespace LormeVexServer.Common.Tags
 {

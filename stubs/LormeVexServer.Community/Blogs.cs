@@ -1,17 +1,69 @@
 // Stand-in for the Community framework (LormeVexServer.Community): the blog and forum modules as the
 // RelatePlus templates (019) call them. Blogs (a MyPage's blog, a club's wall) with their entries and
 // the comments on entries; the entry query (by blog, blog type, status and header); forums with their
-// rooms, the topics of rooms and the replies to topics. Tables in Templates.sql.
+// rooms, the topics of rooms and the replies to topics. Tables in Templates.sql. Also the bases of the
+// Community entities read from a row: one with an author, one written (header, body, status, date).
 
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using LormeVexServer.Common;
+using LormeVexServer.Common.Data;
 using LormeVexServer.Common.Queries;
 using LormeVexServer.Common.Security;
 using LormeVexServer.Common.Sorting;
 using LormeVexServer.Data.Entity;
+
+namespace LormeVexServer.Community
+{
+    /// <summary>
+    /// Base of the Community entities read from a row that have an author (a user's ID; 0: none).
+    /// </summary>
+    [Serializable]
+    public abstract class AuthoredEntity : IEntity
+    {
+        internal AuthoredEntity(int id, int authorUserId)
+        {
+            ID = id;
+            AuthorUserID = authorUserId;
+        }
+
+        public int ID { get; private set; }
+        internal int AuthorUserID { get; private set; }
+
+        public IAuthor Author
+        {
+            get { return AuthorOf(AuthorUserID); }
+        }
+
+        internal static IAuthor AuthorOf(int userId)
+        {
+            return new UserAuthor(userId > 0 ? Settings.DefaultSecurity.GetUser(userId) : null);
+        }
+    }
+
+    /// <summary>
+    /// Base of the written entities (blog entries, forum topics, videos), read from a row of the
+    /// columns ID, one of the entity's own, header, body, author, status and creation date.
+    /// </summary>
+    [Serializable]
+    public abstract class WrittenEntity : AuthoredEntity
+    {
+        internal WrittenEntity(object[] row) : base((int)row[0], (int)row[4])
+        {
+            Header = (string)row[2];
+            Body = (string)row[3];
+            Status = (EntityStatus)(int)row[5];
+            Created = (DateTime)row[6];
+        }
+
+        public string Header { get; private set; }
+        public string Body { get; private set; }
+        public EntityStatus Status { get; private set; }
+        public DateTime Created { get; private set; }
+    }
+}
 
 namespace LormeVexServer.Community.Blog
 {
@@ -23,33 +75,24 @@ namespace LormeVexServer.Community.Blog
     }
 
     [Serializable]
-    public class Blog : IEntity
+    public class Blog : AuthoredEntity
     {
-        internal Blog(object[] row)
+        internal Blog(object[] row) : base((int)row[0], (int)row[3])
         {
-            ID = (int)row[0];
             Header = (string)row[1];
             BlogType = (BlogType)(int)row[2];
-            AuthorUserID = (int)row[3];
             OwnerType = (string)row[4];
             OwnerID = row[5] == null ? 0 : (int)row[5];
             OwnerContext = (string)row[6];
             Status = (EntityStatus)(int)row[7];
         }
 
-        public int ID { get; private set; }
         public string Header { get; private set; }
         public BlogType BlogType { get; private set; }
         public EntityStatus Status { get; private set; }
-        internal int AuthorUserID { get; private set; }
         internal string OwnerType { get; private set; }
         internal int OwnerID { get; private set; }
         internal string OwnerContext { get; private set; }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
-        }
 
         public EntityOwner OwnedBy
         {
@@ -58,35 +101,18 @@ namespace LormeVexServer.Community.Blog
     }
 
     [Serializable]
-    public class Entry : IEntity
+    public class Entry : WrittenEntity
     {
-        internal Entry(object[] row)
+        internal Entry(object[] row) : base(row)
         {
-            ID = (int)row[0];
             BlogID = (int)row[1];
-            Header = (string)row[2];
-            Body = (string)row[3];
-            AuthorUserID = (int)row[4];
-            Status = (EntityStatus)(int)row[5];
-            Created = (DateTime)row[6];
         }
 
-        public int ID { get; private set; }
         internal int BlogID { get; private set; }
-        public string Header { get; private set; }
-        public string Body { get; private set; }
-        internal int AuthorUserID { get; private set; }
-        public EntityStatus Status { get; private set; }
-        public DateTime Created { get; private set; }
 
         public Blog Blog
         {
             get { return BlogHandler.Instance.GetBlog(BlogID); }
-        }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
         }
     }
 
@@ -96,33 +122,24 @@ namespace LormeVexServer.Community.Blog
     }
 
     [Serializable]
-    public class EntryComment : IEntity
+    public class EntryComment : AuthoredEntity
     {
-        internal EntryComment(object[] row)
+        internal EntryComment(object[] row) : base((int)row[0], (int)row[4])
         {
-            ID = (int)row[0];
             EntryID = (int)row[1];
             Header = (string)row[2];
             Body = (string)row[3];
-            AuthorUserID = (int)row[4];
             Created = (DateTime)row[5];
         }
 
-        public int ID { get; private set; }
         internal int EntryID { get; private set; }
         public string Header { get; private set; }
         public string Body { get; private set; }
-        internal int AuthorUserID { get; private set; }
         public DateTime Created { get; private set; }
 
         public Entry Entry
         {
             get { return BlogHandler.Instance.GetEntry(EntryID); }
-        }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
         }
     }
 
@@ -139,7 +156,7 @@ namespace LormeVexServer.Community.Blog
 
         public Blog GetBlog(int id)
         {
-            return CommunityData.Query(BlogColumns + "WHERE intID = @p0", id).Select(r => new Blog(r)).FirstOrDefault();
+            return TemplatesData.Query(BlogColumns + "WHERE intID = @p0", id).Select(r => new Blog(r)).FirstOrDefault();
         }
 
         /// <summary>
@@ -148,11 +165,11 @@ namespace LormeVexServer.Community.Blog
         internal Blog GetOwnedBlog(object owner, int ownerId, string context, BlogType blogType, IUser author)
         {
             string ownerType = owner.GetType().FullName;
-            Blog blog = CommunityData.Query(BlogColumns + "WHERE strOwnerType = @p0 AND intOwnerID = @p1 AND strOwnerContext = @p2", ownerType, ownerId, context)
+            Blog blog = TemplatesData.Query(BlogColumns + "WHERE strOwnerType = @p0 AND intOwnerID = @p1 AND strOwnerContext = @p2", ownerType, ownerId, context)
                 .Select(r => new Blog(r)).FirstOrDefault();
             if (blog == null)
             {
-                int id = Convert.ToInt32(CommunityData.Scalar(
+                int id = Convert.ToInt32(TemplatesData.Scalar(
                     "INSERT INTO tblLormeVexServerCommunityBlog (strHeader, intBlogType, intAuthorUserID, strOwnerType, intOwnerID, strOwnerContext, intStatus) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) RETURNING intID",
                     author == null ? context : author.Alias, blogType, author == null ? 0 : author.ID, ownerType, ownerId, context, EntityStatus.Active));
                 blog = GetBlog(id);
@@ -162,7 +179,7 @@ namespace LormeVexServer.Community.Blog
 
         public Entry GetEntry(int id)
         {
-            return CommunityData.Query(EntryColumns + "WHERE intID = @p0", id).Select(r => new Entry(r)).FirstOrDefault();
+            return TemplatesData.Query(EntryColumns + "WHERE intID = @p0", id).Select(r => new Entry(r)).FirstOrDefault();
         }
 
         /// <summary>
@@ -170,7 +187,7 @@ namespace LormeVexServer.Community.Blog
         /// </summary>
         public EntryCollection GetEntries(Blog blog, int page, int pageSize, out int totalItems)
         {
-            List<Entry> all = CommunityData.Query(EntryColumns + "WHERE intBlogID = @p0 AND intStatus = @p1 ORDER BY datCreated DESC, intID DESC", blog.ID, EntityStatus.Active)
+            List<Entry> all = TemplatesData.Query(EntryColumns + "WHERE intBlogID = @p0 AND intStatus = @p1 ORDER BY datCreated DESC, intID DESC", blog.ID, EntityStatus.Active)
                 .Select(r => new Entry(r)).ToList();
             totalItems = all.Count;
             EntryCollection entries = new EntryCollection();
@@ -180,7 +197,7 @@ namespace LormeVexServer.Community.Blog
 
         public Entry AddEntry(Blog blog, string header, string body, IUser author)
         {
-            int id = Convert.ToInt32(CommunityData.Scalar(
+            int id = Convert.ToInt32(TemplatesData.Scalar(
                 "INSERT INTO tblLormeVexServerCommunityBlogEntry (intBlogID, strHeader, strBody, intAuthorUserID, intStatus) VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING intID",
                 blog.ID, header, body, author == null ? 0 : author.ID, EntityStatus.Active));
             Entry entry = GetEntry(id);
@@ -193,13 +210,13 @@ namespace LormeVexServer.Community.Blog
         /// </summary>
         public void RemoveEntry(Entry entry)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityBlogEntry SET intStatus = @p1 WHERE intID = @p0", entry.ID, EntityStatus.Removed);
-            CommunityData.Execute("DELETE FROM tblLormeVexServerCommunitySearchIndex WHERE strEntityType = @p0 AND intEntityID = @p1", typeof(Entry).FullName, entry.ID);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityBlogEntry SET intStatus = @p1 WHERE intID = @p0", entry.ID, EntityStatus.Removed);
+            TemplatesData.Execute("DELETE FROM tblLormeVexServerCommunitySearchIndex WHERE strEntityType = @p0 AND intEntityID = @p1", typeof(Entry).FullName, entry.ID);
         }
 
         public EntryComment GetEntryComment(int id)
         {
-            return CommunityData.Query("SELECT intID, intEntryID, strHeader, strBody, intAuthorUserID, datCreated FROM tblLormeVexServerCommunityBlogEntryComment WHERE intID = @p0", id)
+            return TemplatesData.Query("SELECT intID, intEntryID, strHeader, strBody, intAuthorUserID, datCreated FROM tblLormeVexServerCommunityBlogEntryComment WHERE intID = @p0", id)
                 .Select(r => new EntryComment(r)).FirstOrDefault();
         }
     }
@@ -232,7 +249,7 @@ namespace LormeVexServer.Community.Blog.Queries
 
         public override IList GetResult()
         {
-            List<Entry> entries = CommunityData.Query(BlogHandler.EntryColumns + "ORDER BY datCreated DESC, intID DESC").Select(r => new Entry(r)).ToList();
+            List<Entry> entries = TemplatesData.Query(BlogHandler.EntryColumns + "ORDER BY datCreated DESC, intID DESC").Select(r => new Entry(r)).ToList();
             return entries.Where(e => Header == null || Header.IsMatch(e.Header)).Where(e => Blog == null || Matches(e.Blog)).ToList();
         }
 
@@ -257,14 +274,11 @@ namespace LormeVexServer.Community.Forum
     }
 
     [Serializable]
-    public class TopicSortOrder : SortOrder
+    public class TopicSortOrder : SortOrder<TopicSortField>
     {
-        public TopicSortOrder(TopicSortField field, SortingDirection direction) : base(direction)
+        public TopicSortOrder(TopicSortField field, SortingDirection direction) : base(field, direction)
         {
-            Field = field;
         }
-
-        public TopicSortField Field { get; private set; }
     }
 
     [Serializable]
@@ -325,18 +339,14 @@ namespace LormeVexServer.Community.Forum
     }
 
     [Serializable]
-    public class Reply : IEntity
+    public class Reply : AuthoredEntity
     {
-        internal Reply(object[] row)
+        internal Reply(object[] row) : base((int)row[0], (int)row[1])
         {
-            ID = (int)row[0];
-            AuthorUserID = (int)row[1];
             Created = (DateTime)row[2];
             Modified = (DateTime)row[3];
         }
 
-        public int ID { get; private set; }
-        internal int AuthorUserID { get; private set; }
         public DateTime Created { get; private set; }
         public DateTime Modified { get; private set; }
 
@@ -344,43 +354,21 @@ namespace LormeVexServer.Community.Forum
         {
             get { return Modified > Created; }
         }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
-        }
     }
 
     [Serializable]
-    public class Topic : IEntity
+    public class Topic : WrittenEntity
     {
-        internal Topic(object[] row)
+        internal Topic(object[] row) : base(row)
         {
-            ID = (int)row[0];
             RoomID = (int)row[1];
-            Header = (string)row[2];
-            Body = (string)row[3];
-            AuthorUserID = (int)row[4];
-            Status = (EntityStatus)(int)row[5];
-            Created = (DateTime)row[6];
         }
 
-        public int ID { get; private set; }
         internal int RoomID { get; private set; }
-        public string Header { get; private set; }
-        public string Body { get; private set; }
-        internal int AuthorUserID { get; private set; }
-        public EntityStatus Status { get; private set; }
-        public DateTime Created { get; private set; }
 
         public RoomBase Room
         {
             get { return ForumHandler.Instance.GetRoom(RoomID); }
-        }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
         }
 
         /// <summary>
@@ -390,14 +378,14 @@ namespace LormeVexServer.Community.Forum
         {
             get
             {
-                return CommunityData.Query("SELECT intID, intAuthorUserID, datCreated, datModified FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0 ORDER BY datCreated DESC, intID DESC LIMIT 1", ID)
+                return TemplatesData.Query("SELECT intID, intAuthorUserID, datCreated, datModified FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0 ORDER BY datCreated DESC, intID DESC LIMIT 1", ID)
                     .Select(r => new Reply(r)).FirstOrDefault();
             }
         }
 
         public int NumReplies
         {
-            get { return Convert.ToInt32(CommunityData.Scalar("SELECT count(*) FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0", ID)); }
+            get { return Convert.ToInt32(TemplatesData.Scalar("SELECT count(*) FROM tblLormeVexServerCommunityForumReply WHERE intTopicID = @p0", ID)); }
         }
     }
 
@@ -418,24 +406,24 @@ namespace LormeVexServer.Community.Forum
 
         public Forum GetForum(int id)
         {
-            return CommunityData.Query("SELECT intID, strHeader, strOwnerType, intOwnerID FROM tblLormeVexServerCommunityForum WHERE intID = @p0", id).Select(r => new Forum(r)).FirstOrDefault();
+            return TemplatesData.Query("SELECT intID, strHeader, strOwnerType, intOwnerID FROM tblLormeVexServerCommunityForum WHERE intID = @p0", id).Select(r => new Forum(r)).FirstOrDefault();
         }
 
         public RoomBase GetRoom(int id)
         {
-            return CommunityData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intID = @p0", id).Select(r => new RoomBase(r)).FirstOrDefault();
+            return TemplatesData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intID = @p0", id).Select(r => new RoomBase(r)).FirstOrDefault();
         }
 
         public RoomCollection GetRooms(Forum forum)
         {
             RoomCollection rooms = new RoomCollection();
-            rooms.AddRange(CommunityData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intForumID = @p0 ORDER BY intID", forum.ID).Select(r => new RoomBase(r)));
+            rooms.AddRange(TemplatesData.Query("SELECT intID, intForumID, strHeader, strDescription FROM tblLormeVexServerCommunityForumRoom WHERE intForumID = @p0 ORDER BY intID", forum.ID).Select(r => new RoomBase(r)));
             return rooms;
         }
 
         public Topic GetTopic(int id)
         {
-            return CommunityData.Query(TopicColumns + "WHERE intID = @p0 AND intStatus <> @p1", id, EntityStatus.Removed).Select(r => new Topic(r)).FirstOrDefault();
+            return TemplatesData.Query(TopicColumns + "WHERE intID = @p0 AND intStatus <> @p1", id, EntityStatus.Removed).Select(r => new Topic(r)).FirstOrDefault();
         }
 
         /// <summary>
@@ -443,7 +431,7 @@ namespace LormeVexServer.Community.Forum
         /// </summary>
         public void RemoveTopic(Topic topic)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityForumTopic SET intStatus = @p1 WHERE intID = @p0", topic.ID, EntityStatus.Removed);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityForumTopic SET intStatus = @p1 WHERE intID = @p0", topic.ID, EntityStatus.Removed);
         }
 
         /// <summary>
@@ -454,7 +442,7 @@ namespace LormeVexServer.Community.Forum
         {
             int[] roomIds = rooms.Select(r => r.ID).ToArray();
             bool ascending = sortOrder != null && sortOrder.Length > 0 && sortOrder[0].Direction == SortingDirection.Ascending;
-            List<Topic> all = CommunityData.Query(TopicColumns + "WHERE intRoomID = ANY(@p0) AND intStatus = @p1 ORDER BY datCreated " + (ascending ? "ASC" : "DESC") + ", intID", roomIds, status)
+            List<Topic> all = TemplatesData.Query(TopicColumns + "WHERE intRoomID = ANY(@p0) AND intStatus = @p1 ORDER BY datCreated " + (ascending ? "ASC" : "DESC") + ", intID", roomIds, status)
                 .Select(r => new Topic(r)).ToList();
             totalItems = all.Count;
             MessageCollection topics = new MessageCollection();

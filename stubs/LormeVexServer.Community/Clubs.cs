@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using LormeVexServer.Common;
+using LormeVexServer.Common.Data;
 using LormeVexServer.Common.Queries;
 using LormeVexServer.Common.Security;
 using LormeVexServer.Common.Tags;
@@ -97,7 +98,7 @@ namespace LormeVexServer.Community.Club
         {
             if (m_detailsRead)
                 return;
-            foreach (object[] row in CommunityData.Query("SELECT strBody, intOwnerUserID, intSecurityStatus, intStatus, datCreated FROM tblLormeVexServerCommunityClub WHERE intID = @p0", ID))
+            foreach (object[] row in TemplatesData.Query("SELECT strBody, intOwnerUserID, intSecurityStatus, intStatus, datCreated FROM tblLormeVexServerCommunityClub WHERE intID = @p0", ID))
             {
                 m_body = (string)row[0];
                 m_ownerId = (int)row[1];
@@ -126,7 +127,7 @@ namespace LormeVexServer.Community.Club
         /// </summary>
         public Club GetClub(int id)
         {
-            return CommunityData.Query("SELECT intID, strName FROM tblLormeVexServerCommunityClub WHERE intID = @p0 AND intStatus <> @p1", id, EntityStatus.Deleted)
+            return TemplatesData.Query("SELECT intID, strName FROM tblLormeVexServerCommunityClub WHERE intID = @p0 AND intStatus <> @p1", id, EntityStatus.Deleted)
                 .Select(r => new Club((int)r[0], (string)r[1])).FirstOrDefault();
         }
 
@@ -137,13 +138,13 @@ namespace LormeVexServer.Community.Club
         {
             if (club == null || user == null)
                 return null;
-            return CommunityData.Query("SELECT intMembershipType FROM tblLormeVexServerCommunityClubMembership WHERE intClubID = @p0 AND intUserID = @p1", club.ID, user.ID)
+            return TemplatesData.Query("SELECT intMembershipType FROM tblLormeVexServerCommunityClubMembership WHERE intClubID = @p0 AND intUserID = @p1", club.ID, user.ID)
                 .Select(r => new Membership(club, user, (MembershipType)(int)r[0])).FirstOrDefault();
         }
 
         public Membership AddMembership(Membership membership)
         {
-            CommunityData.Execute("INSERT INTO tblLormeVexServerCommunityClubMembership (intClubID, intUserID, intMembershipType) VALUES (@p0, @p1, @p2) " +
+            TemplatesData.Execute("INSERT INTO tblLormeVexServerCommunityClubMembership (intClubID, intUserID, intMembershipType) VALUES (@p0, @p1, @p2) " +
                 "ON CONFLICT (intClubID, intUserID) DO UPDATE SET intMembershipType = EXCLUDED.intMembershipType",
                 membership.Club.ID, membership.User.ID, membership.MembershipType);
             return GetMembership(membership.Club, membership.User);
@@ -151,7 +152,7 @@ namespace LormeVexServer.Community.Club
 
         public void RemoveMembership(Membership membership)
         {
-            CommunityData.Execute("DELETE FROM tblLormeVexServerCommunityClubMembership WHERE intClubID = @p0 AND intUserID = @p1", membership.Club.ID, membership.User.ID);
+            TemplatesData.Execute("DELETE FROM tblLormeVexServerCommunityClubMembership WHERE intClubID = @p0 AND intUserID = @p1", membership.Club.ID, membership.User.ID);
         }
 
         /// <summary>
@@ -159,12 +160,12 @@ namespace LormeVexServer.Community.Club
         /// </summary>
         public void UpdateClub(Club club)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityClub SET intOwnerUserID = @p1 WHERE intID = @p0", club.ID, club.OwnerId);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityClub SET intOwnerUserID = @p1 WHERE intID = @p0", club.ID, club.OwnerId);
         }
 
         public void RemoveClub(Club club)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityClub SET intStatus = @p1 WHERE intID = @p0", club.ID, EntityStatus.Deleted);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityClub SET intStatus = @p1 WHERE intID = @p0", club.ID, EntityStatus.Deleted);
         }
     }
 }

@@ -2,7 +2,8 @@
 // modules. CommunitySystem.CurrentContext is made on first use: it creates the modules listed under
 // <modules> of <lormeVexServerCommunity> and starts each (OnApplicationStart) after the modules it
 // depends on (ModuleDependencyAttribute) that are listed too. The host starts the system by reading
-// CurrentContext when the application starts.
+// CurrentContext when the application starts. NamedModule: the base of the modules that only have
+// their names.
 
 using System;
 using System.Collections.Generic;
@@ -27,6 +28,40 @@ namespace LormeVexServer.Community
         string UniqueName { get; }
 
         void OnApplicationStart(CommunityContext context);
+    }
+
+    /// <summary>
+    /// A module that has only its names: no administration control, nothing to do when started.
+    /// </summary>
+    public abstract class NamedModule : IModule
+    {
+        private readonly string m_name;
+        private readonly string m_uniqueName;
+
+        protected NamedModule(string name, string uniqueName)
+        {
+            m_name = name;
+            m_uniqueName = uniqueName;
+        }
+
+        public string AdministrationControl
+        {
+            get { return null; }
+        }
+
+        public string Name
+        {
+            get { return m_name; }
+        }
+
+        public string UniqueName
+        {
+            get { return m_uniqueName; }
+        }
+
+        public void OnApplicationStart(CommunityContext context)
+        {
+        }
     }
 
     public class CommunityContext

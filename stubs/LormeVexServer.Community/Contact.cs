@@ -35,25 +35,10 @@ namespace LormeVexServer.Community.Contact
         DateCreated
     }
 
-    public class ContactRelationSortOrder
+    public class ContactRelationSortOrder : SortOrder<ContactRelationSortField>
     {
-        private readonly ContactRelationSortField m_field;
-        private readonly SortingDirection m_direction;
-
-        public ContactRelationSortOrder(ContactRelationSortField field, SortingDirection direction)
+        public ContactRelationSortOrder(ContactRelationSortField field, SortingDirection direction) : base(field, direction)
         {
-            m_field = field;
-            m_direction = direction;
-        }
-
-        public ContactRelationSortField Field
-        {
-            get { return m_field; }
-        }
-
-        public SortingDirection Direction
-        {
-            get { return m_direction; }
         }
     }
 
@@ -131,24 +116,9 @@ namespace LormeVexServer.Community.Contact
         }
     }
 
-    public class ContactModule : IModule
+    public class ContactModule : NamedModule
     {
-        public string AdministrationControl
-        {
-            get { return null; }
-        }
-
-        public string Name
-        {
-            get { return "Contact"; }
-        }
-
-        public string UniqueName
-        {
-            get { return "Contact"; }
-        }
-
-        public void OnApplicationStart(CommunityContext context)
+        public ContactModule() : base("Contact", "Contact")
         {
         }
     }

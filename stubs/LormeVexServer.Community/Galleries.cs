@@ -17,6 +17,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using LormeVexServer.Common;
+using LormeVexServer.Common.Data;
 using LormeVexServer.Common.Security;
 using LormeVexServer.Common.Tags;
 using LormeVexServer.Data.Entity;
@@ -108,7 +109,7 @@ namespace LormeVexServer.Community.ImageGallery
 
         public IAuthor Author
         {
-            get { ReadDetails(); return new UserAuthor(m_authorUserId > 0 ? Settings.DefaultSecurity.GetUser(m_authorUserId) : null); }
+            get { ReadDetails(); return AuthoredEntity.AuthorOf(m_authorUserId); }
         }
 
         public EntityStatus Status
@@ -153,7 +154,7 @@ namespace LormeVexServer.Community.ImageGallery
         {
             if (m_detailsRead)
                 return;
-            foreach (object[] row in CommunityData.Query("SELECT intAuthorUserID, intStatus, datCreated, datModified, intParentID, strOwnerType, intOwnerID, strOwnerContext FROM tblLormeVexServerCommunityImageGallery WHERE intID = @p0", ID))
+            foreach (object[] row in TemplatesData.Query("SELECT intAuthorUserID, intStatus, datCreated, datModified, intParentID, strOwnerType, intOwnerID, strOwnerContext FROM tblLormeVexServerCommunityImageGallery WHERE intID = @p0", ID))
             {
                 m_authorUserId = (int)row[0];
                 m_status = (EntityStatus)(int)row[1];
@@ -193,7 +194,7 @@ namespace LormeVexServer.Community.ImageGallery
 
         public IAuthor Author
         {
-            get { ReadDetails(); return new UserAuthor(m_authorUserId > 0 ? Settings.DefaultSecurity.GetUser(m_authorUserId) : null); }
+            get { ReadDetails(); return AuthoredEntity.AuthorOf(m_authorUserId); }
         }
 
         public EntityStatus Status
@@ -231,7 +232,7 @@ namespace LormeVexServer.Community.ImageGallery
         {
             if (m_detailsRead)
                 return;
-            foreach (object[] row in CommunityData.Query("SELECT intAuthorUserID, intStatus, datCreated, strOwnerType, intOwnerID, strOwnerContext FROM tblLormeVexServerCommunityImage WHERE intID = @p0", ID))
+            foreach (object[] row in TemplatesData.Query("SELECT intAuthorUserID, intStatus, datCreated, strOwnerType, intOwnerID, strOwnerContext FROM tblLormeVexServerCommunityImage WHERE intID = @p0", ID))
             {
                 m_authorUserId = (int)row[0];
                 m_status = (EntityStatus)(int)row[1];
@@ -276,20 +277,20 @@ namespace LormeVexServer.Community.ImageGallery
         public ImageGallery AddImageGallery(ImageGallery gallery, IUser author, ImageGallery parent)
         {
             gallery = AddImageGallery(gallery);
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET intAuthorUserID = @p1, intParentID = @p2, intStatus = @p3 WHERE intID = @p0",
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET intAuthorUserID = @p1, intParentID = @p2, intStatus = @p3 WHERE intID = @p0",
                 gallery.ID, author == null ? 0 : author.ID, parent == null ? 0 : parent.ID, EntityStatus.Published);
             return GetImageGallery(gallery.ID);
         }
 
         public void RemoveImageGallery(ImageGallery gallery)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET intStatus = @p1, datModified = now() WHERE intID = @p0", gallery.ID, EntityStatus.Deleted);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET intStatus = @p1, datModified = now() WHERE intID = @p0", gallery.ID, EntityStatus.Deleted);
         }
 
         public ImageGalleryCollection GetChildren(ImageGallery gallery)
         {
             ImageGalleryCollection children = new ImageGalleryCollection();
-            foreach (object[] row in CommunityData.Query("SELECT intID FROM tblLormeVexServerCommunityImageGallery WHERE intParentID = @p0 AND intStatus <> @p1 ORDER BY lower(strName), intID", gallery.ID, EntityStatus.Deleted))
+            foreach (object[] row in TemplatesData.Query("SELECT intID FROM tblLormeVexServerCommunityImageGallery WHERE intParentID = @p0 AND intStatus <> @p1 ORDER BY lower(strName), intID", gallery.ID, EntityStatus.Deleted))
             {
                 children.Add(GetImageGallery((int)row[0]));
             }
@@ -301,8 +302,8 @@ namespace LormeVexServer.Community.ImageGallery
         /// </summary>
         public void UpdateImage(Image image)
         {
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityImage SET strName = @p1, strDescription = @p2 WHERE intID = @p0", image.ID, image.Name, image.Description);
-            CommunityData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET datModified = now() WHERE intID = @p0", image.ImageGalleryId);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityImage SET strName = @p1, strDescription = @p2 WHERE intID = @p0", image.ID, image.Name, image.Description);
+            TemplatesData.Execute("UPDATE tblLormeVexServerCommunityImageGallery SET datModified = now() WHERE intID = @p0", image.ImageGalleryId);
             Search.SearchHandler.UpdateIndex(GetImage(image.ID));
         }
 
@@ -377,33 +378,16 @@ namespace LormeVexServer.Community.VideoGallery
     /// status and processing stage.
     /// </summary>
     [Serializable]
-    public class Video : IEntity
+    public class Video : WrittenEntity
     {
-        internal Video(object[] row)
+        internal Video(object[] row) : base(row)
         {
-            ID = (int)row[0];
-            Header = (string)row[1];
-            Body = (string)row[2];
-            Url = (string)row[3];
-            AuthorUserID = (int)row[4];
-            Status = (EntityStatus)(int)row[5];
-            ProcessingStage = (ProcessingStage)(int)row[6];
-            Created = (DateTime)row[7];
+            Url = (string)row[1];
+            ProcessingStage = (ProcessingStage)(int)row[7];
         }
 
-        public int ID { get; private set; }
-        public string Header { get; private set; }
-        public string Body { get; private set; }
         public string Url { get; private set; }
-        internal int AuthorUserID { get; private set; }
-        public EntityStatus Status { get; private set; }
         public ProcessingStage ProcessingStage { get; private set; }
-        public DateTime Created { get; private set; }
-
-        public IAuthor Author
-        {
-            get { return new UserAuthor(AuthorUserID > 0 ? Settings.DefaultSecurity.GetUser(AuthorUserID) : null); }
-        }
     }
 
     public class VideoGalleryHandler
@@ -417,7 +401,7 @@ namespace LormeVexServer.Community.VideoGallery
 
         public Video GetVideo(int id)
         {
-            return CommunityData.Query("SELECT intID, strHeader, strBody, strUrl, intAuthorUserID, intStatus, intProcessingStage, datCreated FROM tblLormeVexServerCommunityVideo WHERE intID = @p0", id)
+            return TemplatesData.Query("SELECT intID, strUrl, strHeader, strBody, intAuthorUserID, intStatus, datCreated, intProcessingStage FROM tblLormeVexServerCommunityVideo WHERE intID = @p0", id)
                 .Select(r => new Video(r)).FirstOrDefault();
         }
     }

@@ -3,29 +3,32 @@
 // galleries of images and archives of documents, their content kept in the database
 // (tblLormeVexServerCommunityImage/Document), and each user's MyPage with its own gallery and
 // archive, made the first time the page is asked for. A MyPage query selects pages by their users'
-// attribute values.
+// attribute values. Galleries and archives share a base (FileContainer), as do images and documents
+// (ContainedFile), and their handlers the stored procedure calls (StoredFiles).
 
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using LormeVexServer.Common;
 using LormeVexServer.Common.Data;
 using LormeVexServer.Common.Queries;
 using LormeVexServer.Common.Security;
 
-namespace LormeVexServer.Community.ImageGallery
+namespace LormeVexServer.Community
 {
-    public partial class ImageGallery
+    /// <summary>
+    /// Base of a container of files (an image gallery, a document archive): its ID (-1 until it is
+    /// stored) and name.
+    /// </summary>
+    public abstract class FileContainer
     {
         private int m_id;
         private readonly string m_name;
 
-        public ImageGallery(string name) : this(-1, name)
-        {
-        }
-
-        protected internal ImageGallery(int id, string name)
+        protected internal FileContainer(int id, string name)
         {
             m_id = id;
             m_name = name;
@@ -47,25 +50,24 @@ namespace LormeVexServer.Community.ImageGallery
         }
     }
 
-    public partial class Image
+    /// <summary>
+    /// Base of a file in a container (an image, a document): its ID (-1 until it is stored), name,
+    /// description, the ID of its container (-1: none) and its content.
+    /// </summary>
+    public abstract class ContainedFile
     {
-        private int m_id;
+        private readonly int m_id;
         private string m_name;
         private string m_description;
-        private int m_imageGalleryId;
-        private byte[] m_data;
+        private int m_containerId;
+        private readonly byte[] m_data;
 
-        /// <summary>A new image read from the stream.</summary>
-        public Image(string name, string description, Stream stream) : this(-1, name, description, -1, ReadAll(stream))
-        {
-        }
-
-        protected internal Image(int id, string name, string description, int imageGalleryId, byte[] data)
+        protected internal ContainedFile(int id, string name, string description, int containerId, byte[] data)
         {
             m_id = id;
             m_name = name;
             m_description = description;
-            m_imageGalleryId = imageGalleryId;
+            m_containerId = containerId;
             m_data = data;
         }
 
@@ -86,20 +88,15 @@ namespace LormeVexServer.Community.ImageGallery
             set { m_description = value; }
         }
 
-        public ImageGallery ImageGallery
-        {
-            get { return ImageGalleryHandler.GetImageGallery(m_imageGalleryId); }
-            set { m_imageGalleryId = value != null ? value.ID : -1; }
-        }
-
         public byte[] Data
         {
             get { return m_data; }
         }
 
-        internal int ImageGalleryId
+        internal int ContainerId
         {
-            get { return m_imageGalleryId; }
+            get { return m_containerId; }
+            set { m_containerId = value; }
         }
 
         internal static byte[] ReadAll(Stream stream)
@@ -110,24 +107,93 @@ namespace LormeVexServer.Community.ImageGallery
         }
     }
 
-    public class ImageGalleryModule : IModule
+    /// <summary>
+    /// The stored procedure calls of the image gallery and document archive handlers: a container
+    /// read by its ID and name, files read by ID, name, description, container ID and content.
+    /// </summary>
+    internal static class StoredFiles
     {
-        public string AdministrationControl
+        internal static T AddContainer<T>(string procedure, T container) where T : FileContainer
         {
-            get { return null; }
+            container.SetID(Convert.ToInt32(DatabaseHandler.GetScalar(procedure, container.Name)));
+            return container;
         }
 
-        public string Name
+        internal static T GetContainer<T>(string procedure, int id, Func<int, string, T> create) where T : FileContainer
         {
-            get { return "Image Gallery"; }
+            if (id < 1)
+                return null;
+            using (DbDataReader reader = DatabaseHandler.GetReader(procedure, id))
+            {
+                return reader.Read() ? create(reader.GetInt32(0), reader.GetString(1)) : null;
+            }
         }
 
-        public string UniqueName
+        internal static int AddFile(string procedure, ContainedFile file)
         {
-            get { return "ImageGallery"; }
+            return Convert.ToInt32(DatabaseHandler.GetScalar(DatabaseHandler.InTransaction, procedure, file.ContainerId, file.Name, file.Description, file.Data));
         }
 
-        public void OnApplicationStart(CommunityContext context)
+        /// <summary>
+        /// The files the procedure gives for the argument (a file's ID or a container's).
+        /// </summary>
+        internal static T[] GetFiles<T>(string procedure, int id, Func<int, string, string, int, byte[], T> create) where T : ContainedFile
+        {
+            List<T> files = new List<T>();
+            using (DbDataReader reader = DatabaseHandler.GetReader(procedure, id))
+            {
+                while (reader.Read())
+                    files.Add(create(reader.GetInt32(0), reader.GetString(1), reader.IsDBNull(2) ? null : reader.GetString(2), reader.GetInt32(3), (byte[])reader.GetValue(4)));
+            }
+            return files.ToArray();
+        }
+
+        internal static void RemoveFile(string procedure, ContainedFile file)
+        {
+            DatabaseHandler.ExecuteNonQuery(DatabaseHandler.InTransaction, procedure, file.ID);
+        }
+    }
+}
+
+namespace LormeVexServer.Community.ImageGallery
+{
+    public partial class ImageGallery : FileContainer
+    {
+        public ImageGallery(string name) : this(-1, name)
+        {
+        }
+
+        protected internal ImageGallery(int id, string name) : base(id, name)
+        {
+        }
+    }
+
+    public partial class Image : ContainedFile
+    {
+        /// <summary>A new image read from the stream.</summary>
+        public Image(string name, string description, Stream stream) : this(-1, name, description, -1, ReadAll(stream))
+        {
+        }
+
+        protected internal Image(int id, string name, string description, int imageGalleryId, byte[] data) : base(id, name, description, imageGalleryId, data)
+        {
+        }
+
+        public ImageGallery ImageGallery
+        {
+            get { return ImageGalleryHandler.GetImageGallery(ContainerId); }
+            set { ContainerId = value != null ? value.ID : -1; }
+        }
+
+        internal int ImageGalleryId
+        {
+            get { return ContainerId; }
+        }
+    }
+
+    public class ImageGalleryModule : NamedModule
+    {
+        public ImageGalleryModule() : base("Image Gallery", "ImageGallery")
         {
         }
     }
@@ -136,166 +202,81 @@ namespace LormeVexServer.Community.ImageGallery
     {
         public static ImageGallery AddImageGallery(ImageGallery gallery)
         {
-            gallery.SetID(Convert.ToInt32(DatabaseHandler.GetScalar("spLormeVexServerCommunityAddImageGallery", gallery.Name)));
-            return gallery;
+            return StoredFiles.AddContainer("spLormeVexServerCommunityAddImageGallery", gallery);
         }
 
         public static ImageGallery GetImageGallery(int id)
         {
-            if (id < 1)
-                return null;
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetImageGallery", id))
-            {
-                return reader.Read() ? new ImageGallery(reader.GetInt32(0), reader.GetString(1)) : null;
-            }
+            return StoredFiles.GetContainer("spLormeVexServerCommunityGetImageGallery", id, (i, name) => new ImageGallery(i, name));
         }
 
         public static Image AddImage(Image image)
         {
-            int id = Convert.ToInt32(DatabaseHandler.GetScalar(DatabaseHandler.InTransaction, "spLormeVexServerCommunityAddImage",
-                image.ImageGalleryId, image.Name, image.Description, image.Data));
-            return GetImage(id);
+            return GetImage(StoredFiles.AddFile("spLormeVexServerCommunityAddImage", image));
         }
 
         public static Image GetImage(int id)
         {
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetImage", id))
-            {
-                return reader.Read() ? ReadImage(reader) : null;
-            }
+            return StoredFiles.GetFiles("spLormeVexServerCommunityGetImage", id, NewImage).FirstOrDefault();
         }
 
         public static Image[] GetImages(ImageGallery gallery)
         {
-            ArrayList images = new ArrayList();
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetImages", gallery.ID))
-            {
-                while (reader.Read())
-                    images.Add(ReadImage(reader));
-            }
-            return (Image[])images.ToArray(typeof(Image));
+            return StoredFiles.GetFiles("spLormeVexServerCommunityGetImages", gallery.ID, NewImage);
         }
 
         public static void RemoveImage(Image image)
         {
-            DatabaseHandler.ExecuteNonQuery(DatabaseHandler.InTransaction, "spLormeVexServerCommunityRemoveImage", image.ID);
+            StoredFiles.RemoveFile("spLormeVexServerCommunityRemoveImage", image);
         }
 
-        private static Image ReadImage(DbDataReader reader)
+        private static Image NewImage(int id, string name, string description, int imageGalleryId, byte[] data)
         {
-            return new Image(reader.GetInt32(0), reader.GetString(1), reader.IsDBNull(2) ? null : reader.GetString(2), reader.GetInt32(3), (byte[])reader.GetValue(4));
+            return new Image(id, name, description, imageGalleryId, data);
         }
     }
 }
 
 namespace LormeVexServer.Community.DocumentArchive
 {
-    public class DocumentArchive
+    public class DocumentArchive : FileContainer
     {
-        private int m_id;
-        private readonly string m_name;
-
         public DocumentArchive(string name) : this(-1, name)
         {
         }
 
-        protected internal DocumentArchive(int id, string name)
+        protected internal DocumentArchive(int id, string name) : base(id, name)
         {
-            m_id = id;
-            m_name = name;
-        }
-
-        public int ID
-        {
-            get { return m_id; }
-        }
-
-        public string Name
-        {
-            get { return m_name; }
-        }
-
-        internal void SetID(int id)
-        {
-            m_id = id;
         }
     }
 
-    public class Document
+    public class Document : ContainedFile
     {
-        private int m_id;
-        private string m_name;
-        private string m_description;
-        private int m_parentId;
-        private byte[] m_data;
-
         /// <summary>A new document read from the stream.</summary>
-        public Document(string name, string description, Stream stream) : this(-1, name, description, -1, ImageGallery.Image.ReadAll(stream))
+        public Document(string name, string description, Stream stream) : this(-1, name, description, -1, ReadAll(stream))
         {
         }
 
-        protected internal Document(int id, string name, string description, int parentId, byte[] data)
+        protected internal Document(int id, string name, string description, int parentId, byte[] data) : base(id, name, description, parentId, data)
         {
-            m_id = id;
-            m_name = name;
-            m_description = description;
-            m_parentId = parentId;
-            m_data = data;
-        }
-
-        public int ID
-        {
-            get { return m_id; }
-        }
-
-        public string Name
-        {
-            get { return m_name; }
-            set { m_name = value; }
-        }
-
-        public string Description
-        {
-            get { return m_description; }
-            set { m_description = value; }
         }
 
         /// <summary>The archive the document is in.</summary>
         public DocumentArchive Parent
         {
-            get { return DocumentArchiveHandler.GetDocumentArchive(m_parentId); }
-            set { m_parentId = value != null ? value.ID : -1; }
-        }
-
-        public byte[] Data
-        {
-            get { return m_data; }
+            get { return DocumentArchiveHandler.GetDocumentArchive(ContainerId); }
+            set { ContainerId = value != null ? value.ID : -1; }
         }
 
         internal int ParentId
         {
-            get { return m_parentId; }
+            get { return ContainerId; }
         }
     }
 
-    public class DocumentArchiveModule : IModule
+    public class DocumentArchiveModule : NamedModule
     {
-        public string AdministrationControl
-        {
-            get { return null; }
-        }
-
-        public string Name
-        {
-            get { return "Document Archive"; }
-        }
-
-        public string UniqueName
-        {
-            get { return "DocumentArchive"; }
-        }
-
-        public void OnApplicationStart(CommunityContext context)
+        public DocumentArchiveModule() : base("Document Archive", "DocumentArchive")
         {
         }
     }
@@ -304,54 +285,37 @@ namespace LormeVexServer.Community.DocumentArchive
     {
         public static DocumentArchive AddDocumentArchive(DocumentArchive archive)
         {
-            archive.SetID(Convert.ToInt32(DatabaseHandler.GetScalar("spLormeVexServerCommunityAddDocumentArchive", archive.Name)));
-            return archive;
+            return StoredFiles.AddContainer("spLormeVexServerCommunityAddDocumentArchive", archive);
         }
 
         public static DocumentArchive GetDocumentArchive(int id)
         {
-            if (id < 1)
-                return null;
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetDocumentArchive", id))
-            {
-                return reader.Read() ? new DocumentArchive(reader.GetInt32(0), reader.GetString(1)) : null;
-            }
+            return StoredFiles.GetContainer("spLormeVexServerCommunityGetDocumentArchive", id, (i, name) => new DocumentArchive(i, name));
         }
 
         public static Document AddDocument(Document document)
         {
-            int id = Convert.ToInt32(DatabaseHandler.GetScalar(DatabaseHandler.InTransaction, "spLormeVexServerCommunityAddDocument",
-                document.ParentId, document.Name, document.Description, document.Data));
-            return GetDocument(id);
+            return GetDocument(StoredFiles.AddFile("spLormeVexServerCommunityAddDocument", document));
         }
 
         public static Document GetDocument(int id)
         {
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetDocument", id))
-            {
-                return reader.Read() ? ReadDocument(reader) : null;
-            }
+            return StoredFiles.GetFiles("spLormeVexServerCommunityGetDocument", id, NewDocument).FirstOrDefault();
         }
 
         public static Document[] GetDocuments(DocumentArchive archive)
         {
-            ArrayList documents = new ArrayList();
-            using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommunityGetDocuments", archive.ID))
-            {
-                while (reader.Read())
-                    documents.Add(ReadDocument(reader));
-            }
-            return (Document[])documents.ToArray(typeof(Document));
+            return StoredFiles.GetFiles("spLormeVexServerCommunityGetDocuments", archive.ID, NewDocument);
         }
 
         public static void RemoveDocument(Document document)
         {
-            DatabaseHandler.ExecuteNonQuery(DatabaseHandler.InTransaction, "spLormeVexServerCommunityRemoveDocument", document.ID);
+            StoredFiles.RemoveFile("spLormeVexServerCommunityRemoveDocument", document);
         }
 
-        private static Document ReadDocument(DbDataReader reader)
+        private static Document NewDocument(int id, string name, string description, int parentId, byte[] data)
         {
-            return new Document(reader.GetInt32(0), reader.GetString(1), reader.IsDBNull(2) ? null : reader.GetString(2), reader.GetInt32(3), (byte[])reader.GetValue(4));
+            return new Document(id, name, description, parentId, data);
         }
     }
 }
@@ -407,24 +371,9 @@ namespace LormeVexServer.Community.MyPage
         }
     }
 
-    public class MyPageModule : IModule
+    public class MyPageModule : NamedModule
     {
-        public string AdministrationControl
-        {
-            get { return null; }
-        }
-
-        public string Name
-        {
-            get { return "MyPage"; }
-        }
-
-        public string UniqueName
-        {
-            get { return "MyPage"; }
-        }
-
-        public void OnApplicationStart(CommunityContext context)
+        public MyPageModule() : base("MyPage", "MyPage")
         {
         }
     }
@@ -453,21 +402,7 @@ namespace LormeVexServer.Community.MyPage
         public static MyPageCollection GetQueryResult(Queries.MyPageQuery query)
         {
             MyPageCollection pages = new MyPageCollection();
-            ArrayList userIds = null;
-            foreach (System.Collections.Generic.KeyValuePair<string, CriterionBase> attribute in query.User.Attributes)
-            {
-                ArrayList matching = new ArrayList();
-                using (DbDataReader reader = DatabaseHandler.GetReader("spLormeVexServerCommonFindUsersByAttribute", attribute.Key, ((StringCriterion)attribute.Value).Value))
-                {
-                    while (reader.Read())
-                    {
-                        if (userIds == null || userIds.Contains(reader.GetInt32(0)))
-                            matching.Add(reader.GetInt32(0));
-                    }
-                }
-                userIds = matching;
-            }
-            foreach (int userId in userIds ?? new ArrayList())
+            foreach (int userId in UserQuery.FindUserIds(query.User.Attributes) ?? new List<int>())
             {
                 IUser user = Settings.DefaultSecurity.GetUser(userId);
                 if (user != null)

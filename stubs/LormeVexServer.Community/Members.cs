@@ -24,77 +24,9 @@ using LormeVexServer.Common.Sorting;
 using LormeVexServer.Community.Contact;
 using LormeVexServer.Data.Entity;
 using LormeVexServer.Search;
-using Npgsql;
 
 namespace LormeVexServer.Community
 {
-    /// <summary>
-    /// Plain SQL on the framework's database, values as parameters @p0, @p1, ... (null as NULL).
-    /// </summary>
-    internal static class CommunityData
-    {
-        internal static List<object[]> Query(string sql, params object[] args)
-        {
-            List<object[]> rows = new List<object[]>();
-            using (NpgsqlConnection connection = Open())
-            using (NpgsqlCommand command = Command(connection, sql, args))
-            using (NpgsqlDataReader reader = command.ExecuteReader())
-            {
-                while (reader.Read())
-                {
-                    object[] row = new object[reader.FieldCount];
-                    reader.GetValues(row);
-                    for (int i = 0; i < row.Length; i++)
-                    {
-                        if (row[i] is DBNull)
-                            row[i] = null;
-                    }
-                    rows.Add(row);
-                }
-            }
-            return rows;
-        }
-
-        internal static object Scalar(string sql, params object[] args)
-        {
-            using (NpgsqlConnection connection = Open())
-            using (NpgsqlCommand command = Command(connection, sql, args))
-            {
-                object value = command.ExecuteScalar();
-                return value is DBNull ? null : value;
-            }
-        }
-
-        internal static int Execute(string sql, params object[] args)
-        {
-            using (NpgsqlConnection connection = Open())
-            using (NpgsqlCommand command = Command(connection, sql, args))
-            {
-                return command.ExecuteNonQuery();
-            }
-        }
-
-        private static NpgsqlConnection Open()
-        {
-            NpgsqlConnection connection = new NpgsqlConnection(DatabaseHandler.ConnectionString);
-            connection.Open();
-            return connection;
-        }
-
-        private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object[] args)
-        {
-            NpgsqlCommand command = new NpgsqlCommand(sql, connection);
-            for (int i = 0; i < args.Length; i++)
-            {
-                object value = args[i];
-                if (value != null && value.GetType().IsEnum)
-                    value = Convert.ToInt32(value);
-                command.Parameters.AddWithValue("p" + i, value ?? DBNull.Value);
-            }
-            return command;
-        }
-    }
-
     /// <summary>
     /// Builds the Community's entities by type and ID.
     /// </summary>
@@ -187,7 +119,7 @@ namespace LormeVexServer.Community.MyPage
 
         public MyPage GetMyPageByID(int id)
         {
-            object userId = CommunityData.Scalar("SELECT intUserID FROM tblLormeVexServerCommunityMyPage WHERE intID = @p0", id);
+            object userId = TemplatesData.Scalar("SELECT intUserID FROM tblLormeVexServerCommunityMyPage WHERE intID = @p0", id);
             IUser user = userId == null ? null : Settings.DefaultSecurity.GetUser((int)userId);
             return user == null ? null : MyPageHandler.GetMyPage(user);
         }
@@ -250,7 +182,7 @@ namespace LormeVexServer.Community.Contact
         /// </summary>
         public ContactRelation GetContactRelation(ContactContainer container, IUser user)
         {
-            return CommunityData.Query("SELECT intID, intContactType FROM tblLormeVexServerCommunityContactRelation WHERE intContainerUserID = @p0 AND intContactUserID = @p1 ORDER BY intID LIMIT 1",
+            return TemplatesData.Query("SELECT intID, intContactType FROM tblLormeVexServerCommunityContactRelation WHERE intContainerUserID = @p0 AND intContactUserID = @p1 ORDER BY intID LIMIT 1",
                 container.User.ID, user.ID).Select(r => new ContactRelation((int)r[0], container, user, (ContactType)(int)r[1])).FirstOrDefault();
         }
 
@@ -261,7 +193,7 @@ namespace LormeVexServer.Community.Contact
 
         private ContactRelationCollection Select(IUser user, Perspective perspective, EntityStatus status, ContactType? contactType, bool online, int page, int pageSize, out int totalItems, ContactRelationSortOrder[] sortOrder)
         {
-            List<object[]> rows = CommunityData.Query(
+            List<object[]> rows = TemplatesData.Query(
                 "SELECT r.intID, r.intContainerUserID, r.intContactUserID, r.intContactType, r.datCreated FROM tblLormeVexServerCommunityContactRelation r " +
                 "WHERE (@p1::int IS NULL OR r.intContactType = @p1) AND ((@p2 = 0 AND r.intContainerUserID = @p0) OR (@p2 = 1 AND r.intContactUserID = @p0)) " +
                 "AND (NOT @p3 OR EXISTS (SELECT 1 FROM tblLormeVexServerCommunityOnlineUser o WHERE o.intUserID = r.intContactUserID AND o.datLastSeen > now() - interval '10 minutes'))",
@@ -378,7 +310,7 @@ namespace LormeVexServer.Community.NewsFeed
         public NewsFeedStory AddStory(NewsFeedStory story)
         {
             UserAuthor actor = story.Actor as UserAuthor;
-            story.ID = Convert.ToInt32(CommunityData.Scalar(
+            story.ID = Convert.ToInt32(TemplatesData.Scalar(
                 "INSERT INTO tblLormeVexServerCommunityNewsFeedStory (strAction, intActorUserID, strTargetType, intTargetID) VALUES (@p0, @p1, @p2, @p3) RETURNING intID",
                 story.Action.Name, actor != null && actor.User != null ? actor.User.ID : 0,
                 story.Target == null ? null : story.Target.GetType().FullName, story.Target == null ? 0 : EntityId(story.Target)));
@@ -387,7 +319,7 @@ namespace LormeVexServer.Community.NewsFeed
 
         public void PublishStory(NewsFeed feed, NewsFeedStory story)
         {
-            CommunityData.Execute("INSERT INTO tblLormeVexServerCommunityNewsFeedEntry (intUserID, intFeedType, intStoryID) VALUES (@p0, @p1, @p2)",
+            TemplatesData.Execute("INSERT INTO tblLormeVexServerCommunityNewsFeedEntry (intUserID, intFeedType, intStoryID) VALUES (@p0, @p1, @p2)",
                 feed.User.ID, feed.Type, story.ID);
         }
 
@@ -412,12 +344,12 @@ namespace LormeVexServer.Community.OnlineStatus
 
         public void SetOnline(IUser user)
         {
-            CommunityData.Execute("INSERT INTO tblLormeVexServerCommunityOnlineUser (intUserID, datLastSeen) VALUES (@p0, now()) ON CONFLICT (intUserID) DO UPDATE SET datLastSeen = now()", user.ID);
+            TemplatesData.Execute("INSERT INTO tblLormeVexServerCommunityOnlineUser (intUserID, datLastSeen) VALUES (@p0, now()) ON CONFLICT (intUserID) DO UPDATE SET datLastSeen = now()", user.ID);
         }
 
         public bool IsOnline(IUser user)
         {
-            return CommunityData.Scalar("SELECT 1 FROM tblLormeVexServerCommunityOnlineUser WHERE intUserID = @p0 AND datLastSeen > now() - interval '10 minutes'", user.ID) != null;
+            return TemplatesData.Scalar("SELECT 1 FROM tblLormeVexServerCommunityOnlineUser WHERE intUserID = @p0 AND datLastSeen > now() - interval '10 minutes'", user.ID) != null;
         }
 
         /// <summary>
@@ -426,7 +358,7 @@ namespace LormeVexServer.Community.OnlineStatus
         public void LogOffUser(IUser user)
         {
             if (user != null)
-                CommunityData.Execute("DELETE FROM tblLormeVexServerCommunityOnlineUser WHERE intUserID = @p0", user.ID);
+                TemplatesData.Execute("DELETE FROM tblLormeVexServerCommunityOnlineUser WHERE intUserID = @p0", user.ID);
         }
     }
 
@@ -542,12 +474,12 @@ namespace LormeVexServer.Community.Search
                 UpdatingIndex(entity, item);
             if (item.IndexAction == IndexAction.Remove)
             {
-                CommunityData.Execute("DELETE FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", item.Id);
+                TemplatesData.Execute("DELETE FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", item.Id);
                 return;
             }
             System.Reflection.PropertyInfo header = entity.GetType().GetProperty("Header", typeof(string));
             System.Reflection.PropertyInfo body = entity.GetType().GetProperty("Body", typeof(string));
-            CommunityData.Execute("INSERT INTO tblLormeVexServerCommunitySearchIndex (strIndexID, strItemType, strEntityType, intEntityID, strTitle, strText, strCategories) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) " +
+            TemplatesData.Execute("INSERT INTO tblLormeVexServerCommunitySearchIndex (strIndexID, strItemType, strEntityType, intEntityID, strTitle, strText, strCategories) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) " +
                 "ON CONFLICT (strIndexID) DO UPDATE SET strTitle = EXCLUDED.strTitle, strText = EXCLUDED.strText, strCategories = EXCLUDED.strCategories",
                 item.Id, item.ItemType, typeName, id, header == null ? null : header.GetValue(entity, null), body == null ? null : body.GetValue(entity, null),
                 string.Join(",", item.Categories.ToArray()));
@@ -559,7 +491,7 @@ namespace LormeVexServer.Community.Search
         public static string[] GetIndexCategories(IEntity entity)
         {
             int id = (int)entity.GetType().GetProperty("ID", typeof(int)).GetValue(entity, null);
-            object categories = CommunityData.Scalar("SELECT strCategories FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", GetIndexId(entity.GetType().FullName, id).ToString());
+            object categories = TemplatesData.Scalar("SELECT strCategories FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", GetIndexId(entity.GetType().FullName, id).ToString());
             return categories == null ? null : ((string)categories).Split(',');
         }
 
@@ -569,7 +501,7 @@ namespace LormeVexServer.Community.Search
         public static SearchResults Search(string text, params string[] itemTypes)
         {
             SearchResults results = new SearchResults();
-            foreach (object[] row in CommunityData.Query("SELECT strIndexID, strItemType, strTitle FROM tblLormeVexServerCommunitySearchIndex WHERE strItemType = ANY(@p0) AND (strTitle ILIKE @p1 OR strText ILIKE @p1) ORDER BY strTitle",
+            foreach (object[] row in TemplatesData.Query("SELECT strIndexID, strItemType, strTitle FROM tblLormeVexServerCommunitySearchIndex WHERE strItemType = ANY(@p0) AND (strTitle ILIKE @p1 OR strText ILIKE @p1) ORDER BY strTitle",
                 itemTypes, "%" + (text ?? string.Empty).Replace("%", "") + "%"))
             {
                 results.IndexResponseItems.Add(new IndexResponseItem((string)row[0], (string)row[1], (string)row[2]));
@@ -583,7 +515,7 @@ namespace LormeVexServer.Community.Search
         /// </summary>
         public static object GetEntity(Guid indexId)
         {
-            object[] row = CommunityData.Query("SELECT strEntityType, intEntityID FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", indexId.ToString()).FirstOrDefault();
+            object[] row = TemplatesData.Query("SELECT strEntityType, intEntityID FROM tblLormeVexServerCommunitySearchIndex WHERE strIndexID = @p0", indexId.ToString()).FirstOrDefault();
             return row == null ? null : CommunityEntityProvider.GetEntity((string)row[0], (int)row[1]);
         }
 

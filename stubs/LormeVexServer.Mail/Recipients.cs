@@ -241,25 +241,10 @@ namespace LormeVexServer.Mail.Core
         AddedToRecipientStore = 32
     }
 
-    public class RecipientContainerSortOrder
+    public class RecipientContainerSortOrder : LormeVexServer.Common.SortOrder<RecipientContainerSortField>
     {
-        private readonly RecipientContainerSortField m_field;
-        private readonly SortingDirection m_direction;
-
-        public RecipientContainerSortOrder(RecipientContainerSortField field, SortingDirection direction)
+        public RecipientContainerSortOrder(RecipientContainerSortField field, SortingDirection direction) : base(field, direction)
         {
-            m_field = field;
-            m_direction = direction;
-        }
-
-        public RecipientContainerSortField Field
-        {
-            get { return m_field; }
-        }
-
-        public SortingDirection Direction
-        {
-            get { return m_direction; }
         }
     }
 
