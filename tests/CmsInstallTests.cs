@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Management.Automation;
-using System.Management.Automation.Runspaces;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using LormeVexServer.Install.Common;
 using Microsoft.Win32;
 using Xunit;
+using static LormeVexServer.Tests.WizardDriver;
 
 namespace LormeVexServer.Tests
 {
@@ -42,19 +40,19 @@ namespace LormeVexServer.Tests
                 Error = CmsInstallTests.RunScript("NewSite.ps1", new[] { "siteName", Name, "sitesPath", SitesPath },
                     wizard =>
                     {
-                        CmsInstallTests.Find(wizard, "UIPathTextBox").Text = "/cmsui/";
-                        CmsInstallTests.Click(wizard, "Button2");
+                        Find(wizard, "UIPathTextBox").Text = "/cmsui/";
+                        Click(wizard, "Button2");
                     },
-                    wizard => CmsInstallTests.Click(wizard, "Button2"),
-                    wizard => CmsInstallTests.Click(wizard, "Button2"),
-                    wizard => CmsInstallTests.Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
+                    wizard => Click(wizard, "Button2"),
                     wizard =>
                     {
-                        CmsInstallTests.FillInstallerLogin(wizard);
-                        CmsInstallTests.Find(wizard, "ProductSQLPasswordTextBox").Text = "Site!Pass1";
-                        CmsInstallTests.Click(wizard, "Button2");
+                        FillInstallerLogin(wizard);
+                        Find(wizard, "ProductSQLPasswordTextBox").Text = "Site!Pass1";
+                        Click(wizard, "Button2");
                     },
-                    wizard => CmsInstallTests.Click(wizard, "Button2"));
+                    wizard => Click(wizard, "Button2"));
             }
             finally
             {
@@ -64,7 +62,7 @@ namespace LormeVexServer.Tests
 
         public void Dispose()
         {
-            CmsInstallTests.RemoveSite(Name);
+            Sites.Remove(Name);
         }
 
         public string Name { get; private set; }
@@ -239,8 +237,8 @@ namespace LormeVexServer.Tests
                 wizard => Click(wizard, "Button2"));
 
             string path = SitePath(site);
-            RemoveSite(site);
-            RemoveSite(older);
+            Sites.Remove(site);
+            Sites.Remove(older);
             Assert.Null(error);
             Assert.Equal(new[] { site }, offered);
             Assert.True(File.Exists(Path.Combine(path, "modules/Gadgets/gadgets.txt")));
@@ -256,7 +254,7 @@ namespace LormeVexServer.Tests
                 wizard => Click(wizard, "Button2"));
 
             string path = SitePath(service);
-            RemoveSite(service);
+            Sites.Remove(service);
             Assert.Null(error);
             XmlDocument webConfig = new XmlDocument();
             webConfig.Load(Path.Combine(path, "web.config"));
@@ -291,22 +289,6 @@ namespace LormeVexServer.Tests
             Assert.IsType<LormeVexServer.Install.UI.UserCancelException>(error.InnerException);
             Assert.Equal("This path is too easy to guess. Choose another path for the user interface.", errors[0]);
             Assert.Equal("The file is not a valid LormeVexServer CMS license file.", errors[1]);
-        }
-
-        internal static void RemoveSite(string name)
-        {
-            using (Microsoft.Web.Administration.ServerManager server = new Microsoft.Web.Administration.ServerManager())
-            {
-                if (server.Sites[name] != null)
-                {
-                    server.Sites.Remove(server.Sites[name]);
-                }
-                if (server.ApplicationPools[name] != null)
-                {
-                    server.ApplicationPools.Remove(server.ApplicationPools[name]);
-                }
-                server.CommitChanges();
-            }
         }
 
         private string[] ListPages(params string[] criteria)
@@ -391,207 +373,21 @@ namespace LormeVexServer.Tests
             return connection;
         }
 
+        private static readonly WizardDriver.Pace Pace = new WizardDriver.Pace { PauseAfterStep = 300 };
+
         internal static Exception RunScript(string script, string[] parameters, params Action<Form>[] steps)
         {
             return RunScript(script, parameters, new List<string>(), steps);
         }
 
         /// <summary>
-        /// Runs a shipped script of the CMS product in a runspace of the PowerShell engine, as the
-        /// Deployment Center does, while the steps drive the wizards it shows, one step a page, and
-        /// the message boxes shown are answered (their texts added to messages). Returns what the
-        /// run threw.
+        /// Runs a shipped script of the CMS product as the Deployment Center does, while the steps
+        /// drive the wizards it shows, one step a page, and the message boxes shown are answered
+        /// (their texts added to messages). Returns what the run threw.
         /// </summary>
         internal static Exception RunScript(string script, string[] parameters, List<string> messages, params Action<Form>[] steps)
         {
-            Exception error = null;
-            Drive(() =>
-            {
-                try
-                {
-                    using (Runspace runspace = RunspaceFactory.CreateRunspace())
-                    {
-                        runspace.Open();
-                        using (Pipeline pipeline = runspace.CreatePipeline())
-                        {
-                            Command command = new Command(Path.Combine(Scripts, script));
-                            for (int i = 0; i < parameters.Length; i += 2)
-                            {
-                                command.Parameters.Add(parameters[i], parameters[i + 1]);
-                            }
-                            pipeline.Commands.Add(command);
-                            pipeline.Invoke();
-                        }
-                    }
-                }
-                catch (RuntimeException ex)
-                {
-                    error = ex;
-                }
-            }, messages, steps);
-            return error;
-        }
-
-        /// <summary>
-        /// Runs the action while another thread performs each step on the open wizard window, on
-        /// the window's own thread, and a third answers message boxes. A step that fails or hangs
-        /// closes every window.
-        /// </summary>
-        private static void Drive(Action run, List<string> messages, params Action<Form>[] steps)
-        {
-            Exception stepError = null;
-            bool done = false;
-            Thread answer = new Thread(() =>
-            {
-                while (!done)
-                {
-                    Thread.Sleep(200);
-                    foreach (Form box in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.GetType().Name.Contains("MessageBox")))
-                    {
-                        string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
-                            .OrderByDescending(t => t == null ? 0 : t.Length).First();
-                        lock (messages)
-                        {
-                            messages.Add(text);
-                        }
-                        box.Invoke((MethodInvoker)box.Close);
-                    }
-                }
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            Thread driver = new Thread(() =>
-            {
-                try
-                {
-                    foreach (Action<Form> step in steps)
-                    {
-                        Form wizard = OpenWizard();
-                        IAsyncResult stepDone = wizard.BeginInvoke((MethodInvoker)delegate { step(wizard); });
-                        if (!stepDone.AsyncWaitHandle.WaitOne(60000))
-                        {
-                            throw new TimeoutException("The wizard did not finish a step");
-                        }
-                        wizard.EndInvoke(stepDone);
-                        // A finished wizard closes before the next one opens.
-                        Thread.Sleep(300);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    stepError = ex;
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        form.BeginInvoke((MethodInvoker)delegate { form.Close(); });
-                    }
-                }
-            });
-            driver.Start();
-            try
-            {
-                run();
-                driver.Join();
-            }
-            finally
-            {
-                done = true;
-            }
-            if (stepError != null)
-            {
-                throw new InvalidOperationException("A wizard step failed", stepError);
-            }
-        }
-
-        private static Form OpenWizard()
-        {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end)
-            {
-                Form wizard = Application.OpenForms.Cast<Form>().ToArray()
-                    .FirstOrDefault(f => f.GetType().Name == "WizardFrameForm" && f.IsHandleCreated && f.Visible && !f.IsDisposed);
-                if (wizard != null)
-                {
-                    return wizard;
-                }
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException("No wizard window opened");
-        }
-
-        internal static Control Find(Form wizard, string name)
-        {
-            return wizard.Controls.Find(name, true).Single();
-        }
-
-        internal static void Click(Form wizard, string button)
-        {
-            ((Button)Find(wizard, button)).PerformClick();
-        }
-
-        /// <summary>
-        /// Types the text into the field and leaves it, as a user tabbing on does.
-        /// </summary>
-        internal static void Type(Form wizard, string field, string text)
-        {
-            Control control = Find(wizard, field);
-            control.Text = text;
-            typeof(Control).GetMethod("OnLeave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
-        }
-
-        /// <summary>
-        /// Fills the SQL Server page with the server and the installer's SQL login.
-        /// </summary>
-        internal static void FillInstallerLogin(Form wizard)
-        {
-            if (Find(wizard, "SQLServerComboBox").Enabled)
-            {
-                Type(wizard, "SQLServerComboBox", CmsSite.SqlServer);
-                Type(wizard, "SQLServerPortTextBox", CmsSite.SqlPort);
-            }
-            ((RadioButton)Find(wizard, "InstallerSQLAuthRadioButton")).Checked = true;
-            Type(wizard, "InstallerSQLLoginTextBox", "sa");
-            Type(wizard, "InstallerSQLPasswordTextBox", CmsSite.SaPassword);
-        }
-
-        /// <summary>
-        /// The error the page's error provider shows beside the field.
-        /// </summary>
-        private static string Error(Form wizard, string field)
-        {
-            Control control = Find(wizard, field);
-            for (Control page = control.Parent; page != null; page = page.Parent)
-            {
-                for (Type type = page.GetType(); type != typeof(Control); type = type.BaseType)
-                {
-                    foreach (FieldInfo info in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.FieldType == typeof(ErrorProvider)))
-                    {
-                        string text = ((ErrorProvider)info.GetValue(page)).GetError(control);
-                        if (!string.IsNullOrEmpty(text))
-                        {
-                            return text;
-                        }
-                    }
-                }
-            }
-            return null;
-        }
-
-        private static IEnumerable<string> SiteNames(Form wizard)
-        {
-            TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
-            return sites.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text);
-        }
-
-        private static void SelectSite(Form wizard, string name)
-        {
-            TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
-            TreeNode site = sites.Nodes[0].Nodes.Cast<TreeNode>().SingleOrDefault(n => n.Text == name);
-            if (site == null)
-            {
-                throw new InvalidOperationException("The site " + name + " is not offered: " + string.Join(", ", SiteNames(wizard)));
-            }
-            sites.SelectedNode = site;
+            return WizardDriver.RunScript(Path.Combine(Scripts, script), parameters, Pace, messages, steps);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -431,28 +430,9 @@ namespace LormeVexServer.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static bool SetUpDatabase()
         {
-            ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "stubs/LormeVexServer.Common/setup-db.sh") + "\"");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.RedirectStandardError = true;
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                    throw new InvalidOperationException("setup-db.sh failed: " + output);
-            }
+            SiteDomains.SetUpDatabase(Path.Combine(Root, "stubs/LormeVexServer.Common/setup-db.sh"), "");
             return true;
         }
 
@@ -463,38 +443,15 @@ namespace LormeVexServer.Tests
         private static void InSite(CrossAppDomainDelegate body)
         {
             Assert.True(Database.Value);
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = DeploymentCenter.Folder;
-            setup.ConfigurationFile = Path.Combine(DeploymentCenter.Folder, "CommunityHost.exe.config");
-            AppDomain site = AppDomain.CreateDomain("site", null, setup);
-            try
-            {
-                SiteRunner runner = (SiteRunner)site.CreateInstanceAndUnwrap(typeof(SiteRunner).Assembly.FullName, typeof(SiteRunner).FullName);
-                string error = runner.Run(body);
-                if (error != null)
-                    throw new Xunit.Sdk.XunitException(error);
-            }
-            finally
-            {
-                AppDomain.Unload(site);
-            }
+            SiteDomains.Run("site", Path.Combine(DeploymentCenter.Folder, "CommunityHost.exe.config"), body, StartModules);
         }
 
-        public class SiteRunner : MarshalByRefObject
+        /// <summary>
+        /// Starts the framework's modules in the site's domain before the body runs.
+        /// </summary>
+        internal static void StartModules()
         {
-            public string Run(CrossAppDomainDelegate body)
-            {
-                try
-                {
-                    int modules = Settings.ModuleContext.Modules.Length;
-                    body();
-                    return null;
-                }
-                catch (Exception e)
-                {
-                    return e.ToString();
-                }
-            }
+            int modules = Settings.ModuleContext.Modules.Length;
         }
 
         /// <summary>
@@ -507,7 +464,7 @@ namespace LormeVexServer.Tests
 
             internal ContentServer(byte[] photo, string caption)
             {
-                Url = "http://127.0.0.1:" + FreePort() + "/";
+                Url = "http://127.0.0.1:" + WebHost.FreePort() + "/";
                 m_listener.Prefixes.Add(Url);
                 m_listener.Start();
                 new Thread(() =>
@@ -550,7 +507,7 @@ namespace LormeVexServer.Tests
 
             internal Farm(bool files)
             {
-                int port1 = FreePort(), port2 = FreePort(), servicePort = files ? FreePort() : 0;
+                int port1 = WebHost.FreePort(), port2 = WebHost.FreePort(), servicePort = files ? WebHost.FreePort() : 0;
                 if (files)
                 {
                     HostProcess service = Start("ReplicationService.exe", servicePort.ToString());

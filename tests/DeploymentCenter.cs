@@ -50,10 +50,7 @@ namespace LormeVexServer.Tests
                     Thread.Sleep(100);
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToArray())
                     {
-                        string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
-                            .OrderByDescending(t => t == null ? 0 : t.Length).First();
-                        shown = new string[] { box.Text, text };
+                        shown = new string[] { box.Text, Text(box) };
                         box.Invoke((MethodInvoker)box.Close);
                     }
                 }
@@ -63,6 +60,16 @@ namespace LormeVexServer.Tests
             run();
             answer.Join();
             return shown;
+        }
+
+        /// <summary>
+        /// The text of a message box (its longest string field).
+        /// </summary>
+        internal static string Text(Form box)
+        {
+            return box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
+                .OrderByDescending(t => t == null ? 0 : t.Length).First();
         }
 
         internal static int Main(params string[] args)
@@ -75,6 +82,31 @@ namespace LormeVexServer.Tests
                 instance.ReleaseMutex();
             }
             return exitCode;
+        }
+    }
+
+    /// <summary>
+    /// The sites of the web server stand-in.
+    /// </summary>
+    internal static class Sites
+    {
+        /// <summary>
+        /// Removes the site and the application pool of its name, where there are.
+        /// </summary>
+        internal static void Remove(string name)
+        {
+            using (Microsoft.Web.Administration.ServerManager server = new Microsoft.Web.Administration.ServerManager())
+            {
+                if (server.Sites[name] != null)
+                {
+                    server.Sites.Remove(server.Sites[name]);
+                }
+                if (server.ApplicationPools[name] != null)
+                {
+                    server.ApplicationPools.Remove(server.ApplicationPools[name]);
+                }
+                server.CommitChanges();
+            }
         }
     }
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using LormeVexServer.Common.Sorting;
@@ -218,17 +217,7 @@ namespace LormeVexServer.Tests
         /// </summary>
         private static void FreshDatabase()
         {
-            ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(Root, "stubs/LormeVexServer.Mail/setup-db.sh") + "\" lvmailtest");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.RedirectStandardError = true;
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                    throw new InvalidOperationException("setup-db.sh failed: " + output);
-            }
+            SiteDomains.SetUpDatabase(Path.Combine(Root, "stubs/LormeVexServer.Mail/setup-db.sh"), "lvmailtest");
             Execute(File.ReadAllText(Path.Combine(SiteFolder, "App_Data/sample-data.sql")));
         }
 
@@ -250,37 +239,7 @@ namespace LormeVexServer.Tests
         {
             if (freshDatabase)
                 FreshDatabase();
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = DeploymentCenter.Folder;
-            setup.ConfigurationFile = SiteConfig.Value;
-            AppDomain domain = AppDomain.CreateDomain("mail-site", null, setup);
-            try
-            {
-                SiteRunner runner = (SiteRunner)domain.CreateInstanceAndUnwrap(typeof(SiteRunner).Assembly.FullName, typeof(SiteRunner).FullName);
-                string error = runner.Run(body);
-                if (error != null)
-                    throw new Xunit.Sdk.XunitException(error);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        public class SiteRunner : MarshalByRefObject
-        {
-            public string Run(CrossAppDomainDelegate body)
-            {
-                try
-                {
-                    body();
-                    return null;
-                }
-                catch (Exception e)
-                {
-                    return e.ToString();
-                }
-            }
+            SiteDomains.Run("mail-site", SiteConfig.Value, body);
         }
 
         /// <summary>
@@ -295,23 +254,10 @@ namespace LormeVexServer.Tests
             internal static MailSite Start()
             {
                 string folder = Scratch.NewFolder();
-                foreach (string file in Directory.GetFiles(SiteFolder, "*", SearchOption.AllDirectories))
-                {
-                    string copy = Path.Combine(folder, file.Substring(SiteFolder.Length + 1));
-                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                    File.Copy(file, copy);
-                }
+                WebHost.CopyFolder(SiteFolder, folder);
                 File.Copy(SiteConfig.Value, Path.Combine(folder, "web.config"), true);
-                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-
                 MailSite site = new MailSite();
-                site.m_url = "http://127.0.0.1:" + port + "/";
-                site.m_process = Process.Start(new ProcessStartInfo("mono", "WebHost.exe \"" + folder + "\" " + port)
-                    { UseShellExecute = false, WorkingDirectory = DeploymentCenter.Folder, RedirectStandardOutput = true });
-                site.m_process.StandardOutput.ReadLine();
+                site.m_process = WebHost.StartExe(folder, out site.m_url);
                 return site;
             }
 
@@ -350,31 +296,7 @@ namespace LormeVexServer.Tests
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_url + page);
                 request.CookieContainer = m_cookies;
                 request.Timeout = 120000;
-                if (form != null)
-                {
-                    byte[] body = Encoding.UTF8.GetBytes(form);
-                    request.Method = "POST";
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    using (Stream stream = request.GetRequestStream())
-                    {
-                        stream.Write(body, 0, body.Length);
-                    }
-                }
-                WebResponse response;
-                try
-                {
-                    response = request.GetResponse();
-                }
-                catch (WebException e)
-                {
-                    response = e.Response;
-                    if (response == null)
-                        throw;
-                }
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                {
-                    return reader.ReadToEnd();
-                }
+                return WebHost.Read(WebHost.SendForm(request, form));
             }
 
             public void Dispose()

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -85,7 +84,7 @@ namespace LormeVexServer.Tests
         public void PushSkipsAClientThatLeftAndReachesTheRest()
         {
             TestDuplexService service = new TestDuplexService();
-            Uri address = new Uri("net.tcp://127.0.0.1:" + FreePort() + "/test");
+            Uri address = new Uri("net.tcp://127.0.0.1:" + WebHost.FreePort() + "/test");
             ServiceHost host = new ServiceHost(service, address);
             host.AddServiceEndpoint(typeof(IUniversalDuplexContract), new PollingDuplexHttpBinding(), "");
             host.Open();
@@ -134,7 +133,7 @@ namespace LormeVexServer.Tests
             using (CaptureProcess capture = CaptureProcess.Start())
             {
                 capture.ReadUntil("Press");
-                Assert.Contains("<CaptureResult>false</CaptureResult>", CallCapture("http://127.0.0.1:" + FreePort() + "/", image, 320, 200));
+                Assert.Contains("<CaptureResult>false</CaptureResult>", CallCapture("http://127.0.0.1:" + WebHost.FreePort() + "/", image, 320, 200));
             }
             Assert.False(File.Exists(image));
         }
@@ -211,15 +210,6 @@ namespace LormeVexServer.Tests
         private static string SecurityElementEscape(string text)
         {
             return System.Security.SecurityElement.Escape(text);
-        }
-
-        internal static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         internal static void Wait(Func<bool> condition)
@@ -324,10 +314,9 @@ namespace LormeVexServer.Tests
                     }
                 }
                 WebHostProcess host = new WebHostProcess();
-                int port = FreePort();
-                host.Url = "http://127.0.0.1:" + port + "/";
-                host.process = Process.Start(new ProcessStartInfo("mono", "WebHost.exe \"" + site + "\" " + port) { UseShellExecute = false, WorkingDirectory = Bin, RedirectStandardOutput = true });
-                host.process.StandardOutput.ReadLine();
+                string url;
+                host.process = WebHost.StartExe(site, out url);
+                host.Url = url;
                 return host;
             }
 
@@ -393,7 +382,7 @@ namespace LormeVexServer.Tests
 
             internal PageServer(string html)
             {
-                Url = "http://127.0.0.1:" + FreePort() + "/";
+                Url = "http://127.0.0.1:" + WebHost.FreePort() + "/";
                 listener.Prefixes.Add(Url);
                 listener.Start();
                 new Thread(() =>
@@ -557,7 +546,7 @@ namespace LormeVexServer.Tests
         {
             // Outside a request there is no current user; the repository is told to read as anyone.
             ((PageRepository)ActivityTracker.GetTracker("LormeVexServer.CMS").Pages).CurrentUser = () => new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(""), new string[0]);
-            Uri address = new Uri("http://127.0.0.1:" + MonitorAndCaptureTests.FreePort() + "/trace");
+            Uri address = new Uri("http://127.0.0.1:" + WebHost.FreePort() + "/trace");
             ServiceHost host = new ServiceHost(typeof(TraceService), address);
             host.AddServiceEndpoint(typeof(ITraceService), new BasicHttpBinding(), "");
             host.Open();
@@ -578,7 +567,7 @@ namespace LormeVexServer.Tests
         /// </summary>
         public string PushOneHit()
         {
-            Uri address = new Uri("net.tcp://127.0.0.1:" + MonitorAndCaptureTests.FreePort() + "/visitors");
+            Uri address = new Uri("net.tcp://127.0.0.1:" + WebHost.FreePort() + "/visitors");
             ServiceHostBase host = new VisitorServiceFactory().CreateServiceHost(null, new[] { address });
             host.Open();
             try

@@ -4,10 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace LormeVexServer.Tests
@@ -425,7 +422,7 @@ namespace LormeVexServer.Tests
             HttpWebResponse response = _site.Send(path, _cookies, null);
             HttpStatusCode status = response.StatusCode;
             _path = path;
-            Page = Read(response);
+            Page = WebHost.Read(response);
             Assert.True(status == HttpStatusCode.OK, status + " " + Page);
             return Page;
         }
@@ -463,14 +460,14 @@ namespace LormeVexServer.Tests
         internal string LogInPage(string user, string password, string page)
         {
             Get(page);
-            return Read(Post("$LoginButton", "Log in", new[] { "$username", user, "$password", password }));
+            return WebHost.Read(Post("$LoginButton", "Log in", new[] { "$username", user, "$password", password }));
         }
 
         internal string Submit(string button, params string[] nameValues)
         {
             HttpWebResponse response = Post(button, "x", nameValues);
             HttpStatusCode status = response.StatusCode;
-            Page = Read(response);
+            Page = WebHost.Read(response);
             Assert.True(status == HttpStatusCode.OK, status + " " + Page);
             return Page;
         }
@@ -508,7 +505,7 @@ namespace LormeVexServer.Tests
             fields["__EVENTARGUMENT"] = argument;
             HttpWebResponse response = _site.Send(Action(), _cookies, fields);
             HttpStatusCode status = response.StatusCode;
-            Page = Read(response);
+            Page = WebHost.Read(response);
             Assert.True(status == HttpStatusCode.OK, status + " " + Page);
             return Page;
         }
@@ -563,15 +560,6 @@ namespace LormeVexServer.Tests
             string path = _path.Split('?')[0];
             return path.Substring(0, path.LastIndexOf('/') + 1) + action;
         }
-
-        private static string Read(HttpWebResponse response)
-        {
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                return reader.ReadToEnd();
-            }
-        }
     }
 
     /// <summary>
@@ -586,35 +574,13 @@ namespace LormeVexServer.Tests
         public RelatePlusSite()
         {
             string folder = Path.Combine(Scratch.NewFolder(), "relateplus-site");
-            Copy(Path.Combine(DeploymentCenter.Folder, "relateplus-site"), folder);
+            WebHost.CopyFolder(Path.Combine(DeploymentCenter.Folder, "relateplus-site"), folder);
             string config = Path.Combine(folder, "web.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("Database=relateplus;", "Database=" + Database + ";"));
             Run("runuser", "-u postgres -- psql -q -c \"DROP DATABASE IF EXISTS " + Database + " WITH (FORCE)\"");
-
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Base = "http://127.0.0.1:" + port;
-            ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(DeploymentCenter.Folder, "../../stubs/WebHost/start.sh") + "\" " + port + " \"" + folder + "\"");
-            start.UseShellExecute = false;
-            _host = Process.Start(start);
-            for (int i = 0; i < 600; i++)
-            {
-                Assert.False(_host.HasExited, "the web host ended");
-                try
-                {
-                    using (TcpClient client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, port);
-                        break;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            string url;
+            _host = WebHost.Start(folder, out url);
+            Base = url;
         }
 
         internal string Base { get; private set; }
@@ -637,24 +603,7 @@ namespace LormeVexServer.Tests
             request.AllowAutoRedirect = false;
             request.CookieContainer = cookies;
             request.Timeout = 180000;
-            if (form != null)
-            {
-                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                using (Stream stream = request.GetRequestStream())
-                {
-                    stream.Write(body, 0, body.Length);
-                }
-            }
-            try
-            {
-                return (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                return (HttpWebResponse)e.Response;
-            }
+            return WebHost.SendForm(request, form == null ? null : string.Join("&", form.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
         }
 
         /// <summary>
@@ -662,25 +611,12 @@ namespace LormeVexServer.Tests
         /// </summary>
         internal string Sql(string statement)
         {
-            ProcessStartInfo start = new ProcessStartInfo("psql", "-h 127.0.0.1 -U relateplus -d " + Database + " -tA -c \"" + statement + "\"");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.EnvironmentVariables["PGPASSWORD"] = "relateplus";
-            using (Process psql = Process.Start(start))
-            {
-                string output = psql.StandardOutput.ReadToEnd();
-                psql.WaitForExit();
-                Assert.Equal(0, psql.ExitCode);
-                return output.Trim().Split('\n')[0];
-            }
+            return WebHost.Psql("relateplus", "relateplus", Database, statement);
         }
 
         public void Dispose()
         {
-            if (!_host.HasExited)
-            {
-                _host.Kill();
-            }
+            WebHost.Stop(_host);
         }
 
         private static void Run(string file, string arguments)
@@ -690,19 +626,6 @@ namespace LormeVexServer.Tests
             using (Process process = Process.Start(start))
             {
                 process.WaitForExit();
-            }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-            }
-            foreach (string directory in Directory.GetDirectories(from))
-            {
-                Copy(directory, Path.Combine(to, Path.GetFileName(directory)));
             }
         }
     }

@@ -1,15 +1,12 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Management.Automation;
-using System.Management.Automation.Runspaces;
 using System.Reflection;
 using System.Resources;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
+using static LormeVexServer.Tests.WizardDriver;
 
 namespace LormeVexServer.Tests
 {
@@ -68,7 +65,7 @@ namespace LormeVexServer.Tests
                 {
                     Find(wizard, "PathTextBox").Text = Path.Combine(sites, "searchInside", "index");
                     Click(wizard, "Button2");
-                    message = ErrorOn(wizard, "PathTextBox");
+                    message = Error(wizard, "PathTextBox");
                     Click(wizard, "Button3");
                 });
 
@@ -144,7 +141,7 @@ namespace LormeVexServer.Tests
                     wizard =>
                     {
                         SelectSite(wizard, name);
-                        shown = Answer(() => Click(wizard, "Button2"));
+                        shown = MessageBoxes.Answer(() => Click(wizard, "Button2"));
                         stayed = Find(wizard, "webServerTreeView").Visible;
                         Click(wizard, "Button3");
                     });
@@ -168,7 +165,7 @@ namespace LormeVexServer.Tests
             RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
                 wizard =>
                 {
-                    shown = Answer(() => Click(wizard, "Button2"));
+                    shown = MessageBoxes.Answer(() => Click(wizard, "Button2"));
                     stayed = Find(wizard, "webServerTreeView").Visible;
                     Click(wizard, "Button3");
                 });
@@ -220,8 +217,8 @@ namespace LormeVexServer.Tests
                 XmlNode smtp = config.SelectSingleNode("/configuration/system.net/mailSettings/smtp");
                 Assert.Equal(new[] { "news@mail.test", "mail.test", "25", "mailer", "secret" },
                     new[] { smtp.Attributes["from"].Value, smtp.FirstChild.Attributes["host"].Value, smtp.FirstChild.Attributes["port"].Value, smtp.FirstChild.Attributes["userName"].Value, smtp.FirstChild.Attributes["password"].Value });
-                Assert.Equal(new[] { name + "Admin" }, Sql.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
-                Assert.NotEmpty(Sql.Query(name, "SELECT Name FROM tblPageType"));
+                Assert.Equal(new[] { name + "Admin" }, SqlStandIn.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
+                Assert.NotEmpty(SqlStandIn.Query(name, "SELECT Name FROM tblPageType"));
             }
             finally
             {
@@ -246,7 +243,7 @@ namespace LormeVexServer.Tests
                     Find(wizard, "txtDatabaseUserPassword").Text = "Admin!pass1";
                     Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass2";
                     Click(wizard, "Button2");
-                    passwords = ErrorOn(wizard, "txtDatabaseUserPasswordValidate");
+                    passwords = Error(wizard, "txtDatabaseUserPasswordValidate");
                     Find(wizard, "txtDatabaseUserPasswordValidate").Text = "Admin!pass1";
                     Click(wizard, "Button2");
                 },
@@ -257,13 +254,13 @@ namespace LormeVexServer.Tests
                     Find(wizard, "MailServerPortTextBox").Text = "smtp";
                     Find(wizard, "MailingFromEmailTextBox").Text = "news";
                     Click(wizard, "Button2");
-                    mail = new[] { ErrorOn(wizard, "MailServerAddressTextBox"), ErrorOn(wizard, "MailServerPortTextBox"), ErrorOn(wizard, "MailingFromEmailTextBox"), ErrorOn(wizard, "EditorFromAddressTextBox") };
+                    mail = new[] { Error(wizard, "MailServerAddressTextBox"), Error(wizard, "MailServerPortTextBox"), Error(wizard, "MailingFromEmailTextBox"), Error(wizard, "EditorFromAddressTextBox") };
                     Click(wizard, "Button3");
                 });
 
             Assert.Equal("Passwords not the same", passwords);
             Assert.Equal(new[] { "The mail server specified is not a valid IP address or DNS name.", "Value is not a valid port number.", RelateResources.GetString("InvalidEmailAddress"), null }, mail);
-            Assert.Empty(Sql.Query("master", "SELECT name FROM sys.databases WHERE name = 'relateRefused'"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sys.databases WHERE name = 'relateRefused'"));
         }
 
         [Fact]
@@ -301,7 +298,7 @@ namespace LormeVexServer.Tests
                 Assert.StartsWith("Enter the name of the user you want Relate+ to use", productLogin);
                 Assert.NotNull(SiteNode(name));
                 Assert.True(File.Exists(Path.Combine(sites, name, "bin/LormeVexServer.Community.dll")));
-                Assert.Equal(new[] { name + "Admin" }, Sql.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
+                Assert.Equal(new[] { name + "Admin" }, SqlStandIn.Query(name, "SELECT strUserName FROM tblLormeVexServerCommonUser"));
             }
             finally
             {
@@ -331,7 +328,7 @@ namespace LormeVexServer.Tests
                     relateBox.Controls["LicenseFilePathTextBox"].Text = relate;
                     cmsPage.Controls.Find("LicenseFilePathTextBox", true).Single().Text = cms;
                     Click(wizard, "Button2");
-                    errors = new[] { ErrorOn(relateBox), ErrorOn(cmsPage.Parent), Find(wizard, "SelectRelateLicenseControl").Visible.ToString(), cmsPage.Controls.Find("OptionalLicenseInfoLabel", true).Single().Text };
+                    errors = new[] { Error(relateBox), Error(cmsPage.Parent), Find(wizard, "SelectRelateLicenseControl").Visible.ToString(), cmsPage.Controls.Find("OptionalLicenseInfoLabel", true).Single().Text };
                     Click(wizard, "Button3");
                 });
 
@@ -385,9 +382,9 @@ namespace LormeVexServer.Tests
                 wizard => Click(wizard, "Button2"));
 
             Assert.Null(error);
-            Assert.NotEmpty(Sql.Query(name, "SELECT Name FROM tblPageType"));
-            Assert.Equal(new[] { "6.0.0.0" }, Sql.Query(name, "SELECT strValue FROM tblLormeVexServerCommonSetting WHERE strKey = 'LormeVexServerCommunity_version'"));
-            Assert.Equal(new[] { name + "User" }, Sql.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + name + "User'"));
+            Assert.NotEmpty(SqlStandIn.Query(name, "SELECT Name FROM tblPageType"));
+            Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(name, "SELECT strValue FROM tblLormeVexServerCommonSetting WHERE strKey = 'LormeVexServerCommunity_version'"));
+            Assert.Equal(new[] { name + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + name + "User'"));
         }
 
         #endregion
@@ -424,7 +421,7 @@ namespace LormeVexServer.Tests
                 XmlDocument config = new XmlDocument();
                 config.Load(Path.Combine(folder, "web.config"));
                 Assert.Contains("Initial Catalog=" + manager, config.SelectSingleNode("/configuration/connectionStrings/add[@name='EcfSqlConnection']/@connectionString").Value);
-                Assert.Equal(new[] { manager + "User" }, Sql.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + manager + "User'"));
+                Assert.Equal(new[] { manager + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + manager + "User'"));
             }
             finally
             {
@@ -457,7 +454,7 @@ namespace LormeVexServer.Tests
                         Control page = Find(wizard, "SQLServerComboBox").Parent.Parent;
                         page.GetType().GetProperty("DatabaseName").SetValue(page, "shop-db");
                         FillSqlPage(wizard);
-                        error = ErrorOn(wizard, "DatabaseNameComboBox");
+                        error = Error(wizard, "DatabaseNameComboBox");
                         Click(wizard, "Button3");
                     });
             }
@@ -483,10 +480,10 @@ namespace LormeVexServer.Tests
             // Through the page's properties, as leaving each field does.
             Control page = Find(wizard, "SQLServerComboBox").Parent.Parent;
             page.GetType().GetProperty("SQLServerName").SetValue(page, "127.0.0.1");
-            page.GetType().GetProperty("SQLServerPort").SetValue(page, int.Parse(Sql.Port));
+            page.GetType().GetProperty("SQLServerPort").SetValue(page, SqlStandIn.Port);
             page.GetType().GetProperty("InstallerUseWindowsAuthentication").SetValue(page, false);
             page.GetType().GetProperty("InstallerLoginName").SetValue(page, "sa");
-            page.GetType().GetProperty("InstallerLoginPassword").SetValue(page, Sql.Password);
+            page.GetType().GetProperty("InstallerLoginPassword").SetValue(page, SqlStandIn.Password);
             page.GetType().GetProperty("ProductLoginPassword").SetValue(page, "Pass!word123");
             Click(wizard, "Button2");
         }
@@ -499,41 +496,6 @@ namespace LormeVexServer.Tests
             Find(wizard, "EditorFromAddressTextBox").Text = "editor@mail.test";
             Find(wizard, "MailingFromNameTextBox").Text = "News";
             Find(wizard, "MailingFromEmailTextBox").Text = "news@mail.test";
-        }
-
-        /// <summary>
-        /// The SQL Server stand-in as SqlServer.exe.config sets it up.
-        /// </summary>
-        private static class Sql
-        {
-            internal static readonly string Port = Setting("port");
-            internal static readonly string Password = Setting("saPassword");
-
-            /// <summary>Runs a query in a database as sa; returns the first column of each row.</summary>
-            internal static string[] Query(string database, string sql)
-            {
-                using (SqlConnection connection = new SqlConnection("Data Source=127.0.0.1," + Port + ";Initial Catalog=" + database + ";User ID=sa;Password=" + Password))
-                using (SqlCommand command = new SqlCommand(sql, connection))
-                {
-                    connection.Open();
-                    using (SqlDataReader reader = command.ExecuteReader())
-                    {
-                        System.Collections.Generic.List<string> rows = new System.Collections.Generic.List<string>();
-                        while (reader.Read())
-                        {
-                            rows.Add(Convert.ToString(reader[0]));
-                        }
-                        return rows.ToArray();
-                    }
-                }
-            }
-
-            private static string Setting(string key)
-            {
-                XmlDocument config = new XmlDocument();
-                config.Load(Path.Combine(DeploymentCenter.Folder, "SqlServer.exe.config"));
-                return config.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']/@value").Value;
-            }
         }
 
         private static string Port()
@@ -576,194 +538,15 @@ namespace LormeVexServer.Tests
             }
         }
 
+        private static readonly WizardDriver.Pace Pace = new WizardDriver.Pace { CloseSeconds = 60 };
+
         /// <summary>
-        /// Runs a shipped script with its parameters in a runspace of the PowerShell engine, as the
-        /// Deployment Center does, while the steps drive the wizard it shows. Returns what the run
-        /// threw.
+        /// Runs a shipped script with its parameters as the Deployment Center does, while the steps
+        /// drive the wizard it shows. Returns what the run threw.
         /// </summary>
         private static Exception RunScript(string script, string[] parameters, params Action<Form>[] steps)
         {
-            Exception error = null;
-            Drive(() =>
-            {
-                try
-                {
-                    using (Runspace runspace = RunspaceFactory.CreateRunspace())
-                    {
-                        runspace.Open();
-                        using (Pipeline pipeline = runspace.CreatePipeline())
-                        {
-                            Command command = new Command(script);
-                            for (int i = 0; i < parameters.Length; i += 2)
-                            {
-                                command.Parameters.Add(parameters[i], parameters[i + 1]);
-                            }
-                            pipeline.Commands.Add(command);
-                            pipeline.Invoke();
-                        }
-                    }
-                }
-                catch (RuntimeException ex)
-                {
-                    error = ex;
-                }
-            }, steps);
-            return error;
-        }
-
-        /// <summary>
-        /// Runs the action while another thread performs each step on the open wizard window, on
-        /// the window's own thread. A step that fails or hangs closes every window.
-        /// </summary>
-        private static void Drive(Action run, params Action<Form>[] steps)
-        {
-            Exception stepError = null;
-            ManualResetEvent finished = new ManualResetEvent(false);
-            Thread driver = new Thread(() =>
-            {
-                try
-                {
-                    foreach (Action<Form> step in steps)
-                    {
-                        Form wizard = OpenWizard();
-                        IAsyncResult done = wizard.BeginInvoke((MethodInvoker)delegate { step(wizard); });
-                        if (!done.AsyncWaitHandle.WaitOne(60000))
-                        {
-                            throw new TimeoutException("The wizard did not finish a step");
-                        }
-                        wizard.EndInvoke(done);
-                    }
-                    if (!finished.WaitOne(60000))
-                    {
-                        throw new TimeoutException("The wizard stayed open after its last step");
-                    }
-                }
-                catch (Exception ex)
-                {
-                    stepError = ex;
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        form.BeginInvoke((MethodInvoker)delegate { form.Close(); });
-                    }
-                }
-            });
-            driver.Start();
-            run();
-            finished.Set();
-            driver.Join();
-            if (stepError != null)
-            {
-                throw new InvalidOperationException("A wizard step failed", stepError);
-            }
-        }
-
-        private static Form OpenWizard()
-        {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end)
-            {
-                Form wizard = Application.OpenForms.Cast<Form>().ToArray()
-                    .FirstOrDefault(f => f.GetType().Name == "WizardFrameForm" && f.IsHandleCreated && f.Visible);
-                if (wizard != null)
-                {
-                    return wizard;
-                }
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException("No wizard window opened");
-        }
-
-        /// <summary>
-        /// Runs the action on the wizard's thread while another thread closes the first message box
-        /// it shows; returns the box's caption and text.
-        /// </summary>
-        private static string[] Answer(Action run)
-        {
-            string[] shown = null;
-            Thread answer = new Thread(() =>
-            {
-                for (int i = 0; i < 300 && shown == null; i++)
-                {
-                    Thread.Sleep(100);
-                    Form box = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
-                    if (box != null)
-                    {
-                        string text = box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))
-                            .OrderByDescending(t => t == null ? 0 : t.Length).First();
-                        shown = new string[] { box.Text, text };
-                        box.Invoke((MethodInvoker)box.Close);
-                    }
-                }
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            run();
-            answer.Join();
-            return shown;
-        }
-
-        /// <summary>
-        /// The named control of the page on show.
-        /// </summary>
-        private static Control Find(Form wizard, string name)
-        {
-            return wizard.Controls.Find(name, true).Single(c => Shown(c));
-        }
-
-        private static bool Shown(Control control)
-        {
-            for (Control c = control; c != null; c = c.Parent)
-            {
-                if (c is UserControl && c.Parent != null && c.Parent.Name == "InstallationPanel")
-                {
-                    return c.Visible;
-                }
-            }
-            return true;
-        }
-
-        private static void Click(Form wizard, string button)
-        {
-            ((Button)Find(wizard, button)).PerformClick();
-        }
-
-        private static void SelectSite(Form wizard, string name)
-        {
-            TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
-            sites.SelectedNode = sites.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == name);
-        }
-
-        /// <summary>
-        /// The message the page on show gives the named control through its error provider.
-        /// </summary>
-        private static string ErrorOn(Form wizard, string name)
-        {
-            return ErrorOn(Find(wizard, name));
-        }
-
-        /// <summary>
-        /// The message the page holding the control gives it through its error provider.
-        /// </summary>
-        private static string ErrorOn(Control control)
-        {
-            Control page = control.Parent;
-            while (!(page is UserControl))
-            {
-                page = page.Parent;
-            }
-            for (Type type = page.GetType(); type != typeof(UserControl); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    ErrorProvider errors = field.GetValue(page) as ErrorProvider;
-                    if (errors != null && errors.GetError(control).Length > 0)
-                    {
-                        return errors.GetError(control);
-                    }
-                }
-            }
-            return null;
+            return WizardDriver.RunScript(script, parameters, Pace, null, steps);
         }
 
         #endregion

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,10 +35,10 @@ namespace LormeVexServer.Tests
             XmlDocument config = new XmlDocument();
             config.Load(Path.Combine(site, "web.config"));
             string connectionString = config.SelectSingleNode("//connectionStrings/add[@name='LormeVexServerDB']/@connectionString").Value;
-            Assert.Equal(new[] { "6.0.0.0" }, Server.Query(connectionString, "SELECT Version FROM tblVersion"));
-            Server.Query(connectionString, "CREATE TABLE tblOwnerMayCreate (n int)");
-            Assert.Equal(new[] { "common", "membership", "profile", "role manager" }, Server.Query(db, "SELECT Feature FROM aspnet_SchemaVersions ORDER BY Feature"));
-            Assert.Equal(new[] { "0" }, Server.Query(db, "SELECT COUNT(*) FROM InstanceState"));
+            Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(connectionString, "SELECT Version FROM tblVersion"));
+            SqlStandIn.Query(connectionString, "CREATE TABLE tblOwnerMayCreate (n int)");
+            Assert.Equal(new[] { "common", "membership", "profile", "role manager" }, SqlStandIn.Query(db, "SELECT Feature FROM aspnet_SchemaVersions ORDER BY Feature"));
+            Assert.Equal(new[] { "0" }, SqlStandIn.Query(db, "SELECT COUNT(*) FROM InstanceState"));
         }
 
         [Fact]
@@ -49,11 +47,11 @@ namespace LormeVexServer.Tests
             string db = Name();
             Assert.Equal(0, NewDatabase(db));
 
-            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Actions, "DeleteDatabase.ps1"), "-sqlServer", Server.Name, "-database", db,
-                "-loginName", "sa", "-loginPassword", Server.Password, "-userName", db + "user", "-uiLevel", "2"));
+            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Actions, "DeleteDatabase.ps1"), "-sqlServer", SqlStandIn.Name, "-database", db,
+                "-loginName", "sa", "-loginPassword", SqlStandIn.Password, "-userName", db + "user", "-uiLevel", "2"));
 
-            Assert.Empty(Server.Query("master", "SELECT name FROM sysdatabases WHERE name IN ('" + db + "', '" + db + "_Recycled')"));
-            Assert.Empty(Server.Query("master", "SELECT name FROM syslogins WHERE name = '" + db + "user'"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name IN ('" + db + "', '" + db + "_Recycled')"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM syslogins WHERE name = '" + db + "user'"));
         }
 
         [Fact]
@@ -64,8 +62,8 @@ namespace LormeVexServer.Tests
 
             Assert.Equal(0, Upgrade(db, "-siteUrl", "http://example.test/"));
 
-            Assert.Equal(new[] { "6.0.0.0" }, Server.Query(db, "SELECT Version FROM tblVersion"));
-            Assert.Equal(new[] { "http://example.test/" }, Server.Query(db, "SELECT SiteUrl FROM tblSite"));
+            Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(db, "SELECT Version FROM tblVersion"));
+            Assert.Equal(new[] { "http://example.test/" }, SqlStandIn.Query(db, "SELECT SiteUrl FROM tblSite"));
         }
 
         [Fact]
@@ -74,11 +72,11 @@ namespace LormeVexServer.Tests
             string db = Name();
             Assert.Equal(0, NewDatabase(db));
 
-            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Actions, "AddSchemas.ps1"), "-sqlServer", Server.Name, "-database", db,
-                "-loginName", "sa", "-loginPassword", Server.Password, "-uiLevel", "2"));
+            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Actions, "AddSchemas.ps1"), "-sqlServer", SqlStandIn.Name, "-database", db,
+                "-loginName", "sa", "-loginPassword", SqlStandIn.Password, "-uiLevel", "2"));
 
-            Assert.Equal(new[] { "4" }, Server.Query(db, "SELECT COUNT(*) FROM aspnet_SchemaVersions"));
-            Assert.Equal(new[] { "0" }, Server.Query(db, "SELECT COUNT(*) FROM CompletedScope"));
+            Assert.Equal(new[] { "4" }, SqlStandIn.Query(db, "SELECT COUNT(*) FROM aspnet_SchemaVersions"));
+            Assert.Equal(new[] { "0" }, SqlStandIn.Query(db, "SELECT COUNT(*) FROM CompletedScope"));
         }
 
         [Fact]
@@ -89,14 +87,14 @@ namespace LormeVexServer.Tests
 
             // The postquery aborts when the sites got no address: the added column goes too.
             Assert.NotEqual(0, Upgrade(db));
-            Assert.Equal(new[] { "5.2.375.7" }, Server.Query(db, "SELECT Version FROM tblVersion"));
-            Assert.Empty(Server.Query(db, "SELECT name FROM syscolumns WHERE id = OBJECT_ID('tblSite') AND name = 'SiteUrl'"));
+            Assert.Equal(new[] { "5.2.375.7" }, SqlStandIn.Query(db, "SELECT Version FROM tblVersion"));
+            Assert.Empty(SqlStandIn.Query(db, "SELECT name FROM syscolumns WHERE id = OBJECT_ID('tblSite') AND name = 'SiteUrl'"));
 
             // On a 6.0.0.0 database the validating query skips the script; on another version it aborts.
             Assert.Equal(0, Upgrade(db, "-siteUrl", "http://first.test/"));
             Assert.Equal(0, Upgrade(db, "-siteUrl", "http://second.test/"));
-            Assert.Equal(new[] { "http://first.test/" }, Server.Query(db, "SELECT SiteUrl FROM tblSite"));
-            Server.Query(db, "UPDATE tblVersion SET Version = '5.1.0.0'");
+            Assert.Equal(new[] { "http://first.test/" }, SqlStandIn.Query(db, "SELECT SiteUrl FROM tblSite"));
+            SqlStandIn.Query(db, "UPDATE tblVersion SET Version = '5.1.0.0'");
             Assert.NotEqual(0, Upgrade(db, "-siteUrl", "http://third.test/"));
         }
 
@@ -111,7 +109,7 @@ namespace LormeVexServer.Tests
             Assert.Equal(0, RunScript(db, "", sql,
                 "Execute-LormeVexSqlSvrScript -SqlServerName $sqlServer -DatabaseName $database -LoginName sa -LoginPassword $password -ScriptPath $script\n"));
 
-            Assert.Equal(new[] { "1", "3" }, Server.Query(db, "SELECT n FROM tblBatch ORDER BY n"));
+            Assert.Equal(new[] { "1", "3" }, SqlStandIn.Query(db, "SELECT n FROM tblBatch ORDER BY n"));
         }
 
         [Fact]
@@ -133,8 +131,8 @@ namespace LormeVexServer.Tests
                 "Execute-LormeVexSqlSvrScript -SqlServerName $server.ServerName -SqlServerPort $server.ServerPort -DatabaseName $database -LoginName sa -LoginPassword $password -ScriptPath $script -LormeVexServerScript\n" +
                 "Commit-LormeVexBulkInstall\n"));
 
-            Assert.Empty(Server.Query(db, "SELECT Name FROM tblSite"));
-            Assert.Equal(new[] { "6.0.0.0" }, Server.Query(other, "SELECT Version FROM tblVersion"));
+            Assert.Empty(SqlStandIn.Query(db, "SELECT Name FROM tblSite"));
+            Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(other, "SELECT Version FROM tblVersion"));
         }
 
         [Fact]
@@ -146,7 +144,7 @@ namespace LormeVexServer.Tests
             Assert.NotEqual(0, RunScript(db, "", refused,
                 "New-LormeVexSqlSvrDB -SqlServerName $sqlServer -DatabaseName $database -LoginName sa -LoginPassword $password -LormeVexScriptPath $script -LormeVexServerScript\n"));
 
-            Assert.Empty(Server.Query("master", "SELECT name FROM sysdatabases WHERE name = '" + db + "'"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name = '" + db + "'"));
         }
 
         [Fact]
@@ -154,7 +152,7 @@ namespace LormeVexServer.Tests
         {
             string db = Name();
             Assert.Equal(0, NewDatabase(db));
-            SqlServerDiscovery discovery = new SqlServerDiscovery { ServerName = "127.0.0.1", ServerPort = Server.Port, UseWindowsAuthentication = false, SQLServerLoginName = "sa", SQLServerLoginPassword = Server.Password };
+            SqlServerDiscovery discovery = new SqlServerDiscovery { ServerName = "127.0.0.1", ServerPort = SqlStandIn.Port, UseWindowsAuthentication = false, SQLServerLoginName = "sa", SQLServerLoginPassword = SqlStandIn.Password };
 
             Assert.True(discovery.DatabaseExists(db.ToUpperInvariant()));
             Assert.Contains(db, discovery.GetDatabases());
@@ -183,7 +181,7 @@ namespace LormeVexServer.Tests
             Assert.False(wizard.Validate(page));
             Assert.StartsWith("Could not connect to the database server, or the connection settings are not valid. - Login failed for user 'sa'.", page.Errors.GetError(page.Controls.Find("SQLServerGroupBox", true).Single()));
 
-            page.InstallerLoginPassword = Server.Password;
+            page.InstallerLoginPassword = SqlStandIn.Password;
             Assert.True(wizard.Validate(page));
 
             page.DatabaseName = db;
@@ -200,7 +198,7 @@ namespace LormeVexServer.Tests
             string db = Name();
             Assert.Equal(0, NewDatabase(db));
             SqlWizard wizard = new SqlWizard();
-            SqlServerWizardHelper<SqlPage> helper = Helper(wizard, "#seedname#", Server.Password);
+            SqlServerWizardHelper<SqlPage> helper = Helper(wizard, "#seedname#", SqlStandIn.Password);
             helper.PreShow();
 
             wizard.UseSeedNameUpdating = true;
@@ -215,7 +213,7 @@ namespace LormeVexServer.Tests
         {
             return new SqlServerWizardHelper<SqlPage>(wizard, 0)
             {
-                DatabaseServerName = "127.0.0.1", DatabaseServerPort = Server.Port, DatabaseName = database,
+                DatabaseServerName = "127.0.0.1", DatabaseServerPort = SqlStandIn.Port, DatabaseName = database,
                 InstallerUseWindowsAuthentication = false, InstallerDatabaseLoginName = "sa", InstallerDatabaseLoginPassword = password,
                 ProductDatabaseLoginName = database + "user", ProductDatabaseLoginPassword = "Pass!word123"
             };
@@ -228,8 +226,8 @@ namespace LormeVexServer.Tests
 
         private static int NewDatabase(string db, params string[] more)
         {
-            return DeploymentCenter.Run(new[] { Path.Combine(Actions, "NewDatabase.ps1"), "-sqlServer", Server.Name, "-database", db,
-                "-loginName", "sa", "-loginPassword", Server.Password, "-userName", db + "user", "-userPassword", "Pass!word123", "-uiLevel", "2" }.Concat(more).ToArray());
+            return DeploymentCenter.Run(new[] { Path.Combine(Actions, "NewDatabase.ps1"), "-sqlServer", SqlStandIn.Name, "-database", db,
+                "-loginName", "sa", "-loginPassword", SqlStandIn.Password, "-userName", db + "user", "-userPassword", "Pass!word123", "-uiLevel", "2" }.Concat(more).ToArray());
         }
 
         /// <summary>A database as CMS 5.2.375.7 left it, made by New-LormeVexSqlSvrDB with a plain script.</summary>
@@ -243,14 +241,14 @@ namespace LormeVexServer.Tests
 
         private static int Upgrade(string db, params string[] more)
         {
-            return DeploymentCenter.Run(new[] { Path.Combine(Actions, "UpgradeDatabase.ps1"), "-sqlServer", Server.Name, "-database", db,
-                "-loginName", "sa", "-loginPassword", Server.Password, "-uiLevel", "2" }.Concat(more).ToArray());
+            return DeploymentCenter.Run(new[] { Path.Combine(Actions, "UpgradeDatabase.ps1"), "-sqlServer", SqlStandIn.Name, "-database", db,
+                "-loginName", "sa", "-loginPassword", SqlStandIn.Password, "-uiLevel", "2" }.Concat(more).ToArray());
         }
 
         private static int RunScript(string db, string other, string sql, string body)
         {
             string script = Write("Script.ps1", Header + body);
-            return DeploymentCenter.Run(script, "-sqlServer", Server.Name, "-password", Server.Password, "-database", db, "-other", other, "-script", sql, "-uiLevel", "2");
+            return DeploymentCenter.Run(script, "-sqlServer", SqlStandIn.Name, "-password", SqlStandIn.Password, "-database", db, "-other", other, "-script", sql, "-uiLevel", "2");
         }
 
         private static string Write(string name, string text)
@@ -258,44 +256,6 @@ namespace LormeVexServer.Tests
             string path = Path.Combine(Scratch.NewFolder(), name);
             File.WriteAllText(path, text);
             return path;
-        }
-
-        /// <summary>
-        /// The stand-in as SqlServer.exe.config sets it up: its port and the sa login's password.
-        /// </summary>
-        private static class Server
-        {
-            internal static readonly int Port = int.Parse(Setting("port"));
-            internal static readonly string Password = Setting("saPassword");
-            internal static readonly string Name = "127.0.0.1," + Port;
-
-            /// <summary>Runs a statement in a database (or with a connection string) as sa; returns the first column of each row.</summary>
-            internal static string[] Query(string database, string sql)
-            {
-                string connectionString = database.Contains("=") ? database
-                    : "Data Source=" + Name + ";Initial Catalog=" + database + ";User ID=sa;Password=" + Password;
-                List<string> rows = new List<string>();
-                using (SqlConnection connection = new SqlConnection(connectionString))
-                using (SqlCommand command = new SqlCommand(sql, connection))
-                {
-                    connection.Open();
-                    using (SqlDataReader reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                        {
-                            rows.Add(Convert.ToString(reader[0]));
-                        }
-                    }
-                }
-                return rows.ToArray();
-            }
-
-            private static string Setting(string key)
-            {
-                XmlDocument config = new XmlDocument();
-                config.Load(Path.Combine(DeploymentCenter.Folder, "SqlServer.exe.config"));
-                return config.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']/@value").Value;
-            }
         }
 
         /// <summary>A wizard that only hosts the SQL page of its helper.</summary>

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -263,25 +262,18 @@ namespace LormeVexServer.Tests
         public WebSite()
         {
             Folder = Path.Combine(Scratch.NewFolder(), "site");
-            Copy(Path.Combine(DeploymentCenter.Folder, "site"), Folder);
+            WebHost.CopyFolder(Path.Combine(DeploymentCenter.Folder, "site"), Folder);
             _connection = Regex.Match(File.ReadAllText(Path.Combine(Folder, "web.config")), "name=\"LormeVexServer\" connectionString=\"([^\"]*)\"").Groups[1].Value;
 
-            FeedBase = "http://127.0.0.1:" + FreePort() + "/";
+            FeedBase = "http://127.0.0.1:" + WebHost.FreePort() + "/";
             _feed = new HttpListener();
             _feed.Prefixes.Add(FeedBase);
             _feed.Start();
             new Thread(ServeFeed) { IsBackground = true }.Start();
 
-            int port = FreePort();
-            Base = "http://127.0.0.1:" + port;
-            ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(DeploymentCenter.Folder, "../../stubs/WebHost/start.sh") + "\" " + port + " \"" + Folder + "\"");
-            start.UseShellExecute = false;
-            _host = Process.Start(start);
-            for (int i = 0; i < 600 && !Listening(port); i++)
-            {
-                Assert.False(_host.HasExited, "the web host ended");
-                Thread.Sleep(100);
-            }
+            string url;
+            _host = WebHost.Start(Folder, out url);
+            Base = url;
         }
 
         internal string Folder { get; private set; }
@@ -314,15 +306,12 @@ namespace LormeVexServer.Tests
             {
                 request.Headers.Add(header);
             }
-            return Send(request, null);
+            return Read(WebHost.Respond(request, null));
         }
 
         internal Response Post(string path, CookieContainer cookies, string form)
         {
-            HttpWebRequest request = Request(path, cookies);
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            return Send(request, Encoding.UTF8.GetBytes(form));
+            return Read(WebHost.SendForm(Request(path, cookies), form));
         }
 
         internal Response Upload(string folder, string pageFolderId, string preset, string fileName, byte[] file, CookieContainer cookies = null)
@@ -340,7 +329,7 @@ namespace LormeVexServer.Tests
             HttpWebRequest request = Request("/CMS/UploadFile/Upload", cookies);
             request.Method = "POST";
             request.ContentType = "multipart/form-data; boundary=" + boundary;
-            return Send(request, body.ToArray());
+            return Read(WebHost.Respond(request, body.ToArray()));
         }
 
         /// <summary>
@@ -349,25 +338,12 @@ namespace LormeVexServer.Tests
         internal string Sql(string statement)
         {
             Func<string, string> part = name => Regex.Match(_connection, name + "=([^;]*)").Groups[1].Value;
-            ProcessStartInfo start = new ProcessStartInfo("psql", "-h 127.0.0.1 -U " + part("Username") + " -d " + part("Database") + " -tA -c \"" + statement + "\"");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.EnvironmentVariables["PGPASSWORD"] = part("Password");
-            using (Process psql = Process.Start(start))
-            {
-                string output = psql.StandardOutput.ReadToEnd();
-                psql.WaitForExit();
-                Assert.Equal(0, psql.ExitCode);
-                return output.Trim().Split('\n')[0].Replace("INSERT 0 1", "");
-            }
+            return WebHost.Psql(part("Username"), part("Password"), part("Database"), statement).Replace("INSERT 0 1", "");
         }
 
         public void Dispose()
         {
-            if (!_host.HasExited)
-            {
-                _host.Kill();
-            }
+            WebHost.Stop(_host);
             _feed.Close();
         }
 
@@ -380,24 +356,8 @@ namespace LormeVexServer.Tests
             return request;
         }
 
-        private static Response Send(HttpWebRequest request, byte[] body)
+        private static Response Read(HttpWebResponse response)
         {
-            if (body != null)
-            {
-                using (Stream stream = request.GetRequestStream())
-                {
-                    stream.Write(body, 0, body.Length);
-                }
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
             using (response)
             using (StreamReader reader = new StreamReader(response.GetResponseStream()))
             {
@@ -423,44 +383,6 @@ namespace LormeVexServer.Tests
                 context.Response.ContentType = "application/rss+xml";
                 context.Response.OutputStream.Write(body, 0, context.Response.StatusCode == 200 ? body.Length : 0);
                 context.Response.Close();
-            }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static bool Listening(int port)
-        {
-            try
-            {
-                using (TcpClient client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            }
-            foreach (string folder in Directory.GetDirectories(from))
-            {
-                Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
             }
         }
     }

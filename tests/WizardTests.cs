@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Management.Automation;
-using System.Management.Automation.Runspaces;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using LormeVexServer.Install.Common;
@@ -13,6 +10,7 @@ using LormeVexServer.Install.UI;
 using LormeVexServer.Install.UI.Wizards;
 using LormeVexServer.Install.WebServer;
 using Xunit;
+using static LormeVexServer.Tests.WizardDriver;
 
 namespace LormeVexServer.Tests
 {
@@ -22,6 +20,7 @@ namespace LormeVexServer.Tests
     /// </summary>
     public class WizardTests
     {
+        private static readonly WizardDriver.Pace Pace = new WizardDriver.Pace();
         private static readonly string SiteScripts = Path.Combine(DeploymentCenter.Folder, "Products/CMS/6.0.0.0/Site");
 
         [Fact]
@@ -72,7 +71,7 @@ namespace LormeVexServer.Tests
             }
             finally
             {
-                RemoveSite(name);
+                Sites.Remove(name);
             }
 
             Assert.Equal(new[] { "127.0.0.1", "14330" }, server);
@@ -92,7 +91,7 @@ namespace LormeVexServer.Tests
             wizard.Features = new Hashtable { { "Search", true }, { "Extra", "True" } };
             string[] offered = null;
 
-            Drive(() => wizard.Show(), form =>
+            Drive(() => wizard.Show(), Pace, null, form =>
             {
                 CheckedListBox features = (CheckedListBox)Find(form, "FeatureSelectorListBox");
                 offered = features.Items.Cast<object>().Select(f => f + "=" + features.GetItemChecked(features.Items.IndexOf(f))).ToArray();
@@ -159,7 +158,7 @@ namespace LormeVexServer.Tests
             }
             finally
             {
-                RemoveSite(name);
+                Sites.Remove(name);
             }
         }
 
@@ -195,113 +194,13 @@ namespace LormeVexServer.Tests
             return name;
         }
 
-        private static void RemoveSite(string name)
-        {
-            Microsoft.Web.Administration.ServerManager server = new Microsoft.Web.Administration.ServerManager();
-            server.Sites.Remove(server.Sites[name]);
-            server.ApplicationPools.Remove(server.ApplicationPools[name]);
-            server.CommitChanges();
-        }
-
         /// <summary>
-        /// Runs a shipped script in a runspace of the PowerShell engine, as the Deployment Center
-        /// does, while the steps drive the wizard it shows. Returns what the run threw.
+        /// Runs a shipped script of the CMS product's site actions as the Deployment Center does,
+        /// while the steps drive the wizard it shows. Returns what the run threw.
         /// </summary>
         private static Exception RunScript(string script, params Action<Form>[] steps)
         {
-            Exception error = null;
-            Drive(() =>
-            {
-                try
-                {
-                    using (Runspace runspace = RunspaceFactory.CreateRunspace())
-                    {
-                        runspace.Open();
-                        using (Pipeline pipeline = runspace.CreatePipeline())
-                        {
-                            pipeline.Commands.Add(new Command(Path.Combine(SiteScripts, script)));
-                            pipeline.Invoke();
-                        }
-                    }
-                }
-                catch (RuntimeException ex)
-                {
-                    error = ex;
-                }
-            }, steps);
-            return error;
-        }
-
-        /// <summary>
-        /// Runs the action while another thread performs each step on the open wizard window, on
-        /// the window's own thread. A step that fails or hangs closes every window.
-        /// </summary>
-        private static void Drive(Action run, params Action<Form>[] steps)
-        {
-            Exception stepError = null;
-            Thread driver = new Thread(() =>
-            {
-                try
-                {
-                    foreach (Action<Form> step in steps)
-                    {
-                        Form wizard = OpenWizard();
-                        IAsyncResult done = wizard.BeginInvoke((MethodInvoker)delegate { step(wizard); });
-                        if (!done.AsyncWaitHandle.WaitOne(60000))
-                        {
-                            throw new TimeoutException("The wizard did not finish a step");
-                        }
-                        wizard.EndInvoke(done);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    stepError = ex;
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    {
-                        form.BeginInvoke((MethodInvoker)delegate { form.Close(); });
-                    }
-                }
-            });
-            driver.Start();
-            run();
-            driver.Join();
-            if (stepError != null)
-            {
-                throw new InvalidOperationException("A wizard step failed", stepError);
-            }
-        }
-
-        private static Form OpenWizard()
-        {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (DateTime.Now < end)
-            {
-                Form wizard = Application.OpenForms.Cast<Form>().ToArray()
-                    .FirstOrDefault(f => f.GetType().Name == "WizardFrameForm" && f.IsHandleCreated && f.Visible);
-                if (wizard != null)
-                {
-                    return wizard;
-                }
-                Thread.Sleep(100);
-            }
-            throw new TimeoutException("No wizard window opened");
-        }
-
-        private static Control Find(Form wizard, string name)
-        {
-            return wizard.Controls.Find(name, true).Single();
-        }
-
-        private static void Click(Form wizard, string button)
-        {
-            ((Button)Find(wizard, button)).PerformClick();
-        }
-
-        private static void SelectSite(Form wizard, string name)
-        {
-            TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
-            sites.SelectedNode = sites.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+            return WizardDriver.RunScript(Path.Combine(SiteScripts, script), new string[0], Pace, null, steps);
         }
     }
 }
