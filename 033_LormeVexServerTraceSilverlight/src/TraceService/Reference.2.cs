@@ -4,46 +4,6 @@ namespace LormeVexServer.Trace.Silverlight.TraceService {
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="TraceService.ITraceService")]
-    public interface ITraceService {
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetNode", ReplyAction="http://tempuri.org/ITraceService/GetNodeResponse")]
-        System.IAsyncResult BeginGetNode(string clientId, string nodeId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        LormeVexServer.Trace.Models.Node EndGetNode(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetChildNodes", ReplyAction="http://tempuri.org/ITraceService/GetChildNodesResponse")]
-        System.IAsyncResult BeginGetChildNodes(string clientId, string parentId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        System.Collections.ObjectModel.ObservableCollection<LormeVexServer.Trace.Models.Node> EndGetChildNodes(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetCurrentVisitors", ReplyAction="http://tempuri.org/ITraceService/GetCurrentVisitorsResponse")]
-        System.IAsyncResult BeginGetCurrentVisitors(string clientId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        System.Collections.ObjectModel.ObservableCollection<LormeVexServer.Trace.Models.VisitorMessageData> EndGetCurrentVisitors(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetCurrentStatistics", ReplyAction="http://tempuri.org/ITraceService/GetCurrentStatisticsResponse")]
-        System.IAsyncResult BeginGetCurrentStatistics(string clientId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        LormeVexServer.Trace.Models.SiteStatistics EndGetCurrentStatistics(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetVisitorInfo", ReplyAction="http://tempuri.org/ITraceService/GetVisitorInfoResponse")]
-        System.IAsyncResult BeginGetVisitorInfo(string clientId, string visitorId, string visitorHostAddress, System.AsyncCallback callback, object asyncState);
-        
-        LormeVexServer.Trace.Models.VisitorInfo EndGetVisitorInfo(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetSiteTransfers", ReplyAction="http://tempuri.org/ITraceService/GetSiteTransfersResponse")]
-        System.IAsyncResult BeginGetSiteTransfers(string clientId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        System.Collections.ObjectModel.ObservableCollection<LormeVexServer.Trace.Models.Transfer> EndGetSiteTransfers(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ITraceService/GetSiteHighways", ReplyAction="http://tempuri.org/ITraceService/GetSiteHighwaysResponse")]
-        System.IAsyncResult BeginGetSiteHighways(string clientId, string languageId, System.AsyncCallback callback, object asyncState);
-        
-        System.Collections.ObjectModel.ObservableCollection<LormeVexServer.Trace.Models.Transfer> EndGetSiteHighways(System.IAsyncResult result);
-    }
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public interface ITraceServiceChannel : LormeVexServer.Trace.Silverlight.TraceService.ITraceService, System.ServiceModel.IClientChannel {
     }
     
