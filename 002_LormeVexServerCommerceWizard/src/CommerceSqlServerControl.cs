@@ -161,7 +161,9 @@ namespace LormeVexServer.Commerce.Wizard
         {
             var connectionStringBuilder = new SqlConnectionStringBuilder();
 
-            connectionStringBuilder.DataSource = SQLServerName + "," + SQLServerPort;
+            connectionStringBuilder.DataSource = SQLServerName;
+            if (SQLServerPort != SqlServerConnectionFactory.DefaultSQLServerPort)
+                connectionStringBuilder.DataSource += "," + SQLServerPort;
             connectionStringBuilder.ConnectTimeout = 10;
 
             if (InstallerUseWindowsAuthentication)

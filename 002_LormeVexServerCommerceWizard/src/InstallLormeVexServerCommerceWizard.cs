@@ -376,7 +376,9 @@ namespace LormeVexServer.Commerce.Wizard
             get
             {
                 var builder = new SqlConnectionStringBuilder();
-                builder.DataSource = CommerceManagerDatabase.DatabaseServerName + "," + CommerceManagerDatabase.DatabaseServerPort;
+                builder.DataSource = CommerceManagerDatabase.DatabaseServerName;
+                if (CommerceManagerDatabase.DatabaseServerPort != SqlServerConnectionFactory.DefaultSQLServerPort)
+                    builder.DataSource += "," + CommerceManagerDatabase.DatabaseServerPort;
                 builder.ConnectTimeout = 10;
                 builder.InitialCatalog = CommerceManagerDatabase.DatabaseName;
 
