@@ -14,25 +14,11 @@ root="$(cd "$here/../.." && pwd)"
 db="${1:-lvmail}"
 user=lvmail
 
-if ! command -v pg_ctlcluster >/dev/null 2>&1; then
-  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
-fi
-if ! pg_lsclusters -h | awk '$1 == "15" && $2 == "main"' | grep -q online; then
-  pg_ctlcluster 15 main start
-fi
+. "$root/stubs/postgres.sh"
 
-psql_admin() { runuser -u postgres -- env PGOPTIONS="-c client_min_messages=warning" psql -v ON_ERROR_STOP=1 -q "$@"; }
-psql_admin -d postgres <<SQL
-DROP DATABASE IF EXISTS $db WITH (FORCE);
-DO \$\$ BEGIN
-  IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = '$user') THEN
-    CREATE ROLE $user LOGIN PASSWORD '$user';
-  END IF;
-END \$\$;
-CREATE DATABASE $db OWNER $user;
-SQL
+recreate_database $db $user
 
-for schema in \
+apply_sql $db $user $user \
   "$root/stubs/LormeVexServer.Common/Schema.sql" \
   "$root/stubs/LormeVexServer.Common/MailSources.sql" \
   "$root/003_LormeVexServerCommonSecurityInte/src/Schema.sql" \
@@ -42,7 +28,5 @@ for schema in \
   "$root/stubs/LormeVexServer.Mail/Schema.sql" \
   "$root/011_LormeVexServerMailSourcesDalviNe/src/Schema.sql" \
   "$root/012_LormeVexServerMailSourcesSampleS/src/Schema.sql" \
-  "$root/029_LormeVexServerMailSourcesLormeVe/src/Schema.sql"; do
-  PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$user psql -h 127.0.0.1 -U $user -d $db -v ON_ERROR_STOP=1 -q -f "$schema"
-done
+  "$root/029_LormeVexServerMailSourcesLormeVe/src/Schema.sql"
 echo "database $db ready"

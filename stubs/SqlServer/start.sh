@@ -8,12 +8,7 @@ here="$(cd "$(dirname "$0")" && pwd)"
 bin="$(cd "$here/../.." && pwd)/bin/Debug"
 run="${SQLSERVER_RUNDIR:-/tmp/sqlserver-standin}"
 
-if ! command -v pg_ctlcluster >/dev/null 2>&1; then
-  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
-fi
-if ! pg_lsclusters -h | awk '$1 == "15" && $2 == "main"' | grep -q online; then
-  pg_ctlcluster 15 main start
-fi
+. "$here/../postgres.sh"
 if [ ! -f "$bin/SqlServer.exe" ]; then
   dotnet build "$here/SqlServer.csproj" -nologo -v q >/dev/null
 fi

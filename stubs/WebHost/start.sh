@@ -11,18 +11,12 @@ root="$(cd "$here/../.." && pwd)"
 port="${1:-8090}"
 site="$(cd "${2:-$root/bin/Debug/site}" && pwd)"
 
-if ! command -v pg_ctlcluster >/dev/null 2>&1; then
-  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
-fi
-if ! pg_lsclusters -h | awk '$1 == "15" && $2 == "main"' | grep -q online; then
-  pg_ctlcluster 15 main start
-fi
+. "$root/stubs/postgres.sh"
 
 # Database, user and password of the connection string "LormeVexServer".
 cs="$(sed -n 's/.*name="LormeVexServer" connectionString="\([^"]*\)".*/\1/p' "$site/web.config")"
 part() { echo "$cs" | tr ';' '\n' | sed -n "s/^$1=//p"; }
 db="$(part Database)"; user="$(part Username)"; password="$(part Password)"
-psql_admin() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 if [ -z "$(psql_admin -tAc "SELECT 1 FROM pg_roles WHERE rolname = '$user'")" ]; then
   psql_admin -c "CREATE ROLE \"$user\" LOGIN PASSWORD '$password'"
 fi
@@ -31,7 +25,7 @@ if [ -z "$(psql_admin -tAc "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]
 fi
 for sql in "$site"/App_Data/*.sql; do
   [ -f "$sql" ] || continue
-  PGPASSWORD="$password" PGOPTIONS="--client-min-messages=warning" psql -h 127.0.0.1 -U "$user" -d "$db" -v ON_ERROR_STOP=1 -q -f "$sql" >/dev/null
+  apply_sql "$db" "$user" "$password" "$sql"
 done
 
 cd "$root/bin/Debug"
