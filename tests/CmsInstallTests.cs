@@ -69,7 +69,7 @@ namespace LormeVexServer.Tests
         public string SitesPath { get; private set; }
         public string Path { get; private set; }
         public string VersionPath { get; private set; }
-        public Exception Error { get; private set; }
+        public string Error { get; private set; }
 
         private static string ProductKey
         {
@@ -137,7 +137,7 @@ namespace LormeVexServer.Tests
         [Fact]
         public void InstallModuleImportsTheChosenFeaturesUnderTheStartPageOfTheChosenSite()
         {
-            Exception error = RunScript("InstallModule.ps1", new string[0],
+            string error = RunScript("InstallModule.ps1", new string[0],
                 wizard =>
                 {
                     CheckedListBox features = (CheckedListBox)Find(wizard, "FeatureSelectorListBox");
@@ -156,7 +156,7 @@ namespace LormeVexServer.Tests
         public void InstallSearchMakesTheIndexFolderChosenForTheChosenSite()
         {
             string index = Path.Combine(Scratch.NewFolder(), "index");
-            Exception error = RunScript("InstallSearch.ps1", new string[0],
+            string error = RunScript("InstallSearch.ps1", new string[0],
                 wizard => { SelectSite(wizard, _site.Name); Click(wizard, "Button2"); },
                 wizard => { Find(wizard, "PathTextBox").Text = index; Click(wizard, "Button2"); });
 
@@ -178,7 +178,7 @@ namespace LormeVexServer.Tests
             string appData = Path.Combine(Scratch.NewFolder(), "AppData");
             List<string> messages = new List<string>();
 
-            Exception error = RunScript("UpgradeSite.ps1", new string[0], messages,
+            string error = RunScript("UpgradeSite.ps1", new string[0], messages,
                 wizard => { SelectSite(wizard, _site.Name); Click(wizard, "Button2"); },
                 wizard => { FillInstallerLogin(wizard); Click(wizard, "Button2"); },
                 wizard => { Find(wizard, "PathTextBox").Text = appData; Click(wizard, "Button2"); },
@@ -227,7 +227,7 @@ namespace LormeVexServer.Tests
             }
             string[] offered = null;
 
-            Exception error = RunScript("UpgradeAddOns.ps1", new[] { "packagePath", package },
+            string error = RunScript("UpgradeAddOns.ps1", new[] { "packagePath", package },
                 wizard =>
                 {
                     offered = SiteNames(wizard).Where(n => n == site || n == older).ToArray();
@@ -249,7 +249,7 @@ namespace LormeVexServer.Tests
         {
             string service = NewSite("LormeVexServer.MirroringService.dll", "LormeVexServer.MirroringService", "6.1.379.0");
 
-            Exception error = RunScript("UpgradeMirroringService.ps1", new string[0],
+            string error = RunScript("UpgradeMirroringService.ps1", new string[0],
                 wizard => { SelectSite(wizard, service); Click(wizard, "Button2"); },
                 wizard => Click(wizard, "Button2"));
 
@@ -268,7 +268,7 @@ namespace LormeVexServer.Tests
             File.WriteAllText(licence, "<License><Product>LormeVexServer</Product><Signature>AAAA</Signature></License>");
             string[] errors = new string[2];
 
-            Exception error = RunScript("NewSite.ps1", new[] { "siteName", "refused" + Guid.NewGuid().ToString("N").Substring(0, 6), "sitesPath", Scratch.NewFolder() },
+            string error = RunScript("NewSite.ps1", new[] { "siteName", "refused" + Guid.NewGuid().ToString("N").Substring(0, 6), "sitesPath", Scratch.NewFolder() },
                 wizard =>
                 {
                     Find(wizard, "UIPathTextBox").Text = "/ui/";
@@ -286,7 +286,7 @@ namespace LormeVexServer.Tests
                     Click(wizard, "Button3");
                 });
 
-            Assert.IsType<LormeVexServer.Install.UI.UserCancelException>(error.InnerException);
+            Assert.StartsWith("Information - ", error);
             Assert.Equal("This path is too easy to guess. Choose another path for the user interface.", errors[0]);
             Assert.Equal("The file is not a valid LormeVexServer CMS license file.", errors[1]);
         }
@@ -375,7 +375,7 @@ namespace LormeVexServer.Tests
 
         private static readonly WizardDriver.Pace Pace = new WizardDriver.Pace { PauseAfterStep = 300 };
 
-        internal static Exception RunScript(string script, string[] parameters, params Action<Form>[] steps)
+        internal static string RunScript(string script, string[] parameters, params Action<Form>[] steps)
         {
             return RunScript(script, parameters, new List<string>(), steps);
         }
@@ -385,7 +385,7 @@ namespace LormeVexServer.Tests
         /// drive the wizards it shows, one step a page, and the message boxes shown are answered
         /// (their texts added to messages). Returns what the run threw.
         /// </summary>
-        internal static Exception RunScript(string script, string[] parameters, List<string> messages, params Action<Form>[] steps)
+        internal static string RunScript(string script, string[] parameters, List<string> messages, params Action<Form>[] steps)
         {
             return WizardDriver.RunScript(Path.Combine(Scripts, script), parameters, Pace, messages, steps);
         }

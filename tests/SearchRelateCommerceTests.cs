@@ -33,7 +33,7 @@ namespace LormeVexServer.Tests
             string name = "search" + Guid.NewGuid().ToString("N").Substring(0, 8);
             try
             {
-                Exception error = RunScript(Path.Combine(Search, "NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
+                string error = RunScript(Path.Combine(Search, "NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
                     wizard => Click(wizard, "Button2"),
                     wizard => Click(wizard, "Button2"),
                     wizard => Click(wizard, "Button2"));
@@ -81,7 +81,7 @@ namespace LormeVexServer.Tests
             string index = Path.Combine(Scratch.NewFolder(), "index");
             try
             {
-                Exception error = RunScript(Path.Combine(Search, "SelectSite.ps1"), new string[0],
+                string error = RunScript(Path.Combine(Search, "SelectSite.ps1"), new string[0],
                     wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
                     wizard =>
                     {
@@ -114,7 +114,7 @@ namespace LormeVexServer.Tests
             File.SetLastWriteTime(service, new DateTime(2001, 1, 1));
             try
             {
-                Exception error = RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
+                string error = RunScript(Path.Combine(Search, "UpgradeSite.ps1"), new string[0],
                     wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
                     wizard => Click(wizard, "Button2"));
 
@@ -186,7 +186,7 @@ namespace LormeVexServer.Tests
             string port = Port();
             try
             {
-                Exception error = RunScript(Path.Combine(RelatePlus, "Site/NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", port },
+                string error = RunScript(Path.Combine(RelatePlus, "Site/NewSite.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", port },
                     wizard => Click(wizard, "Button2"),
                     wizard => FillSqlPage(wizard),
                     wizard => Click(wizard, "Button2"),
@@ -272,7 +272,7 @@ namespace LormeVexServer.Tests
             string productLogin = null;
             try
             {
-                Exception error = RunScript(Path.Combine(RelatePlus, "Site/NewSiteWithLicense.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
+                string error = RunScript(Path.Combine(RelatePlus, "Site/NewSiteWithLicense.ps1"), new[] { "siteName", name, "sitesPath", sites, "port", Port() },
                     wizard =>
                     {
                         pages = wizard.Controls.Find("InstallationPanel", true).Single().Controls.Cast<Control>().Select(c => c.GetType().Name).ToArray();
@@ -345,7 +345,7 @@ namespace LormeVexServer.Tests
             string[] listed = null;
             try
             {
-                Exception error = RunScript(Path.Combine(RelatePlus, "Site/DeleteSite.ps1"), new string[0],
+                string error = RunScript(Path.Combine(RelatePlus, "Site/DeleteSite.ps1"), new string[0],
                     wizard =>
                     {
                         TreeView sites = (TreeView)Find(wizard, "webServerTreeView");
@@ -377,7 +377,7 @@ namespace LormeVexServer.Tests
         {
             string name = "relatedb" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-            Exception error = RunScript(Path.Combine(RelatePlus, "Database/NewDatabase.ps1"), new[] { "databaseName", name },
+            string error = RunScript(Path.Combine(RelatePlus, "Database/NewDatabase.ps1"), new[] { "databaseName", name },
                 wizard => FillSqlPage(wizard),
                 wizard => Click(wizard, "Button2"));
 
@@ -401,7 +401,7 @@ namespace LormeVexServer.Tests
             string[] features = null;
             try
             {
-                Exception error = RunScript(Commerce, new[] { "managerSiteName", manager, "sitesPath", sites, "port", Port() },
+                string error = RunScript(Commerce, new[] { "managerSiteName", manager, "sitesPath", sites, "port", Port() },
                     wizard =>
                     {
                         CheckedListBox list = (CheckedListBox)Find(wizard, "FeatureSelectorListBox");
@@ -544,7 +544,7 @@ namespace LormeVexServer.Tests
         /// Runs a shipped script with its parameters as the Deployment Center does, while the steps
         /// drive the wizard it shows. Returns what the run threw.
         /// </summary>
-        private static Exception RunScript(string script, string[] parameters, params Action<Form>[] steps)
+        private static string RunScript(string script, string[] parameters, params Action<Form>[] steps)
         {
             return WizardDriver.RunScript(script, parameters, Pace, null, steps);
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management.Automation;
-using System.Management.Automation.Runspaces;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -31,39 +29,71 @@ namespace LormeVexServer.Tests
         }
 
         /// <summary>
-        /// Runs a script with its parameters (name, value, ...) in a runspace of the PowerShell
-        /// engine, as the Deployment Center does, while the steps drive the wizard it shows, one
-        /// step a page; with messages, the message boxes shown are answered and their texts added
-        /// to messages. Returns what the run threw.
+        /// Runs a script with its parameters (name, value, ...) through the Deployment Center, as
+        /// `start.sh script -name value ...` does (its runner, progress window and host), while the
+        /// steps drive the wizard it shows, one step a page; with messages, the message boxes shown
+        /// are answered and their texts added to messages. A failed run's progress window is closed
+        /// once the run has finished. Returns null when the run succeeded, else what the progress
+        /// window showed: its status line ("Error - ..." or, for a cancel, "Information - ..."),
+        /// then its log.
         /// </summary>
-        internal static Exception RunScript(string script, string[] parameters, Pace pace, List<string> messages, params Action<Form>[] steps)
+        internal static string RunScript(string script, string[] parameters, Pace pace, List<string> messages, params Action<Form>[] steps)
         {
-            Exception error = null;
-            Drive(() =>
+            List<string> args = new List<string> { script };
+            for (int i = 0; i < parameters.Length; i += 2)
             {
-                try
+                args.Add("-" + parameters[i]);
+                args.Add(parameters[i + 1]);
+            }
+            int exitCode = 0;
+            string report = null;
+            bool running = true;
+            Thread watcher = new Thread(() =>
+            {
+                Form hooked = null;
+                while (running)
                 {
-                    using (Runspace runspace = RunspaceFactory.CreateRunspace())
+                    Thread.Sleep(100);
+                    Form progress = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.GetType().Name == "ScriptProgressForm" && f.IsHandleCreated && !f.IsDisposed);
+                    if (progress == null)
                     {
-                        runspace.Open();
-                        using (Pipeline pipeline = runspace.CreatePipeline())
+                        continue;
+                    }
+                    try
+                    {
+                        progress.Invoke((MethodInvoker)delegate
                         {
-                            Command command = new Command(script);
-                            for (int i = 0; i < parameters.Length; i += 2)
+                            if (progress != hooked)
                             {
-                                command.Parameters.Add(parameters[i], parameters[i + 1]);
+                                hooked = progress;
+                                progress.FormClosing += (sender, e) => report = Find(progress, "StatusTextBox").Text + "\n" + Find(progress, "ProgressRichTextBox").Text;
                             }
-                            pipeline.Commands.Add(command);
-                            pipeline.Invoke();
-                        }
+                            Button close = (Button)Find(progress, "CloseButton");
+                            if (close.Enabled)
+                            {
+                                close.PerformClick();
+                            }
+                        });
+                    }
+                    catch (Exception)
+                    {
+                        // The window closed meanwhile.
                     }
                 }
-                catch (RuntimeException ex)
-                {
-                    error = ex;
-                }
-            }, pace, messages, steps);
-            return error;
+            });
+            watcher.IsBackground = true;
+            watcher.Start();
+            try
+            {
+                Drive(() => exitCode = MessageBoxes.Main(args.ToArray()), pace, messages, steps);
+            }
+            finally
+            {
+                running = false;
+                // A failed run sets the process's exit code; this process goes on.
+                Environment.ExitCode = 0;
+            }
+            return exitCode == 0 ? null : report ?? "Exit code " + exitCode;
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace LormeVexServer.Tests
             string folder;
             string name = NewSite(out folder, 17000);
 
-            Exception error = RunScript("DeleteSite.ps1",
+            string error = RunScript("DeleteSite.ps1",
                 wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
                 wizard => Click(wizard, "Button2"),
                 wizard => Click(wizard, "Button2"));
@@ -45,10 +45,10 @@ namespace LormeVexServer.Tests
         [Fact]
         public void CancellingTheDeleteSiteWizardEndsTheRunAsCancelled()
         {
-            Exception error = RunScript("DeleteSite.ps1", wizard => Click(wizard, "Button3"));
+            string error = RunScript("DeleteSite.ps1", wizard => Click(wizard, "Button3"));
 
-            // The Deployment Center reports a run as cancelled when this is the inner exception.
-            Assert.IsType<UserCancelException>(error.InnerException);
+            // The progress window reports a cancel as information, not as an error.
+            Assert.StartsWith("Information - ", error);
         }
 
         [Fact]
@@ -198,7 +198,7 @@ namespace LormeVexServer.Tests
         /// Runs a shipped script of the CMS product's site actions as the Deployment Center does,
         /// while the steps drive the wizard it shows. Returns what the run threw.
         /// </summary>
-        private static Exception RunScript(string script, params Action<Form>[] steps)
+        private static string RunScript(string script, params Action<Form>[] steps)
         {
             return WizardDriver.RunScript(Path.Combine(SiteScripts, script), new string[0], Pace, null, steps);
         }

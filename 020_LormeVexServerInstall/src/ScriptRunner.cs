@@ -85,7 +85,9 @@ namespace LormeVexServer.Install
                 // Only uiLevel 2 closes the window on failure without waiting for the operator;
                 // success always closes it in sync mode.
                 _progressForm.AutoCloseOnFailedTaskFinish = (uiLevel == 2);
-                _runThread.Start(this);
+                // The script starts once the window is shown, so a wizard it shows finds the window
+                // open (on Mono the wizard runs on the window's thread, see WizardBase.Show).
+                _progressForm.Shown += (sender, e) => _runThread.Start(this);
 
                 // Open dialog
                 System.Windows.Forms.Application.Run(_progressForm);

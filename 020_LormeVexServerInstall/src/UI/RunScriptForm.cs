@@ -63,6 +63,9 @@ namespace LormeVexServer.Install.UI
             PopulateSiteActions();
 
             Logger.Log(LogType.Information, "Populating products... ");
+            // Attached before the first population, whose expand of each product's newest version
+            // loads that version's scripts.
+            InstallationTreeView.AfterExpand += InstallationTreeView_AfterExpand;
             PopulateProductScritps();
             Logger.Log(LogType.Information, "Populating actions... ");
 
@@ -76,7 +79,6 @@ namespace LormeVexServer.Install.UI
             webApplications.AfterSelect += (sender2, e2) => LoadActions();
             webApplications.Resize += (sender2, e2) => LoadActions();
             webApplications.MouseClick += webApplications_MouseClick;
-            InstallationTreeView.AfterExpand += InstallationTreeView_AfterExpand;
         }
 
         private void InitDataSources()

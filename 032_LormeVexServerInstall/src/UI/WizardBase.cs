@@ -379,9 +379,21 @@ namespace LormeVexServer.Install.UI
 		{
             // Windows Forms dialogs need an STA thread. From any other apartment, the wizard runs
             // on a new STA thread and the caller blocks on Join.
+            // Mono: one X connection serves all the windows of an AppDomain, and a second thread
+            // reading window events beside an open window's loop (the progress window) hangs the
+            // wizard, so on Mono the wizard runs on the thread of that window instead.
+            Form openForm = Type.GetType("Mono.Runtime") == null ? null : FindOpenForm();
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
             {
                 RunWizard();
+            }
+            else if (openForm != null)
+            {
+                openForm.Invoke(new MethodInvoker(RunWizard));
+                if (this._wizardException != null)
+                {
+                    throw this._wizardException;
+                }
             }
             else
             {
@@ -405,6 +417,21 @@ namespace LormeVexServer.Install.UI
             }
             return _wizardResultOK;
 		}
+
+        /// <summary>
+        /// The first open window of this AppDomain whose loop runs on another thread.
+        /// </summary>
+        private static Form FindOpenForm()
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form.IsHandleCreated && !form.IsDisposed && form.InvokeRequired)
+                {
+                    return form;
+                }
+            }
+            return null;
+        }
 
 		#region Wizard Pre-Show Helper Methods
 
