@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Management.Automation.Runspaces;
 using System.Xml;
 using Microsoft.Web.Administration;
 using Xunit;
@@ -86,7 +85,7 @@ namespace LormeVexServer.Tests
         }
 
         /// <summary>
-        /// Runs the script with the program's script engine in this process and presses Next on
+        /// Runs the script through the Deployment Center in this process and presses Next on
         /// each wizard page until the wizard closes; on a site tree, first selects the node named
         /// select.
         /// </summary>
@@ -131,18 +130,7 @@ namespace LormeVexServer.Tests
             clicker.Start();
             try
             {
-                using (Runspace runspace = RunspaceFactory.CreateRunspace())
-                {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    Command command = new Command(script);
-                    for (int i = 0; i < parameters.Length; i += 2)
-                    {
-                        command.Parameters.Add(parameters[i], parameters[i + 1]);
-                    }
-                    pipeline.Commands.Add(command);
-                    pipeline.Invoke();
-                }
+                Assert.Null(WizardDriver.RunScript(script, parameters, new WizardDriver.Pace(), null));
             }
             finally
             {

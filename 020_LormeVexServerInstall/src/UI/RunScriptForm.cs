@@ -95,9 +95,10 @@ namespace LormeVexServer.Install.UI
         private void UpdateCompatibilities()
         {
             CompatibilityMatrixUpdater updater = new CompatibilityMatrixUpdater(MetaDataUtility.CompatibilityMatrixFilePath, _config.CompatibilityMatrixUri);
-            // The updater's callback is marshalled to the UI thread. Data and trees are rebuilt
+            // The updater's callback is marshalled to the UI thread (with BeginInvoke, as it may
+            // come while Load runs, see LoadActions). Data and trees are rebuilt
             // only when new compatibilities arrived, but the label is hidden whatever the result.
-            updater.Begin(r => Invoke((MethodInvoker)delegate
+            updater.Begin(r => BeginInvoke((MethodInvoker)delegate
             {
                 if(r.IsSuccess && r.CompatibilitiesUpdated)
                 {
@@ -204,11 +205,12 @@ namespace LormeVexServer.Install.UI
             WebServer.WebApplication app = webApplications.SelectedWebApplication;
 
             // GetActions can be slow, so it runs on the thread pool to keep the UI responsive.
-            // Binding must return to the UI thread through Invoke.
+            // Binding must return to the UI thread through BeginInvoke: while the form's Load
+            // handler runs, Mono's Invoke runs the delegate on the calling thread.
             ThreadPool.QueueUserWorkItem(wi =>
             {
                 ActionList actions = GetActions(app);
-                Invoke((MethodInvoker)delegate
+                BeginInvoke((MethodInvoker)delegate
                 {
                     if (webApplications.SelectedNodeText != nodeText)
                     {
