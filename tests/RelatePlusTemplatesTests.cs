@@ -261,6 +261,12 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void TheSiteFolderIsServedItsDefaultPageWhichSendsToTheStartPage()
+        {
+            Assert.Equal(Pages + "Start.aspx?id=1", _site.Browser().Location("/"));
+        }
+
+        [Fact]
         public void LoginGoesToTheRelativeReturnAddressOrTheMembersPageAndLogsOut()
         {
             Browser visitor = _site.Browser();

@@ -9,7 +9,9 @@
         {
             if (FormsAuthentication.Authenticate(Request.Form["userName"], Request.Form["password"]))
             {
-                FormsAuthentication.RedirectFromLoginPage(Request.Form["userName"], false);
+                // Mono's RedirectFromLoginPage, given no ReturnUrl, goes to the root's index.aspx, not defaultUrl.
+                FormsAuthentication.SetAuthCookie(Request.Form["userName"], false);
+                Response.Redirect(Request["ReturnUrl"] ?? FormsAuthentication.DefaultUrl, false);
                 return;
             }
             message = "Wrong user name or password.";

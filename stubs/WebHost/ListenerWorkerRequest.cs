@@ -1,7 +1,8 @@
 // Stand-in for a web server: one request as ASP.NET sees it. It reads the verb, path, query, headers
 // and body from an HttpListenerContext, and gathers the status, headers and body ASP.NET writes,
 // sending them when the request ends. As a Windows web server does, it takes a file's path in any
-// case: a path that names a file of the site in another case is handed on in the site's case.
+// case: a path that names a file of the site in another case is handed on in the site's case; and a
+// request of a folder (a path ending in /) is handed on as one of the folder's Default.aspx if it has one.
 
 using System;
 using System.IO;
@@ -122,6 +123,11 @@ namespace LormeVexServer.Stubs.WebHost
             }
             string physical = HttpRuntime.AppDomainAppPath;
             string[] segments = path.Substring(appPath.Length + 1).Split('/');
+            if (segments[segments.Length - 1].Length == 0)
+            {
+                // A request of a folder is one of its default document where it has one.
+                segments[segments.Length - 1] = "Default.aspx";
+            }
             for (int i = 0; i < segments.Length && Directory.Exists(physical); i++)
             {
                 string exact = Path.Combine(physical, segments[i]);
