@@ -102,6 +102,13 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void EditIsRefusedToVisitorsAndAdminToEditors()
+        {
+            Assert.Equal(302, _site.Get("/CMS/Edit", _site.LogIn("visitor")).Status);
+            Assert.Equal(302, _site.Get("/CMS/Admin", _site.LogIn("editor")).Status);
+        }
+
+        [Fact]
         public void FolderPickerListsRootsFavouritesRecentFoldersAndFolderContents()
         {
             CookieContainer editor = _site.LogIn("editor");
