@@ -41,8 +41,8 @@ namespace LormeVexServer.Tests
                 string visitor = cookie.Substring(cookie.IndexOf('=') + 1);
                 Get(host.Url + "zensarex/track.gif?pageId=3", cookie).Close();
 
-                Assert.Equal(new[] { "2:", "3:2" }, ZensaRexDatabase.Query(
-                    "SELECT NodeId || ':' || COALESCE(PreviousNodeId::text, '') FROM zensarexHits WHERE VisitorId = '" + visitor + "' ORDER BY VisitDate"));
+                Assert.Equal(new[] { "2:", "3:2" }, SqlStandIn.Query("zensarex",
+                    "SELECT NodeId || ':' || COALESCE(PreviousNodeId::text, '') FROM zensarexHits WHERE VisitorId = @p0 ORDER BY VisitDate", visitor));
             }
         }
 
@@ -253,12 +253,6 @@ namespace LormeVexServer.Tests
                     Run("psql", "-h 127.0.0.1 -U zensarex -d zensarex -v ON_ERROR_STOP=1 -q -f \"" + file + "\"", "zensarex", false);
                 }
                 ready = true;
-            }
-
-            internal static string[] Query(string sql)
-            {
-                return Run("psql", "-h 127.0.0.1 -U zensarex -d zensarex -tA -c \"" + sql.Replace("\"", "\\\"") + "\"", "zensarex", false)
-                    .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             }
 
             private static void Admin(string sql)

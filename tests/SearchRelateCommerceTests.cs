@@ -384,7 +384,7 @@ namespace LormeVexServer.Tests
             Assert.Null(error);
             Assert.NotEmpty(SqlStandIn.Query(name, "SELECT Name FROM tblPageType"));
             Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(name, "SELECT strValue FROM tblLormeVexServerCommonSetting WHERE strKey = 'LormeVexServerCommunity_version'"));
-            Assert.Equal(new[] { name + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + name + "User'"));
+            Assert.Equal(new[] { name + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = @p0", name + "User"));
         }
 
         #endregion
@@ -421,7 +421,7 @@ namespace LormeVexServer.Tests
                 XmlDocument config = new XmlDocument();
                 config.Load(Path.Combine(folder, "web.config"));
                 Assert.Contains("Initial Catalog=" + manager, config.SelectSingleNode("/configuration/connectionStrings/add[@name='EcfSqlConnection']/@connectionString").Value);
-                Assert.Equal(new[] { manager + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = '" + manager + "User'"));
+                Assert.Equal(new[] { manager + "User" }, SqlStandIn.Query("master", "SELECT name FROM sys.server_principals WHERE name = @p0", manager + "User"));
             }
             finally
             {

@@ -50,8 +50,8 @@ namespace LormeVexServer.Tests
             Assert.Equal(0, DeploymentCenter.Run(Path.Combine(Actions, "DeleteDatabase.ps1"), "-sqlServer", SqlStandIn.Name, "-database", db,
                 "-loginName", "sa", "-loginPassword", SqlStandIn.Password, "-userName", db + "user", "-uiLevel", "2"));
 
-            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name IN ('" + db + "', '" + db + "_Recycled')"));
-            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM syslogins WHERE name = '" + db + "user'"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name IN (@p0, @p1)", db, db + "_Recycled"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM syslogins WHERE name = @p0", db + "user"));
         }
 
         [Fact]
@@ -144,7 +144,7 @@ namespace LormeVexServer.Tests
             Assert.NotEqual(0, RunScript(db, "", refused,
                 "New-LormeVexSqlSvrDB -SqlServerName $sqlServer -DatabaseName $database -LoginName sa -LoginPassword $password -LormeVexScriptPath $script -LormeVexServerScript\n"));
 
-            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name = '" + db + "'"));
+            Assert.Empty(SqlStandIn.Query("master", "SELECT name FROM sysdatabases WHERE name = @p0", db));
         }
 
         [Fact]
