@@ -19,7 +19,7 @@ namespace LormeVexServer.Tests
             string site = Path.Combine(Scratch.NewFolder(), "site");
 
             int exitCode = DeploymentCenter.Run(Path.Combine(DeploymentCenter.Folder, "Products/CMS/6.0.0.0/Install/NewSiteFolder.ps1"),
-                "-sitePath", site, "-siteUrl", "http://example.test/");
+                "-sitePath", site, "-siteUrl", "http://example.test/", "-uiLevel", "2");
 
             Assert.Equal(0, exitCode);
             XmlDocument webConfig = new XmlDocument();

@@ -5,7 +5,8 @@ param(
     [string]$applicationName = "",
     [Parameter(Mandatory=$true)][string]$appPoolName,
     [string]$runtimeVersion = "v2.0",
-    [string]$pipelineMode = "Integrated"
+    [string]$pipelineMode = "Integrated",
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

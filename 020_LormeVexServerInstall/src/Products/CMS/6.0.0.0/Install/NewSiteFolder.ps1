@@ -1,7 +1,8 @@
 # Creates the folder of a new site with its web.config, and sets the site's address in it.
 param(
     [Parameter(Mandatory=$true)][string]$sitePath,
-    [string]$siteUrl = "http://localhost/"
+    [string]$siteUrl = "http://localhost/",
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

@@ -2,7 +2,8 @@
 # again.
 param(
     [Parameter(Mandatory=$true)][string]$siteName,
-    [string]$applicationName = ""
+    [string]$applicationName = "",
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

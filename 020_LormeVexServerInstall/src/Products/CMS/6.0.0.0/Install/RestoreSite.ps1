@@ -3,7 +3,8 @@
 param(
     [Parameter(Mandatory=$true)][string]$siteName,
     [string]$applicationName = "",
-    [Parameter(Mandatory=$true)][string]$zipFilePath
+    [Parameter(Mandatory=$true)][string]$zipFilePath,
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

@@ -2,7 +2,8 @@
 # machineKey element of its web.config.
 param(
     [Parameter(Mandatory=$true)][string]$siteName,
-    [string]$applicationName = ""
+    [string]$applicationName = "",
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

@@ -1,6 +1,10 @@
 # Shows the delete site wizard, then removes what the user chose there: the web application, its
 # application pool when no other application uses it, the site's folder and its page files folder,
 # the related sites, and the site's database and its login.
+param(
+    [int]$uiLevel = 5
+)
+
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0
 
 $wizard = New-Object LormeVexServer.Install.UI.Wizards.DeleteSiteWizard

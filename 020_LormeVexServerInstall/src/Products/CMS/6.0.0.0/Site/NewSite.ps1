@@ -3,7 +3,8 @@
 param(
     [Parameter(Mandatory=$true)][string]$siteName,
     [Parameter(Mandatory=$true)][string]$sitePath,
-    [int]$port = 17000
+    [int]$port = 17000,
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0

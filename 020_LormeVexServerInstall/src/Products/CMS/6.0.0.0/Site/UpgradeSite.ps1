@@ -1,5 +1,9 @@
 # Shows the upgrade site wizard, which asks for the site and the installer's database login, then
 # unloads the site and puts this version's assemblies into its bin folder.
+param(
+    [int]$uiLevel = 5
+)
+
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0
 
 $wizard = New-Object LormeVexServer.Install.UI.Wizards.UpgradeSiteWizard

@@ -4,7 +4,8 @@
 param(
     [string]$siteName,
     [string]$applicationName,
-    $selectedWebApplication
+    $selectedWebApplication,
+    [int]$uiLevel = 5
 )
 
 Add-PSSnapin LormeVexServer.Install.SnapIn.6.0.0.0
