@@ -32,10 +32,10 @@ namespace LormeVexServer.Community.Install
                                 
                 string connectionStringName = null;
                 
-                XmlNodeList commonNodes = xmlDoc.SelectNodes("/configuration/episerver.common");                                
+                XmlNodeList commonNodes = xmlDoc.SelectNodes("/configuration/lormeVexServerCommon");                                
                 foreach (XmlNode node in commonNodes)
                 {
-                    // With a hostName, an episerver.common node whose siteId differs is skipped,
+                    // With a hostName, a lormeVexServerCommon node whose siteId differs is skipped,
                     // while a node without siteId still matches. With a null hostName, the first
                     // node that names a connection string wins.
                     if (hostName != null)

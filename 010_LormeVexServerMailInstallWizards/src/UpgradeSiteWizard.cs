@@ -48,8 +48,8 @@ namespace LormeVexServer.Mail.Install.Wizards
         /// </summary>
         private bool SupportedAppSiteConfiguration(WebApplication app)
         {
-            XmlNode commonFrameworkSitesElement = app.Configuration.SelectSingleNode("configuration/episerver.common/sites");
-            XmlNode mailFrameworkSitesElement = app.Configuration.SelectSingleNode("configuration/episerver.mail/sites");
+            XmlNode commonFrameworkSitesElement = app.Configuration.SelectSingleNode("configuration/lormeVexServerCommon/sites");
+            XmlNode mailFrameworkSitesElement = app.Configuration.SelectSingleNode("configuration/lormeVexServerMail/sites");
             return 
                 (commonFrameworkSitesElement == null || commonFrameworkSitesElement.ChildNodes.Count <= 1) && 
                 (mailFrameworkSitesElement == null || mailFrameworkSitesElement.ChildNodes.Count <= 1);

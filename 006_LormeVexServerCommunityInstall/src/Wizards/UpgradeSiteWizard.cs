@@ -79,8 +79,8 @@ namespace LormeVexServer.Community.Install.Wizards
         {
             // A missing sites node is allowed, and so is a single child. Two or more children in
             // either section make the site unsupported.
-            XmlNode cmsSites = app.Configuration.SelectSingleNode("configuration/episerver.common/sites");
-            XmlNode communitySites = app.Configuration.SelectSingleNode("configuration/episerver.community/sites");
+            XmlNode cmsSites = app.Configuration.SelectSingleNode("configuration/lormeVexServerCommon/sites");
+            XmlNode communitySites = app.Configuration.SelectSingleNode("configuration/lormeVexServerCommunity/sites");
             return (cmsSites == null || cmsSites.ChildNodes.Count <= 1) && (communitySites == null || communitySites.ChildNodes.Count <= 1);
         }
 
