@@ -77,19 +77,19 @@ namespace RelatePlus.Wizard.Controls
         private void MailServerAuthLoginRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             SetAccountFieldsEnabledState();
-            if (MailServerAuthLoginRadioButton.Enabled) _smtpServerAuthMode = "AuthLogin";
+            if (MailServerAuthLoginRadioButton.Checked) _smtpServerAuthMode = "AuthLogin";
         }
 
         private void MailServerCramMD5Button_CheckedChanged(object sender, EventArgs e)
         {
             SetAccountFieldsEnabledState();
-            if (MailServerCramMD5Button.Enabled) _smtpServerAuthMode = "CramMD5";
+            if (MailServerCramMD5Button.Checked) _smtpServerAuthMode = "CramMD5";
         }
 
         private void MailServerNoneRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             SetAccountFieldsEnabledState();
-            if (MailServerNoneRadioButton.Enabled) _smtpServerAuthMode = "None";
+            if (MailServerNoneRadioButton.Checked) _smtpServerAuthMode = "None";
         }
 
         /// <summary>
