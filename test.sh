@@ -7,6 +7,9 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build LormeVexServer.sln -nologo -v q
 bash stubs/Microsoft.Web.Administration/seed-inetstp.sh "$PWD/bin/Debug/wwwroot"
+# What a CMS install leaves: the InstallPath of this CMS version, which Get-LormeVexCMSVersionPath
+# reads. Mono gives registry key names back in lower case, so the window lists no second CMS for it.
+csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\LormeVexServer\\CMS\\6.0.0.0\", \"InstallPath\", \"$PWD/bin/Debug/Products/CMS/6.0.0.0\");"
 bash stubs/SqlServer/start.sh >/dev/null
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 if [ $# -gt 0 ]; then
