@@ -132,6 +132,9 @@ namespace LormeVexServer.Tests
             Assert.NotEqual(0, DeploymentCenter.Run(Path.Combine(Scripts, "ImportData.ps1"), "-siteName", _site.Name,
                 "-importSource", broken, "-uiLevel", "2"));
             Assert.Empty(ListPages("-language", "fr"));
+            // The run's log shows the importer's error, not one of a second rollback.
+            string log = Directory.GetFiles(Path.Combine(DeploymentCenter.Folder, "Logs"), "* MelmeRen.exe.log").Single(f => File.ReadAllText(f).Contains(broken));
+            Assert.Contains("The page type No such type of the page Odd does not exist", File.ReadAllText(log));
         }
 
         [Fact]

@@ -73,7 +73,8 @@ namespace LormeVexServer.Install.CMS.Modules
             }
             catch
             {
-                if (!sqlStatementExecuting)
+                // A failing installer has already had the bulk install rolled back by Install.
+                if (!sqlStatementExecuting && installationManager.IsBulkInstall)
                 {
                    installationManager.RollbackBulkInstall();
                 }
