@@ -76,6 +76,28 @@ namespace LormeVexServer.Tests
             }
         }
 
+        [Fact]
+        public void SelectSiteRecordsTheVersionInThePickedSite()
+        {
+            string name = "Older" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string site = Path.Combine(Scratch.NewFolder(), name);
+            Assert.Equal(0, DeploymentCenter.Run(Path.Combine(DeploymentCenter.Folder, "Products/CMS/6.0.0.0/Site/NewSite.ps1"),
+                "-siteName", name, "-sitePath", site, "-port", new Random().Next(40000, 50000).ToString()));
+            File.WriteAllText(Path.Combine(site, "web.config"), "<configuration><appSettings /></configuration>");
+            try
+            {
+                ClickThroughWizard(Path.Combine(Older, "SelectSite.ps1"), name);
+            }
+            finally
+            {
+                Sites.Remove(name);
+            }
+
+            XmlDocument webConfig = new XmlDocument();
+            webConfig.Load(Path.Combine(site, "web.config"));
+            Assert.Equal("6.0.0.0", webConfig.SelectSingleNode("/configuration/appSettings/add[@key='lormevexVersion']/@value").Value);
+        }
+
         private static void Package(string zipPath, string entry)
         {
             using (var zip = System.IO.Compression.ZipFile.Open(zipPath, System.IO.Compression.ZipArchiveMode.Create))

@@ -21,6 +21,7 @@ namespace LormeVexServer.Install.Wizard.Controls
 		bool _allApplicationsSelectable = false;
 		bool _validateDatabaseConnection = false;
 		VersionRange _episerverVersionToDisplay = null;
+		WebApplication _selectedApplication = null;
 
 
 		#region Constructors
@@ -192,7 +193,9 @@ namespace LormeVexServer.Install.Wizard.Controls
 				}
 				else
 				{
-					return null;
+					// Mono's tree view holds no selection once the dialog has closed: the
+					// application kept when the page was left is given.
+					return _selectedApplication;
 				}
 			}
 		}
@@ -234,6 +237,7 @@ namespace LormeVexServer.Install.Wizard.Controls
 						MessageBox.Show(Resources.InvalidDatabaseConnection, Resources.ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 				}
+				_selectedApplication = SelectedApplication;
 			}
 		}
 		#endregion
