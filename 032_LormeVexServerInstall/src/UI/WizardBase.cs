@@ -379,32 +379,31 @@ namespace LormeVexServer.Install.UI
 		{
             // Windows Forms dialogs need an STA thread. From any other apartment, the wizard runs
             // on a new STA thread and the caller blocks on Join.
-            // Mono: one X connection serves all the windows of an AppDomain, and a second thread
-            // reading window events beside an open window's loop (the progress window) hangs the
-            // wizard, so on Mono the wizard runs on the thread of that window instead.
-            Form openForm = Type.GetType("Mono.Runtime") == null ? null : FindOpenForm();
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
             {
                 RunWizard();
             }
-            else if (openForm != null)
-            {
-                openForm.Invoke(new MethodInvoker(RunWizard));
-                if (this._wizardException != null)
-                {
-                    throw this._wizardException;
-                }
-            }
             else
             {
-                var installManagerThread = new Thread(new ThreadStart(RunWizard));
-                installManagerThread.SetApartmentState(ApartmentState.STA);
-                installManagerThread.Start();
-                installManagerThread.Join();
+                // Mono: one X connection serves all the windows of an AppDomain, and a second
+                // thread reading window events beside an open window's loop (the progress window)
+                // hangs the wizard, so on Mono the wizard runs on the thread of that window instead.
+                Form openForm = Type.GetType("Mono.Runtime") == null ? null : FindOpenForm();
+                if (openForm != null)
+                {
+                    openForm.Invoke(new MethodInvoker(RunWizard));
+                }
+                else
+                {
+                    var installManagerThread = new Thread(new ThreadStart(RunWizard));
+                    installManagerThread.SetApartmentState(ApartmentState.STA);
+                    installManagerThread.Start();
+                    installManagerThread.Join();
+                }
 
                 if (this._wizardException != null)
                 {
-                    // Exceptions from the wizard thread are rethrown on the calling thread.
+                    // Exceptions from the wizard's thread are rethrown on the calling thread.
                     throw this._wizardException;
                 }
             }
