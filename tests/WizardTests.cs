@@ -52,30 +52,35 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
-        public void UpgradeSiteAsksOnlyForTheInstallerLoginOfTheSitesDatabase()
+        public void UpgradeSiteAsksOnlyForTheInstallerLoginOfTheSitesDatabaseAndPutsThisEngineInTheSite()
         {
             string folder;
             string name = NewSite(out folder, 17000);
             string[] server = null;
             bool[] editable = null;
+            string error;
             try
             {
-                RunScript("UpgradeSite.ps1",
+                error = RunScript("UpgradeSite.ps1",
                     wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
                     wizard =>
                     {
                         server = new[] { Find(wizard, "SQLServerComboBox").Text, Find(wizard, "SQLServerPortTextBox").Text };
                         editable = new[] { Find(wizard, "SQLServerGroupBox").Enabled, Find(wizard, "DatabaseGroupBox").Enabled, Find(wizard, "InstallerLoginGroupBox").Enabled };
-                        Click(wizard, "Button3");
-                    });
+                        FillInstallerLogin(wizard);
+                        Click(wizard, "Button2");
+                    },
+                    wizard => Click(wizard, "Button2"));
             }
             finally
             {
                 Sites.Remove(name);
             }
 
+            Assert.Null(error);
             Assert.Equal(new[] { "127.0.0.1", "14330" }, server);
             Assert.Equal(new[] { false, false, true }, editable);
+            Assert.Equal(new Version(6, 0, 0, 0), System.Reflection.AssemblyName.GetAssemblyName(Path.Combine(folder, "bin/LormeVexServer.dll")).Version);
         }
 
         [Fact]

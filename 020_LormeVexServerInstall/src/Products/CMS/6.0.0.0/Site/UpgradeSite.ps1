@@ -15,6 +15,7 @@ $bin = Join-Path $app.PhysicalPath "bin"
 
 Set-LormeVexProgressStatus -Status "Upgrading the site's assemblies"
 Unload-LormeVexSite -SiteName $app.SiteName
-Copy-LormeVexFile -SourceFilePath (Join-Path $scriptFolder "AssemblyMarker.txt") -DestinationFilePath (Join-Path $bin "LormeVexServer.dll") -OverwriteExistingFile
+# The CMS engine of this version is the one beside the program.
+Copy-LormeVexFile -SourceFilePath (Join-Path ([System.AppDomain]::CurrentDomain.BaseDirectory) "LormeVexServer.dll") -DestinationFilePath (Join-Path $bin "LormeVexServer.dll") -OverwriteExistingFile
 Copy-LormeVexFile -SourceFilePath (Join-Path $scriptFolder "AssemblyMarker.txt") -DestinationFilePath (Join-Path $bin "LormeVexServer.Framework.dll") -OverwriteExistingFile
 Write-Host "Site $($app.SiteName) upgraded on database $($wizard.DatabaseName) at $($wizard.DatabaseServerName)"
