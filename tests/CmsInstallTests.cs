@@ -168,6 +168,8 @@ namespace LormeVexServer.Tests
             XmlDocument webConfig = new XmlDocument();
             webConfig.Load(Path.Combine(_site.Path, "web.config"));
             Assert.Equal(index, webConfig.SelectSingleNode("//appSettings/add[@key='searchIndexDirectory']/@value").Value);
+            Assert.NotNull(webConfig.SelectSingleNode("/configuration/appSettings/add[@key='lormevexCMSInstallPath']"));
+            Assert.Equal(1, webConfig.SelectNodes("/configuration/appSettings").Count);
         }
 
         [Fact]

@@ -64,14 +64,19 @@ namespace LormeVexServer.Tests
             string name = "Older" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
             ClickThroughWizard(Path.Combine(Older, "NewSite.ps1"), null, "siteName", name, "sitesPath", sites);
+            // A second run with the same defaults makes a site of its own name, folders and port.
+            ClickThroughWizard(Path.Combine(Older, "NewSite.ps1"), null, "siteName", name, "sitesPath", sites);
 
             Assert.True(Directory.Exists(Path.Combine(sites, "VPP", name)));
+            Assert.True(Directory.Exists(Path.Combine(sites, "VPP", name + "2")));
             XmlDocument webConfig = new XmlDocument();
             webConfig.Load(Path.Combine(sites, name, "web.config"));
             Assert.StartsWith("http://", webConfig.SelectSingleNode("/configuration/appSettings/add[@key='siteUrl']/@value").Value);
             using (ServerManager server = new ServerManager())
             {
                 Assert.Equal(Path.Combine(sites, name), server.Sites[name].Applications[0].VirtualDirectories[0].PhysicalPath);
+                Assert.Equal(Path.Combine(sites, name + "2"), server.Sites[name + "2"].Applications[0].VirtualDirectories[0].PhysicalPath);
+                Assert.NotEqual(server.Sites[name].Bindings[0].EndPoint.Port, server.Sites[name + "2"].Bindings[0].EndPoint.Port);
             }
         }
 
@@ -82,7 +87,6 @@ namespace LormeVexServer.Tests
             string site = Path.Combine(Scratch.NewFolder(), name);
             Assert.Equal(0, DeploymentCenter.Run(Path.Combine(DeploymentCenter.Folder, "Products/CMS/6.0.0.0/Site/NewSite.ps1"),
                 "-siteName", name, "-sitePath", site, "-port", new Random().Next(40000, 50000).ToString()));
-            File.WriteAllText(Path.Combine(site, "web.config"), "<configuration><appSettings /></configuration>");
             try
             {
                 ClickThroughWizard(Path.Combine(Older, "SelectSite.ps1"), name);

@@ -17,6 +17,6 @@ $webConfig = Join-Path $app.PhysicalPath "web.config"
 Set-LormeVexProgressStatus -Status "Installing search on $($app.SiteName)"
 Begin-LormeVexBulkInstall
 New-LormeVexDirectory -DirectoryPath $wizard.IndexDirectory
-Add-LormeVexXmlBlock -TargetFilePath $webConfig -ElementXPath "/configuration/appSettings" -XmlBlock "<add __keyAttributes=""key"" key=""searchIndexDirectory"" value=""$($wizard.IndexDirectory)"" />"
+Add-LormeVexXmlBlock -TargetFilePath $webConfig -ElementXPath "/configuration" -XmlBlock "<appSettings><add __keyAttributes=""key"" key=""searchIndexDirectory"" value=""$($wizard.IndexDirectory)"" /></appSettings>"
 Commit-LormeVexBulkInstall
 Write-Host "Search installed on $($app.SiteName) with its index in $($wizard.IndexDirectory)"

@@ -15,5 +15,5 @@ $shown = $wizard.Show()
 $application = $wizard.SelectedApplication
 $version = Get-LormeVexVersion
 $webConfig = Join-Path $application.PhysicalPath "web.config"
-Add-LormeVexXmlBlock -TargetFilePath $webConfig -ElementXPath "/configuration/appSettings" -XmlBlock "<add __keyAttributes=""key"" key=""lormevexVersion"" value=""$version"" />"
+Add-LormeVexXmlBlock -TargetFilePath $webConfig -ElementXPath "/configuration" -XmlBlock "<appSettings><add __keyAttributes=""key"" key=""lormevexVersion"" value=""$version"" /></appSettings>"
 Write-Host "Version $version recorded in $webConfig"
