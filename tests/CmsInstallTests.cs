@@ -182,6 +182,16 @@ namespace LormeVexServer.Tests
             Execute("INSERT INTO dds_item_value (store_name, item_id, property, value) VALUES ('XForms', 1, 'FormName', 'Tom &amp; Jerry')");
             string appData = Path.Combine(Scratch.NewFolder(), "AppData");
             List<string> messages = new List<string>();
+            // The site has an older indexing service and no search client, so both search choices
+            // are ticked.
+            string service = Path.Combine(_site.Path, "bin/LormeVexServer.Search.IndexingService.dll");
+            SaveAssembly(service, "LormeVexServer.Search.IndexingService", "5.2.0.0");
+            string webConfigPath = Path.Combine(_site.Path, "web.config");
+            XmlDocument webConfig = new XmlDocument();
+            webConfig.Load(webConfigPath);
+            webConfig.SelectSingleNode("/configuration/configSections").InnerXml += "<section name=\"episerver.search.indexingservice\" type=\"System.Configuration.IgnoreSection, System.Configuration\" />";
+            webConfig.DocumentElement.InnerXml += "<episerver.search.indexingservice><namedIndexes defaultIndex=\"main\"><indexes><add name=\"main\" directoryPath=\"old\" /></indexes></namedIndexes></episerver.search.indexingservice>";
+            webConfig.Save(webConfigPath);
 
             string error = RunScript("UpgradeSite.ps1", new string[0], messages,
                 wizard => { SelectSite(wizard, _site.Name); Click(wizard, "Button2"); },
@@ -200,6 +210,11 @@ namespace LormeVexServer.Tests
             Assert.Equal(new[] { "FormDefinition=", "FormName=Tom & Jerry" },
                 Query("SELECT property, value FROM dds_item_value WHERE store_name = 'XForms' AND item_id = 1 ORDER BY property"));
             Assert.True(Directory.Exists(appData));
+            Assert.Equal(new Version(6, 0, 0, 0), AssemblyName.GetAssemblyName(service).Version);
+            string index = Path.Combine(appData, "Index");
+            Assert.True(Directory.Exists(index));
+            webConfig.Load(webConfigPath);
+            Assert.Equal(index, webConfig.SelectSingleNode("/configuration/appSettings/add[@key='searchIndexDirectory']/@value").Value);
         }
 
         [Fact]
@@ -322,13 +337,21 @@ namespace LormeVexServer.Tests
             string path = Path.Combine(Scratch.NewFolder(), name);
             Assert.Equal(0, DeploymentCenter.Run(Path.Combine(DeploymentCenter.Folder, "Products/CMS/6.0.0.0/Site/NewSite.ps1"),
                 "-siteName", name, "-sitePath", path, "-port", new Random().Next(40000, 50000).ToString()));
-            string bin = Path.Combine(path, "bin");
-            File.Delete(Path.Combine(bin, file));
+            SaveAssembly(Path.Combine(path, "bin", file), assembly, version);
+            return name;
+        }
+
+        /// <summary>
+        /// Writes an empty assembly of the given name and version to the file, in place of what is there.
+        /// </summary>
+        private static void SaveAssembly(string path, string assembly, string version)
+        {
+            string file = Path.GetFileName(path);
+            File.Delete(path);
             AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(
-                new AssemblyName(assembly) { Version = new Version(version) }, AssemblyBuilderAccess.Save, bin);
+                new AssemblyName(assembly) { Version = new Version(version) }, AssemblyBuilderAccess.Save, Path.GetDirectoryName(path));
             builder.DefineDynamicModule(file, file);
             builder.Save(file);
-            return name;
         }
 
         private static string SitePath(string name)
