@@ -288,6 +288,16 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
             ReadLicenseControl();
         }
 
+        /// <summary>
+        /// Names and paths are made unique before the default binding's port, so a second site made
+        /// with the defaults gets a name, folders and a port of its own.
+        /// </summary>
+        protected override void MakeValuesUnique()
+        {
+            UniqueNaming.MakeNamesUnique(_site.UniqueNameEntries);
+            _site.MakeDefaultHostPortUnique();
+        }
+
         protected override void SeedNameUpdated(string newSeedName)
         {
             base.SeedNameUpdated(newSeedName);
