@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -365,11 +366,17 @@ namespace LormeVexServer.Tests
             return users;
         }
 
-        /// <summary>Starts the Community system as trusted code, so the licence checks do not apply.</summary>
+        /// <summary>
+        /// Starts the Community system as trusted code, so the licence checks do not apply, and waits
+        /// until the connection link graph is built (on its own thread), so that the unload of the
+        /// site's domain does not abort that thread.
+        /// </summary>
         private static void StartCommunityTrusted()
         {
             LicenseProvider.BeginTrustedMode();
             Assert.NotEmpty(CommunitySystem.CurrentContext.Modules);
+            PropertyInfo graph = typeof(ConnectionLinkModule).GetProperty("ConnectionLinkGraph", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(WaitFor(() => !ConnectionLinkModule.Instance.IsBuildingGraph && graph.GetValue(ConnectionLinkModule.Instance, null) != null));
         }
 
         /// <summary>The path once the graph (built on its own thread) is there.</summary>
