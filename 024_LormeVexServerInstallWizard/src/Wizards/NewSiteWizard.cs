@@ -39,6 +39,9 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
             // which it moves off a port already taken when values are made unique. Its page goes
             // first.
             _site = new WebSiteWizardHelper<CreateCMSWebSiteControl>(this, 0);
+            // MakeValuesUnique below does the helper's unique-value handling, so that it is not
+            // done twice.
+            _site.UniqueValueHandlingEnabled = false;
 
             Title = LormeVexServer.Install.CMS.Properties.Resources.NewSiteWithoutDbWizardTitle;
 
