@@ -182,7 +182,7 @@ namespace LormeVexServer.Tests
             {
                 IUser[] users = Friends(3);
                 StartCommunityTrusted();
-                Assert.Equal(Ids(users[2], users[1], users[0]), Ids(WaitForPath(users[0], users[2])));
+                Assert.Equal(Ids(users[2], users[1], users[0]), Ids(ConnectionLinkHandler.GetShortestPath(users[0], users[2])));
             });
         }
 
@@ -195,7 +195,7 @@ namespace LormeVexServer.Tests
                 IUser[] users = Friends(3);
                 IUser newcomer = Settings.DefaultSecurity.AddUser(NewUser(Settings.DefaultSecurity, "fred"));
                 StartCommunityTrusted();
-                Assert.Equal(Ids(users[2], users[1], users[0]), Ids(WaitForPath(users[0], users[2])));
+                Assert.Equal(Ids(users[2], users[1], users[0]), Ids(ConnectionLinkHandler.GetShortestPath(users[0], users[2])));
                 Assert.Equal(Ids(users[0], users[1], users[2]), Ids(ConnectionLinkHandler.GetShortestPath(users[2], users[0])));
 
                 ContactHandler.AddContactRelation(new ContactRelation(ContactHandler.GetContactContainer(newcomer), users[2], ContactType.Friend));
@@ -377,14 +377,6 @@ namespace LormeVexServer.Tests
             Assert.NotEmpty(CommunitySystem.CurrentContext.Modules);
             PropertyInfo graph = typeof(ConnectionLinkModule).GetProperty("ConnectionLinkGraph", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.True(WaitFor(() => !ConnectionLinkModule.Instance.IsBuildingGraph && graph.GetValue(ConnectionLinkModule.Instance, null) != null));
-        }
-
-        /// <summary>The path once the graph (built on its own thread) is there.</summary>
-        private static UserCollection WaitForPath(IUser from, IUser to)
-        {
-            UserCollection path = null;
-            WaitFor(() => (path = ConnectionLinkHandler.GetShortestPath(from, to)).Count > 0);
-            return path;
         }
 
         private static string Ids(params IUser[] users)
