@@ -411,7 +411,8 @@ namespace LormeVexServer.Tests
         /// <summary>
         /// Runs a shipped script of the CMS product as the Deployment Center does, while the steps
         /// drive the wizards it shows, one step a page, and the message boxes shown are answered
-        /// (their texts added to messages). Returns what the run threw.
+        /// (their texts added to messages). Returns null when the run succeeded, else what the
+        /// progress window showed.
         /// </summary>
         internal static string RunScript(string script, string[] parameters, List<string> messages, params Action<Form>[] steps)
         {

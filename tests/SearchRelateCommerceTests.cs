@@ -542,7 +542,8 @@ namespace LormeVexServer.Tests
 
         /// <summary>
         /// Runs a shipped script with its parameters as the Deployment Center does, while the steps
-        /// drive the wizard it shows. Returns what the run threw.
+        /// drive the wizard it shows. Returns null when the run succeeded, else what the progress
+        /// window showed.
         /// </summary>
         private static string RunScript(string script, string[] parameters, params Action<Form>[] steps)
         {

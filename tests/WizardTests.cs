@@ -201,7 +201,8 @@ namespace LormeVexServer.Tests
 
         /// <summary>
         /// Runs a shipped script of the CMS product's site actions as the Deployment Center does,
-        /// while the steps drive the wizard it shows. Returns what the run threw.
+        /// while the steps drive the wizard it shows. Returns null when the run succeeded, else what
+        /// the progress window showed.
         /// </summary>
         private static string RunScript(string script, params Action<Form>[] steps)
         {
