@@ -22,7 +22,7 @@ namespace LormeVexServer.Commerce.Wizard
     public class InstallLormeVexServerCommerceWizard : CommerceWizardBase
     {
         private const string PlaceHolderDbo = "ecfDboPlaceHolder";
-        private const string PlaceHolderDboPassword = "ecfDboPlaceHolderPassword1";
+        private static readonly string PlaceHolderDboPassword = "Aa1" + Guid.NewGuid().ToString("N");
 
         private WebSiteWizardHelper<CreateWebSiteControl> _managerSiteWizardHelper;
         private SqlServerWizardHelper<CommerceSqlServerControl> _managerDatabaseHelper;
@@ -480,7 +480,9 @@ namespace LormeVexServer.Commerce.Wizard
             };
 
             proc.Start();
-            proc.WaitForExit();
+            string errorText = null;
+            var errorReader = new System.Threading.Thread(() => errorText = proc.StandardError.ReadToEnd());
+            errorReader.Start();
             var output = proc.StandardOutput.ReadToEnd();
             proc.WaitForExit();
 
@@ -489,7 +491,8 @@ namespace LormeVexServer.Commerce.Wizard
                 && !output.Contains("'sa'"))
                 return;
 
-            var error = proc.StandardError.ReadToEnd();
+            errorReader.Join();
+            var error = errorText;
             proc.WaitForExit();
 
             // Any text on standard error stops the setup here, before any ownership changes.
@@ -659,7 +662,8 @@ namespace LormeVexServer.Commerce.Wizard
         {
             // A local server grants access to the web application's own identity.
             if (serverName.Equals("(local)", StringComparison.OrdinalIgnoreCase) ||
-                serverName.StartsWith(Environment.MachineName + "\\") ||
+                serverName.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase) ||
+                serverName.StartsWith(Environment.MachineName + "\\", StringComparison.OrdinalIgnoreCase) ||
                 serverName.Equals(".") ||
                 serverName.StartsWith(".\\"))
             {
