@@ -968,6 +968,8 @@ namespace LormeVexServer.Common.Security.Internal.Data
 			try
 			{
 				PendingUser pendingUser = (PendingUser) LormeVexServer.Common.Settings.DefaultSecurity.GetUserToActivate(activationGuid);
+				if (pendingUser == null)
+					return null;
 				pendingUser.LoadEntityData();//Load rest of user data.
 				
 				// The procedure returns the new user id. A value below 1 means nothing was
