@@ -39,11 +39,10 @@ namespace LormeVexServer.Community.ConnectionLink
 		
 		internal void RemoveEdge(ConnectionLinkVertex vertex)
 		{
-			// Looks up by the user's id through User, which queries security each time; a user
-			// that no longer resolves throws here.
-			if(m_friends[vertex.User.ID] != null)
+			// Looks up by the stored user id, so no security query is needed.
+			if(m_friends[vertex.UserId] != null)
 			{
-				m_friends.Remove(vertex.User.ID);
+				m_friends.Remove(vertex.UserId);
 			}
 		}
 		
