@@ -396,7 +396,7 @@ namespace LormeVexServer.Community.Install.Wizards
         protected override void MakeValuesUnique()
         {
             // Each read of UniqueNameEntries builds its own entries for the admin user name.
-            var uniqueNameEntries = UniqueNameEntries;
+            var uniqueNameEntries = new List<UniqueNameEntry>();
             uniqueNameEntries.AddRange(_sqlHelper.UniqueNameEntries);
             uniqueNameEntries.AddRange(UniqueNameEntries);
             UniqueNaming.MakeNamesUnique(uniqueNameEntries);
