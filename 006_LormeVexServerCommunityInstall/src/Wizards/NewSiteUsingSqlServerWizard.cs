@@ -191,9 +191,8 @@ namespace LormeVexServer.Community.Install.Wizards
 
             _sqlServerControl.DatabaseName = _sqlHelper.DatabaseName;
             _sqlServerControl.ProductLoginName = _sqlHelper.ProductDatabaseLoginName;
-            // Stores the seed-substituted name back, so the page and later reads start from the
-            // resolved name.
-            _adminUserName.Value = AdminUserName;
+            // Shows the seed-substituted name on the admin page, keeping the stored template.
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         /// <summary>
