@@ -399,9 +399,9 @@ namespace LormeVexServer.DataStorage.Dynamic.Providers
                     case TypeCode.Int32:
                     case TypeCode.Int64:
                     case TypeCode.Double:
-                        // Numbers are written inline with the current culture, so a Double may
-                        // come out with a comma as its decimal separator.
-                        LinqStringBuilder.Append(expression.Value.ToString());
+                        // Numbers are written inline with the invariant culture, so a Double
+                        // always uses a period as its decimal separator.
+                        LinqStringBuilder.Append(Convert.ToString(expression.Value, CultureInfo.InvariantCulture));
                         break;
                     case TypeCode.DateTime:
                         LinqStringBuilder.Builder.AppendFormat(" {0}", GetSqlTimeString(expression.Value));
