@@ -275,8 +275,8 @@ namespace LormeVexServer.DataStorage.Dynamic
                 }
                 // Check if data type is a known serializable type.
                 else if (
-                    interfaces.Contains(typeof(IList)) || interfaces.Contains(typeof(ICollection<>)) || 
-                    interfaces.Contains(typeof(IDictionary)) || interfaces.Contains(typeof(IDictionary<,>)))
+                    interfaces.Contains(typeof(IList)) || interfaces.Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>)) || 
+                    interfaces.Contains(typeof(IDictionary)) || interfaces.Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>)))
                 {
                     fields.Add(new CollectionFieldMap(fieldName, type));
                     handled = true;
@@ -343,7 +343,7 @@ namespace LormeVexServer.DataStorage.Dynamic
                 // exception propagates.
                 try
                 {
-                    Convert.ChangeType(value, to, System.Globalization.CultureInfo.InvariantCulture);
+                    Convert.ChangeType(value, Nullable.GetUnderlyingType(to) ?? to, System.Globalization.CultureInfo.InvariantCulture);
                     return true;
                 }
                 catch (InvalidCastException)
@@ -366,7 +366,7 @@ namespace LormeVexServer.DataStorage.Dynamic
 
             // Only the new type's upper bound is passed. For an Int32 to Int16 change the limit is
             // 32767.
-            switch (Type.GetTypeCode(newType))
+            switch (Type.GetTypeCode(Nullable.GetUnderlyingType(newType) ?? newType))
             {
                 case TypeCode.Byte:
                     violationCount = this._provider.GetValueOverflowCount(storeName, field, Byte.MaxValue);
