@@ -664,14 +664,14 @@ namespace LormeVexServer.Mail.Sources.DalviNex
                             break;
                     }
 
-                    // A comma is added only when more orders follow, so an unknown field at the
-                    // end can leave a trailing comma.
+                    // A comma is added only when more orders follow; a trailing comma left by an
+                    // unknown field at the end is trimmed on return.
                     if (i < order.Length - 1)
                         sb.Append(",");
                 }
             }
 
-            return sb.ToString();
+            return sb.ToString().TrimEnd(',');
         }
 
         #endregion
