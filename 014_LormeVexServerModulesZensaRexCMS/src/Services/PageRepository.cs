@@ -80,10 +80,13 @@ namespace LormeVexServer.Modules.ZensaRex.CMS.Services
 
             int pageId = page.PageLink.ID;
             Node clientPage;
-            // The cache is read without the lock while writes take it, so reads and writes can
+            // The cache is read under the same lock that writes take, so reads and writes do not
             // overlap.
-            if (_pageCache.TryGetValue(pageId, out clientPage))
-                return clientPage;
+            lock (this)
+            {
+                if (_pageCache.TryGetValue(pageId, out clientPage))
+                    return clientPage;
+            }
 
             clientPage = new Node(pageId, page.ParentLink.ID, page.PageName);
             // A page without the IsCampaignPage value keeps the node's default highlight state.
