@@ -241,7 +241,7 @@ namespace LormeVexServer.Modules.ZensaRex.Silverlight.Controls
 
             // The hit test returns elements from topmost down, so the first NodeShape found is the
             // one drawn on top.
-            var elements = VisualTreeHelper.FindElementsInHostCoordinates(lastMousePosition, this);
+            var elements = VisualTreeHelper.FindElementsInHostCoordinates(e.GetPosition(null), this);
             if (elements == null)
             {
                 return;
@@ -313,7 +313,7 @@ namespace LormeVexServer.Modules.ZensaRex.Silverlight.Controls
         {
             // Global mode ignores the selection. To and From need a selected page, and without one
             // every route is removed.
-            if (this.HighwayMode == HighwayMode.Global)
+            if (this.HighwayMode == HighwayMode.Global && this.SiteTree != null)
             {
                 this.DrawTransfers(this.SiteTree.SiteHighways);
             }
@@ -357,10 +357,11 @@ namespace LormeVexServer.Modules.ZensaRex.Silverlight.Controls
             // Add all existing transfers to the canvas
             foreach (var transfer in transfers)
             {
-                // Routes that are already drawn are kept as they are, so existing controls are not
-                // recreated.
+                // Routes that are already drawn keep their control and only get their count
+                // refreshed, so existing controls are not recreated.
                 if (this.visibleTransfers.ContainsKey(transfer))
                 {
+                    this.visibleTransfers[transfer].Visitors = transfer.Transfers;
                     continue;
                 }
 
