@@ -99,10 +99,11 @@ namespace LormeVexServer.Shell.CMS.Hosting
 
             // A file already checked out is left as is; validation has already refused files
             // checked out by another user, so here it is the current user's own check-out.
+            bool checkedOutHere = false;
             if (target.TryAsVersioningFile(out checkoutTarget) && !checkoutTarget.IsCheckedOut)
             {
                 checkoutTarget.CheckOut();
-
+                checkedOutHere = true;
             }
 
             try
@@ -116,10 +117,9 @@ namespace LormeVexServer.Shell.CMS.Hosting
             }
             catch
             {
-                // checkoutTarget is non-null whenever the file is versioning, even if it was
-                // already checked out before this call, so a failed write also undoes that earlier
-                // check-out.
-                if (checkoutTarget != null)
+                // Only a check-out made by this call is undone, so an earlier check-out with
+                // pending edits is kept when the write fails.
+                if (checkedOutHere)
                 {
                     checkoutTarget.UndoCheckOut();
                 }
