@@ -106,9 +106,9 @@ namespace LormeVexServer.Shell.CMS.UI.Controllers
             allChanges.AddRange(files);
 
             var directorySet = new Dictionary<string, UnifiedDirectory>();
-            // Ordered oldest to newest by sequence number, so each directory is keyed at its first
-            // sighting and the reversed values list the oldest-first entries in reverse.
-            foreach (var changeLogItem in allChanges.OrderBy(item => item.SequenceNumber))
+            // Ordered newest to oldest by sequence number, so each directory is keyed at its latest
+            // change and the values list the most recently changed directories first.
+            foreach (var changeLogItem in allChanges.OrderByDescending(item => item.SequenceNumber))
             {
                 string normalizedDirectoryPath = string.Empty;
                 // Renames and moves use the new path; file changes contribute the folder that
@@ -151,7 +151,7 @@ namespace LormeVexServer.Shell.CMS.UI.Controllers
             }
 
             // At most 5 folders are returned.
-            return directorySet.Values.Reverse().Take(5);
+            return directorySet.Values.Take(5);
         }
 
         private string GetViewName(VirtualDirectory directory)
