@@ -152,7 +152,7 @@ namespace LormeVexServer.Templates.RelatePlus.Blogs
 
         private Entry GetBlogEntry(Blog blog, SegmentPair headerPart)
         {
-            // The query narrows to active entries of this MyBlog-type blog with an exact header;
+            // The query narrows to active entries of this MyBlog-type blog whose header contains the text;
             // the in-memory check then compares trimmed headers ignoring case, and the first hit
             // wins.
             string header = SlugDecode(headerPart.Next);
@@ -175,7 +175,7 @@ namespace LormeVexServer.Templates.RelatePlus.Blogs
                 },
                 Header = new Common.Queries.StringCriterion()
                 {
-                    WildCardType = LormeVexServer.Common.Queries.WildCardType.None,
+                    WildCardType = LormeVexServer.Common.Queries.WildCardType.Both,
                     Value = header
                 }
             };
