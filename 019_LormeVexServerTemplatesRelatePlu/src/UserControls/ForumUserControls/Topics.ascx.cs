@@ -178,7 +178,7 @@ namespace LormeVexServer.Templates.RelatePlus.UserControls.ForumUserControls
         {
             // The page change is only reported through the event; the owner of this control must
             // reload RoomTopics and call DataBind again.
-            OnItemsChanged(sender, new ItemsChangedEventArgs(e.NewPageIndex, ListingType.Alphabetical));
+            OnItemsChanged(sender, new ItemsChangedEventArgs(e.NewPageIndex, base.ListingBoxFilter));
         }
 
         /// <summary>
