@@ -59,7 +59,7 @@ namespace LormeVexServer.Install
                         string.Format("Mozilla/4.0 (Deployment Center {0})", GetType().Assembly.GetName().Version);
                 }
 
-                wr.BeginGetResponse(
+                IAsyncResult asyncResult = wr.BeginGetResponse(
                     delegate(IAsyncResult ar)
                         {
                             try
@@ -114,6 +114,16 @@ namespace LormeVexServer.Install
                                 Complete(onCompleted, result, false);
                             }
                         }, null);
+
+                System.Threading.ThreadPool.RegisterWaitForSingleObject(
+                    asyncResult.AsyncWaitHandle,
+                    delegate(object state, bool timedOut)
+                        {
+                            if (timedOut)
+                            {
+                                wr.Abort();
+                            }
+                        }, null, wr.Timeout, true);
             }
             catch (Exception e)
             {
