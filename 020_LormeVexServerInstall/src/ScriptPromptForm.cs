@@ -219,7 +219,9 @@ namespace LormeVexServer.Install
 
                         // This type list must stay in step with the TryParse checks in
                         // OKButton_Click, or text accepted there can fail to parse here.
-                        if (p.ParamType == typeof(short))
+                        if (textControl.Text.Length == 0)
+                            metadataCollection.Add(control.Name, new PSObject(textControl.Text));
+                        else if (p.ParamType == typeof(short))
                             metadataCollection.Add(control.Name, new PSObject(short.Parse(textControl.Text)));
                         else if (p.ParamType == typeof(int))
                             metadataCollection.Add(control.Name, new PSObject(int.Parse(textControl.Text)));
@@ -265,7 +267,7 @@ namespace LormeVexServer.Install
                                 okPressed = false;
                                 // An empty mandatory field gets this error and skips the type
                                 // check, so each field shows one error at most.
-                                ErrorProvider.SetError(textControl, string.Format(Resources.PromptValueRequiredFormat, p.ParamType.Name));
+                                ErrorProvider.SetError(textControl, string.Format(Resources.PromptValueRequiredFormat, (p.ParamType ?? typeof(string)).Name));
                                 continue;
                             }
 
