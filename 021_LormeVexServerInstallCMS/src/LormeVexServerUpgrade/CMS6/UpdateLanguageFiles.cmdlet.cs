@@ -43,6 +43,8 @@ namespace LormeVexServerUpgrade.CMS6
             // Both folders are resolved against the site's physical path, so a missing folder only
             // produces a skip message, never an error.
             relativePath = Path.Combine(SelectedSite.PhysicalPath, relativePath);
+            if (!ShouldProcess(relativePath))
+                return;
             WriteCommandDetail("Starting to convert language files in the \"/" + relativePath + "\" folder");
                 
             string result;          
@@ -73,15 +75,16 @@ namespace LormeVexServerUpgrade.CMS6
                     continue;
                 
                 XmlDocument document = new XmlDocument();
-                document.Load(filePath);
 
-                if (document.IsReadOnly)
-                    continue;
-
-                // A conversion exception leaves that file unsaved and moves on, so one bad file
-                // does not stop the rest of the folder.
+                // A load or conversion exception leaves that file unsaved and moves on, so one bad
+                // file does not stop the rest of the folder.
                 try
                 {
+                    document.Load(filePath);
+
+                    if (document.IsReadOnly)
+                        continue;
+
                     ConvertContentTypesSections(document, out resultTemp);
                     
                     if (!string.IsNullOrEmpty(resultTemp))
@@ -123,6 +126,21 @@ namespace LormeVexServerUpgrade.CMS6
                 XmlNode documentNodeToConvert = folderRootNode.ChildNodes[0];
                 while (documentNodeToConvert != null)
                 {
+                    XmlNode groupRoot = folderRootNode.ParentNode.SelectSingleNode("groups");
+                    if (groupRoot == null)
+                    {
+                        groupRoot = document.CreateNode(XmlNodeType.Element, "groups", null);
+                        folderRootNode.ParentNode.AppendChild(groupRoot);
+                    }
+
+                    if (documentNodeToConvert.NodeType != XmlNodeType.Element)
+                    {
+                        // Comments and other non-element nodes are carried over under groups, so
+                        // they are not lost.
+                        groupRoot.AppendChild(documentNodeToConvert);
+                        documentNodeToConvert = folderRootNode.ChildNodes[0];
+                        continue;
+                    }
                     string htmlTag = CreateValidNodeName(documentNodeToConvert.Attributes["name"]);
                     XmlElement headingNode = document.CreateElement(htmlTag);
                     XmlNode descriptionNode = documentNodeToConvert.SelectSingleNode("description");
@@ -134,13 +152,6 @@ namespace LormeVexServerUpgrade.CMS6
                         // Only the first child of description is moved, so for a plain text
                         // description the heading element keeps just that text.
                         headingNode.AppendChild(descriptionValueNode);
-                    }
-
-                    XmlNode groupRoot = folderRootNode.ParentNode.SelectSingleNode("groups");
-                    if (groupRoot == null)
-                    {
-                        groupRoot = document.CreateNode(XmlNodeType.Element, "groups", null);
-                        folderRootNode.ParentNode.AppendChild(groupRoot);
                     }
 
                     groupRoot.AppendChild(headingNode);
