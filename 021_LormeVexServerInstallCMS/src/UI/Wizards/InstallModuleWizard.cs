@@ -28,7 +28,7 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
 
         /// <summary>
         /// Falls back to the control's selection only while nothing was assigned; once a value is
-        /// cached or set, later changes in the control are not picked up.
+        /// set, later changes in the control are not picked up.
         /// </summary>
         public WebApplication SelectedApplication
         {
@@ -37,7 +37,7 @@ namespace LormeVexServer.Install.CMS.UI.Wizards
                 if (_selectedApplication == null &&
                     _selectSiteControl != null)
                 {
-                    _selectedApplication = this._selectSiteControl.SelectedApplication;
+                    return this._selectSiteControl.SelectedApplication;
                 }
 
 
