@@ -11,11 +11,10 @@ namespace LormeVexServer.Install.FileSystem
     {
         /// <summary>
         /// Accepts optional [OI]/[CI] then [IO]/[NP] prefixes followed by rights letters, e.g.
-        /// "[CI][OI]RW". The match is not anchored, so any string containing one rights letter
-        /// passes.
+        /// "[CI][OI]RW". The match is anchored, so the whole string must follow this form.
         /// </summary>
         private static readonly Regex _operationRegex = 
-            new Regex(@"(?:(?<InheritanceFlags>\[OI\]|\[CI\])*(?<PropagationFlags>\[IO\]|\[NP\])*)*(?<FileSystemRights>X|W|R|M|F|D)+", 
+            new Regex(@"^(?:(?<InheritanceFlags>\[OI\]|\[CI\])*(?<PropagationFlags>\[IO\]|\[NP\])*)*(?<FileSystemRights>X|W|R|M|F|D)+$", 
             RegexOptions.IgnoreCase);
 
         #region Fields
