@@ -18,6 +18,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
         private InstallationManager _installationManager;
         private DirectoryInfo _directoryToRemove;
         private DirectoryInfo _directoryBackup;
+        private TempPath _tempPath;
 
         private bool _failIfNotEmpty;
         #endregion
@@ -51,8 +52,10 @@ namespace LormeVexServer.Install.FileSystem.Installers
                         throw new ApplicationException(String.Format(Properties.Resources.ErrorDeletingDirectoryFormat, _directoryToRemove.FullName));
                 }
 
-                _directoryBackup = new DirectoryInfo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-                // Directory.Move throws when the temp folder is on another volume.
+                // The temp path is on the same drive letter as the folder, because Directory.Move
+                // cannot move across volumes.
+                _tempPath = new TempPath(_directoryToRemove.FullName[0]);
+                _directoryBackup = new DirectoryInfo(Path.Combine(_tempPath.FullName, Guid.NewGuid().ToString()));
                 Directory.Move(_directoryToRemove.FullName, _directoryBackup.FullName);
             }
         }
@@ -63,6 +66,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
             base.Commit(savedState);
             if (_directoryBackup!=null)
                 _directoryBackup.Delete(true);
+            if (_tempPath != null)
+                _tempPath.Dispose();
         }
 
         public override void Rollback(IDictionary savedState)
@@ -73,6 +78,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
             // meanwhile, the move throws.
             if (_directoryBackup != null && Directory.Exists(_directoryBackup.FullName))
                 Directory.Move(_directoryBackup.FullName, _directoryToRemove.FullName);
+            if (_tempPath != null)
+                _tempPath.Dispose();
 
         }
 
