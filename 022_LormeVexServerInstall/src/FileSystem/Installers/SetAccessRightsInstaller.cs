@@ -37,10 +37,10 @@ namespace LormeVexServer.Install.FileSystem.Installers
             if (File.Exists(_path))
             {
                 FileSecurity fs = File.GetAccessControl(_path);
-                // This holds a reference to the same object that SetAccessRule then changes, so
-                // the saved "original" already contains the new rule, and Rollback writes back the
-                // changed ACL.
-                origFileSystemSecurity = fs;
+                // A separate copy of the access rules is kept before SetAccessRule changes fs, so
+                // Rollback writes back the earlier ACL.
+                origFileSystemSecurity = new FileSecurity();
+                origFileSystemSecurity.SetSecurityDescriptorSddlForm(fs.GetSecurityDescriptorSddlForm(AccessControlSections.Access), AccessControlSections.Access);
                 // SetAccessRule replaces any existing Allow rules for the same identity instead of
                 // merging with them.
                 fs.SetAccessRule(_fileSysAccessRule);
@@ -52,7 +52,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
             if (Directory.Exists(_path))
             {
                 DirectorySecurity fs = Directory.GetAccessControl(_path);
-                origFileSystemSecurity = fs;
+                origFileSystemSecurity = new DirectorySecurity();
+                origFileSystemSecurity.SetSecurityDescriptorSddlForm(fs.GetSecurityDescriptorSddlForm(AccessControlSections.Access), AccessControlSections.Access);
                 fs.SetAccessRule(_fileSysAccessRule);
 
                 Directory.SetAccessControl(_path, fs);
