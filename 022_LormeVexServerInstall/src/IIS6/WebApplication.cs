@@ -85,8 +85,8 @@ namespace LormeVexServer.Install.IIS6
     #region Methods
 
     /// <summary>
-    /// Parses the metabase form "ip:port:host". An empty ip part gets the given protocol in its
-    /// place, and an empty host becomes "*".
+    /// Parses the metabase form "ip:port:host". The binding takes the given protocol, and an
+    /// empty host becomes "*".
     /// </summary>
     protected SiteBinding ParseBinding(string bindingString, string protocol)
     {
@@ -96,7 +96,7 @@ namespace LormeVexServer.Install.IIS6
 
       string[] parts = bindingString.Split(':');
       SiteBinding binding = new SiteBinding();
-      binding.Protocol = parts[0];
+      binding.Protocol = protocol;
       // Throws when the port part is missing or not numeric.
       binding.Port = int.Parse(parts[1]);
       binding.Host = parts[2];

@@ -426,7 +426,8 @@ namespace LormeVexServer.Install.WebServer
         /// </summary>
         public virtual string GetConnectionStringProviderName(string connectionStringName)
         {
-            return GetConnectionStringNode(connectionStringName, GetConnectionStringsXml()).Attributes["providerName"].Value;
+            XmlAttribute providerAttr = GetConnectionStringNode(connectionStringName, GetConnectionStringsXml()).Attributes["providerName"];
+            return providerAttr != null ? providerAttr.Value : "System.Data.SqlClient";
         }
 
         /// <summary>
