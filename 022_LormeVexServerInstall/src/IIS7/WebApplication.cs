@@ -219,9 +219,9 @@ namespace LormeVexServer.Install.IIS7
 
                     foreach (Application application in site.Applications)
                     {
-                        // This compares a physical path with a virtual path, so these two rarely
-                        // match and the filter seldom excludes anything.
-                        if (!this.PhysicalPath.Equals(application.Path, StringComparison.OrdinalIgnoreCase))
+                        // This compares the virtual paths, so the current application is excluded
+                        // from the list of its siblings.
+                        if (!("/" + this.ApplicationName).Equals(application.Path, StringComparison.OrdinalIgnoreCase))
                         {
                             yield return new WebApplication(site, application);
                         }
