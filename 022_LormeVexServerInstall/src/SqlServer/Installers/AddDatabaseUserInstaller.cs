@@ -14,6 +14,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
         private string _userName;
         private string _password;
         private bool _createdLogin;
+        private bool _createdUser;
 
         internal AddDatabaseUserInstaller(InstallationManager installationManager, string sqlServerName, string databaseName, string loginName, string loginPassword, string userName, string userPassword)
             :base(installationManager, sqlServerName, databaseName, loginName, loginPassword)
@@ -53,6 +54,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
             // brackets.
             createUserCommand.CommandText = string.Format("CREATE USER [{0}] FOR LOGIN [{0}];EXEC sp_addrolemember @rolename = 'db_owner' ,@membername='{1}';", _userName.Replace("]", "]]"), _userName.Replace("'", "''"));
             createUserCommand.CommandType = CommandType.Text;
+            _createdUser = true;
             createUserCommand.ExecuteNonQuery();
         }
 
@@ -61,7 +63,8 @@ namespace LormeVexServer.Install.SqlServer.Installers
 			base.Rollback(savedState);
 
 			// Each drop has its own try block, so a failure to drop the user is reported and the
-			// login drop is still attempted.
+			// login drop is still attempted. Only a user created here is dropped.
+			if (_createdUser)
 			try
 			{
                 SqlCommand dropUserCommand = CreateCommand(false, false);
