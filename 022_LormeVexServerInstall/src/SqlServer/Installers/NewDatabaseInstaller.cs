@@ -8,6 +8,8 @@ namespace LormeVexServer.Install.SqlServer.Installers
 {
     internal class NewDatabaseInstaller : SqlServerItemInstaller
     {
+        private const string DatabaseCreatedKey = "NewDatabaseInstaller.DatabaseCreated";
+
         internal NewDatabaseInstaller(InstallationManager installationManager, string sqlServerName, string databaseName, string loginName, string loginPassword)
             : base(installationManager, sqlServerName, databaseName, loginName, loginPassword)
         { }
@@ -27,6 +29,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
             {
                 SqlCommand cmd = new SqlCommand(sql, conn);
                 cmd.CommandType = CommandType.Text;
+                stateSaver[DatabaseCreatedKey] = true;
                 cmd.ExecuteNonQuery();
             }
         }
@@ -34,6 +37,8 @@ namespace LormeVexServer.Install.SqlServer.Installers
         public override void Rollback(IDictionary savedState)
         {
             base.Rollback(savedState);
+            if (savedState == null || !savedState.Contains(DatabaseCreatedKey))
+                return;
             try
             {
                 // Order matters: backup history goes first, then SINGLE_USER WITH ROLLBACK
