@@ -58,7 +58,15 @@ namespace LormeVexServer.Install.SqlServer.Installers
                 // Single-user mode with immediate rollback disconnects other sessions, which a
                 // rename needs; multi-user is restored on the new name afterwards.
                 ExecuteCommand(conn, "ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;");
-                ExecuteCommand(conn, "ALTER DATABASE [{0}] MODIFY NAME = [{1}];");
+                try
+                {
+                    ExecuteCommand(conn, "ALTER DATABASE [{0}] MODIFY NAME = [{1}];");
+                }
+                catch
+                {
+                    ExecuteCommand(conn, "ALTER DATABASE [{0}] SET MULTI_USER");
+                    throw;
+                }
                 ExecuteCommand(conn, "ALTER DATABASE [{1}] SET MULTI_USER");
                 this._renamed = true;
             }
