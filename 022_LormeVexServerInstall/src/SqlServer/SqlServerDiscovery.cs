@@ -166,11 +166,17 @@ namespace LormeVexServer.Install.SqlServer
 
             // A null or empty database falls back to master. With integrated security the login
             // name and password are ignored.
-            return String.Format("server={0};database={1};{2};Connection Timeout={3}",
-                                 serverName,
-                                 !String.IsNullOrEmpty(databaseName) ? databaseName : "master", 
-                                 integratedSecurity ? "Integrated Security=true" : String.Format("User ID={0};Password={1}", userName, password),
-                                 connectionTimeout);
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+            builder.DataSource = serverName ?? String.Empty;
+            builder.InitialCatalog = !String.IsNullOrEmpty(databaseName) ? databaseName : "master";
+            builder.IntegratedSecurity = integratedSecurity;
+            if (!integratedSecurity)
+            {
+                builder.UserID = userName ?? String.Empty;
+                builder.Password = password ?? String.Empty;
+            }
+            builder.ConnectTimeout = connectionTimeout;
+            return builder.ConnectionString;
         }
 
         /// <summary>
