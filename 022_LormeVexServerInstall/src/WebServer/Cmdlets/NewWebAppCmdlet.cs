@@ -60,6 +60,8 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
 			// segment, as in "a||b", adds a null entry to the list.
 			List<SiteBinding> bindingObjects = new List<SiteBinding>();
 			SiteBindingListExtentions.ParseAdd(bindingObjects, Bindings);
+			if (!ShouldProcess(SiteName, "Create web application"))
+				return;
 			WebAppInstallationManager docs = new WebAppInstallationManager(this.InstallationManager);
 			docs.CreateWebApp(SiteName, ApplicationName, SitePath, AppPoolName, bindingObjects);
         }
