@@ -41,6 +41,10 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
 
 		protected override void ProcessRecord()
 		{
+			if (!ShouldProcess(string.IsNullOrEmpty(ApplicationName) ? SiteName : SiteName + "/" + ApplicationName))
+			{
+				return;
+			}
 			WebAppInstallationManager webAppMgr = new WebAppInstallationManager((InstallationManager)this.InstallationManager);
 			webAppMgr.RemoveWebApp(SiteName, ApplicationName, TryRemoveAppPool.ToBool());
 		}
