@@ -56,7 +56,7 @@ namespace LormeVexServer.Install.Xml.Installers
             // Assemblies without a strong name cannot be redirected. In that case the method
             // returns without saving, and RestoreBackup later does nothing because no change was
             // recorded.
-            if (_sourceAss.GetPublicKeyToken() == null)
+            if (_sourceAss.GetPublicKeyToken() == null || _sourceAss.GetPublicKeyToken().Length == 0)
             {
                 _installationManager.WriteProgress(ProgressType.Verbose, string.Format("Skipping assembly redirect for {0} since it has no strong name", _sourceAss.Name)); 
                 return;
