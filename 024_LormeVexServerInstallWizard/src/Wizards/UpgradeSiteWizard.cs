@@ -70,12 +70,8 @@ namespace LormeVexServer.Install.Wizard.Wizards
         {
             get
             {
-                // Built lazily once and cached; a later change of SelectedApplication does not
-                // rebuild it.
-                if (_databaseConnection == null && SelectedApplication != null)
-                {
-                    _databaseConnection = new SqlConnectionStringBuilder(SelectedApplication.SiteDbConnectionString);
-                }
+                // Rebuilt from the currently selected application on each access.
+                _databaseConnection = SelectedApplication == null ? null : new SqlConnectionStringBuilder(SelectedApplication.SiteDbConnectionString);
 
                 return _databaseConnection;
             }
