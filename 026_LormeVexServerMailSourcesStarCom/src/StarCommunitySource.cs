@@ -311,7 +311,7 @@ namespace LormeVexServer.Mail.Sources.StarCommunity
 						
 						if (site == null || isubscriptionUserAttribute == null)
 						{
-							break;
+							continue;
 						}
 						
 						countAll = GetRecipientCountBySite(site);
