@@ -320,19 +320,29 @@ namespace LormeVexServer.Common.Replication
 					if (Directory.Exists(fullpath))
 					{
 						bool exceptionOccurred;
+						int moveFailures = 0;
+						int deleteFailures = 0;
 						do 
 						{
 							exceptionOccurred = false;
 
 							try 
 							{
-								// Retries with no limit or delay until the move succeeds. A handle
-								// that is never released blocks this thread for good.
+								// Each step retries once a second until it succeeds, and gives up after
+								// MAX_ALLOWED_FAILURES further attempts.
 								Directory.Move(fullpath, tempPath);
 							}
-							catch
+							catch (Exception e)
 							{
 								exceptionOccurred = true;
+
+								if (++moveFailures > MAX_ALLOWED_FAILURES)
+								{
+									WriteLogEntry("Failed to delete directory '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
+									return;
+								}
+
+								Thread.Sleep(1000);
 							}
 						} while (exceptionOccurred);
 
@@ -344,15 +354,25 @@ namespace LormeVexServer.Common.Replication
 							{
 								Directory.Delete(tempPath, true);
 							}
-							catch
+							catch (Exception e)
 							{
 								exceptionOccurred = true;
+
+								if (++deleteFailures > MAX_ALLOWED_FAILURES)
+								{
+									WriteLogEntry("Failed to delete directory '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
+									return;
+								}
+
+								Thread.Sleep(1000);
 							}
 						} while (exceptionOccurred);
 					}
 					else if (File.Exists(fullpath))
 					{
 						bool exceptionOccurred;
+						int moveFailures = 0;
+						int deleteFailures = 0;
 						do 
 						{
 							exceptionOccurred = false;
@@ -361,9 +381,17 @@ namespace LormeVexServer.Common.Replication
 							{
 								File.Move(fullpath, tempPath);
 							}
-							catch
+							catch (Exception e)
 							{
 								exceptionOccurred = true;
+
+								if (++moveFailures > MAX_ALLOWED_FAILURES)
+								{
+									WriteLogEntry("Failed to delete file '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
+									return;
+								}
+
+								Thread.Sleep(1000);
 							}
 						} while (exceptionOccurred);
 
@@ -375,9 +403,17 @@ namespace LormeVexServer.Common.Replication
 							{
 								File.Delete(tempPath);
 							}
-							catch
+							catch (Exception e)
 							{
 								exceptionOccurred = true;
+
+								if (++deleteFailures > MAX_ALLOWED_FAILURES)
+								{
+									WriteLogEntry("Failed to delete file '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
+									return;
+								}
+
+								Thread.Sleep(1000);
 							}
 						} while (exceptionOccurred);
 					}
@@ -467,7 +503,7 @@ namespace LormeVexServer.Common.Replication
 			
 			if (e.ChangeType != WatcherChangeTypes.Deleted)
 			{
-				if (fileInfo.Attributes == FileAttributes.Directory)
+				if ((fileInfo.Attributes & FileAttributes.Directory) != 0)
 				{
 					virtualPath = CorrectCase(new DirectoryInfo(e.FullPath), e.Name);
 				}
@@ -596,13 +632,13 @@ namespace LormeVexServer.Common.Replication
 			string section = (string)m_watchers[sender];
 			FileInfo fileInfo = new FileInfo(e.FullPath);
 
-			FileType fileType = (fileInfo.Attributes == FileAttributes.Directory)
+			FileType fileType = ((fileInfo.Attributes & FileAttributes.Directory) != 0)
 				? FileType.Directory
 				: FileType.File;
 
 			string newName = null;
 
-			if (fileInfo.Attributes == FileAttributes.Directory)
+			if ((fileInfo.Attributes & FileAttributes.Directory) != 0)
 			{
 				newName = CorrectCase(new DirectoryInfo(e.FullPath), e.Name);
 			}
