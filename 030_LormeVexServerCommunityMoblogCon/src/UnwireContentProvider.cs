@@ -93,7 +93,18 @@ namespace LormeVexServer.Community.Moblog.ContentProviders.Unwire
         {
           throw new XmlException("Invalid content location.");
         }
-        Stream contentStream = WebRequest.Create(contentLocation).GetResponse().GetResponseStream();
+        Stream contentStream = new MemoryStream();
+        using (WebResponse contentResponse = WebRequest.Create(contentLocation).GetResponse())
+        using (Stream responseStream = contentResponse.GetResponseStream())
+        {
+          byte[] buffer = new byte[4096];
+          int read;
+          while ((read = responseStream.Read(buffer, 0, buffer.Length)) > 0)
+          {
+            contentStream.Write(buffer, 0, read);
+          }
+        }
+        contentStream.Position = 0;
 
         if (string.Compare(nodeContent.Name, "image", true) == 0)
         {
