@@ -128,7 +128,22 @@ namespace LormeVexServer.Common.Services.Replication.Subscriber
         private void Subscribe(LormeVexServer.Common.Services.Replication.Shared.ISubscriber subscriber)
         {
             m_requestHandler.Subscribe(m_subscriber);
-            var t = new System.Threading.Thread(FireMissedReplicationRequests);
+            StartMissedReplicationRequestsThread();
+        }
+
+        private void StartMissedReplicationRequestsThread()
+        {
+            var t = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    FireMissedReplicationRequests();
+                }
+                catch (System.Exception e)
+                {
+                    WriteLogEntry("Failed to send missed Replication Requests" + System.Environment.NewLine + e.Message + ' ' + e.StackTrace, System.Diagnostics.EventLogEntryType.Error);
+                }
+            });
             t.IsBackground = true;
             t.Name = "FireMissedReplicationRequests Thread";
             t.Start();
@@ -141,13 +156,14 @@ namespace LormeVexServer.Common.Services.Replication.Subscriber
             
             while (m_disconnectedQueue.Count > 0)
             {
-                LormeVexServer.Common.Services.Replication.Shared.IReplicationRequest request = (LormeVexServer.Common.Services.Replication.Shared.IReplicationRequest) m_disconnectedQueue.Dequeue();
+                LormeVexServer.Common.Services.Replication.Shared.IReplicationRequest request = (LormeVexServer.Common.Services.Replication.Shared.IReplicationRequest) m_disconnectedQueue.Peek();
                 if (request is LormeVexServer.Common.Services.Replication.Shared.FileReplicationRequest)
                     m_requestHandler.EnqueueForReplication((LormeVexServer.Common.Services.Replication.Shared.FileReplicationRequest) request);
                 else if (request is LormeVexServer.Common.Services.Replication.Shared.FileRenameRequest)
                     m_requestHandler.EnqueueForReplication((LormeVexServer.Common.Services.Replication.Shared.FileRenameRequest) request);
                 else if (request is LormeVexServer.Common.Services.Replication.Shared.CacheReplicationRequest)
                     m_requestHandler.EnqueueForReplication((LormeVexServer.Common.Services.Replication.Shared.CacheReplicationRequest) request);
+                m_disconnectedQueue.Dequeue();
             }
 
             WriteLogEntry("Getting any missed Replication Requests", System.Diagnostics.EventLogEntryType.Information);
@@ -362,6 +378,7 @@ namespace LormeVexServer.Common.Services.Replication.Subscriber
                 {
                     subscribed = true;
                     m_retrying = false;
+                    StartMissedReplicationRequestsThread();
                     break;
                 }
                 catch (System.Exception e)
