@@ -24,7 +24,7 @@ namespace LormeVexServer.Install.Common
 		{
 			get 
 			{
-				return new T?(_value.Value);
+				return _value;
 			}
 			set
 			{
