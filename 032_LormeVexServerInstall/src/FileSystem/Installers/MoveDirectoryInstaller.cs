@@ -52,6 +52,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
                 destDirInfo.Parent.Create();
             // The move is all-or-nothing for this step, so no backup is needed.
             Directory.Move(_srcDirectory, _destDirectory);
+            stateSaver["DirectoryMoved"] = true;
             _installationManager.WriteProgress(ProgressType.Verbose, string.Format(Resources.MoveFileProgressFormat, _srcDirectory, _destDirectory));
         }
 
@@ -59,7 +60,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
         {
             // The directory is moved back before the base rollback, the reverse of Install's
             // order.
-            Directory.Move(_destDirectory, _srcDirectory);
+            if (savedState != null && savedState.Contains("DirectoryMoved"))
+                Directory.Move(_destDirectory, _srcDirectory);
             base.Rollback(savedState);
         }
         #endregion
