@@ -21,6 +21,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
         private FileInfo _src, _dest;
         private bool _overwriteExistingFile;
         private FileBackup _existingDestinationFile;
+        private bool _fileMoved;
         #endregion
 
         #region Constructors
@@ -59,6 +60,7 @@ namespace LormeVexServer.Install.FileSystem.Installers
             }
             //move the source to the destination
             File.Move(_src.FullName, _dest.FullName);
+            _fileMoved = true;
             _installationManager.WriteProgress(ProgressType.Verbose, string.Format(Resources.MoveFileProgressFormat, _src.Name, _dest.Name));
         }
 
@@ -76,7 +78,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
             base.Rollback(savedState);
             // The file is moved back first so the destination path is free for the restored
             // original.
-            File.Move(_dest.FullName, _src.FullName);
+            if (_fileMoved)
+                File.Move(_dest.FullName, _src.FullName);
             if (_existingDestinationFile != null)
                 _existingDestinationFile.Restore();
         }
