@@ -76,7 +76,8 @@ namespace LormeVexServer.Install.FileSystem.Installers
             {
                 if (inputDirectory.Parent != null)
                 {
-                    lengthToRemove = inputDirectory.Parent.FullName.ToString().Length + 1; //+1 for the last "\";
+                    string parentFullName = inputDirectory.Parent.FullName;
+                    lengthToRemove = parentFullName.Length + (parentFullName.EndsWith(Path.DirectorySeparatorChar.ToString()) ? 0 : 1); //+1 for the last "\" unless already present;
                 }
                 else
                 {
