@@ -77,11 +77,12 @@ namespace LormeVexServer.Install.IIS6
 				SiteBinding binding = null;
 				if (uri.Scheme == Uri.UriSchemeHttps)
 				{
-					// Only the last binding in the list is kept, so the match test below checks
-					// only a site's final binding per scheme.
+					// The loop stops at the first matching binding, which the match test below
+					// then confirms.
 					foreach (string secureBinding in site.GetValues("SecureBindings"))
 					{
 						binding = ParseBinding(secureBinding, "https");
+						if (binding != null && binding.Protocol == uri.Scheme && HostsAreEqual(binding, uri) && binding.Port == uri.Port) break;
 					}					
 				}
 				else if (uri.Scheme == Uri.UriSchemeHttp)
@@ -89,6 +90,7 @@ namespace LormeVexServer.Install.IIS6
 					foreach (string httpPortBinding in site.GetValues("ServerBindings"))
 					{
 						binding = ParseBinding(httpPortBinding, "http");
+						if (binding != null && binding.Protocol == uri.Scheme && HostsAreEqual(binding, uri) && binding.Port == uri.Port) break;
 					}					
 				}
 
@@ -170,9 +172,9 @@ namespace LormeVexServer.Install.IIS6
 
 			string[] parts = bindingString.Split(':');
 			SiteBinding binding = new SiteBinding();
-			// The first part holds the IP address field, so for ":80:" the protocol is empty and
-			// falls back to the supplied value.
-			binding.Protocol = parts[0];
+			// The first part holds the IP address field, so the protocol is always the supplied
+			// value.
+			binding.Protocol = protocol;
 			binding.Port = int.Parse(parts[1]);
 			binding.Host = parts[2];
 
