@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
@@ -50,7 +51,16 @@ namespace LormeVexServer.Install.MetaData
                         if (MetaDataParser.IsSupported(fileContents))
                         {
                             // Convert all possibly relative paths to the found scripts into absolute ones.
-                            var package = MetaDataParser.Parse(fileContents);
+                            InstallationPackage package;
+                            try
+                            {
+                                package = MetaDataParser.Parse(fileContents);
+                            }
+                            catch (Exception ex)
+                            {
+                                Trace.TraceWarning("Skipping metadata file {0}: {1}", file.FullName, ex.Message);
+                                continue;
+                            }
                             foreach (var action in package.Actions)
                             {
                                 // Relative script paths are resolved against the folder containing
