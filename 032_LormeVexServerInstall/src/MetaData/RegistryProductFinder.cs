@@ -31,10 +31,10 @@ namespace LormeVexServer.Install.MetaData
                 var moduleKeys = _registryRoot.DescendantKeys().Where(IsProductRegistryKey);
                 foreach (var moduleKey in moduleKeys)
                 {
-                    // Every descendant of a product key is read as a version, so its name must
-                    // parse as a Version or the enumeration throws.
+                    // Only descendants of a product key whose names parse as a Version are read
+                    // as versions.
                     var versionKeys =
-                        moduleKey.DescendantKeys().Select(GetInstalledVersion).Where(HasDisplayName).Where(HasInstallPath).
+                        moduleKey.DescendantKeys().Where(IsVersionKey).Select(GetInstalledVersion).Where(HasDisplayName).Where(HasInstallPath).
                             Where(HasExistingInstallPath).ToList();
 
                     if (versionKeys.Count > 0)
@@ -54,6 +54,27 @@ namespace LormeVexServer.Install.MetaData
             var keyName = GetKeyName(k);
             // Throws on key names that are not dotted version numbers.
             return new Version(keyName);
+        }
+
+        private bool IsVersionKey(RegistryKey k)
+        {
+            try
+            {
+                new Version(GetKeyName(k));
+                return true;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
         }
 
         private string GetKeyName(RegistryKey k)
