@@ -40,6 +40,11 @@ namespace LormeVexServer.Install.SqlServer.Cmdlets
                 serverPort = SqlServerPort;
             }
 
+            if (!ShouldProcess(this.DatabaseName))
+            {
+                return;
+            }
+
             SqlServerInstallationManager instMgr = new SqlServerInstallationManager(this.InstallationManager);
             instMgr.RemoveDatabase(this.SqlServerName, serverPort, this.DatabaseName, this.LoginName, this.LoginPassword, this.IgnoreMissingDatabase.ToBool());
         }
