@@ -46,6 +46,11 @@ namespace LormeVexServer.Install.SqlServer.Cmdlets
                 serverPort = SqlServerPort;
             }
 
+            if (!ShouldProcess(this.UserName, "Remove database user"))
+            {
+                return;
+            }
+
             SqlServerInstallationManager instMgr = new SqlServerInstallationManager(this.InstallationManager);
             instMgr.RemoveDatabaseUser(this.SqlServerName, serverPort, this.DatabaseName, this.LoginName, this.LoginPassword, this.UserName, this.RemoveLogin.ToBool(), this.IgnoreMissingDatabaseUser.ToBool());
         }
