@@ -15,6 +15,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
         string _userName;
         string _password;
         bool _createdLogin;
+        bool _mayHaveCreatedUser;
 
         public AddDatabaseUserInstaller(InstallationManager installationManager, string sqlServerName, int sqlServerPort, string databaseName,
             string loginName, string loginPassword, string userName, string userPassword)
@@ -59,6 +60,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
             // a literal, so it gets literal escaping.
             userCmd.CommandText = string.Format("CREATE USER [{0}] FOR LOGIN [{0}];EXEC sp_addrolemember @rolename = 'db_owner' ,@membername='{1}';", EscapeIdentifier(this._userName), EscapeLiteral(this._userName));
             userCmd.CommandType = CommandType.Text;
+            this._mayHaveCreatedUser = true;
             userCmd.ExecuteNonQuery();
         }
 
@@ -68,6 +70,7 @@ namespace LormeVexServer.Install.SqlServer.Installers
 
             // Each drop catches and reports its own error, so a failed DROP USER does not stop the
             // login from being dropped.
+            if (this._mayHaveCreatedUser)
             try
             {
                 IDbCommand cmd = this.ConnectionFactory.CreateCommand(false);
