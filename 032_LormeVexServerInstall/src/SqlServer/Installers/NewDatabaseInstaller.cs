@@ -54,17 +54,25 @@ namespace LormeVexServer.Install.SqlServer.Installers
 
                 sqlCommand = new SqlCommand(sqlStr, sqlConn);
                 sqlCommand.CommandType = CommandType.Text;
+                stateSaver[DatabaseCreatedStateKey] = true;
                 sqlCommand.ExecuteNonQuery();
             }
         }
 
+        private const string DatabaseCreatedStateKey = "NewDatabaseInstaller.DatabaseCreated";
+
         /// <summary>
-        /// Drops the database. Failures are only reported so that the rest of the rollback can
+        /// Drops the database if this step created it. Failures are only reported so that the rest of the rollback can
         /// continue.
         /// </summary>
         public override void Rollback(IDictionary savedState)
         {
             base.Rollback(savedState);
+
+            if (savedState == null || !savedState.Contains(DatabaseCreatedStateKey))
+            {
+                return;
+            }
 
             try
             {
