@@ -68,7 +68,16 @@ namespace LormeVexServer.Install.SqlServer.Installers
                 // Active connections block the rename, so other sessions are forced off first. The
                 // renamed database is then reopened to all users so that rollback can reach it.
                 ExecuteCommand(sqlConn, "ALTER DATABASE [{0}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;");
-                ExecuteCommand(sqlConn, "ALTER DATABASE [{0}] MODIFY NAME = [{1}];");
+                try
+                {
+                    ExecuteCommand(sqlConn, "ALTER DATABASE [{0}] MODIFY NAME = [{1}];");
+                }
+                catch
+                {
+                    // The rename did not happen, so the original database is reopened to all users.
+                    ExecuteCommand(sqlConn, "ALTER DATABASE [{0}] SET MULTI_USER");
+                    throw;
+                }
                 ExecuteCommand(sqlConn, "ALTER DATABASE [{1}] SET MULTI_USER");
 
                 // This is set only after all three statements succeed. If one fails partway,
