@@ -248,14 +248,14 @@ namespace LormeVexServer.Install.UI.Controls
 
                 // Host header can't contain wildcards.
                 var hostAddress = row.Cells[1].Value as String; // Cell 1 may be DBNull.Value
-                // A non-string host (null or DBNull) skips the character check and has its error
-                // cleared.
+                // A non-string host (null or DBNull) skips the character check, and an empty host
+                // keeps the error set above.
                 if (hostAddress != null && _validator.HostNameContainsInvalidCharacters(hostAddress))
                 {
                     row.Cells[1].ErrorText = LormeVexServer.Install.Properties.Resources.InvalidCharactersInHostAddress;
                     rowContainErrors = true;
                 }
-                else
+                else if (hostAddress != null && hostAddress.Trim().Length > 0)
                 {
                     row.Cells[1].ErrorText = string.Empty;
                 }
