@@ -253,7 +253,7 @@ namespace LormeVexServer.Install.UI.Controls
 		{
 			base.OnParentChanged(e);
 
-			if (_parentForm != null)
+			if (_parentForm != null && _parentForm.Container != null)
 			{
 				// Moves the tooltip from the previous form's container to the new one when the
 				// control is re-parented.
@@ -266,7 +266,10 @@ namespace LormeVexServer.Install.UI.Controls
 			{
 				// Tooltip delay in milliseconds.
 				_toolTip.AutomaticDelay = 1000;
-				_parentForm.Container.Add(_toolTip);
+				if (_parentForm.Container != null)
+				{
+					_parentForm.Container.Add(_toolTip);
+				}
 			}
 		}
 
