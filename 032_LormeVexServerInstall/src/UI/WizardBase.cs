@@ -116,6 +116,7 @@ namespace LormeVexServer.Install.UI
                 // _wizardException.
                 if (((Form)sender).DialogResult == DialogResult.OK)
                 {
+                    _wizardResultOK = true;
                     try
                     {
                         // Execute the abstract PostShow method after the form displays
@@ -137,7 +138,7 @@ namespace LormeVexServer.Install.UI
 
                 // Set the result of the dialog
                 //
-                _wizardResultOK = (result == DialogResult.OK);
+                _wizardResultOK = _wizardResultOK && (result == DialogResult.OK);
             }
             catch (Exception ex)
             {
