@@ -105,12 +105,12 @@ namespace LormeVexServer.Install.WebServer
         }
 
         /// <summary>
-        /// The hash is reference-based while Equals compares values, so equal bindings can hash
-        /// differently and lookups in hash sets or dictionaries can miss them.
+        /// The hash is built from protocol, host (both case-insensitively) and port, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
- 	        return base.GetHashCode();
+ 	        return (this.Protocol == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Protocol)) ^
+ 	            (this.Host == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Host)) ^ this.Port;
         }
 
         /// <summary>
