@@ -26,8 +26,10 @@ namespace LormeVexServer.Install.WebServer
             foreach (string bindingToken in bindingTokens)
             {
                 // An empty token, such as the one between "a||b", makes Parse return null, and
-                // that null is added to the collection.
-                obj.Add(SiteBinding.Parse(bindingToken));
+                // that null is skipped.
+                SiteBinding binding = SiteBinding.Parse(bindingToken);
+                if (binding != null)
+                    obj.Add(binding);
             }
         }
 
