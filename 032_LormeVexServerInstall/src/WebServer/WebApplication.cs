@@ -304,7 +304,11 @@ namespace LormeVexServer.Install.WebServer
         /// </summary>
         public string SiteDbProvider
         {
-            get { return ConnectionStringNode.Attributes["providerName"].Value; }
+            get
+            {
+                XmlAttribute providerAttr = ConnectionStringNode.Attributes["providerName"];
+                return providerAttr != null ? providerAttr.Value : "System.Data.SqlClient";
+            }
         }
         /// <summary>
         /// Gets a connection to the LormeVexServer CMS database for the site
