@@ -88,11 +88,21 @@ namespace LormeVexServer.Install.Xml.Installers
         {
             foreach (XmlNode node in nodeList)
             {
-                // Only prefixed, namespaced nodes are recorded; a later node with the same prefix
+                // Prefixed, namespaced nodes and prefix declarations are recorded; a later node with the same prefix
                 // overwrites the earlier URI.
                 if (node.NamespaceURI.Length > 0 && node.Prefix.Length > 0)
                 {
                     _namespaces[node.Prefix] = node.NamespaceURI;
+                }
+                if (node.Attributes != null)
+                {
+                    foreach (XmlAttribute attribute in node.Attributes)
+                    {
+                        if (attribute.Prefix == "xmlns" && attribute.Value.Length > 0)
+                        {
+                            _namespaces[attribute.LocalName] = attribute.Value;
+                        }
+                    }
                 }
                 AddNamespaces(node.ChildNodes);
             }
