@@ -105,9 +105,15 @@ namespace LormeVexServer.Install.Xml.Installers
         {
             bool somethingChanged = false;
 
-            // This can be null when there is no runtime or assemblyBinding element; SelectNodes on
-            // it would then throw.
+            // This can be null when there is no runtime or assemblyBinding element; nothing is
+            // removed then.
             XmlElement assemblyBindingNode = GetAssemblyBindingElement();
+
+            if (assemblyBindingNode == null)
+            {
+                _installationManager.WriteProgress(ProgressType.Verbose, string.Format(CultureInfo.InvariantCulture, "Skipping {0} since assembly redirects are not found", _sourceAssembly.Name));
+                return false;
+            }
 
             // A null or empty token is treated as "match by name only".
             byte[] key = _sourceAssembly.GetPublicKeyToken();
