@@ -194,9 +194,9 @@ namespace LormeVexServer.Trace.Silverlight.Controls
             this.RenderTransform = transformGroup;
 
             RotateTransform textRotateTransform = new RotateTransform();
-            // This adds -angle + 180 to the control's own rotation, so the text turns 180 in all
-            // from the page, whatever the angle.
-            textRotateTransform.Angle = (-angle + 180);
+            // This adds -angle to the control's own rotation, so the text stays level on the
+            // page, whatever the angle.
+            textRotateTransform.Angle = (-angle);
             this.visitorsTextBlock.RenderTransform = textRotateTransform;
         }
     }
