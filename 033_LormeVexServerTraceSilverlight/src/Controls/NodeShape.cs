@@ -372,6 +372,14 @@ namespace LormeVexServer.Trace.Silverlight.Controls
                 newLine.SetValue(Canvas.ZIndexProperty, -10);
 
                 chidShape.Visibility = visibility;
+                if (visibility == Visibility.Collapsed)
+                {
+                    HideDescendants(chidShape);
+                }
+                else if (chidShape.IsExpanded && chidShape.ChildNodes.Count > 0)
+                {
+                    chidShape.DrawChildren(Visibility.Visible);
+                }
                 chidShape.RaisePropertyChanged("Visibility");
                 UpdateVisitorsPosition(chidShape);
             }
@@ -380,6 +388,20 @@ namespace LormeVexServer.Trace.Silverlight.Controls
             foreach (var line in this.Lines)
             {
                 line.Visibility = visibility;
+            }
+        }
+
+        private static void HideDescendants(NodeShape shape)
+        {
+            foreach (var line in shape.Lines)
+            {
+                line.Visibility = Visibility.Collapsed;
+            }
+            foreach (var child in shape.ChildNodes.Values)
+            {
+                child.Visibility = Visibility.Collapsed;
+                child.RaisePropertyChanged("Visibility");
+                HideDescendants(child);
             }
         }
 
