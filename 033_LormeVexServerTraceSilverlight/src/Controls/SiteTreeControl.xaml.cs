@@ -278,7 +278,7 @@ namespace LormeVexServer.Trace.Silverlight.Controls
         {
             // Global shows every site highway. To and From need a selected page; without one, or
             // with the mode Off, every drawn highway is removed.
-            if (this.HighwayMode == HighwayMode.Global)
+            if (this.HighwayMode == HighwayMode.Global && SiteTree != null)
             {
                 this.DrawTransfers(SiteTree.SiteHighways);
             }
