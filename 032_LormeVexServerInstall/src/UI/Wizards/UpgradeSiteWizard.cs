@@ -160,12 +160,8 @@ namespace LormeVexServer.Install.UI.Wizards
         {
             get
             {
-                // Parsed lazily once and cached; it is not rebuilt if the selected application
-                // changes later.
-                if (_databaseConnection == null && SelectedApplication != null)
-                {
-                    _databaseConnection = new SqlConnectionStringBuilder(SelectedApplication.SiteDbConnectionString);
-                }
+                // Rebuilt from the currently selected application on each access.
+                _databaseConnection = SelectedApplication == null ? null : new SqlConnectionStringBuilder(SelectedApplication.SiteDbConnectionString);
 
                 return _databaseConnection;
             }
