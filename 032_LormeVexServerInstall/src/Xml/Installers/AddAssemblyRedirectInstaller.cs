@@ -116,7 +116,7 @@ namespace LormeVexServer.Install.Xml.Installers
 
             // Assemblies without a strong name cannot be redirected, so they are skipped without
             // error.
-            if (_sourceAss.GetPublicKeyToken() == null)
+            if (_sourceAss.GetPublicKeyToken() == null || _sourceAss.GetPublicKeyToken().Length == 0)
             {
                 _installationManager.WriteProgress(ProgressType.Verbose, string.Format("Skipping assembly redirect for {0} since it has no strong name", _sourceAss.Name));
                 return;
