@@ -316,7 +316,8 @@ namespace LormeVexServer.Install.WebServer
         {
             get
             {
-                return ConnectionStringNode.Attributes["providerName"].Value;
+                XmlAttribute providerAttr = ConnectionStringNode.Attributes["providerName"];
+                return providerAttr != null ? providerAttr.Value : "System.Data.SqlClient";
             }
         }
 
