@@ -47,6 +47,8 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
         {
             List<SiteBinding> bindingList = new List<SiteBinding>();
             bindingList.ParseAdd(Bindings);
+            if (!ShouldProcess(SiteName, "Create web application"))
+                return;
 
             
             new WebAppInstallationManager(InstallationManager).CreateWebApp(

@@ -25,6 +25,10 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
         /// </summary>
         protected override void ProcessRecord()
         {
+            if (!ShouldProcess(string.IsNullOrEmpty(ApplicationName) ? SiteName : SiteName + "/" + ApplicationName))
+            {
+                return;
+            }
             new WebAppInstallationManager(InstallationManager).RemoveWebApp(
                 SiteName,
                 ApplicationName,
