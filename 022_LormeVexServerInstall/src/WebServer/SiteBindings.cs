@@ -133,7 +133,10 @@ namespace LormeVexServer.Install.WebServer
             String[] split = bindingString.Split('|');
             foreach (string binding in split)
             {
-                obj.Add(SiteBinding.Parse(binding));
+                // An empty token, such as the one between "a||b", parses to null and is skipped.
+                SiteBinding siteBinding = SiteBinding.Parse(binding);
+                if (siteBinding != null)
+                    obj.Add(siteBinding);
             }
         }
 

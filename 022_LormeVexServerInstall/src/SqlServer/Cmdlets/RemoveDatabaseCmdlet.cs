@@ -55,6 +55,11 @@ namespace LormeVexServer.Install.SqlServer.Cmdlets
 
 		protected override void ProcessRecord()
 		{
+			if (!ShouldProcess(this.DatabaseName))
+			{
+				return;
+			}
+
 			// The cast assumes the cmdlet's installation manager is the concrete
 			// InstallationManager; any other implementation throws InvalidCastException.
 			SqlServerInstallationManager sqlMgr = new SqlServerInstallationManager((InstallationManager)this.InstallationManager);

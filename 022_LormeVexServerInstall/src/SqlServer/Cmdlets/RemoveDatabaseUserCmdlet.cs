@@ -45,6 +45,11 @@ namespace LormeVexServer.Install.SqlServer.Cmdlets
 
 		protected override void ProcessRecord()
 		{
+			if (!ShouldProcess(this.UserName, "Remove database user"))
+			{
+				return;
+			}
+
 			SqlServerInstallationManager sqlMgr = new SqlServerInstallationManager((InstallationManager)this.InstallationManager);
 			sqlMgr.RemoveDatabaseUser(SqlServerName, DatabaseName, LoginName, LoginPassword, UserName, RemoveLogin.ToBool(), IgnoreMissingDatabaseUser.ToBool());
 		}

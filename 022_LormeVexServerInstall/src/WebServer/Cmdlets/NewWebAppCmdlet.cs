@@ -57,7 +57,7 @@ namespace LormeVexServer.Install.WebServer.Cmdlets
 		protected override void ProcessRecord()
 		{
 			// The bindings text is "protocol:host:port[:default][:ui]" joined by '|'. An empty
-			// segment, as in "a||b", adds a null entry to the list.
+			// segment, as in "a||b", is skipped.
 			List<SiteBinding> bindingObjects = new List<SiteBinding>();
 			SiteBindingListExtentions.ParseAdd(bindingObjects, Bindings);
 			if (!ShouldProcess(SiteName, "Create web application"))
