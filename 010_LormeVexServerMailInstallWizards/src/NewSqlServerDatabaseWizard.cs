@@ -214,8 +214,8 @@ namespace LormeVexServer.Mail.Install.Wizards
         {
             _sqlServerControl.DatabaseName = _helper.DatabaseName;
             _sqlServerControl.ProductLoginName = _helper.ProductDatabaseLoginName;
-            // Reads through the getter, so the seed-expanded name is stored back as the new value.
-            _adminUserName.Value = AdminUserName;
+            // Shows the seed-substituted name on the admin page, keeping the stored template.
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         protected override void MakeValuesUnique()

@@ -220,7 +220,7 @@ namespace LormeVexServer.Mail.Install.Wizards
 
         protected void SetVariableValues()
         {
-            _adminUserName.Value = AdminUserName;
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
     }
 }

@@ -385,8 +385,8 @@ namespace LormeVexServer.Community.Install.Wizards
             _sqlServerControl.DatabaseName = _sqlHelper.DatabaseName;
             _sqlServerControl.ProductLoginName = _sqlHelper.ProductDatabaseLoginName;
 
-            // Stores the seed-replaced name back as the current value.
-            _adminUserName.Value = AdminUserName;
+            // Shows the seed-substituted name on the admin page, keeping the stored template.
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         /// <summary>

@@ -184,7 +184,7 @@ namespace LormeVexServer.Community.Install.Wizards
         {
             _sqlServerControl.DatabaseName = _helper.DatabaseName;
             _sqlServerControl.ProductLoginName = _helper.ProductDatabaseLoginName;
-            _adminUserName.Value = AdminUserName;
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         protected override void MakeValuesUnique()

@@ -148,9 +148,8 @@ namespace LormeVexServer.Community.Install.Wizards
 
         protected void SetVariableValues()
         {
-            // Writes the name already passed through ReplaceSeedName back into storage, so later
-            // reads stay consistent after the seed changes.
-            _adminUserName.Value = AdminUserName;
+            // Shows the seed-substituted name on the admin page, keeping the stored template.
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         #endregion
