@@ -148,6 +148,22 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void NewDatabaseOrUserOnOneThatExistsFailsAndLeavesIt()
+        {
+            string db = Name();
+            Assert.Equal(0, NewDatabase(db));
+
+            Assert.NotEqual(0, RunScript(db, "", "",
+                "New-LormeVexSqlSvrDB -SqlServerName $sqlServer -DatabaseName $database -LoginName sa -LoginPassword $password\n"));
+            Assert.NotEqual(0, RunScript(db, db + "user", "",
+                "Add-LormeVexSqlSvrUser -SqlServerName $sqlServer -DatabaseName $database -LoginName sa -LoginPassword $password -UserName $other -UserPassword 'Pass!word123'\n"));
+
+            Assert.Equal(new[] { "6.0.0.0" }, SqlStandIn.Query(db, "SELECT Version FROM tblVersion"));
+            Assert.True(new SqlServerDiscovery { ServerName = "127.0.0.1", ServerPort = SqlStandIn.Port, UseWindowsAuthentication = false, SQLServerLoginName = "sa", SQLServerLoginPassword = SqlStandIn.Password }
+                .UserExists(db, db + "user"));
+        }
+
+        [Fact]
         public void DiscoveryListsDatabasesLoginsAndUsersAndTheServerListSaysItFoundNone()
         {
             string db = Name();
