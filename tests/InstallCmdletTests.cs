@@ -194,6 +194,21 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void MovingAMissingFileOrFolderOntoOneThatExistsFailsAndLeavesIt()
+        {
+            string folder = Scratch.NewFolder();
+            Write(folder, "there.txt", "kept");
+            Write(folder, "there/b.txt", "kept");
+
+            Assert.NotEqual(0, RunScript(folder,
+                "Move-LormeVexFile -SourceFilePath (Join-Path $folder 'missing.txt') -DestinationFilePath (Join-Path $folder 'there.txt')\n"));
+            Assert.NotEqual(0, RunScript(folder,
+                "Move-LormeVexDirectory -SourceDirectoryPath (Join-Path $folder 'missing') -DestinationDirectoryPath (Join-Path $folder 'there')\n"));
+
+            Assert.Equal(new[] { "there.txt", "there/b.txt" }, Files(folder));
+        }
+
+        [Fact]
         public void CopyFilesMasksAndRecursion()
         {
             string folder = Scratch.NewFolder();
