@@ -326,33 +326,33 @@ namespace LormeVexServer.Trace.Silverlight.Controls
             }
             // With more than 20 children the names would overlap, so they are hidden and shown
             // only on hover.
-            var visiblity = Node.Children.Count > 20 ? Visibility.Collapsed : Visibility.Visible;
+            var nameVisibility = Node.Children.Count > 20 ? Visibility.Collapsed : Visibility.Visible;
             uint radius = 100;
             for (int i = 0; i < Node.Children.Count; i++)
             {
                 var childNode = Node.Children[i];
-                childNode.NameVisibility = visiblity;
-                NodeShape chidShape = null;
+                childNode.NameVisibility = nameVisibility;
+                NodeShape childShape = null;
                 Line newLine = null;
 
                 // Child shapes and their lines are created and added to the tree only once. Later
                 // calls reuse them and only reposition them and change their visibility.
-                if (this.ChildNodes.TryGetValue(childNode, out chidShape))
+                if (this.ChildNodes.TryGetValue(childNode, out childShape))
                 {
-                    newLine = chidShape.ConnectedLine;
+                    newLine = childShape.ConnectedLine;
                 }
                 else
                 {
-                    chidShape = new NodeShape(childNode, this, siteTree);
-                    siteTree.Add(chidShape);
+                    childShape = new NodeShape(childNode, this, siteTree);
+                    siteTree.Add(childShape);
                     // The z-index of a freshly added shape is kept so OnMouseLeave can undo the
                     // hover raise to 100.
-                    chidShape.defaultZIndex = (int)chidShape.GetValue(Canvas.ZIndexProperty);
-                    this.ChildNodes.Add(childNode, chidShape);
+                    childShape.defaultZIndex = (int)childShape.GetValue(Canvas.ZIndexProperty);
+                    this.ChildNodes.Add(childNode, childShape);
                     newLine = new Line();
                     newLine.Stroke = new SolidColorBrush(Color.FromArgb(255, 71, 71, 71));
                     this.Lines.Add(newLine);
-                    chidShape.ConnectedLine = newLine;
+                    childShape.ConnectedLine = newLine;
                     siteTree.Add(newLine);
 
                 }
@@ -362,26 +362,26 @@ namespace LormeVexServer.Trace.Silverlight.Controls
                 // rounding.
                 var newPosition = new Point(Math.Round(radius * Math.Sin(angle * i + relativePosition)) + Position.X, Math.Round(radius * Math.Cos(angle * i + relativePosition)) + Position.Y);
 
-                chidShape.Position = newPosition;
+                childShape.Position = newPosition;
 
                 newLine.X1 = Center.X;
                 newLine.Y1 = Center.Y;
-                newLine.X2 = chidShape.Center.X;
-                newLine.Y2 = chidShape.Center.Y;
+                newLine.X2 = childShape.Center.X;
+                newLine.Y2 = childShape.Center.Y;
                 // Lines go to z-index -10 so they stay behind the shapes.
                 newLine.SetValue(Canvas.ZIndexProperty, -10);
 
-                chidShape.Visibility = visibility;
+                childShape.Visibility = visibility;
                 if (visibility == Visibility.Collapsed)
                 {
-                    HideDescendants(chidShape);
+                    HideDescendants(childShape);
                 }
-                else if (chidShape.IsExpanded && chidShape.ChildNodes.Count > 0)
+                else if (childShape.IsExpanded && childShape.ChildNodes.Count > 0)
                 {
-                    chidShape.DrawChildren(Visibility.Visible);
+                    childShape.DrawChildren(Visibility.Visible);
                 }
-                chidShape.RaisePropertyChanged("Visibility");
-                UpdateVisitorsPosition(chidShape);
+                childShape.RaisePropertyChanged("Visibility");
+                UpdateVisitorsPosition(childShape);
             }
 
             // All outgoing lines take the same visibility as the children.
