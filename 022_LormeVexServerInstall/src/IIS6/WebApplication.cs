@@ -100,8 +100,6 @@ namespace LormeVexServer.Install.IIS6
       // Throws when the port part is missing or not numeric.
       binding.Port = int.Parse(parts[1]);
       binding.Host = parts[2];
-      if (string.IsNullOrEmpty(binding.Protocol))
-        binding.Protocol = protocol;
       if (string.IsNullOrEmpty(binding.Host))
         binding.Host = "*";
 

@@ -178,10 +178,6 @@ namespace LormeVexServer.Install.IIS6
 			binding.Port = int.Parse(parts[1]);
 			binding.Host = parts[2];
 
-			if (string.IsNullOrEmpty(binding.Protocol))
-			{
-				binding.Protocol = protocol;
-			}
 			if (string.IsNullOrEmpty(binding.Host))
 			{
 				// An empty host header becomes "*", which callers treat as matching any host.
