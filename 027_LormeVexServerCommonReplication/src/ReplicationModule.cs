@@ -317,109 +317,53 @@ namespace LormeVexServer.Common.Replication
 					//until after the first event is processed and the handler returns
 				else if (args.ReplicationRequest.Action == FileRequestAction.Delete)
 				{
+					// The path is moved aside and then deleted; a step that still fails after its
+					// retries (a handle held on the path) ends the request here.
 					if (Directory.Exists(fullpath))
 					{
-						bool exceptionOccurred;
-						int moveFailures = 0;
-						int deleteFailures = 0;
-						do 
+						if (!RetryDeleteStep(() => Directory.Move(fullpath, tempPath), "directory", fullpath) ||
+							!RetryDeleteStep(() => Directory.Delete(tempPath, true), "directory", fullpath))
 						{
-							exceptionOccurred = false;
-
-							try 
-							{
-								// Each step retries once a second until it succeeds, and gives up after
-								// MAX_ALLOWED_FAILURES further attempts.
-								Directory.Move(fullpath, tempPath);
-							}
-							catch (Exception e)
-							{
-								exceptionOccurred = true;
-
-								if (++moveFailures > MAX_ALLOWED_FAILURES)
-								{
-									WriteLogEntry("Failed to delete directory '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
-									return;
-								}
-
-								Thread.Sleep(1000);
-							}
-						} while (exceptionOccurred);
-
-						do 
-						{
-							exceptionOccurred = false;
-
-							try 
-							{
-								Directory.Delete(tempPath, true);
-							}
-							catch (Exception e)
-							{
-								exceptionOccurred = true;
-
-								if (++deleteFailures > MAX_ALLOWED_FAILURES)
-								{
-									WriteLogEntry("Failed to delete directory '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
-									return;
-								}
-
-								Thread.Sleep(1000);
-							}
-						} while (exceptionOccurred);
+							return;
+						}
 					}
 					else if (File.Exists(fullpath))
 					{
-						bool exceptionOccurred;
-						int moveFailures = 0;
-						int deleteFailures = 0;
-						do 
+						if (!RetryDeleteStep(() => File.Move(fullpath, tempPath), "file", fullpath) ||
+							!RetryDeleteStep(() => File.Delete(tempPath), "file", fullpath))
 						{
-							exceptionOccurred = false;
-
-							try 
-							{
-								File.Move(fullpath, tempPath);
-							}
-							catch (Exception e)
-							{
-								exceptionOccurred = true;
-
-								if (++moveFailures > MAX_ALLOWED_FAILURES)
-								{
-									WriteLogEntry("Failed to delete file '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
-									return;
-								}
-
-								Thread.Sleep(1000);
-							}
-						} while (exceptionOccurred);
-
-						do 
-						{
-							exceptionOccurred = false;
-
-							try 
-							{
-								File.Delete(tempPath);
-							}
-							catch (Exception e)
-							{
-								exceptionOccurred = true;
-
-								if (++deleteFailures > MAX_ALLOWED_FAILURES)
-								{
-									WriteLogEntry("Failed to delete file '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
-									return;
-								}
-
-								Thread.Sleep(1000);
-							}
-						} while (exceptionOccurred);
+							return;
+						}
 					}
 				}
 
 				MarkReplicatedPath(fullpath);
+			}
+		}
+
+		/// <summary>
+		/// Runs one step of a delete request until it succeeds, once a second, and gives up after
+		/// MAX_ALLOWED_FAILURES further attempts with a logged warning. Returns whether the step ran.
+		/// </summary>
+		private bool RetryDeleteStep(Action step, string kind, string fullpath)
+		{
+			for (int failures = 0; ; failures++)
+			{
+				try
+				{
+					step();
+					return true;
+				}
+				catch (Exception e)
+				{
+					if (failures >= MAX_ALLOWED_FAILURES)
+					{
+						WriteLogEntry("Failed to delete " + kind + " '" + fullpath + "': " + e.Message, EventLogEntryType.Warning);
+						return false;
+					}
+
+					Thread.Sleep(1000);
+				}
 			}
 		}
 
