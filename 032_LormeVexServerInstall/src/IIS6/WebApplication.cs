@@ -82,7 +82,7 @@ namespace LormeVexServer.Install.IIS6
 					foreach (string secureBinding in site.GetValues("SecureBindings"))
 					{
 						binding = ParseBinding(secureBinding, "https");
-						if (binding != null && binding.Protocol == uri.Scheme && HostsAreEqual(binding, uri) && binding.Port == uri.Port) break;
+						if (Matches(binding, uri)) break;
 					}					
 				}
 				else if (uri.Scheme == Uri.UriSchemeHttp)
@@ -90,20 +90,25 @@ namespace LormeVexServer.Install.IIS6
 					foreach (string httpPortBinding in site.GetValues("ServerBindings"))
 					{
 						binding = ParseBinding(httpPortBinding, "http");
-						if (binding != null && binding.Protocol == uri.Scheme && HostsAreEqual(binding, uri) && binding.Port == uri.Port) break;
+						if (Matches(binding, uri)) break;
 					}					
 				}
 
-				if (binding != null
-					&& binding.Protocol == uri.Scheme
-                    && HostsAreEqual(binding, uri)
-					&& binding.Port == uri.Port)
+				if (Matches(binding, uri))
 				{
 					return new WebApplication(site);
 				}
 			}
 
 			return null;
+		}
+
+		private static bool Matches(SiteBinding binding, Uri uri)
+		{
+			return binding != null
+				&& binding.Protocol == uri.Scheme
+				&& HostsAreEqual(binding, uri)
+				&& binding.Port == uri.Port;
 		}
 
 		private static bool HostsAreEqual(SiteBinding binding, Uri uri)
