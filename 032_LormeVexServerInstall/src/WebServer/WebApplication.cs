@@ -306,8 +306,7 @@ namespace LormeVexServer.Install.WebServer
         {
             get
             {
-                XmlAttribute providerAttr = ConnectionStringNode.Attributes["providerName"];
-                return providerAttr != null ? providerAttr.Value : "System.Data.SqlClient";
+                return GetProviderName(ConnectionStringNode);
             }
         }
         /// <summary>
@@ -430,7 +429,15 @@ namespace LormeVexServer.Install.WebServer
         /// </summary>
         public virtual string GetConnectionStringProviderName(string connectionStringName)
         {
-            XmlAttribute providerAttr = GetConnectionStringNode(connectionStringName, GetConnectionStringsXml()).Attributes["providerName"];
+            return GetProviderName(GetConnectionStringNode(connectionStringName, GetConnectionStringsXml()));
+        }
+
+        /// <summary>
+        /// A connection string without providerName uses System.Data.SqlClient, as ASP.NET does.
+        /// </summary>
+        private static string GetProviderName(XmlNode connectionStringNode)
+        {
+            XmlAttribute providerAttr = connectionStringNode.Attributes["providerName"];
             return providerAttr != null ? providerAttr.Value : "System.Data.SqlClient";
         }
 
