@@ -58,23 +58,8 @@ namespace LormeVexServer.Install.MetaData
 
         private bool IsVersionKey(RegistryKey k)
         {
-            try
-            {
-                new Version(GetKeyName(k));
-                return true;
-            }
-            catch (ArgumentException)
-            {
-                return false;
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
-            catch (OverflowException)
-            {
-                return false;
-            }
+            Version version;
+            return Version.TryParse(GetKeyName(k), out version);
         }
 
         private string GetKeyName(RegistryKey k)
