@@ -43,6 +43,32 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void DeleteSiteRemovesThePageFilesOfItsOwnSiteNodeInAConfigOfSeveralSites()
+        {
+            string folder;
+            string name = NewSite(out folder, 17000);
+            string own = Scratch.NewFolder(), other = Scratch.NewFolder();
+            // Another site of the application, on a host of its own, comes first with its own page files.
+            File.WriteAllText(Path.Combine(folder, "web.config"),
+                "<configuration><lormevex xmlns='http://LormeVexServer.Configuration.LormeVexServerSection'><sites>" +
+                "<site><siteHosts><add name='shop.example' /></siteHosts><siteSettings siteUrl='http://shop.example/' />" +
+                "<virtualPath><providers><add virtualName='Page Files' physicalPath='" + other + "' /></providers></virtualPath></site>" +
+                "<site><siteSettings siteUrl='http://localhost:17000/' />" +
+                "<virtualPath><providers><add virtualName='Page Files' physicalPath='" + own + "' /></providers></virtualPath></site>" +
+                "</sites></lormevex><connectionStrings><add name='LormeVexServerDB' connectionString='Data Source=127.0.0.1,14330;Initial Catalog=" + name + "' />" +
+                "</connectionStrings></configuration>");
+
+            string error = RunScript("DeleteSite.ps1",
+                wizard => { SelectSite(wizard, name); Click(wizard, "Button2"); },
+                wizard => Click(wizard, "Button2"),
+                wizard => Click(wizard, "Button2"));
+
+            Assert.Null(error);
+            Assert.False(Directory.Exists(own));
+            Assert.True(Directory.Exists(other));
+        }
+
+        [Fact]
         public void CancellingTheDeleteSiteWizardEndsTheRunAsCancelled()
         {
             string error = RunScript("DeleteSite.ps1", wizard => Click(wizard, "Button3"));

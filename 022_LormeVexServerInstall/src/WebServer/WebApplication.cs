@@ -330,9 +330,10 @@ namespace LormeVexServer.Install.WebServer
         {
             InitWebConfig();
 
-            // The leading "//" searches the whole document, not only below the site node, so the
-            // first matching provider anywhere wins.
-            XmlNode vpp = SiteConfigNode.SelectSingleNode(string.Format("//lormevex:virtualPath/lormevex:providers/lormevex:add[@virtualName = '{0}']", vppName), _webConfigNs);
+            // A provider of this site node comes first; else the first matching provider anywhere
+            // in the document, such as one of the section's providers that all sites share.
+            string vppXPath = string.Format("lormevex:virtualPath/lormevex:providers/lormevex:add[@virtualName = '{0}']", vppName);
+            XmlNode vpp = SiteConfigNode.SelectSingleNode(vppXPath, _webConfigNs) ?? SiteConfigNode.SelectSingleNode("//" + vppXPath, _webConfigNs);
             if (vpp != null)
             {
                 return vpp.Attributes["physicalPath"].Value;

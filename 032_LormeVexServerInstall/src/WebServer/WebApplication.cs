@@ -339,10 +339,11 @@ namespace LormeVexServer.Install.WebServer
         public string GetVppPhysicalPath(string vppName, bool expandEnvironmentVariables)
         {
             InitWebConfig();
-            // The XPath starts with "//", so it searches the whole document rather than just this
-            // site node. The name is inserted unescaped, so a value containing a single quote
-            // breaks the expression.
-            XmlNode vpp = SiteConfigNode.SelectSingleNode(string.Format("//lormevex:virtualPath/lormevex:providers/lormevex:add[@virtualName = '{0}']", vppName), _webConfigNs);
+            // A provider of this site node comes first; else the first one in the whole document,
+            // such as one of the section's providers that all sites share. The name is inserted
+            // unescaped, so a value containing a single quote breaks the expression.
+            string vppXPath = string.Format("lormevex:virtualPath/lormevex:providers/lormevex:add[@virtualName = '{0}']", vppName);
+            XmlNode vpp = SiteConfigNode.SelectSingleNode(vppXPath, _webConfigNs) ?? SiteConfigNode.SelectSingleNode("//" + vppXPath, _webConfigNs);
             if (vpp != null)
             {
                 string vppPath = vpp.Attributes["physicalPath"].Value;
