@@ -348,6 +348,15 @@ namespace LormeVexServer.Tests
         }
 
         [Fact]
+        public void AProcessRunByTheInstallationManagerMayWriteMoreThanAPipeHolds()
+        {
+            // The way aspnet_regsql runs: the output is redirected and the run waits for the exit.
+            Assert.Equal(0, RunScript(Scratch.NewFolder(),
+                "$code = [LormeVexServer.Install.InstallationManager]::Create().ExecuteProcess('/bin/sh', '-c \"seq 1 100000\"', 20000, $true)\n" +
+                "if ($code -ne 0) { throw \"exit code $code\" }\n"));
+        }
+
+        [Fact]
         public void DatabaseUpgradeScriptsOverlappingAVersionRangeAreListed()
         {
             string folder = Scratch.NewFolder();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.Diagnostics;
+using System.Threading.Tasks;
 
 namespace LormeVexServer.Install.Common.Installers
 {
@@ -73,6 +74,9 @@ namespace LormeVexServer.Install.Common.Installers
             si.RedirectStandardOutput = true; 
 
             Process p = Process.Start(si);
+            // Both streams are read while the process runs, so a full pipe can't block it.
+            Task<string> error = p.StandardError.ReadToEndAsync();
+            Task<string> output = p.StandardOutput.ReadToEndAsync();
             p.WaitForExit(_waitForExitMilliSeconds);
 
             // A wait of zero skips the timeout check.
@@ -87,10 +91,10 @@ namespace LormeVexServer.Install.Common.Installers
             {
                 // Standard error is read first, then standard output, then a fixed resource text
                 // if both are empty.
-                string errorMsg = p.StandardError.ReadToEnd();
+                string errorMsg = error.Result;
                 if (string.IsNullOrEmpty(errorMsg))
                 {
-                    errorMsg = p.StandardOutput.ReadToEnd();
+                    errorMsg = output.Result;
                     if (string.IsNullOrEmpty(errorMsg))
                     {
                         errorMsg = Properties.Resources.ProcessInstallerErrorMessageUnavailable;
