@@ -68,11 +68,10 @@ namespace LormeVexServer.Install.IIS6.Installers
                         if (!_updateExisting)
                             throw new ApplicationException(string.Format("The application pool '{0}' already exists", _appPoolName));
                         
-                        // The pool is modified and committed before it is added to the backup
-                        // list, so the Modify backup is taken after the change has already been
-                        // written.
-                        modifyAppPool(appPool);
+                        // The Modify backup copies the pool before the change is written, so
+                        // rollback restores the original settings.
                         appPool = _directoryEntryBackupList.Add(appPool, BackupOperation.Modify);
+                        modifyAppPool(appPool);
                     }
                     else
                     {
