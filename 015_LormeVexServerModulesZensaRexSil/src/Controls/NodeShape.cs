@@ -232,9 +232,8 @@ namespace LormeVexServer.Modules.ZensaRex.Silverlight.Controls
             if (newValue != null)
             {
                 newValue.InitalizationCompleted += Node_InitalizationCompleted;
+                newValue.Initalize();
             }
-            
-            newValue.Initalize();
         }
 
         #endregion
