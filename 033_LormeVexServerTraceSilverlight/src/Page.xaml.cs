@@ -181,6 +181,12 @@ namespace LormeVexServer.Trace.Silverlight
         {
             if (IsError(e))
             {
+                // Live updates start only from a visitor list, so a failed list is asked for again
+                // 60 s later until polling runs; a running poll timer asks again itself.
+                if (pollTimer == null || !pollTimer.IsEnabled)
+                {
+                    Delay60(() => traceClient.GetCurrentVisitorsAsync(App.ClientId, languageId));
+                }
                 return;
             }
 
@@ -339,7 +345,8 @@ namespace LormeVexServer.Trace.Silverlight
         private void visitorClient_SendToServiceCompleted(object sender, AsyncCompletedEventArgs e)
         {
             // Only a failed send tagged "Connecting" schedules a reconnect 60 s later. Failures of
-            // other sends are ignored.
+            // other sends are ignored. When the channel has faulted meanwhile, the client is gone
+            // and the fault handler's own reconnect builds and connects a new one.
             if (IsError(e) && e.UserState is string && (string)e.UserState == "Connecting")
             {
                 ShowError(_connectionErrorMessage);
@@ -347,7 +354,10 @@ namespace LormeVexServer.Trace.Silverlight
                 Action repluctantlyReconnect = () =>
                                                  {
                                                      HideError();
-                                                     ConnectDuplexClient();
+                                                     if (visitorClient != null)
+                                                     {
+                                                         ConnectDuplexClient();
+                                                     }
                                                  };
                 Delay60(repluctantlyReconnect);
             }
