@@ -495,9 +495,9 @@ namespace LormeVexServer.Commerce.Wizard
             var error = errorText;
             proc.WaitForExit();
 
-            // Any text on standard error stops the setup here, before any ownership changes.
+            // Any text on standard error fails the setup here, before any ownership changes.
             if (error.Length > 0)
-                return;
+                throw new Exception(error);
 
             // Script ran ok, change dbo user (could also have used Process and cmd line sqlcmd, 
             // but have a SqlConnection open for adding RolePermissions anyway)
