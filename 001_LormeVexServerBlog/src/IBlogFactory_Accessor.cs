@@ -12,26 +12,26 @@ namespace LormeVexServer.Blog
     public interface IBlogFactory_Accessor
     {
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("CreateBlogPost@3")]
-        string CreateBlogPost(string blogID, global::LormeVexServer.Blog.Domain.BlogPost content, bool publish);
+        string CreateBlogPost(string blogID, global::LormeVexServer.Blog.BlogPost content, bool publish);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("EditBlogPost@3")]
-        void EditBlogPost(string postID, global::LormeVexServer.Blog.Domain.BlogPost content, bool publish);
+        void EditBlogPost(string postID, global::LormeVexServer.Blog.BlogPost content, bool publish);
 
         /// <summary>
         /// Returns a string, unlike EditBlogPost, which returns nothing; the two stay separate
         /// entries with different signatures.
         /// </summary>
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("EditVersionedBlogPost@3")]
-        string EditVersionedBlogPost(string postID, global::LormeVexServer.Blog.Domain.BlogPost content, bool publish);
+        string EditVersionedBlogPost(string postID, global::LormeVexServer.Blog.BlogPost content, bool publish);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("DeleteBlogPost@1")]
         void DeleteBlogPost(string postID);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("GetBlogPost@1")]
-        global::LormeVexServer.Blog.Domain.BlogPost GetBlogPost(string postID);
+        global::LormeVexServer.Blog.BlogPost GetBlogPost(string postID);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("GetRecentBlogPosts@2")]
-        List<global::LormeVexServer.Blog.Domain.BlogPost> GetRecentBlogPosts(string blogID, int numberOfPost);
+        List<global::LormeVexServer.Blog.BlogPost> GetRecentBlogPosts(string blogID, int numberOfPost);
 
         /// <summary>
         /// The stream is handed to the implementation; whether it is read to the end or closed is
@@ -41,15 +41,15 @@ namespace LormeVexServer.Blog
         global::System.Uri UploadFile(string blogID, string fileName, Stream file);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("GetCategories@1")]
-        List<global::LormeVexServer.Blog.Domain.BlogCategory> GetCategories(string blogID);
+        List<global::LormeVexServer.Blog.BlogCategory> GetCategories(string blogID);
 
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("CreateNewCategory@2")]
-        string CreateNewCategory(string blogID, global::LormeVexServer.Blog.Domain.BlogCategory category);
+        string CreateNewCategory(string blogID, global::LormeVexServer.Blog.BlogCategory category);
 
         /// <summary>
         /// Keyed by username alone; no password parameter is taken here.
         /// </summary>
         [global::Microsoft.VisualStudio.TestTools.UnitTesting.ShadowingAttribute("GetUserBlogs@1")]
-        List<global::LormeVexServer.Blog.Domain.UserBlog> GetUserBlogs(string username);
+        List<global::LormeVexServer.Blog.UserBlog> GetUserBlogs(string username);
     }
 }
