@@ -89,8 +89,8 @@ namespace LormeVexServer.Install.Common.Installers
             _exitCode = p.ExitCode;
             if (_throwOnNonZeroExitCode && _exitCode != 0)
             {
-                // Standard error is read first, then standard output, then a fixed resource text
-                // if both are empty.
+                // The message is the standard error text, else the standard output text, else a
+                // fixed resource text if both are empty.
                 string errorMsg = error.Result;
                 if (string.IsNullOrEmpty(errorMsg))
                 {
